@@ -1,0 +1,92 @@
+using System;
+using System.Windows;
+using System.Timers;
+using System.Windows.Controls;
+using ImxGate.Cls;
+using System.Windows.Threading;
+using Zenlelix.Core;
+using static ImxGate.Cls.ClsApplication;
+using System.Windows.Controls.Primitives;
+using Debugger;
+
+namespace ImxGate.FormsUtils
+{
+    /// <summary>
+    /// Logica di interazione per FrmPercorsoInoltro.xaml
+    /// </summary>
+    public partial class FrmPercorsoInoltro : Window
+    {
+        /// <summary>
+        /// First index into PrgWlinkRepeaterPaths; the second index runs over the six path slots 0
+        /// to 5.
+        /// </summary>
+        private int index;
+        
+        /// <summary>
+        /// Index must be a valid first index of PrgWlinkRepeaterPaths, otherwise loading throws
+        /// IndexOutOfRangeException.
+        /// </summary>
+        public FrmPercorsoInoltro(int Index)
+        {
+            InitializeComponent();
+
+            this.index = Index;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            LoadDataFromProgramming();
+        }
+        /// <summary>
+        /// Text box N shows slot N-1 of the repeater's row, so Txt1 is slot 0 and Txt6 is slot 5.
+        /// </summary>
+        private void LoadDataFromProgramming()
+        {
+            Txt1.Text = Convert.ToString(Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index,0]);
+            Txt2.Text = Convert.ToString(Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index,1]);
+            Txt3.Text = Convert.ToString(Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index,2]);
+            Txt4.Text = Convert.ToString(Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index,3]);
+            Txt5.Text = Convert.ToString(Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index,4]);
+            Txt6.Text = Convert.ToString(Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index,5]);
+        }
+                                                                                                        
+        /// <summary>
+        /// A field is accepted if its text is exactly "0" or if CheckValueLimits accepts it for 16
+        /// to 80; any other text shows the error and returns false.
+        /// </summary>
+        private bool DatiCorretti()
+        {
+            // "0" passes only by text comparison, so "0" is stored as 0.
+            if (!Cls.ClsApplication.CheckValueLimits(Txt1.Text, 16, 80) && Txt1.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 0] = Convert.ToByte(Txt1.Text); }
+
+            if (!Cls.ClsApplication.CheckValueLimits(Txt2.Text, 16, 80) && Txt2.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 1] = Convert.ToByte(Txt2.Text); }
+
+            if (!Cls.ClsApplication.CheckValueLimits(Txt3.Text, 16, 80) && Txt3.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 2] = Convert.ToByte(Txt3.Text); }
+
+            if (!Cls.ClsApplication.CheckValueLimits(Txt4.Text, 16, 80) && Txt4.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 3] = Convert.ToByte(Txt4.Text); }
+
+            if (!Cls.ClsApplication.CheckValueLimits(Txt5.Text, 16, 80) && Txt5.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 4] = Convert.ToByte(Txt5.Text); }
+
+            if (!Cls.ClsApplication.CheckValueLimits(Txt6.Text, 16, 80) && Txt6.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 5] = Convert.ToByte(Txt6.Text); }
+            return true;
+        }
+
+        /// <summary>
+        /// The dialog returns true only when all six fields pass.
+        /// </summary>
+        private void BtSalva_Click(object sender, RoutedEventArgs e)
+        {
+            if (!DatiCorretti()) { return; }
+            // Setting DialogResult throws InvalidOperationException unless the window was opened
+            // with ShowDialog.
+            this.DialogResult = true;
+            this.Close();
+        }
+        private void BtAnnulla_Click(object sender, RoutedEventArgs e)
+        {
+            // The window must be opened with ShowDialog, as with Salva.
+            this.DialogResult = false;
+            this.Close();
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Windows;
+using TorvaVo;
+using WlinkBridgeZENLELIX.Cls;
+
+namespace WlinkBridgeZENLELIX
+{
+    public partial class FrmPercorsoInoltro
+    {
+        /// <summary>
+        /// Row of WlinkRepeaterPaths edited here; its six columns 0..5 map to Txt1..Txt6.
+        /// </summary>
+        private readonly int index;
+        public FrmPercorsoInoltro(int Index)
+        {
+            InitializeComponent();
+            index = Index;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            LoadDataFromProgramming();
+        }
+
+        private void LoadDataFromProgramming()
+        {
+            Txt1.Text = Convert.ToString(ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 0]);
+            Txt2.Text = Convert.ToString(ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 1]);
+            Txt3.Text = Convert.ToString(ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 2]);
+            Txt4.Text = Convert.ToString(ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 3]);
+            Txt5.Text = Convert.ToString(ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 4]);
+            Txt6.Text = Convert.ToString(ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 5]);
+
+        }
+
+        /// <summary>
+        /// Each hop must be exactly "0" or within 16..80, so Convert.ToByte always gets a value
+        /// that fits. The "0" test is an exact string match, so text like "00" relies on the range
+        /// check alone. Checking and storing alternate field by field: when a later field fails,
+        /// the earlier hops are already written to the programming even though false is returned.
+        /// </summary>
+        private bool DatiCorretti()
+        {
+            if (ClsApplication.CheckValueLimits(Txt1.Text, 16, 80)||Txt1.Text == "0")
+            {
+                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 0] = Convert.ToByte(Txt1.Text);
+            }
+            else
+            {
+                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
+                return false;
+            }
+            if (ClsApplication.CheckValueLimits(Txt2.Text, 16, 80) || Txt2.Text == "0")
+            {
+                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 1] = Convert.ToByte(Txt2.Text);
+            }
+            else
+            {
+                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
+                return false;
+            }
+            if (ClsApplication.CheckValueLimits(Txt3.Text, 16, 80) || Txt3.Text == "0")
+            {
+                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 2] = Convert.ToByte(Txt3.Text);
+            }
+            else
+            {
+                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
+                return false;
+            }
+            if (ClsApplication.CheckValueLimits(Txt4.Text, 16, 80) || Txt4.Text == "0")
+            {
+                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 3] = Convert.ToByte(Txt4.Text);
+            }
+            else
+            {
+                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
+                return false;
+            }
+            if (ClsApplication.CheckValueLimits(Txt5.Text, 16, 80) || Txt5.Text == "0")
+            {
+                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 4] = Convert.ToByte(Txt5.Text);
+            }
+            else
+            {
+                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
+                return false;
+            }
+            if (ClsApplication.CheckValueLimits(Txt6.Text, 16, 80) || Txt6.Text == "0")
+            {
+                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 5] = Convert.ToByte(Txt6.Text);
+            }
+            else
+            {
+                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// The dialog closes with true only when all six hops were accepted.
+        /// </summary>
+        private void BtSalva_Click(object sender, RoutedEventArgs e)
+        {
+            if (!DatiCorretti()) return;
+            DialogResult = true;
+            Close();
+        }
+
+        private void BtAnnulla_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = false;
+            Close();
+        }
+    }
+}
