@@ -13,6 +13,8 @@ internal sealed partial class NullableAttribute : global::System.Attribute
     /// be null; a single byte applies to the whole item, and an array gives one value per nested
     /// type in order.
     /// </summary>
+    public readonly byte[] NullableFlags;
+
     public NullableAttribute(byte flag) => NullableFlags = new byte[]{flag};
     public NullableAttribute(byte[] flags) => NullableFlags = flags;
 }
@@ -27,5 +29,7 @@ internal sealed partial class NullableContextAttribute : global::System.Attribut
     /// Gives the default nullability for everything inside a scope, so members that match it need
     /// no attribute of their own.
     /// </summary>
+    public readonly byte Flag;
+
     public NullableContextAttribute(byte flag) => Flag = flag;
 }
