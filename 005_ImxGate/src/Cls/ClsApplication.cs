@@ -8,6 +8,7 @@ using System;
 
 using RallaDex.Cls;
 using ImxGate.FormsUtils;
+using TorvaVo;
 using System.Windows;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;

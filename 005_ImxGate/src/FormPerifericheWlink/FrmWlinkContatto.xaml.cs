@@ -5,6 +5,7 @@ using System.Windows.Input;
 using FendeLia;
 using ImxGate.Cls;
 using ImxGate.FormsUtils;
+using TorvaVo;
 using HandyControl.Tools;
 using iMX;
 

@@ -3,6 +3,7 @@ using TorvaVo.FendeLia;
 using ImxGate.Cls;
 using ImxGate.FormRegolazioni;
 using ImxGate.FormsUtils;
+using TorvaVo;
 using ModbusUSB.Classes;
 using System;
 using System.Collections.Generic;

@@ -2,15 +2,11 @@ using System;
 using System.Windows;
 using System.Timers;
 using System.Windows.Controls;
-using ImxGate.Cls;
 using System.Windows.Threading;
-using Zenlelix.Core;
-using static ImxGate.Cls.ClsApplication;
 using System.Windows.Controls.Primitives;
-using Debugger;
 using System.ComponentModel;
 
-namespace ImxGate.FormsUtils
+namespace TorvaVo
 {
     /// <summary>
     /// Logica di interazione per FrmMessage.xaml

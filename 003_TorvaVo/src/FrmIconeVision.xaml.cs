@@ -1,10 +1,9 @@
-using ImxGate.Cls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using FendeLia;
 
-namespace ImxGate.FormsUtils
+namespace TorvaVo
 {
     /// <summary>
     /// Logica di interazione per FrmIconeVision.xaml

@@ -1,10 +1,9 @@
-using ImxGate.Cls;
+using TorvaVo.Cls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ImxGate;
 
-namespace ImxGate.FormsUtils
+namespace TorvaVo
 {
     /// <summary>
     ///     Interaction logic for FrmImpostazioniUSBPod.xaml

@@ -1,6 +1,6 @@
 using FendeLia;
 
-namespace ImxGate.Cls
+namespace TorvaVo.Cls
 {
     public class ClsInfoPeriferica
     {
@@ -30,6 +30,10 @@ namespace ImxGate.Cls
         /// </summary>
         public uint Codice { get; set; }
         public uint SynchroValue { get; set; }
+        public byte[] DeviceInfo { get; set; }
+        public byte[] Programming { get; set; }
+        public ushort RadioIdInUse { get; set; }
+        public bool IsNewDevice { get; set; }
 
     }
 

@@ -1,18 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using ImxGate.Cls;
 
-using static ImxGate.Cls.ClsApplication;
-using static ImxGate.Cls.ClsDebug;
-using static ImxGate.frmPrincipale;
-using static ImxGate.Cls.ClsLiveHelp;
-using static ImxGate.TorvaVo;
 
 using HandyControl.Data;
-using HandyControl.Properties.Langs;
 
-namespace ImxGate.FormsUtils
+namespace TorvaVo
 {
     /// <summary>
     /// Logica di interazione per FrmProgressMessage.xaml
