@@ -131,8 +131,8 @@ namespace FendeLia
         //****************************************************************
         public void SetProgramming(byte[] prg, bool IsLan = false)
         {
-            // The input must reach past WlinkProtocol: 10 addressing bytes plus 40 payload bytes,
-            // or 40 over LAN. A shorter array throws IndexOutOfRangeException.
+            // The input must reach past WlinkProtocol: 10 addressing bytes plus 38 payload bytes.
+            // Over LAN the block is 32 bytes: the payload up to byte 32, without WlinkProtocol.
             int a = 0;
             if (!IsLan)
             {
@@ -164,10 +164,12 @@ namespace FendeLia
             MaxDistance = prg[a++];
             // Dummy keeps its byte position so that Free and WlinkProtocol stay at their offsets.
             Dummy = prg[a++];
-            for (int i = 0; i < Free.Length; i++)
+            int num = IsLan ? 32 - a : Free.Length;
+            for (int i = 0; i < num; i++)
                 Free[i] = prg[a++];
             // The low byte comes first. The bytes 0x03, 0x01 give 0x0103.
-            WlinkProtocol = (ushort)(prg[a++] + (prg[a++] << 8));
+            if (!IsLan)
+                WlinkProtocol = (ushort)(prg[a++] + (prg[a++] << 8));
         }
 
         //****************************************************************
@@ -215,12 +217,17 @@ namespace FendeLia
             prg[a++] = MaxDistance;
             prg[a++] = Dummy;
 
-            // Writes the whole Free array. Its length decides where the protocol word is placed.
-            for (int i = 0; i < Free.Length; i++)
+            // Writes the whole Free array, or over LAN what fits in the 32 bytes. Its length decides
+            // where the protocol word is placed.
+            int num = IsLan ? 32 - a : Free.Length;
+            for (int i = 0; i < num; i++)
                 prg[a++] = Free[i];
 
-            prg[a++] = (byte)(WlinkProtocol & 0xff);
-            prg[a++] = (byte)(WlinkProtocol >> 8);
+            if (!IsLan)
+            {
+                prg[a++] = (byte)(WlinkProtocol & 0xff);
+                prg[a++] = (byte)(WlinkProtocol >> 8);
+            }
             return prg;
         }
     }

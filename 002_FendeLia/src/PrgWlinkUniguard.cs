@@ -157,12 +157,14 @@ namespace FendeLia
             RisparmioBatteriaMems = prg[a++];
             // The uint cast preserves the top bit of the fourth byte.
             Gruppi = (uint)(prg[a++] | (prg[a++] << 8) | (prg[a++] << 16) | (prg[a++] << 24));
-            for (int i = 0; i < Free.Length; i++)
+            int num = IsLan ? 32 - a : Free.Length;
+            for (int i = 0; i < num; i++)
             {
                 Free[i] = prg[a++];
             }
-            // Read low byte first from the last two bytes of the payload.
-            WlinkProtocol = (ushort)(prg[a++] + (prg[a++] << 8));
+            // Read low byte first from the last two bytes of the payload; the LAN block has none.
+            if (!IsLan)
+                WlinkProtocol = (ushort)(prg[a++] + (prg[a++] << 8));
         }
 
         //****************************************************************
@@ -213,13 +215,17 @@ namespace FendeLia
             prg[a++] = (byte)(Gruppi >> 16);
             prg[a++] = (byte)(Gruppi >> 24);
             // Writes Free in the same order that SetProgramming reads it, so unknown bytes survive
-            // a round trip.
-            for (int i = 0; i < Free.Length; i++)
+            // a round trip. Over LAN only what fits in the 32 bytes, and no protocol word.
+            int num = IsLan ? 32 - a : Free.Length;
+            for (int i = 0; i < num; i++)
             {
                 prg[a++] = Free[i];
             }
-            prg[a++] = (byte)(WlinkProtocol & 0xff);
-            prg[a++] = (byte)(WlinkProtocol >> 8);
+            if (!IsLan)
+            {
+                prg[a++] = (byte)(WlinkProtocol & 0xff);
+                prg[a++] = (byte)(WlinkProtocol >> 8);
+            }
             return prg;
         }
     }
