@@ -40,6 +40,8 @@ namespace TorvaVo
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
+			// The RS windows' "Sincronizza" reaches the caller through RsDeviceController.
+			RsDeviceController.SincronizzaDevice += Frm_SincronizzaDispositivo;
 			// Zero means no WLINK system id has been set yet. It is filled from PrgWlinkSiteCode
 			// here, before any button can open a dialog.
 			if (TipoConnessione.IdSistemaWlink == 0)
@@ -72,6 +74,7 @@ namespace TorvaVo
 
 		private void Window_Closed(object sender, EventArgs e)
 		{
+			RsDeviceController.SincronizzaDevice -= Frm_SincronizzaDispositivo;
 
 		}
 
@@ -278,8 +281,8 @@ namespace TorvaVo
 		#endregion
 		#region Periferiche Sensor Bus
 		/// <summary>
-		/// Sensor Bus handlers do not subscribe to SincronizzaDispositivo, so devices set up here
-		/// are never raised through AggiornamentoDati. SetInterface must run before ShowDialog,
+		/// Sensor Bus windows synchronise through RsDeviceController.SincronizzaDevice, which
+		/// Window_Loaded forwards to AggiornamentoDati. SetInterface must run before ShowDialog,
 		/// because anything after ShowDialog runs only once the dialog has closed.
 		/// </summary>
 		private void BtRs_Mistral_Click(object sender, RoutedEventArgs e)

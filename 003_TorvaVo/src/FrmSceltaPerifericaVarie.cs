@@ -1,7 +1,6 @@
 using TorvaVo.Cls;
 using TorvaVo.FormPerifericheWlink;
 using HandyControl.Data;
-using iMX.Core.Wlink;
 using System;
 using System.Collections.Generic;
 using System.Windows;

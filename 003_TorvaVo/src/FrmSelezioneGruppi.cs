@@ -1,5 +1,4 @@
 using TorvaVo.Cls;
-using iMX.Core.Wlink;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -15,8 +15,9 @@ namespace TorvaVo
 
 
         /// <summary>
-        /// Throws InvalidCastException unless caller implements IRsDeviceDataTransport. Call
-        /// DisposeInterface before setting another link, or the previous link keeps its handlers.
+        /// Throws InvalidCastException unless caller implements IRsDeviceDataTransport. A window
+        /// link is disposed when the window closes; call DisposeInterface before setting another
+        /// link otherwise, or the previous link keeps its handlers.
         /// </summary>
         public static void SetInterface(object caller)
         {
@@ -24,6 +25,14 @@ namespace TorvaVo
             RsFormInterface.RequestDeviceType += RsFormInterface_RequestDeviceType;
             RsFormInterface.RequestDeviceProgramming += RsFormInterface_RequestDeviceProgramming;
             RsFormInterface.SetDeviceProgramming += RsFormInterface_SetDeviceProgramming;            
+            RsFormInterface.SynchroDevice += RsFormInterface_SynchroDevice;
+            if (caller is Window frm) frm.Closed += RsForm_Closed;
+        }
+
+        private static void RsForm_Closed(object sender, EventArgs e)
+        {
+            ((Window)sender).Closed -= RsForm_Closed;
+            if (ReferenceEquals(sender, RsFormInterface)) DisposeInterface();
         }
 
         /// <summary>
@@ -34,6 +43,7 @@ namespace TorvaVo
             RsFormInterface.RequestDeviceType -= RsFormInterface_RequestDeviceType;
             RsFormInterface.RequestDeviceProgramming -= RsFormInterface_RequestDeviceProgramming;
             RsFormInterface.SetDeviceProgramming -= RsFormInterface_SetDeviceProgramming;
+            RsFormInterface.SynchroDevice -= RsFormInterface_SynchroDevice;
             RsFormInterface = null;
             GC.Collect();
         }
@@ -57,6 +67,15 @@ namespace TorvaVo
         {
             RsInterfaceArgs interfaceArgs = (RsInterfaceArgs)(object)e;
             WriteDeviceProgramming?.Invoke(RsFormInterface, e);
+        }
+
+        /// <summary>
+        /// Passes on the window's ClsInfoCanale entry as sender, as the radio windows'
+        /// SincronizzaDispositivo does.
+        /// </summary>
+        private static void RsFormInterface_SynchroDevice(object sender, EventArgs e)
+        {
+            SincronizzaDevice?.Invoke(sender, e);
         }
 
         public static void SetProgrammingBufferToDevice(byte[] buf)

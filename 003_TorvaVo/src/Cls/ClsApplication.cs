@@ -1357,5 +1357,23 @@ namespace TorvaVo.Cls
             }
             return ((((value - oldMin) / (oldMax - oldMin)) * (newMax - newMin)) + newMin);
         }
+
+        /// <summary>
+        /// Replies the dongle gives to the CryptoTwin window's read (jig connect) and disconnect.
+        /// </summary>
+        public static class UsbPodEmpCmd
+        {
+            public const byte USBPOD_CMD_CONNECTDIRECTJIG = 0xA1;
+            public const byte USBPOD_CMD_DISCONNECTDIRECTJIG = 0xA6;
+        }
+    }
+
+    /// <summary>
+    /// Where the CryptoTwin's crypto code and synchro value stand in the dongle's reply header.
+    /// </summary>
+    public enum EnumJigPosition
+    {
+        Crypto_code = 15,
+        Ram_crypto = 17
     }
 }

@@ -1,5 +1,4 @@
 using FendeLia;
-using Microsoft.VisualBasic.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +22,7 @@ namespace TorvaVo.FormPerifericheRs
         /// </summary>
         enumPeriferiche Device = enumPeriferiche.MISTRAL_RS;
         public List<ClsInfoCanale> LstCanaliCaricati = new List<ClsInfoCanale>();
-        public PrgRsSensoreInterno Det;
+        public PrgRsGuardian Det;
         private byte addr;
         private int Fw = 1;
         private int Rev;
@@ -35,7 +34,7 @@ namespace TorvaVo.FormPerifericheRs
         public FrmRsSensoreInterno(ref List<ClsInfoCanale> lstCanali)
         {
             InitializeComponent();
-            Det = new PrgRsSensoreInterno();
+            Det = new PrgRsGuardian(null);
             // The slider handlers do nothing until this flag is set, so value changes raised
             // inside InitializeComponent do not touch the text boxes.
             FormLoaded = true;
@@ -47,7 +46,7 @@ namespace TorvaVo.FormPerifericheRs
         public FrmRsSensoreInterno(ref List<ClsInfoCanale> lstCanali, int indirizzoRs)
         {
             InitializeComponent();
-            Det = new PrgRsSensoreInterno();
+            Det = new PrgRsGuardian(null);
             FormLoaded = true;
             LstCanaliCaricati = lstCanali;
             TxtIdPeriferica.Text = indirizzoRs.ToString();
@@ -58,7 +57,7 @@ namespace TorvaVo.FormPerifericheRs
         public FrmRsSensoreInterno(int indirizzoRs)
         {
             InitializeComponent();
-            Det = new PrgRsSensoreInterno();
+            Det = new PrgRsGuardian(null);
             FormLoaded = true;
             LstCanaliCaricati = new List<ClsInfoCanale>();
             TxtIdPeriferica.Text = indirizzoRs.ToString();

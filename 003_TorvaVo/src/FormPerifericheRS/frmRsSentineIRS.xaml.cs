@@ -248,7 +248,7 @@ namespace TorvaVo.FormPerifericheRs
 
                 //provo a selezionare un canale libero, a partire dalla 11°IR
                 int posDefault = LstCanaliCaricati.FindIndex(
-                    x => x.DeviceType == (byte)ClsApplication.enumPeriferiche.NADA
+                    x => x.DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO
                     && x.Address == 0
                     && x.Index > ClsApplication.NumIplus * 10
                     );
@@ -559,7 +559,7 @@ namespace TorvaVo.FormPerifericheRs
 
             // A free channel is taken without asking. An occupied one needs explicit confirmation,
             // and Cancel is the default button.
-            if (LstCanaliCaricati[pos].DeviceType == (byte)ClsApplication.enumPeriferiche.NADA
+            if (LstCanaliCaricati[pos].DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO
                 && LstCanaliCaricati[pos].Address == 0
                 )
             {

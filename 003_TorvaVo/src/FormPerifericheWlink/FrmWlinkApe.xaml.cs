@@ -329,9 +329,9 @@ public partial class FrmWlinkApe : Window
 		{
 			ComboRouter6.SelectedIndex = Det.Routers[5] - 15;
 		}
-		LbWlinkProtocol.Content = ClsApplication.GetWlinkProtocol(Det.GetProgramming(ReversedMsg: false)[46]);
+		LbWlinkProtocol.Content = ClsApplication.GetWlinkProtocol(Det.GetProgramming(IsLan: false)[46]);
 		// The protocol label appears only when byte 46 of the programming buffer is non-zero.
-		if (Det.GetProgramming(ReversedMsg: false)[46] != 0)
+		if (Det.GetProgramming(IsLan: false)[46] != 0)
 		{
 			LbWlinkProtocol.Visibility = Visibility.Visible;
 		}
@@ -356,7 +356,7 @@ public partial class FrmWlinkApe : Window
 			}
 			else
 			{
-				ClsApplication.ShowMessage("ID Wlink non valido [1000 - 65535]", info: false);
+				ClsApplication.ShowMessage("ID Wlink non valido [1000 - 65535]", imgWarning: false);
 				return false;
 			}
 		}
@@ -425,7 +425,7 @@ public partial class FrmWlinkApe : Window
 			EnableButtons(enable: false);
 			// Writes go to IdInUse, the ID the last read answered on, not to the current global
 			// ID.
-			ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.Locali, Det.GetProgramming(ReversedMsg: false));
+			ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.Locali, Det.GetProgramming(IsLan: false));
 		}
 	}
 
@@ -511,7 +511,7 @@ public partial class FrmWlinkApe : Window
 		else if (usbPodCmdData.LastCommand == 166)
 		{
 			IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
-			ClsApplication.ShowMessage("Disconnessione inviata", info: false);
+			ClsApplication.ShowMessage("Disconnessione inviata", imgWarning: false);
 		}
 		else
 		{
@@ -552,7 +552,7 @@ public partial class FrmWlinkApe : Window
 			// Later writes and disconnections address the ID this reply came from.
 			IdInUse = usbPodCmdData.IdInUse;
 			// Det must be updated before SetDataFromProgramming copies it into the controls.
-			Det.SetProgramming(usbPodCmdData.BufferReceived, ReversedMsg: false);
+			Det.SetProgramming(usbPodCmdData.BufferReceived, IsLan: false);
 			Application.Current.Dispatcher.Invoke(delegate
 			{
 				SetDataFromProgramming();

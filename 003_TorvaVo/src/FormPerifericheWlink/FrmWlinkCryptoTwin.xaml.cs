@@ -809,8 +809,8 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.SetProgramming(dTemp.BufferReceived);
                 // The crypto code and synchro value are read big-endian, while the voltage and
                 // temperature in SetInfoData are read little-endian.
-                Det.CryptoCode = Utils.BytesToUInt16(dTemp.CommunicationHeader, (int)EnumJigPosition.Crypto_code, TypeEndian.BigEndian);
-                Det.SynchroValue = Utils.BytesToUInt32(dTemp.CommunicationHeader, (int)EnumJigPosition.Ram_crypto, TypeEndian.BigEndian);
+                Det.CryptoCode = Utils.BytesToUInt16(dTemp.CommunicationHeader, (int)EnumJigPosition.Crypto_code, TypeEndian.BIG_ENDIAN);
+                Det.SynchroValue = Utils.BytesToUInt32(dTemp.CommunicationHeader, (int)EnumJigPosition.Ram_crypto, TypeEndian.BIG_ENDIAN);
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {

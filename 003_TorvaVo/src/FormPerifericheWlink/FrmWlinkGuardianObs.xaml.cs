@@ -151,7 +151,7 @@ namespace TorvaVo.FormPerifericheWlink
                     this.ComboCanale.SelectedIndex = 0;
                     // Default channel: the first free slot (LIBERO, address 0) after the IPlus
                     // range, or channel 0 if none is found.
-                    int pos = this.LstCanaliCaricati.FindIndex(x => x.DeviceType == (byte)Cls.ClsApplication.enumPeriferiche.LIBERO && x.Address == 0 && x.Index >= Cls.ClsApplication.NumIplus * 10);
+                    int pos = this.LstCanaliCaricati.FindIndex(x => x.DeviceType == (byte)Cls.ClsApplication.enumPeriferiche.NON_REGISTRATO && x.Address == 0 && x.Index >= Cls.ClsApplication.NumIplus * 10);
                     // The position is accepted only when the search found a matching slot.
                     if (pos >= 0 && pos <= this.ComboCanale.Items.Count)
                     {
@@ -875,7 +875,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (this.LstCanaliCaricati[index].DeviceType == (byte)Cls.ClsApplication.enumPeriferiche.LIBERO
+            if (this.LstCanaliCaricati[index].DeviceType == (byte)Cls.ClsApplication.enumPeriferiche.NON_REGISTRATO
                 && this.LstCanaliCaricati[index].Address == 0)
             {
                 // After a sync the shown system ID becomes the site code, and it is written on the

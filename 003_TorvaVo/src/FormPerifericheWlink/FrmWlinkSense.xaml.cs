@@ -115,7 +115,7 @@ public partial class FrmWlinkSense : Window
         LstCanaliCaricati = new List<ClsInfoCanale>();
         // FROM_LAN is still false while SetProgramming runs. The named argument alone tells it the
         // buffer comes from a file.
-        Det.SetProgramming(programmingFromLan, FROM_LAN: true);
+        Det.SetProgramming(programmingFromLan, IsLan: true);
         FROM_LAN = true;
     }
 
@@ -178,7 +178,7 @@ public partial class FrmWlinkSense : Window
                 // 10. Lower channels belong to IPlus units and are refused by Sincronizza. With
                 // NumIplus = 2, indexes 0 to 19 are skipped.
                 var fn = LstCanaliCaricati.FindIndex(x =>
-                x.DeviceType == (byte)enumPeriferiche.INVALIED
+                x.DeviceType == (byte)enumPeriferiche.NON_REGISTRATO
                 && x.Address == 0
                 && !(x.Index < NumIplus * 10));
 
@@ -840,7 +840,7 @@ public partial class FrmWlinkSense : Window
         }
 
         // controlla se canale libero
-        if (LstCanaliCaricati[index].DeviceType == (byte)enumPeriferiche.INVALIED &&
+        if (LstCanaliCaricati[index].DeviceType == (byte)enumPeriferiche.NON_REGISTRATO &&
             LstCanaliCaricati[index].Address == 0)
         {
             SetComboWlinkId(MyIdSistema);

@@ -148,7 +148,7 @@ namespace TorvaVo.FormPerifericheWlink
                     ComboCanale.SelectedIndex = 0;
                     //se non si sta modificando una periferica trovo il primo canale libero per aprire
                     //il form già visualizzando un canale libero di partenza
-                    int index = LstCanaliCaricati.FindIndex(x => x.DeviceType == (byte)ClsApplication.enumPeriferiche.NESSUNA_PERIFERICA && x.Address == 0 && x.Index >= ClsApplication.NumIplus * 10);
+                    int index = LstCanaliCaricati.FindIndex(x => x.DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO && x.Address == 0 && x.Index >= ClsApplication.NumIplus * 10);
                     if (index >= 0 && index <= ComboCanale.Items.Count)
                     {
                         ComboCanale.SelectedIndex = index;
@@ -943,7 +943,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             // A free channel is taken without asking. Any other channel is overwritten only after
             // OK.
-            if (LstCanaliCaricati[Colonna].DeviceType == (byte)ClsApplication.enumPeriferiche.NESSUNA_PERIFERICA && LstCanaliCaricati[Colonna].Address == 0)
+            if (LstCanaliCaricati[Colonna].DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO && LstCanaliCaricati[Colonna].Address == 0)
             {
                 // The system ID combo is switched to the site code, so a following write sends
                 // that code.
@@ -978,7 +978,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 return true;
             }
-            else if (device == (byte)ClsApplication.enumPeriferiche.SMART_WLINK)
+            else if (device == (byte)ClsApplication.enumPeriferiche.SIRIO_WLINK)
             {
                 return true;
             }

@@ -841,7 +841,7 @@ namespace TorvaVo.FormPerifericheWlink
             ushort IdPeriferica = Convert.ToUInt16(TxtIdPeriferica.Text);
             ushort IdSistema = ClsApplication.PrgWlinkSiteCode;
             int canale = ComboCanale.SelectedIndex;
-            if (LstPeriferiche[canale].DeviceType == (byte)ClsApplication.enumPeriferiche.NO_DEVICE)
+            if (LstPeriferiche[canale].DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO)
             {
                 SetComboWlinkId(IdSistema);
                 LstPeriferiche[canale].DeviceType = (byte)Device;
@@ -986,7 +986,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 return true;
             }
-            if (device == (byte)ClsApplication.enumPeriferiche.WLINK_SIREN)
+            if (device == (byte)ClsApplication.enumPeriferiche.FLY_WLINK)
             {
                 return true;
             }

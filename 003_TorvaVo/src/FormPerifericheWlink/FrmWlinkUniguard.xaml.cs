@@ -171,7 +171,7 @@ namespace TorvaVo.FormPerifericheWlink
                     // Looks for the first free channel (no device, address 0) at or after NumIplus
                     // * 10. BtSincronizza_Click treats the channels below that as taken by IPlus
                     // devices.
-                    int i = LstCanaliCaricati.FindIndex(delegate (ClsInfoCanale x) { return x.DeviceType == (byte)ClsApplication.enumPeriferiche.NONE && x.Address == 0 && x.Index >= ClsApplication.NumIplus * 10; });
+                    int i = LstCanaliCaricati.FindIndex(delegate (ClsInfoCanale x) { return x.DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO && x.Address == 0 && x.Index >= ClsApplication.NumIplus * 10; });
                     if (i >= 0 && i <= ComboCanale.Items.Count)
                     {
                         ComboCanale.SelectedIndex = i;
@@ -371,14 +371,14 @@ namespace TorvaVo.FormPerifericheWlink
             TxtSupervisione.Text = Det.Supervisione.ToString();
             TxtGruppi.Text = ClsApplication.GetGruppiString(Det.Gruppi);
 
-            ChkTamper.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.TamperEnabled) != 0;
-            ChkC1Active.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.LineAEnabled) != 0;
-            ChkC2Active.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.LineBEnabled) != 0;
-            ChkAccelerometro.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.AccelerometerEnabled) != 0;
-            ChkSoloMode.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.SoloMode) != 0;
-            ChkNoCheckLowTemp.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.NoCheckLowTemp) != 0;
-            ChkBattery3V.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.Battery3V) != 0;
-            ChkInputsNc.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.InputsNc) != 0;
+            ChkTamper.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.TAMPER_ACTIVE) != 0;
+            ChkC1Active.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.C1_ACTIVE) != 0;
+            ChkC2Active.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.C2_ACTIVE) != 0;
+            ChkAccelerometro.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.MEMS_ACTIVE) != 0;
+            ChkSoloMode.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.SOLO_STANDALONE_MODE) != 0;
+            ChkNoCheckLowTemp.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.NO_BATCHECK_LOW_TEMP) != 0;
+            ChkBattery3V.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.BATTERY_3V) != 0;
+            ChkInputsNc.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.NC_INPUTS) != 0;
             ChkAntirimozione.IsChecked = ((Det.MemsFlags & 0x01) != 0);
             ChkAccelerometroSistemaAcceso.IsChecked = ((Det.MemsFlags & 0x02) != 0);
             SliderAccelerometro.Value = (double)Det.MemsSensibilita;
@@ -474,13 +474,13 @@ namespace TorvaVo.FormPerifericheWlink
             // distinct bit added once.
             byte Inputs = 0;
             if (ChkC1Active.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.LineAEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.C1_ACTIVE);
             if (ChkC2Active.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.LineBEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.C2_ACTIVE);
             if (ChkTamper.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.TamperEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.TAMPER_ACTIVE);
             if (ChkAccelerometro.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.AccelerometerEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.MEMS_ACTIVE);
             Det.Inputs = Inputs;
 
             #endregion
@@ -618,13 +618,13 @@ namespace TorvaVo.FormPerifericheWlink
             #region Byte 28
             byte Byte28 = 0;
             if (ChkSoloMode.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.SoloMode);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.SOLO_STANDALONE_MODE);
             if (ChkBattery3V.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.Battery3V);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.BATTERY_3V);
             if (ChkInputsNc.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.InputsNc);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.NC_INPUTS);
             if (ChkNoCheckLowTemp.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.NoCheckLowTemp);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.NO_BATCHECK_LOW_TEMP);
             Det.VariFlags = Byte28;
             #endregion
 
@@ -748,7 +748,7 @@ namespace TorvaVo.FormPerifericheWlink
                 ClsApplication.ShowMessage("Il canale selezionato è occupato da una IPlus", true);
                 return;
             }
-            else if ((LstCanaliCaricati[slot].DeviceType == (byte)ClsApplication.enumPeriferiche.NONE) && (LstCanaliCaricati[slot].Address == 0))
+            else if ((LstCanaliCaricati[slot].DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO) && (LstCanaliCaricati[slot].Address == 0))
             {
                 // il canale è libero lo occupo
                 SetComboWlinkId(WlinkSiteCode);

@@ -991,35 +991,35 @@ namespace TorvaVo.FormPerifericheWlink
 
             // Entries are found by enum value, not by position. An enum member without an entry
             // here is not found, and VisualizzaIcone then leaves that button unchanged.
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_00, "", "Nessuna"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_01, "", "Aiuto"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_02, "", "Illuminazione"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_03, "", "Irrigazione"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_04, "memo.png", "Memoria eventi"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_05, "orologio.png", "Orologio"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_06, "", "Riscaldamento"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_07, "pc.png", "Setup"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_08, "timer.png", "Timer"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_09, "tacitazione.png", "Tacitazione"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_10, "", "Sblocco"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_11, "", "Return"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_12, "allagamento.png", "Allagamento"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_13, "allarme.png", "Allarme"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_14, "incendio.png", "Incendio"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_15, "gas.png", "Gas"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_16, "medico.png", "Medico"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_17, "rapina.png", "Rapina"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_18, "giorno1.png", "Giorno 1"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_19, "giorno2.png", "Giorno 2"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_20, "giorno3.png", "Giorno 3"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_21, "notte1.png", "Notte 1"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_22, "notte2.png", "Notte 2"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_23, "notte3.png", "Notte 3"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_24, "statolinee.png", "Esclusione"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_25, "", "Blocco"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_26, "gsm.png", "Gsm"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_27, "", "On - Off"));
-            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.icona_30, "cortesia.png", "Cortesia"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.NESSUNA_ICONA, "", "Nessuna"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_AIUTO, "", "Aiuto"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ILLUMINAZIONE, "", "Illuminazione"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_IRRIGAZIONE, "", "Irrigazione"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_MEMO, "memo.png", "Memoria eventi"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_OROLOGIO, "orologio.png", "Orologio"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_RISCALDAMENTO, "", "Riscaldamento"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_SETUP, "pc.png", "Setup"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_TIMER, "timer.png", "Timer"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_TACITAZIONE, "tacitazione.png", "Tacitazione"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_SBLOCCO, "", "Sblocco"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_RETURN, "", "Return"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ACQUA, "allagamento.png", "Allagamento"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ALLARME, "allarme.png", "Allarme"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_FUOCO, "incendio.png", "Incendio"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_GAS, "gas.png", "Gas"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_MEDICO, "medico.png", "Medico"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_PISTOLA, "rapina.png", "Rapina"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_DIURNO_1, "giorno1.png", "Giorno 1"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_DIURNO_2, "giorno2.png", "Giorno 2"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_DIURNO_3, "giorno3.png", "Giorno 3"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_NOTTURNO_1, "notte1.png", "Notte 1"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_NOTTURNO_2, "notte2.png", "Notte 2"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_NOTTURNO_3, "notte3.png", "Notte 3"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ESCLUSIONE, "statolinee.png", "Esclusione"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_BLOCCO, "", "Blocco"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_GSM, "gsm.png", "Gsm"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ONOFF, "", "On - Off"));
+            lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_CAMPANELLO, "cortesia.png", "Cortesia"));
         }
 
 
