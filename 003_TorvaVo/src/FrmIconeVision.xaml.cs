@@ -13,6 +13,10 @@ namespace TorvaVo
         FendeLia.PrgVision.enumVisionIcone[] allowedIcons;
         FendeLia.PrgVision.enumVisionIcone Selezione;
         public FendeLia.PrgVision.enumVisionIcone IconaSelezionata { get => Selezione; }
+        public FrmIconeVision()
+        {
+            InitializeComponent();
+        }
         private void BtIcon_Click(object sender, RoutedEventArgs e)
         {
             Button bt = (System.Windows.Controls.Button)sender;

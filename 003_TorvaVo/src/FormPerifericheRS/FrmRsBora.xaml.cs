@@ -263,7 +263,7 @@ namespace TorvaVo.FormPerifericheRs
             }
             catch (Exception e)
             {
-                ClsApplication.SaveLogsFile("FrmRsGemini", "SetDataFromProgramming", "-", e.Message);
+                ClsApplication.SaveLogsFile("FrmRsBora", "SetDataFromProgramming", "-", e.Message);
             }
         }
 

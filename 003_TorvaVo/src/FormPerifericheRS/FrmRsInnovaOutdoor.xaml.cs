@@ -277,6 +277,7 @@ namespace TorvaVo.FormPerifericheRs
                 Chk_AltaPortata.IsChecked = (Det.Flags & 128) != 0;
                 Chk_AltaVelocità.IsChecked = (Det.Flags & 256) != 0;
                 Chk_MwAlwaysOn.IsChecked = (Det.Flags & 0x1) != 0;
+                Chk_DisqualificaPioggia.IsChecked = (Det.Flags & 512) != 0;
 
                 // ** Sensibilita' proporzionale
                 SliderProportional.Value = Det.Proportional;

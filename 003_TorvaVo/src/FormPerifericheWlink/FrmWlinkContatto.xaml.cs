@@ -626,8 +626,13 @@ namespace TorvaVo.FormPerifericheWlink
                 }
                 Det.Acc_Sensibilita = (byte)SliderAccelerometro.Value;
 
+                // Anti-removal and "only with the system on" are bits 0x01 and 0x02 of Mems_Flag,
+                // where they are read; the other bits stay as read.
+                Det.Mems_Flag = (byte)(Det.Mems_Flag & ~0x03);
                 if (ChkAntirimozione.IsChecked == true)
-                    inputs |= 0x01;
+                    Det.Mems_Flag |= 0x01;
+                if (ChkAccelerometroSistemaAcceso.IsChecked == true)
+                    Det.Mems_Flag |= 0x02;
 
                 if (!ClsApplication.CheckValueLimits(TxtImpulsi.Text, 0, 255))
                 {
