@@ -24,7 +24,7 @@ namespace HandyControl.Controls
     public class InfoElement
     {
         public static readonly DependencyProperty PlaceholderProperty = DependencyProperty.RegisterAttached(
-            "Placeholder", typeof(string), typeof(InfoElement), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
+            "Placeholder", typeof(string), typeof(InfoElement), new PropertyMetadata(null));
 
         public static void SetPlaceholder(DependencyObject element, string value)
         {

@@ -92,7 +92,7 @@ namespace HandyControl.Controls
         }
     }
 
-    // A round progress bar: a spinning arc while IsIndeterminate, else the Value as a percentage.
+    // A round progress bar: a spinning arc while IsIndeterminate, else its Value.
     public class CircleProgressBar : RangeBase
     {
         public static readonly DependencyProperty IsIndeterminateProperty = DependencyProperty.Register(
