@@ -39,26 +39,32 @@ namespace HandyControl.Themes
 
         private static void ApplicaSkin(ResourceDictionary risorse, string skin)
         {
-            ResourceDictionary nuova = new ResourceDictionary
+            if (!Sostituisci(risorse, skin))
+                risorse.MergedDictionaries.Insert(0, NuovaSkin(skin));
+        }
+
+        private static ResourceDictionary NuovaSkin(string skin)
+        {
+            return new ResourceDictionary
             {
                 Source = new Uri("pack://application:,,,/HandyControl;component" + skin, UriKind.Absolute)
             };
-            if (!Sostituisci(risorse, nuova))
-                risorse.MergedDictionaries.Insert(0, nuova);
         }
 
-        // Replaces the first merged skin found (depth first) with the new one.
-        private static bool Sostituisci(ResourceDictionary dizionario, ResourceDictionary nuova)
+        // Replaces the first merged skin found (depth first) with the new one. The same skin
+        // again stays, so its brushes, which callers compare by reference, stay the same objects.
+        private static bool Sostituisci(ResourceDictionary dizionario, string skin)
         {
             for (int i = 0; i < dizionario.MergedDictionaries.Count; i++)
             {
                 ResourceDictionary figlio = dizionario.MergedDictionaries[i];
                 if (IsSkin(figlio.Source))
                 {
-                    dizionario.MergedDictionaries[i] = nuova;
+                    if (!figlio.Source.OriginalString.EndsWith(skin, StringComparison.OrdinalIgnoreCase))
+                        dizionario.MergedDictionaries[i] = NuovaSkin(skin);
                     return true;
                 }
-                if (Sostituisci(figlio, nuova))
+                if (Sostituisci(figlio, skin))
                     return true;
             }
             return false;
