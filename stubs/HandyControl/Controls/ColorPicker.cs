@@ -86,7 +86,6 @@ namespace HandyControl.Controls
 
         private void Slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            e.Handled = true;
             if (aggiornando || sliderR == null || sliderG == null || sliderB == null)
                 return;
             SelectedBrush = new SolidColorBrush(Color.FromRgb((byte)sliderR.Value, (byte)sliderG.Value, (byte)sliderB.Value));
