@@ -45,7 +45,7 @@ namespace TorvaVo
         /// valid index into ListInfoCanale, because the read result is compared against that
         /// channel.
         /// </summary>
-        public FrmWlinkAuto(List<ClsInfoCanale> ListInfoCanale, int indexCh, Boolean IsNewDetector = true, ushort DeviceAddress = 0, UsbPodDeviceAddressed DeviceFamily = UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DIRECT_ADDRESS_DETECTOR)
+        public FrmWlinkAuto(List<ClsInfoCanale> ListInfoCanale, int indexCh, Boolean IsNewDetector = true, ushort DeviceAddress = 0, UsbPodDeviceAddressed DeviceFamily = UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED)
         {
             InitializeComponent();
             LstCanaliCaricati = ListInfoCanale;
@@ -153,7 +153,7 @@ namespace TorvaVo
 
                         // Duplicate and identity checks apply only to directly addressed
                         // detectors.
-                        if (DeviceAddressed == ClsUsbPod.UsbPodDeviceAddressed.DIRECT_ADDRESS_DETECTOR)
+                        if (DeviceAddressed == ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED)
                         {
                             if (currentDevice.IsNewDetector)
                             {
@@ -332,7 +332,7 @@ namespace TorvaVo
                     set.Save();
                 }
                 ClsApplication.usbPod.numTxStream = 0;
-                ClsApplication.usbPod.LetturaDispositivoWlink(ClsApplication.PrgWlinkSiteCode, UsbPodDeviceAddressed.DIRECT_ADDRESS_DETECTOR, ReadDefaultNewDetector);
+                ClsApplication.usbPod.LetturaDispositivoWlink(ClsApplication.PrgWlinkSiteCode, UsbPodDeviceAddressed.DETECTOR_ADDRESSED, ReadDefaultNewDetector);
             }
             #endregion
     }

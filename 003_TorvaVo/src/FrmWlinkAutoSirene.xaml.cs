@@ -41,7 +41,7 @@ namespace TorvaVo
         /// The list is shared by reference. With isNewDevice false, indexCh must be a valid index
         /// into ListInfoPeriferiche, because the read result is compared against that entry.
         /// </summary>
-        public FrmWlinkAutoSirene(List<ClsInfoPeriferica> ListInfoPeriferiche, int indexCh, Boolean isNewDevice = true, ushort DeviceAddress = 0, UsbPodDeviceAddressed DeviceFamily = ClsUsbPod.UsbPodDeviceAddressed.DIRECT_ADDRESS_SIREN)
+        public FrmWlinkAutoSirene(List<ClsInfoPeriferica> ListInfoPeriferiche, int indexCh, Boolean isNewDevice = true, ushort DeviceAddress = 0, UsbPodDeviceAddressed DeviceFamily = ClsUsbPod.UsbPodDeviceAddressed.SIREN_ADDRESSED)
         {
             InitializeComponent();
             lstPeriferiche = ListInfoPeriferiche;
@@ -130,7 +130,7 @@ namespace TorvaVo
                     // Little-endian radio id from bytes 2 and 3, e.g. 0x34, 0x12 gives 0x1234.
                     ushort RadioId = (ushort)(data.BufferReceived[0x02] | (data.BufferReceived[0x03] << 8));
 
-                    if (DeviceAddressed == ClsUsbPod.UsbPodDeviceAddressed.DIRECT_ADDRESS_SIREN)
+                    if (DeviceAddressed == ClsUsbPod.UsbPodDeviceAddressed.SIREN_ADDRESSED)
                     {
                         if (currentDevice.IsNewDevice)
                         {

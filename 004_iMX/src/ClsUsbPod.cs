@@ -8,8 +8,9 @@ using System.Diagnostics;
 using System.ComponentModel;
 using Microsoft.VisualBasic;
 using Timer = System.Timers.Timer;
+using iMX;
 
-namespace iMX
+namespace UsbPod
 {
 
 
@@ -73,6 +74,11 @@ namespace iMX
         public const int PC_PROG_READ = 0xA1;
         public const int PC_PROG_WRITE = 0xA2;
         public const int PC_DISCONNECT = 0xA6;
+        // 0xA3 is the one free code of the series; the crypto synchro reset is given it.
+        private const int PC_RESET_CRYPTO_SYNCHRO = 0xA3;
+        private const int PC_RTC_READ = 0xA4;
+        private const int PC_RTC_WRITE = 0xA5;
+        private const int PC_RESET_COUNTER = 0xA7;
         private const int PC_CONTINUE_TRANSMISSION = 0xBB;
         private const int PC_ALLOWED_REQUEST = 1;
         private const int PC_READ_PERIPHERALS = 2;
@@ -96,6 +102,10 @@ namespace iMX
         private bool DataReceived = false;
         private bool Attached = false;
         private bool isConnected = false;
+        // True while a wired (USART) exchange runs: the same requests then go on the USART stream.
+        private bool wiredLink = false;
+        // False when the caller reads a device only at the id it gives (LetturaDispositivoWlink).
+        private bool readDefault = true;
 
         public UsbPodCmdData UsbPodData;
         #endregion
@@ -166,6 +176,9 @@ namespace iMX
         public event EventHandler FastSyncError;
         public event EventHandler UsbPodProxyError;
         public event EventHandler UsbPodProxyCompleted;
+        public event EventHandler UsbPodWiredCodice;
+        public event EventHandler UsbPodWiredProgrammingRead;
+        public event EventHandler UsbPodCompletedResetCryptoSynchro;
         #endregion
 
         #region EXPOSED PROPERTIES
@@ -175,6 +188,10 @@ namespace iMX
         }
 
         public int numTxStream { get; set; } = 0;
+
+        // Set by the programs from their connection settings; no code shows what the old wired
+        // mode changes, so it is only kept.
+        public bool OldWiredCompatible { get; set; }
         #endregion
 
         #region COSTRUTTORE CLASSE
@@ -206,9 +223,24 @@ namespace iMX
         {
             UsbPodData = new UsbPodCmdData();
             isConnected = false;
+            // Stop unsubscribes the timers' handlers: they are attached again here (once).
+            tmrCheckPresence.Elapsed -= TmrCheckPresence_Elapsed;
+            tmrCheckPresence.Elapsed += TmrCheckPresence_Elapsed;
+            tmrDataRead.Elapsed -= TmrDataRead_Elapsed;
+            tmrDataRead.Elapsed += TmrDataRead_Elapsed;
+            tmrTimeout.Elapsed -= TmrTimeout_Elapsed;
+            tmrTimeout.Elapsed += TmrTimeout_Elapsed;
             InitAhid();
             Connect();
             tmrCheckPresence.Enabled = true;
+        }
+
+        // The peripheral windows call it on every opening: it starts the library only when it is
+        // not running yet.
+        public void InitUsbPodLibrary()
+        {
+            if (!tmrCheckPresence.Enabled)
+                StartUsbPodLibrary();
         }
 
         //ARRESTO USBPOD
@@ -597,7 +629,7 @@ namespace iMX
             // Keeps the packet sequence number in 1..255 so it fits the single byte at buff[2] and
             // never becomes 0; after 255 the next packet uses 1.
             if (numTxStream == 0 || numTxStream > 0xff) numTxStream = 1;
-            buff[0] = RFPORT_STREAM | RF_SEND_AND_ANSWER;
+            buff[0] = (byte)(wiredLink ? USART_STREAM | US_SEND_AND_ANSWER : RFPORT_STREAM | RF_SEND_AND_ANSWER);
             buff[1] = numData;
             buff[2] = (byte)numTxStream;
             for (var i = 0; i < numData; i++)
@@ -901,13 +933,16 @@ namespace iMX
         }
 
         //FUNZIONE LETTURA PROGRAMMAZIONE
-        private byte[] ReadProgramming(ushort IdImpianto, UsbPodDeviceCode DeviceCode, UsbPodDeviceAddressed DeviceType)
+        private byte[] ReadProgramming(ushort IdImpianto, UsbPodDeviceCode DeviceCode, UsbPodDeviceAddressed DeviceType, bool connect = true)
         {
             var retVal = false;
             Debug.Print("***");
 
-            retVal = SendRadioConnectionSetup(USE_RFPORT4, IdImpianto, (ushort)DeviceCode, DeviceType);
-            if (retVal == false) return null;
+            if (connect == true)
+            {
+                retVal = SendRadioConnectionSetup(USE_RFPORT4, IdImpianto, (ushort)DeviceCode, DeviceType);
+                if (retVal == false) return null;
+            }
 
             var lastCmd = new byte[RFPORT1_STREAM];
             lastCmd[0] = PC_PROG_READ;
@@ -940,6 +975,8 @@ namespace iMX
                 //leggo la programmazione
                 var progrBuff = GetRadioMultiplePacket(16 * 1024);
                 if (progrBuff == null) return null;
+                // A receiver/transmitter unit (Solo Lite, Wlink Bridge) has only the image.
+                else if (UsbPodData.UnitType == UsbPodDeviceType.RxTx) return progrBuff;
                 else
                 {
                     UsbPodData.WlinkDetectorProg = GetRadioMultiplePacket((5 * 512));
@@ -1057,6 +1094,10 @@ namespace iMX
                 for (var i = 0; i < 8; i++)
                     modSir[i] = outputBuffer[36 + i];
 
+                // A receiver/transmitter unit (Solo Lite, Wlink Bridge) takes only its image.
+                if (UsbPodData.UnitType == UsbPodDeviceType.RxTx)
+                    return SendRadioMultiplePackets(ref DeviceProgram, DeviceProgram.Length);
+
                 //Write CP programming
                 retVal = SendRadioMultiplePackets(ref DeviceProgram, 16 * 1024);
                 if (retVal == false) return false;
@@ -1116,8 +1157,9 @@ namespace iMX
 
         //FUNZIONE CHIAMATA DALL'ESTERNO
         // LA FUNZIONE RICHIAMATA E' ASINCRONA, LA FINE-OPERAZIONI E' IN RITORNO SULL'EVENTO UsbPodCompletedCp
-        public void LetturaProgrammazioneWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType)
+        public void LetturaProgrammazioneWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType, UsbPodDeviceType UnitType = UsbPodDeviceType.CENTRAL_UNIT)
         {
+            UsbPodData.UnitType = UnitType;
             UsbPodData.IdSistema = IdImpianto;
             UsbPodData.DeviceCode = UsbPodDeviceCode.CP_DEVICE_CODE;
             UsbPodData.DeviceType = DeviceType;
@@ -1148,8 +1190,9 @@ namespace iMX
             }
         }
         //FUNZIONE CHIAMATA DA ESTERNO
-        public void ScritturaProgrammazioneWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType, byte[] programming)
+        public void ScritturaProgrammazioneWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType, byte[] programming, UsbPodDeviceType UnitType = UsbPodDeviceType.CENTRAL_UNIT)
         {
+            UsbPodData.UnitType = UnitType;
             UsbPodData.IdSistema = IdImpianto;
             UsbPodData.DeviceCode = UsbPodDeviceCode.CP_DEVICE_CODE;
             UsbPodData.DeviceType = DeviceType;
@@ -1207,8 +1250,11 @@ namespace iMX
         }
 
         //FUNZIONE CHIAMATA DA ESTERNO
-        public void LetturaDispositivoWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType)
+        // readDefault: a new device still answers at the default ids (0x1AAB, 0xCCCC), which are
+        // tried after IdImpianto; false reads only at IdImpianto.
+        public void LetturaDispositivoWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType, bool readDefault = true)
         {
+            this.readDefault = readDefault;
             UsbPodData.IdSistema = IdImpianto;
             UsbPodData.DeviceCode = UsbPodDeviceCode.DEVICE_CODE;
             UsbPodData.DeviceType = DeviceType;
@@ -1225,7 +1271,11 @@ namespace iMX
             // IdInUse records which id is being tried, so handlers can tell which one answered.
             UsbPodData.IdInUse = UsbPodData.IdSistema;
             UsbPodData.BufferReceived = ReadDevice(UsbPodData.IdSistema, UsbPodData.DeviceCode, UsbPodData.DeviceType);
-            if (UsbPodData.BufferReceived == null)
+            if (UsbPodData.BufferReceived == null && !readDefault)
+            {
+                UsbPodData.Error = (byte)EnumUsbPodError.DEVICE_NOT_READ;
+            }
+            else if (UsbPodData.BufferReceived == null)
             {
                 Thread.Sleep(100);
                 UsbPodData.IdInUse = 0x1AAB;
@@ -1314,6 +1364,151 @@ namespace iMX
             UsbPodCompletedDevice.Invoke(UsbPodData, EventArgs.Empty);
         }
 
+        //FUNZIONI CHIAMATE DA ESTERNO: comandi di un solo pacchetto, risposta su UsbPodCompletedDevice
+        public void ResetCounterDispositivoWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType)
+        {
+            StartDeviceCommand(IdImpianto, UsbPodDeviceCode.DEVICE_CODE, DeviceType, PC_RESET_COUNTER, new byte[0]);
+        }
+        // The reply carries the clock at bytes 5..11 (hours, minutes, seconds, weekday, day, month, year).
+        public void ReadRtcWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType)
+        {
+            StartDeviceCommand(IdImpianto, UsbPodDeviceCode.CP_DEVICE_CODE, DeviceType, PC_RTC_READ, new byte[0]);
+        }
+        // clock: hours, minutes, seconds, day, month, year.
+        public void WriteRtcWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType, byte[] clock)
+        {
+            StartDeviceCommand(IdImpianto, UsbPodDeviceCode.CP_DEVICE_CODE, DeviceType, PC_RTC_WRITE, clock);
+        }
+        private void StartDeviceCommand(ushort IdImpianto, UsbPodDeviceCode DeviceCode, UsbPodDeviceAddressed DeviceType, byte command, byte[] payload)
+        {
+            UsbPodData.IdSistema = IdImpianto;
+            UsbPodData.DeviceCode = DeviceCode;
+            UsbPodData.DeviceType = DeviceType;
+            UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
+            UsbPodData.LastCommand = command;
+            UsbPodData.BufferToSend = payload;
+            StartWorker(DeviceCommandThread);
+        }
+        //funzione richiamata internamente su thread asincrono
+        private void DeviceCommandThread()
+        {
+            Connect();
+            UsbPodData.IdInUse = UsbPodData.IdSistema;
+            UsbPodData.BufferReceived = null;
+            var retVal = SendRadioConnectionSetup(USE_RFPORT4, UsbPodData.IdSistema, (ushort)UsbPodData.DeviceCode, UsbPodData.DeviceType);
+            if (retVal)
+            {
+                var cmd = new byte[1 + UsbPodData.BufferToSend.Length];
+                cmd[0] = UsbPodData.LastCommand;
+                UsbPodData.BufferToSend.CopyTo(cmd, 1);
+                retVal = SendGetRadioPacket(cmd, (byte)cmd.Length);
+            }
+            if (retVal)
+            {
+                UsbPodData.CommunicationHeader = outputBuffer;
+                UsbPodData.BufferReceived = outputBuffer;
+            }
+            else
+            {
+                isConnected = false;
+                UsbPodData.Error = (byte)(UsbPodData.LastCommand == PC_RTC_READ ? EnumUsbPodError.DEVICE_NOT_READ : EnumUsbPodError.DATA_EXCHANGE_ERROR);
+            }
+            UsbPodCompletedDevice.Invoke(UsbPodData, EventArgs.Empty);
+        }
+
+        //FUNZIONE CHIAMATA DA ESTERNO: azzera le sincronizzazioni CryptoTwin dell'unita' (risposta su UsbPodCompletedResetCryptoSynchro)
+        public void ResetCryptoSynchroWlink(ushort IdImpianto, UsbPodDeviceAddressed DeviceType, UsbPodDeviceType UnitType, byte[] synchro)
+        {
+            UsbPodData.UnitType = UnitType;
+            UsbPodData.IdSistema = IdImpianto;
+            UsbPodData.DeviceCode = UsbPodDeviceCode.CP_DEVICE_CODE;
+            UsbPodData.DeviceType = DeviceType;
+            UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
+            UsbPodData.LastCommand = PC_RESET_CRYPTO_SYNCHRO;
+            UsbPodData.BufferToSend = synchro;
+            StartWorker(ResetCryptoSynchroThread);
+        }
+        //funzione richiamata internamente su thread asincrono
+        private void ResetCryptoSynchroThread()
+        {
+            Connect();
+            var synchro = UsbPodData.BufferToSend;
+            var lastCmd = new byte[] { PC_RESET_CRYPTO_SYNCHRO };
+            var retVal = SendRadioConnectionSetup(USE_RFPORT4, UsbPodData.IdSistema, (ushort)UsbPodData.DeviceCode, UsbPodData.DeviceType)
+                && SendGetRadioPacket(lastCmd, 1) && outputBuffer[2] != 0
+                && SendRadioMultiplePackets(ref synchro, synchro.Length);
+            if (retVal == false)
+            {
+                UsbPodData.Error = (byte)EnumUsbPodError.PROGRAM_NOT_WRITE;
+                UsbPodError.Invoke(UsbPodData, EventArgs.Empty);
+            }
+            else
+            {
+                UsbPodCompletedResetCryptoSynchro.Invoke(UsbPodData, EventArgs.Empty);
+            }
+        }
+
+        //FUNZIONE CHIAMATA DA ESTERNO: collegamento via cavo (USART dell'UsbPod), richiesta di accesso con il codice utente
+        // La risposta e' su UsbPodWiredCodice, con UsbPodData.CodeRequestSuccess.
+        public void InviaCodice(string code)
+        {
+            UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
+            UsbPodData.CodeRequestSuccess = false;
+            UsbPodData.BufferToSend = Encoding.ASCII.GetBytes(code);
+            StartWorker(InviaCodiceThread);
+        }
+        //funzione richiamata internamente su thread asincrono
+        private void InviaCodiceThread()
+        {
+            Connect();
+            var request = new byte[1 + UsbPodData.BufferToSend.Length];
+            request[0] = PC_ALLOWED_REQUEST;
+            UsbPodData.BufferToSend.CopyTo(request, 1);
+            wiredLink = true;
+            var retVal = SendGetRadioPacket(request, (byte)request.Length);
+            wiredLink = false;
+            // The panel answers PC_ALLOWED_REQUEST when the code opens the programming.
+            UsbPodData.CodeRequestSuccess = retVal && outputBuffer[0] == PC_ALLOWED_REQUEST;
+            if (retVal == false) UsbPodData.Error = (byte)EnumUsbPodError.DATA_EXCHANGE_ERROR;
+            UsbPodWiredCodice.Invoke(UsbPodData, EventArgs.Empty);
+        }
+        //FUNZIONE CHIAMATA DA ESTERNO: lettura della programmazione via cavo, dopo InviaCodice (risposta su UsbPodWiredProgrammingRead)
+        public void LetturaProgrammazioneWired()
+        {
+            UsbPodData.UnitType = UsbPodDeviceType.CENTRAL_UNIT;
+            UsbPodData.DeviceCode = UsbPodDeviceCode.CP_DEVICE_CODE;
+            UsbPodData.DeviceType = UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED;
+            UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
+            UsbPodData.LastCommand = PC_PROG_READ;
+            StartWorker(ReadProgrammingWiredThread);
+        }
+        //funzione richiamata internamente su thread asincrono
+        private void ReadProgrammingWiredThread()
+        {
+            Connect();
+            wiredLink = true;
+            // Same sequence as the radio read, without the radio connection setup.
+            UsbPodData.Prog = ReadProgramming(0, UsbPodData.DeviceCode, UsbPodData.DeviceType, false);
+            wiredLink = false;
+            UsbPodData.BufferReceived = UsbPodData.Prog;
+            if (UsbPodData.Prog == null)
+            {
+                UsbPodData.Error = (byte)EnumUsbPodError.DEVICE_NOT_READ;
+                UsbPodError.Invoke(UsbPodData, EventArgs.Empty);
+            }
+            else
+            {
+                UsbPodWiredProgrammingRead.Invoke(UsbPodData, EventArgs.Empty);
+            }
+        }
+
+        private static void StartWorker(ThreadStart work)
+        {
+            var CheckThread = new Thread(work);
+            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.IsBackground = true;
+            CheckThread.Start();
+        }
 
         /// <summary>
         /// Values 1..5 select which fast-sync worker runs; any other value falls back to the
@@ -1328,7 +1523,9 @@ namespace iMX
             FAST_SYNC_TERMINAL = 0x05
         }
         //FUNZIONE CHIAMATA DA ESTERNO
-        public void FastSync(ushort IdImpianto, EnumFastSyncType TipoFastSync)
+        // The programs pass a third flag (005 and 010 false, 008 true); no code shows what it
+        // selects, so every learn runs the same sequence.
+        public void FastSync(ushort IdImpianto, EnumFastSyncType TipoFastSync, bool readDefault = false)
         {
             UsbPodData.IdSistema = IdImpianto;
             UsbPodData.DeviceCode = UsbPodDeviceCode.DEVICE_CODE;
@@ -1364,7 +1561,8 @@ namespace iMX
             }
             CheckThread.SetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
-            CheckThread.Start();
+            // The workers take the request's data (the domotic one needs it).
+            CheckThread.Start(UsbPodData);
         }
         //funzione richiamata internamente su thread asincrono
         private void FastSyncDetectorThread(object data)
@@ -1590,6 +1788,47 @@ namespace iMX
                 return;
             }
             var uData = (UsbPodCmdData)data;
+            Connect();
+            UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
+            ushort IdInUse = 0x1AAB;
+            // Same steps as the other learns: read at the default id, the system id, then 0xCCCC.
+            UsbPodData.BufferReceived = ReadDevice(IdInUse, uData.DeviceCode, uData.DeviceType);
+            if (UsbPodData.BufferReceived == null)
+            {
+                Thread.Sleep(100);
+                IdInUse = uData.IdSistema;
+                UsbPodData.BufferReceived = ReadDevice(IdInUse, uData.DeviceCode, uData.DeviceType);
+                if (UsbPodData.BufferReceived == null)
+                {
+                    Thread.Sleep(100);
+                    IdInUse = 0xCCCC;
+                    UsbPodData.BufferReceived = ReadDevice(IdInUse, uData.DeviceCode, uData.DeviceType);
+                }
+            }
+            if (UsbPodData.BufferReceived == null)
+                UsbPodData.Error = (byte)EnumUsbPodError.DEVICE_NOT_READ;
+            // Only the Wlink REM modules are domotic devices.
+            else if (UsbPodData.TipoPeriferica != (byte)Utils.enumPeriferiche.REM_2M_WLINK && UsbPodData.TipoPeriferica != (byte)Utils.enumPeriferiche.REM_6R_WLINK)
+                UsbPodData.Error = (byte)EnumUsbPodError.DEVICE_NOT_COMPATIBLE;
+            else
+            {
+                var newIdPeriferica = (ushort)new Random().Next(1000, 65535);
+                UsbPodData.BufferReceived[0] = (byte)(uData.IdSistema & 0xFF);
+                UsbPodData.BufferReceived[1] = (byte)((uData.IdSistema & 0xFF00) >> 8);
+                UsbPodData.BufferReceived[2] = (byte)(newIdPeriferica & 0xFF);
+                UsbPodData.BufferReceived[3] = (byte)((newIdPeriferica & 0xFF00) >> 8);
+                UsbPodData.IdPeriferica = newIdPeriferica;
+                UsbPodData.IdSistema = uData.IdSistema;
+                Thread.Sleep(100);
+                if (WriteDevice(IdInUse, uData.DeviceCode, uData.DeviceType, UsbPodData.BufferReceived, false) == false)
+                    UsbPodData.Error = (byte)EnumUsbPodError.PROGRAM_NOT_WRITE;
+                Thread.Sleep(100);
+                DisconnectDevice(IdInUse, uData.DeviceCode, uData.DeviceType, false);
+            }
+            if (UsbPodData.Error == (byte)EnumUsbPodError.NO_ERR)
+                FastSyncCompleted.Invoke(UsbPodData, EventArgs.Empty);
+            else
+                FastSyncError.Invoke(UsbPodData, EventArgs.Empty);
         }
         //funzione richiamata internamente su thread asincrono
         private void FastSyncTerminalThread(object data)
@@ -1796,6 +2035,50 @@ namespace iMX
             public byte[] WlinkDetectorLowBatteries;
             public List<object> TerminalProgr;
             public List<object> SirenProgr;
+            public bool CodeRequestSuccess;
+            public UsbPodDeviceType UnitType;
+        }
+
+        /// <summary>
+        /// What the programming read or written holds: a control panel's whole set (image, Wlink
+        /// detector tables, terminals, sirens) or a receiver/transmitter unit's image alone.
+        /// </summary>
+        public enum UsbPodDeviceType
+        {
+            CENTRAL_UNIT = 0,
+            RxTx = 1
+        }
+
+        /// <summary>
+        /// The device commands that UsbPodCmdData.LastCommand holds.
+        /// </summary>
+        public enum UsbPodCommands : byte
+        {
+            CMD_WLINK_READ_CONFIGURATION = PC_PROG_READ,
+            CMD_WLINK_WRITE_CONFIGURATION = PC_PROG_WRITE,
+            CMD_WLINK_RESET_CRYPTO_SYNCHRO = PC_RESET_CRYPTO_SYNCHRO,
+            CMD_WLINK_READ_RTC = PC_RTC_READ,
+            CMD_WLINK_WRITE_RTC = PC_RTC_WRITE,
+            CMD_WLINK_DISCONNECT = PC_DISCONNECT,
+            CMD_WLINK_RESET_COUNTER = PC_RESET_COUNTER
+        }
+
+        /// <summary>
+        /// Radio detector models as the header's byte 2 gives them (the codes of Utils.enumPeriferiche;
+        /// the two dual-technology AMK names take the codes of ORION_WLINK_DT and BORA_DUAL_WLINK).
+        /// </summary>
+        public enum enumDevices : byte
+        {
+            MISTRAL_WLINK = 5,
+            GHIBLI_WLINK = 7,
+            ORION_WLINK = 9,
+            ORION_WLINK_DT_AMK = 10,
+            MISTRAL_WLINK_PIR_AMK = 20,
+            MISTRAL_WLINK_DT_AMK = 21,
+            GHIBLI_WLINK_PIR_AMK = 22,
+            GHIBLI_WLINK_DT_AMK = 23,
+            BORA_WLINK = 116,
+            BORA_WLINK_DT_AMK = 126
         }
 
         /// <summary>

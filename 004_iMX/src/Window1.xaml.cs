@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Timers;
 using System.Windows.Media;
 using System.Threading;
+using UsbPod;
 
 namespace iMX
 {
@@ -31,6 +32,17 @@ namespace iMX
             protocol.MemoRequestEvent += Protocol_MemoRequestEvent;
             protocol.RsSirenTestCommandEvent += Protocol_RsSirenTestCommandEvent;
             protocol.ClockCommandEvent += Protocol_ClockCommandEvent;
+
+            protocol.usbPod.UsbPodConnected += UsbPod_UsbPodConnected;
+            protocol.usbPod.UsbPodDisconnected += UsbPod_UsbPodDisconnected;
+            protocol.usbPod.UsbPodProgress += UsbPod_UsbPodProgress;
+            protocol.usbPod.UsbPodError += UsbPod_UsbPodError;
+            protocol.usbPod.UsbPodHeaderCp += UsbPod_UsbPodHeaderCp;
+            protocol.usbPod.UsbPodCompletedCp += UsbPod_UsbPodCompletedCp;
+            protocol.usbPod.UsbPodHeaderDevice += UsbPod_UsbPodHeaderDevice;
+            protocol.usbPod.UsbPodCompletedDevice += UsbPod_UsbPodCompletedDevice;
+            protocol.usbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
+            protocol.usbPod.FastSyncError += UsbPod_FastSyncError;
 
             protocol.setCloudConnectionData("YOUR_DEVICE_ID", "YOUR_CLOUD_KEY");
             protocol.SetCode("11111111");

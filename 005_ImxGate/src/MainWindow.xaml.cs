@@ -1756,7 +1756,7 @@ namespace ImxGate
                     // Radio read through the USB pod, addressed by the WLINK system id;
                     // numTxStream is reset first.
                     ClsApplication.Centrale.usbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink
-                        , ClsUsbPod.UsbPodDeviceAddressed.WLINK_CENTRAL_UNIT, ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
+                        , ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
                 }
                 else //Cloud o Ip
                     if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.TCP_IP ||
@@ -1824,7 +1824,7 @@ namespace ImxGate
                     // ParseProgrammingToUSBPod must run first, since it fills UsbPodData with the
                     // detector, terminal and siren data sent along with GetData().
                     ClsApplication.Centrale.usbPod.ScritturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink
-                        , ClsUsbPod.UsbPodDeviceAddressed.WLINK_CENTRAL_UNIT, ClsApplication.Centrale.prog.GetData(), ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
+                        , ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, ClsApplication.Centrale.prog.GetData(), ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
                 }
                 else //Cloud o Ip
                     if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.TCP_IP ||
@@ -2198,7 +2198,7 @@ namespace ImxGate
                     ClsApplication.Centrale.usbPod.numTxStream = 0;
 
                     ClsApplication.Centrale.usbPod.DisconnessioneCentraleWlink(ClsApplication.TipoConnessione.IdSistemaWlink
-                        , ClsUsbPod.UsbPodDeviceAddressed.WLINK_CENTRAL_UNIT);
+                        , ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED);
                 }
         }
 

@@ -93,7 +93,7 @@ namespace Solo
 				ClsApplication.TipoConnessione.IdSistemaWlink = ClsApplication.Centrale.head.RadioId;
 				ClsApplication.TipoConnessione.UID = ClsApplication.GetUidString();
 
-				ClsApplication.TipoConnessione.UIDPassword = UsbPod.Utils.BytesToString(ClsApplication.Centrale.head.CheckPassword);
+				ClsApplication.TipoConnessione.UIDPassword = iMX.Utils.BytesToString(ClsApplication.Centrale.head.CheckPassword);
 				ClsApplication.TipoConnessione.Set = true;
 				ImpostaConnessione();
 				}
@@ -1110,7 +1110,7 @@ namespace Solo
 				// In questo caso richiedo un download del
 				// dispositivo radio selezionato
 				ClsApplication.Centrale.UsbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
-					UsbPodDeviceAddressed.DirectDevice, UsbPodDeviceType.RxTx);
+					UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, UsbPodDeviceType.RxTx);
 				}
 			else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.ZENLELIX_CLOUD)
 				{
@@ -1147,7 +1147,7 @@ namespace Solo
 				// The stream counter is reset before each radio write, and before a disconnect.
 				ClsApplication.Centrale.UsbPod.numTxStream = 0;
 				ClsApplication.Centrale.UsbPod.ScritturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
-					UsbPodDeviceAddressed.DirectDevice, ClsApplication.Centrale.prog.GetData(), UsbPodDeviceType.RxTx);
+					UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, ClsApplication.Centrale.prog.GetData(), UsbPodDeviceType.RxTx);
 				}
 			else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.ZENLELIX_CLOUD)
 				{
@@ -1187,7 +1187,7 @@ namespace Solo
 			{
 			ClsApplication.Centrale.UsbPod.numTxStream = 0;
 			ClsApplication.Centrale.UsbPod.DisconnessioneCentraleWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
-				UsbPodDeviceAddressed.DirectDevice);
+				UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED);
 			}
 
 		private void MnResetCrypto_Click(object sender, RoutedEventArgs e)

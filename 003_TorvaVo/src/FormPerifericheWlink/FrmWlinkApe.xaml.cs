@@ -415,7 +415,7 @@ public partial class FrmWlinkApe : Window
 	{
 		EnableButtons(enable: false);
 		IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
-		ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.Locali, false);
+		ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.TERMINAL_ADDRESSED, false);
 	}
 
 	private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -425,14 +425,14 @@ public partial class FrmWlinkApe : Window
 			EnableButtons(enable: false);
 			// Writes go to IdInUse, the ID the last read answered on, not to the current global
 			// ID.
-			ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.Locali, Det.GetProgramming(ReversedMsg: false));
+			ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.TERMINAL_ADDRESSED, Det.GetProgramming(ReversedMsg: false));
 		}
 	}
 
 	private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
 	{
 		EnableButtons(enable: false);
-		ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.Locali);
+		ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.TERMINAL_ADDRESSED);
 	}
 
 	private void BtUsbPodData_Click(object sender, RoutedEventArgs e)

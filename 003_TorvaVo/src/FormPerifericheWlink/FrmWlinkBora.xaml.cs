@@ -537,7 +537,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtLeggi_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            usbPod.LetturaDispositivoWlink(IdInUse, UsbPodDeviceAddressed.UsbPodOff, false);
+            usbPod.LetturaDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
         /// <summary>
         /// Scrive la nuova programmazione
@@ -546,7 +546,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             if (!DatiCorretti()) return;
             EnableButtons(false);
-            usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.UsbPodOff, Det.GetProgramming(false));
+            usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
         /// <summary>
         /// Disconnette periferica
@@ -554,7 +554,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.UsbPodOff);
+            usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
         /// <summary>
         /// Mostra form delle impostazioni della USBpod
@@ -627,7 +627,7 @@ namespace TorvaVo.FormPerifericheWlink
         /// </summary>
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPodDeviceAddressed.UsbPodOff);
+            usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
         private bool PerifericaCorretta(byte device)
         {

@@ -948,7 +948,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtLeggi_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -956,13 +956,13 @@ namespace TorvaVo.FormPerifericheWlink
             if (DatiCorretti() == false) return;
 
             EnableButtons(false);
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE, Det.GetProgramming());
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming());
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
 
@@ -1120,7 +1120,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 

@@ -627,7 +627,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             EnableButtons(false);
             IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_CRYPTO_TWIN, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.REMOTE_CONTROL_ADDRESSED, false);
         }
 
         /// <summary>
@@ -638,13 +638,13 @@ namespace TorvaVo.FormPerifericheWlink
         {
             if (!DatiCorretti()) return;
             EnableButtons(false);
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_CRYPTO_TWIN, Det.GetProgramming(false));
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.REMOTE_CONTROL_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_CRYPTO_TWIN);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.REMOTE_CONTROL_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -757,7 +757,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             // A disconnect reply returns before the device-type check. It also resets the ID in
             // use to the adapter's own system ID.
-            if (dTemp.LastCommand == ClsApplication.UsbPodEmpCmd.USBPOD_CMD_DISCONNECTDIRECTJIG)
+            if (dTemp.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
                 ClsApplication.ShowMessage("Disconnessione inviata", false);
@@ -780,7 +780,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             //comando jigliet
-            if (dTemp.LastCommand == ClsApplication.UsbPodEmpCmd.USBPOD_CMD_CONNECTDIRECTJIG)
+            if (dTemp.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 if (dTemp.BufferReceived == null)
                 {

@@ -475,7 +475,7 @@ namespace TorvaVo.FormPerifericheWlink
             // Every read addresses the pod's own system id, discarding any id kept from an earlier
             // read.
             IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.TX_WLINK, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.ROUTER_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -488,13 +488,13 @@ namespace TorvaVo.FormPerifericheWlink
             EnableButtons(false);
             // Sent to IdInUse, the id of the last device read, not the system id just entered in
             // the form.
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.TX_WLINK, Det.GetProgramming(false));
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.ROUTER_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.TX_WLINK);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.ROUTER_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -665,7 +665,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
             // On confirmation, command 167, the completion handler zeros the displayed counters.
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.TX_WLINK);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.ROUTER_ADDRESSED);
         }
         #endregion
 

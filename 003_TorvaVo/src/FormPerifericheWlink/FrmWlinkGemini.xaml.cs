@@ -717,7 +717,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtLeggi_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UserIndex, false);
+            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         // Button scrivi
@@ -730,7 +730,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             EnableButtons(false);
 
-            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UserIndex, Det.GetProgramming(false));
+            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
 
         // Bottone Disconnetti
@@ -738,7 +738,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             EnableButtons(false);
 
-            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UserIndex);
+            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         // Mostro i dati dell'usbpod
@@ -853,7 +853,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // Disconnessione eseguita
-            if (cmd.LastCommand == UsbPod.ClsUsbPod.CommandComlib.UsbPodCmdCiCommunicationShutdown)
+            if (cmd.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 // After a disconnection, the next command addresses the pod's own system id again.
                 IdInUse = Cls.ClsApplication.TipoConnessione.IdSistemaWlink;
@@ -862,7 +862,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // Se è stato eseguito il reset contatori
-            if (cmd.LastCommand == UsbPod.ClsUsbPod.CommandComlib.UsbPodCmdWlinkCounterReset)
+            if (cmd.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -874,7 +874,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // Se il dispositivo collegato non è quello corretto disabilito i pulsanti
-            if (PerifericaCorretta(cmd.TipoPeriferica) == false && cmd.LastCommand != UsbPod.ClsUsbPod.CommandComlib.UsbPodCmdCiCommunicationShutdown && cmd.TipoPeriferica > 0)
+            if (PerifericaCorretta(cmd.TipoPeriferica) == false && cmd.LastCommand != (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT && cmd.TipoPeriferica > 0)
             {
                 // Shutdown and counter-reset replies return before this check, so it only applies
                 // to reads and writes; a type of 0 skips it.
@@ -890,7 +890,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // Bottone leggi eseguito
-            if (cmd.LastCommand == UsbPod.ClsUsbPod.CommandComlib.UsbPodCmdWlinkDataRead)
+            if (cmd.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 // Se non ho ricevuto nulla
                 if (cmd.BufferReceived == null)
@@ -931,7 +931,7 @@ namespace TorvaVo.FormPerifericheWlink
                 });
             }
             // Bottone scrivi eseguito
-            else if (cmd.LastCommand == UsbPod.ClsUsbPod.CommandComlib.UsbPodCmdWlinkDataWrite)
+            else if (cmd.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
             {
                 // After a write, Leggi and Disconnetti are offered and Scrivi is hidden until the
                 // next read.
@@ -1009,7 +1009,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             // Buttons stay enabled here; the counters shown are zeroed only when the completion
             // event confirms the reset.
-            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UserIndex);
+            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
         #endregion Private
     }

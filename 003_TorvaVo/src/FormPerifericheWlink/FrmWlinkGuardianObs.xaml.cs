@@ -818,20 +818,20 @@ namespace TorvaVo.FormPerifericheWlink
         {
             this.EnableButtons(false);
             // The buttons stay disabled until UsbPod_UsbPodCompletedDevice re-enables them.
-            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UPD_DEVICE_ADDRESSED, false);
+            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
         {
             if (!this.DatiCorretti()) { return; }
             this.EnableButtons(false);
-            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UPD_DEVICE_ADDRESSED, this.Det.GetProgramming(false));
+            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, this.Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             this.EnableButtons(false);
-            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UPD_DEVICE_ADDRESSED);
+            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -923,7 +923,7 @@ namespace TorvaVo.FormPerifericheWlink
             UsbPod.ClsUsbPod.UsbPodCmdData data = (UsbPod.ClsUsbPod.UsbPodCmdData)sender;
 
             // A dongle error ends handling here and clears the status list.
-            if (data.Error != (byte)UsbPod.ClsUsbPod.EnumUsbPodError.UPD_ERR_NONE)
+            if (data.Error != (byte)UsbPod.ClsUsbPod.EnumUsbPodError.NO_ERR)
             {
                 string codeStr = ((UsbPod.ClsUsbPod.EnumUsbPodError)data.Error).ToString().Replace("_", " ");
                 Cls.ClsApplication.ShowMessage("Connessione con dispositivo non riuscita (codice errore " + data.Error.ToString() + ")", true);
@@ -935,14 +935,14 @@ namespace TorvaVo.FormPerifericheWlink
 
             // Disconnect and reset-counter replies return before the device-type check, which
             // applies only to read and program replies.
-            if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.UPC_PER_WLINK_DISCONNETTI)
+            if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 // After a disconnect, later commands address the dongle's own system ID again.
                 this.IdInUse = Cls.ClsApplication.TipoConnessione.IdSistemaWlink;
                 Cls.ClsApplication.ShowMessage("Disconnessione inviata", false);
                 return;
             }
-            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.UPC_PER_WLINK_RESET_COUNTER)
+            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 // The counters are zeroed locally only after the device confirms the reset.
                 Application.Current.Dispatcher.Invoke(delegate {
@@ -967,7 +967,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.UPC_PER_WLINK_LEGGI)
+            if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 if (data.BufferReceived == null)
                 {
@@ -1002,7 +1002,7 @@ namespace TorvaVo.FormPerifericheWlink
                 });
 
             }
-            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.UPC_PER_WLINK_PROGRAMMA)
+            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
             {
                 // After a write, Leggi is offered again and Scrivi is hidden until the next read.
                 this.SetButtons(true, false, true);
@@ -1074,7 +1074,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.UPD_DEVICE_ADDRESSED);
+            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
         #endregion
     }

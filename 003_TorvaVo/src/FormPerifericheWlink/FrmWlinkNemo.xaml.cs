@@ -654,7 +654,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             // Buttons stay disabled until the completion handler re-enables them.
             this.EnableButtons(false);
-            ClsApplication.usbPod.LetturaDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Nemo_Wlink, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -664,13 +664,13 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
             this.EnableButtons(false);
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Nemo_Wlink, Det.GetProgramming(false));
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             this.EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Nemo_Wlink);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(this.IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -778,7 +778,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommand.DisconnectionWlink)
+            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 // After a disconnect, commands go back to using the pod's own system id from the
                 // connection settings.
@@ -787,7 +787,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommand.ResetCountWlink)
+            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
@@ -814,7 +814,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommand.ReadWlink)
+            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 if (devData.BufferReceived == null)
                 {
@@ -849,7 +849,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             }
 
-            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommand.WriteWlink)
+            if (devData.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
             {
                 // After a write only Leggi and Disconnetti stay visible, so a new read is needed
                 // before writing again.
@@ -907,7 +907,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(this.IdInUse, ClsUsbPod.UsbPodDeviceAddressed.Nemo_Wlink);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(this.IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 }

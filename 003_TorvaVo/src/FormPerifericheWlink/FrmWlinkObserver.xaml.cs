@@ -648,7 +648,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             EnableButtons(false);
             // The result arrives in UsbPod_UsbPodCompletedDevice, which re-enables the buttons.
-            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.EXPLORER_DEVICE, false);
+            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -658,13 +658,13 @@ namespace TorvaVo.FormPerifericheWlink
             if (!DatiCorretti()) return;
 
             EnableButtons(false);
-            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.EXPLORER_DEVICE, Det.GetProgramming(false));
+            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.EXPLORER_DEVICE);
+            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -765,7 +765,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // The disconnect and counter-reset replies return before the device type check.
-            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.DISCONNECT_DEVICE)
+            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 // After a disconnect, later commands go back to the pod's own system ID.
                 IdInUse = Cls.ClsApplication.TipoConnessione.IdSistemaWlink;
@@ -773,7 +773,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.RESET_COUNTER_DEVICE)
+            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -796,7 +796,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.RECEIVE_DATA)
+            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 if (data.BufferReceived == null)
                 {
@@ -829,7 +829,7 @@ namespace TorvaVo.FormPerifericheWlink
                     SetDataFromProgramming();
                 });
             }
-            else if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.SEND_PROGRAMMING_DATA)
+            else if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
             {
                 // After a successful write, Read and Disconnect are shown and Write is hidden.
                 SetButtons(true, false, true);
@@ -890,7 +890,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.EXPLORER_DEVICE);
+            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 }

@@ -733,7 +733,7 @@ namespace TorvaVo.FormPerifericheWlink
             // A read always starts from the pod's configured ID and discards any ID kept from an
             // earlier read.
             IdInUse = Cls.ClsApplication.TipoConnessione.IdSistemaWlink;
-            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.GENERIC, false);
+            Cls.ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DOMOTIC_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -744,14 +744,14 @@ namespace TorvaVo.FormPerifericheWlink
             EnableButtons(false);
 
             // Uses the ID from the last read, or the pod's ID if there was none.
-            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.GENERIC, Det.GetProgramming(false));
+            Cls.ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DOMOTIC_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
 
-            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.GENERIC);
+            Cls.ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DOMOTIC_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -829,13 +829,13 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // Disconnect and counter reset skip the device type check below.
-            if (cmd.LastCommand == ClsUsbPod.UsbPodCommands.UsbPod_DisconnettiTxRF)
+            if (cmd.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 IdInUse = Cls.ClsApplication.TipoConnessione.IdSistemaWlink;
 
                 Cls.ClsApplication.ShowMessage("Disconnessione inviata", false);
             }
-            else if (cmd.LastCommand == ClsUsbPod.UsbPodCommands.UsbPod_ResetCounter)
+            else if (cmd.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -864,7 +864,7 @@ namespace TorvaVo.FormPerifericheWlink
                     return;
                 }
 
-                if (cmd.LastCommand == ClsUsbPod.UsbPodCommands.UsbPod_Leggi)
+                if (cmd.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
                 {
                     if (cmd.BufferReceived == null)
                     {
@@ -920,7 +920,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.GENERIC);
+            Cls.ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DOMOTIC_ADDRESSED);
         }
     }
 }

@@ -773,7 +773,7 @@ public partial class FrmWlinkSense : Window
     private void BtLeggi_Click(object sender, RoutedEventArgs e)
     {
         EnableButtons(false);
-        ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Adressed, false);
+        ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
     }
 
     private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -784,13 +784,13 @@ public partial class FrmWlinkSense : Window
         }
 
         EnableButtons(false);
-        ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Adressed, Det.GetProgramming(false));
+        ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
     }
 
     private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
     {
         EnableButtons(false);
-        ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Adressed);
+        ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
     }
 
     private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -893,7 +893,7 @@ public partial class FrmWlinkSense : Window
         var args = (UsbPod.ClsUsbPod.UsbPodCmdData)sender!;
 
         // ERRORE
-        if (args.Error != (byte)UsbPod.ClsUsbPod.EnumUsbPodError.OK)
+        if (args.Error != (byte)UsbPod.ClsUsbPod.EnumUsbPodError.NO_ERR)
         {
             string err = ((UsbPod.ClsUsbPod.EnumUsbPodError)args.Error).ToString().Replace("_", " ");
             ShowMessage("Connessione con dispositivo non riuscita (codice errore " + args.Error.ToString() + ")", true);
@@ -906,7 +906,7 @@ public partial class FrmWlinkSense : Window
         }
 
         // DIS CONNESSIONE
-        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.COM_GET_WLINK_CMD_WIZARD_CLOSE)
+        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
         {
             // After disconnection, commands go back to addressing the dongle's own system ID.
             IdInUse = TipoConnessione.IdSistemaWlink;
@@ -915,7 +915,7 @@ public partial class FrmWlinkSense : Window
         }
 
         // RESETTA CONTATORI
-        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.COM_SET_WLINK_RESET_COUNTER)
+        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
@@ -949,7 +949,7 @@ public partial class FrmWlinkSense : Window
         }
 
         // LETTURA
-        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.COM_GET_DATI_WLINK)
+        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
         {
             if (args.BufferReceived == null)
             {
@@ -986,7 +986,7 @@ public partial class FrmWlinkSense : Window
         }
 
         // SCRITTURA
-        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.COM_SET_PROG_WIZARD)
+        if (args.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
         {
             // After a write, Leggi is shown again and Scrivi is hidden until the next read.
             SetButtons(true, false, true);
@@ -1053,6 +1053,6 @@ public partial class FrmWlinkSense : Window
 
     private void BtResetCounter_Click(object sender, RoutedEventArgs e)
     {
-        ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Adressed);
+        ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
     }
 }

@@ -873,7 +873,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             EnableButtons(false);
 
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPodDeviceAddressed.ADD_Sensore, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
         /// <summary>
         /// Nothing is sent unless every field validates.
@@ -887,14 +887,14 @@ namespace TorvaVo.FormPerifericheWlink
 
             EnableButtons(false);
 
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.ADD_Sensore, Det.GetProgramming(false));
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
 
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.ADD_Sensore);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -1167,7 +1167,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
             // The counter fields are cleared only when the pod reports the reset as completed.
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPodDeviceAddressed.ADD_Sensore);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 }

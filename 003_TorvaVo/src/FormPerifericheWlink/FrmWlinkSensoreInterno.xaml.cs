@@ -757,7 +757,7 @@ namespace TorvaVo.FormPerifericheWlink
             // Buttons stay disabled until UsbPod_UsbPodCompletedDevice re-enables them with the
             // reply.
             EnableButtons(false);
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NONE, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -766,13 +766,13 @@ namespace TorvaVo.FormPerifericheWlink
             if (!DatiCorretti()) return;
             EnableButtons(false);
             //
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NONE, Det.GetProgramming());
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming());
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NONE);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -839,7 +839,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NONE);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         /// <summary>
@@ -867,7 +867,7 @@ namespace TorvaVo.FormPerifericheWlink
             EnableButtons(true);
             ClsUsbPod.UsbPodCmdData data = (ClsUsbPod.UsbPodCmdData)sender;
             // Any error clears the status list, and no reply data is used.
-            if (data.Error != (byte)ClsUsbPod.EnumUsbPodError.OK)
+            if (data.Error != (byte)ClsUsbPod.EnumUsbPodError.NO_ERR)
             {
                 string error = ((ClsUsbPod.EnumUsbPodError)data.Error).ToString().Replace("_", " ");
                 ClsApplication.ShowMessage("Connessione con dispositivo non riuscita (codice errore " + data.Error.ToString() + ")", true);

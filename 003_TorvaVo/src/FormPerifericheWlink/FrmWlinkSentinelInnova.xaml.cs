@@ -713,7 +713,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtLeggi_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.EP, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -724,13 +724,13 @@ namespace TorvaVo.FormPerifericheWlink
             EnableButtons(false);
             // The form is written to Det before the buffer is built, so the sent programming
             // matches what is on screen.
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.EP, Det.GetProgramming(false));
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.EP);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -838,7 +838,7 @@ namespace TorvaVo.FormPerifericheWlink
             UsbPod.ClsUsbPod.UsbPodCmdData data = (UsbPod.ClsUsbPod.UsbPodCmdData)sender;
 
             // Any error also clears the status list so stale readings are not shown.
-            if (data.Error != (byte)UsbPod.ClsUsbPod.EnumUsbPodError.NO_ERROR)
+            if (data.Error != (byte)UsbPod.ClsUsbPod.EnumUsbPodError.NO_ERR)
             {
                 //Arriviamo dalla aperture delle connessioni
                 _ = ((UsbPod.ClsUsbPod.EnumUsbPodError)data.Error).ToString().Replace("_", " ");
@@ -848,13 +848,13 @@ namespace TorvaVo.FormPerifericheWlink
                     ListBoxStato.Items.Clear();
                 });
             }
-            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.EnumWlinkCommand.ALLFMP_WLINK_DISCONNECT)
+            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 // After a disconnect the pod addresses detectors by the system ID again.
                 IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
                 ClsApplication.ShowMessage("Disconnessione inviata");
             }
-            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.EnumWlinkCommand.ALLFMP_WLINK_RESET_COUNTER)
+            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 //Reset dei contatori
                 Application.Current.Dispatcher.Invoke(() =>
@@ -877,7 +877,7 @@ namespace TorvaVo.FormPerifericheWlink
                     BtSincronizza.IsEnabled = false;
                 });
             }
-            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.EnumWlinkCommand.ALLFMP_WLINK_READ)
+            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 // A read with no programming buffer leaves the form as it was.
                 if (data.BufferReceived == null)
@@ -910,7 +910,7 @@ namespace TorvaVo.FormPerifericheWlink
                     SetDataFromProgramming();
                 });
             }
-            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.EnumWlinkCommand.ALLFMP_WLINK_WRITE)
+            else if (data.LastCommand == (byte)UsbPod.ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
             {
                 // After a write, only read and disconnect remain visible.
                 SetButtons(true, false, true);
@@ -1008,7 +1008,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.EP);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
         #endregion        
     }

@@ -785,7 +785,7 @@ namespace TorvaVo.FormPerifericheWlink
             // Every read starts from the pod's own system ID, whatever ID an earlier read
             // reported.
             IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.INDIRIZZO_1, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.SIREN_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -794,13 +794,13 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
 
             EnableButtons(false);
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.INDIRIZZO_1, Det.GetProgramming(false));
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.SIREN_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.INDIRIZZO_1);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.SIREN_ADDRESSED);
         }
 
         private void BtUsbPodData_Click(object sender, RoutedEventArgs e)
@@ -890,14 +890,14 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommand.DISCONNETTI)
+                if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
                 {
                     // The device link is dropped, so later commands go back to the pod's own
                     // system ID.
                     IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
                     ClsApplication.ShowMessage("Disconnessione inviata", false);
                 }
-                else if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommand.RESET_CONTATORI)
+                else if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
                 {
                     Application.Current.Dispatcher.Invoke((Action)(() =>
                     {
@@ -917,7 +917,7 @@ namespace TorvaVo.FormPerifericheWlink
                             BtSincronizza.IsEnabled = false;
                         }));
                 }
-                else if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommand.READ)
+                else if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
                 {
                     if (result.BufferReceived == null)
                     {
@@ -949,7 +949,7 @@ namespace TorvaVo.FormPerifericheWlink
                     }));
 
                 }
-                else if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommand.WRITE)
+                else if (result.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
                 {
                     // After a write only read and disconnect stay visible, so another write needs
                     // a fresh read.
@@ -1047,7 +1047,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             // Buttons are not disabled here. The counters shown are zeroed only when the pod
             // reports success.
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.INDIRIZZO_1);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.SIREN_ADDRESSED);
         }
     }
 }

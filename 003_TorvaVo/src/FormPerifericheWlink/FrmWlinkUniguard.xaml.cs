@@ -787,7 +787,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             // The result arrives through UsbPod_UsbPodCompletedDevice, which re-enables the
             // buttons.
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -798,13 +798,13 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             EnableButtons(false);
 
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID, Det.GetProgramming());
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming());
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         #endregion
@@ -829,7 +829,7 @@ namespace TorvaVo.FormPerifericheWlink
             ClsUsbPod.UsbPodCmdData res = (ClsUsbPod.UsbPodCmdData)sender;
 
             // Any error clears the status list, and the buttons stay re-enabled.
-            if (res.Error != ClsUsbPod.EnumUsbPodError.NO_ERROR)
+            if (res.Error != (byte)ClsUsbPod.EnumUsbPodError.NO_ERR)
             {
                 string messageError = res.Error.ToString().Replace("_", " ");
                 ClsApplication.ShowMessage("Connessione con dispositivo non riuscita (codice errore " + res.Error.ToString() + ")");
@@ -841,7 +841,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // operazione conclusa da periferica
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_DISCONNECT)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 // After a disconnect, commands go back to the pod's system ID.
                 this.IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
@@ -851,7 +851,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_RESET_COUNTER)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(delegate ()
                 {
@@ -878,7 +878,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_READ_CONFIGURATION)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 if (res.BufferReceived == null)
                 {
@@ -915,7 +915,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             }
             // After a write, read is offered again and write is hidden until the next read.
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_WRITE_CONFIGURATION)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
                 SetButtons(true, false, true);
         }
 
@@ -978,7 +978,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             // Completion is handled in UsbPod_UsbPodCompletedDevice, which zeros both counters on
             // screen.
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 }

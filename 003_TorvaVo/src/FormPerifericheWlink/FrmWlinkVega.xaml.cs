@@ -812,7 +812,7 @@ namespace TorvaVo.FormPerifericheWlink
             // The buttons stay disabled until the completion handler runs, whether the command
             // succeeds or fails.
             EnableButtons(false);
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NotAddressed, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -822,13 +822,13 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
             EnableButtons(false);
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NotAddressed, Det.GetProgramming(false));
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NotAddressed);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
         #endregion
 
@@ -871,13 +871,13 @@ namespace TorvaVo.FormPerifericheWlink
             }
             // Disconnect and counter reset are handled before the device-type check, so they
             // complete without one. After a disconnect, the pod's own system ID is used again.
-            if (data.LastCommand == (byte)ClsUsbPod.CmdEnum.CMD_DISCONNESSIONE_DISP_WR)
+            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
                 ClsApplication.ShowMessage("Disconnessione inviata", false);
                 return;
             }
-            if (data.LastCommand == (byte)ClsUsbPod.CmdEnum.CMD_ECHO_RESET_COUNTER_DISP_WR)
+            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 Application.Current.Dispatcher.Invoke(delegate ()
                 {
@@ -907,7 +907,7 @@ namespace TorvaVo.FormPerifericheWlink
                 // After a read, the radio ID the detector answered with is used for the later
                 // write, disconnect and reset commands. The received image then replaces Det and
                 // refreshes the form.
-                if (data.LastCommand == (byte)ClsUsbPod.CmdEnum.CMD_LETTURA_WR)
+                if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
                 {
                     // A read with no buffer is reported as a failed connection and leaves Det
                     // unchanged.
@@ -939,7 +939,7 @@ namespace TorvaVo.FormPerifericheWlink
                 }
             }
             // After a write, Leggi is shown again and Scrivi is hidden until the next read.
-            if (data.LastCommand == (byte)ClsUsbPod.CmdEnum.CMD_PROGRAMMAZIONE_WR)
+            if (data.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
             {
                 SetButtons(true, false, true);
             }
@@ -1018,7 +1018,7 @@ namespace TorvaVo.FormPerifericheWlink
         /// </summary>
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.NotAddressed);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 }

@@ -472,7 +472,7 @@ namespace ImxGate.CtlProgrammazione
         {
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             ClsApplication.Centrale.usbPod.numTxStream = 0;
-            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, UsbPod.ClsUsbPod.EnumFastSyncType.WLINK_GENERIC, false);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, UsbPod.ClsUsbPod.EnumFastSyncType.FAST_SYNC_DETECTOR, false);
 
         }
 

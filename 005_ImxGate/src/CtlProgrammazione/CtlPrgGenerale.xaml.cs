@@ -74,7 +74,7 @@ namespace ImxGate.CtlProgrammazione
                 {
                     ClsApplication.ShowProgress("Download programmazione", "0%");
                     ClsApplication.Centrale.usbPod.numTxStream = 0;
-                    ClsApplication.Centrale.usbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.Center, UsbPod.ClsUsbPod.UsbPodDeviceType.Center);
+                    ClsApplication.Centrale.usbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, UsbPod.ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
                 }
                 else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.TCP_IP ||
                          ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.ZENLELIX_CLOUD)

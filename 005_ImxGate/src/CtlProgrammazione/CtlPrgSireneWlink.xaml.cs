@@ -141,7 +141,7 @@ namespace ImxGate.CtlProgrammazione
         private void BtFastSync_Click(object sender, RoutedEventArgs e)
         {
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
-            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, ClsUsbPod.EnumFastSyncType.FS_SIRENE_WLINK, false);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, ClsUsbPod.EnumFastSyncType.FAST_SYNC_SIREN, false);
         }
 
         private void UsbPod_FastSyncError(object sender, EventArgs e)

@@ -162,7 +162,7 @@ namespace ImxGate.CtlProgrammazione
         private void BtFastSync_Click(object sender, RoutedEventArgs e)
         {
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
-            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, ClsUsbPod.EnumFastSyncType.POD_SIMPLE_FASTSYNC, false);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, ClsUsbPod.EnumFastSyncType.FAST_SYNC_TERMINAL, false);
         }
 
         /// <summary>

@@ -251,7 +251,7 @@ namespace ImxGate.CtlProgrammazione
         {
             // The progress shown here is hidden by the FastSyncCompleted or FastSyncError handler.
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
-            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, UsbPod.ClsUsbPod.EnumFastSyncType.CodiciUtente, false);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, UsbPod.ClsUsbPod.EnumFastSyncType.FAST_SYNC_REMOTE, false);
         }
 
         private void UsbPod_FastSyncError(object? sender, EventArgs e)

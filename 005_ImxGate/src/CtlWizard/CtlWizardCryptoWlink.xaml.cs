@@ -92,7 +92,7 @@ namespace ImxGate.CtlWizard
 			//--------------------------
 			ClsApplication.Centrale.usbPod.numTxStream = 0;
 			// The radio id is cut to 16 bits, so 70000 would be sent as 4464.
-			ClsApplication.Centrale.usbPod.FastSync((ushort)(ClsApplication.WizardConfig.radioId), (ClsUsbPod.EnumFastSyncType)(3), false);
+			ClsApplication.Centrale.usbPod.FastSync((ushort)(ClsApplication.WizardConfig.radioId), ClsUsbPod.EnumFastSyncType.FAST_SYNC_REMOTE, false);
 		}
 
 		private void UsbPod_FastSyncError(object? sender, EventArgs e)

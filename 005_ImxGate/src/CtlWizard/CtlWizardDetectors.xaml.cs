@@ -82,7 +82,7 @@ namespace ImxGate.CtlWizard
 
             ShowProgress ("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             Centrale.usbPod.numTxStream = 0;
-            Centrale.usbPod.FastSync ((ushort)WizardConfig.radioId, UsbPod.ClsUsbPod.EnumFastSyncType.At2Rv, false);
+            Centrale.usbPod.FastSync ((ushort)WizardConfig.radioId, UsbPod.ClsUsbPod.EnumFastSyncType.FAST_SYNC_DETECTOR, false);
         }
 
         private void UsbPod_FastSyncError (object? sender, EventArgs e)

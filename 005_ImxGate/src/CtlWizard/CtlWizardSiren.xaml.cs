@@ -91,7 +91,7 @@ namespace ImxGate.CtlWizard {
       ClsApplication.Centrale.usbPod.numTxStream = 0;
       // This uses the radio ID chosen on the radio ID page, not the panel's stored site code. The
       // result arrives in UsbPod_FastSyncCompleted or UsbPod_FastSyncError.
-      ClsApplication.Centrale.usbPod.FastSync((ushort)ClsApplication.WizardConfig.radioId, EnumFastSyncType.SirenWithButton, false);
+      ClsApplication.Centrale.usbPod.FastSync((ushort)ClsApplication.WizardConfig.radioId, EnumFastSyncType.FAST_SYNC_SIREN, false);
     }
 
     /// <summary>UsbPod error</summary>

@@ -99,7 +99,7 @@ namespace ImxGate.CtlWizard
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             ClsApplication.Centrale.usbPod.numTxStream = 0;
             // The cast keeps only the low 16 bits of radioId, e.g. 70000 becomes 4464.
-            ClsApplication.Centrale.usbPod.FastSync((ushort)ClsApplication.WizardConfig.radioId, ClsUsbPod.EnumFastSyncType.Terminale, false);
+            ClsApplication.Centrale.usbPod.FastSync((ushort)ClsApplication.WizardConfig.radioId, ClsUsbPod.EnumFastSyncType.FAST_SYNC_TERMINAL, false);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using ImxGate.Cls;
 using ImxGate.FormsUtils;
 using HandyControl.Tools;
 using iMX;
+using UsbPod;
 
 namespace ImxGate.FormPerifericheWlink
 {
@@ -291,7 +292,7 @@ namespace ImxGate.FormPerifericheWlink
             // Buttons stay disabled until UsbPod_UsbPodCompletedDevice, which blocks a second
             // command while one is in progress.
             EnableButtons(false);
-            ClsApplication.Centrale.usbPod.LetturaDispositivoWlink(ClsApplication.TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.Customer);
+            ClsApplication.Centrale.usbPod.LetturaDispositivoWlink(ClsApplication.TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -301,13 +302,13 @@ namespace ImxGate.FormPerifericheWlink
                 return;
 
             EnableButtons(false);
-            ClsApplication.Centrale.usbPod.ProgrammazioneDispositivoWlink(ClsApplication.TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.Customer, Det.GetProgramming(false));
+            ClsApplication.Centrale.usbPod.ProgrammazioneDispositivoWlink(ClsApplication.TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming(false));
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.Centrale.usbPod.DisconnessioneDispositivoWlink(ClsApplication.TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.Customer);
+            ClsApplication.Centrale.usbPod.DisconnessioneDispositivoWlink(ClsApplication.TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
 

@@ -588,7 +588,7 @@ namespace ImxGate.FormProgrammazioni
             {
                 List<ClsInfoCanale> lst = GetListInfoCanale();
                 // This call passes false and the stored address, where BtAdd passes true and 0.
-                FrmWlinkAuto frmWlink = new FrmWlinkAuto(lst, C, false, ClsApplication.Centrale.prog.PrgCanaleIndirizzo[C], UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_WLINK);
+                FrmWlinkAuto frmWlink = new FrmWlinkAuto(lst, C, false, ClsApplication.Centrale.prog.PrgCanaleIndirizzo[C], UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
                 frmWlink.AggiornamentoDati += FrmAuto_AggiornamentoDati;
                 frmWlink.ShowDialog();
                 // The handler is detached once the modal window closes, so later events from that
@@ -674,7 +674,7 @@ namespace ImxGate.FormProgrammazioni
             if (ClsApplication.DetectorIsRadio(TempDeviceSelected) || TempDeviceSelected == 0)
             {
                 List<ClsInfoCanale> lst = GetListInfoCanale();
-                FrmWlinkAuto frmWlink = new FrmWlinkAuto(lst, C, true, 0, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_WLINK);
+                FrmWlinkAuto frmWlink = new FrmWlinkAuto(lst, C, true, 0, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
                 frmWlink.AggiornamentoDati += FrmAuto_AggiornamentoDati;
                 frmWlink.ShowDialog();
                 frmWlink.AggiornamentoDati -= FrmAuto_AggiornamentoDati;

@@ -679,7 +679,7 @@ public partial class FrmCanaleFull : Window
             {
                 // Differs from BtAdd only in passing false and the stored address instead of true
                 // and 0.
-                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, false, ClsApplication.Centrale.prog.PrgCanaleIndirizzo[C], ClsUsbPod.UsbPodDeviceAddressed.FrmCanale);
+                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, false, ClsApplication.Centrale.prog.PrgCanaleIndirizzo[C], ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
                 // ShowDialog blocks until the wizard closes, so the handler is removed right after
                 // and only catches updates from this run.
                 frmWlinkAuto.AggiornamentoDati += FrmAuto_AggiornamentoDati;
@@ -700,7 +700,7 @@ public partial class FrmCanaleFull : Window
         {
             if (ClsApplication.DetectorIsRadio(TempDeviceSelected) || TempDeviceSelected == 0)
             {
-                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, true, 0, ClsUsbPod.UsbPodDeviceAddressed.FrmCanale);
+                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, true, 0, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
                 frmWlinkAuto.AggiornamentoDati += FrmAuto_AggiornamentoDati;
                 frmWlinkAuto.ShowDialog();
                 frmWlinkAuto.AggiornamentoDati -= FrmAuto_AggiornamentoDati;

@@ -364,7 +364,7 @@ namespace Solo.CtlProgrammazione
 			Cls.ClsApplication.Centrale.UsbPod.numTxStream = 0;
 			Cls.ClsApplication.Centrale.UsbPod.FastSync(
 				Cls.ClsApplication.Centrale.prog.PrgWlinkSiteCode,
-				ClsUsbPod.EnumFastSyncType.Normale, true);
+				ClsUsbPod.EnumFastSyncType.FAST_SYNC_DETECTOR, true);
 		}
 
 		private void UsbPod_FastSyncError(object sender, EventArgs e)
@@ -411,14 +411,14 @@ namespace Solo.CtlProgrammazione
 				{
 					Cls.ClsApplication.Centrale.prog.PrgCanaleDispositivo[ChFree] = data.TipoPeriferica;
 					Cls.ClsApplication.Centrale.prog.PrgCanaleIndirizzo[ChFree] = data.IdPeriferica;
-					UsbPod.Utils.EnumTipologiaSensore TipoPeriferica = UsbPod.Utils.TipoDetector(data.TipoPeriferica);
+					iMX.Utils.EnumTipologiaSensore TipoPeriferica = iMX.Utils.TipoDetector(data.TipoPeriferica);
 					// The detector type decides the Gruppi value and overwrites whatever the
 					// channel had.
-					if (TipoPeriferica == UsbPod.Utils.EnumTipologiaSensore.BatchShutter)
+					if (TipoPeriferica == iMX.Utils.EnumTipologiaSensore.INTERNO)
 					{
 						Cls.ClsApplication.Centrale.prog.PrgCanaleGruppi[ChFree] = 0x01;
 					}
-					else if (TipoPeriferica == UsbPod.Utils.EnumTipologiaSensore.BatchMonitoring)
+					else if (TipoPeriferica == iMX.Utils.EnumTipologiaSensore.ESTERNO)
 					{
 						Cls.ClsApplication.Centrale.prog.PrgCanaleGruppi[ChFree] = 0x02;
 					}

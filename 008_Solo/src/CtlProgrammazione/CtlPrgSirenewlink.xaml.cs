@@ -131,7 +131,7 @@ namespace Solo.CtlProgrammazione
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             // FastSync returns before the device is learned. The progress window is closed only by
             // the FastSyncCompleted or FastSyncError handlers.
-            ClsApplication.Centrale.UsbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, EnumFastSyncType.InAssistenza, true);
+            ClsApplication.Centrale.UsbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, EnumFastSyncType.FAST_SYNC_SIREN, true);
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace Solo.FormsUtils
             }
             else if (TipoConnessione.TipoConnessione == EnumTipoConnessione.RADIO_WLINK)
             {
-                Centrale.usbPod.ReadRtcWlink(TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.CENTRALE);
+                Centrale.usbPod.ReadRtcWlink(TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED);
             }
             else
                 HideProgress();
@@ -87,7 +87,7 @@ namespace Solo.FormsUtils
                     // The radio link expects hours, minutes, seconds, day, month, year, which is a
                     // different order from the ClockRequest fields.
                     byte[] SendBuffer = new[] { ClockReq.ore, ClockReq.minuti, ClockReq.secondi, ClockReq.giorno_del_mese, ClockReq.mese, ClockReq.anno };
-                    Centrale.usbPod.WriteRtcWlink(TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.CENTRALE, SendBuffer);
+                    Centrale.usbPod.WriteRtcWlink(TipoConnessione.IdSistemaWlink, ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, SendBuffer);
                 }
                 else
                     HideProgress();

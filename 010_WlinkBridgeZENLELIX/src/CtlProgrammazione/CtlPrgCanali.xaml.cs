@@ -452,7 +452,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             ClsApplication.Centrale.usbPod.numTxStream = 0;
             // The progress window shown here is closed only by the FastSyncCompleted or
             // FastSyncError handlers.
-            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.TypeAll, false);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.FAST_SYNC_DETECTOR, false);
         }
 
         private void BtFiltroTabella_Click(object sender, RoutedEventArgs e)

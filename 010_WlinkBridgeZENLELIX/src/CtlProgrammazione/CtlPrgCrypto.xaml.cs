@@ -209,7 +209,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione {
 
         private void BtFastSync_Click(object sender, RoutedEventArgs e) {
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
-            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.Crypto, false);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.FAST_SYNC_REMOTE, false);
         }
 
         private void UsbPod_FastSyncError(object sender, EventArgs e) {

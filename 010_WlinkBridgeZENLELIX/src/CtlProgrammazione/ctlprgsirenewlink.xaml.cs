@@ -174,7 +174,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             // The progress panel stays open until either FastSyncCompleted or FastSyncError hides
             // it.
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
-            Centrale.usbPod.FastSync(Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.UPDATE_TYPE_UPDATE, false);
+            Centrale.usbPod.FastSync(Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.FAST_SYNC_SIREN, false);
          
         }
 
