@@ -179,6 +179,27 @@ namespace iMX
         public byte[] fileName;
         public byte[] upgradeResult;
         public Int32 Progress;
+        /// <summary>Ticks taken by the last packet sent.</summary>
+        public long TimePerPacket;
+        public int PacketCounter;
+        public int PacketNumber;
+    }
+    /// <summary>
+    /// Reply to a snapshot command: Key is the snapshot command type, Value what came with it
+    /// (byte[] data, a List&lt;string&gt; of names or a string).
+    /// </summary>
+    public struct SnapshotDataInfo
+    {
+        public System.Collections.Generic.KeyValuePair<byte, object> result;
+    }
+    /// <summary>
+    /// A CryptoTwin synchronisation word waiting to be sent to the panel (command 0x35), one per
+    /// user code.
+    /// </summary>
+    public struct CryptoSynchro
+    {
+        public bool newSynchro;
+        public UInt32 SynchroWord;
     }
     public struct UpgResult
     {

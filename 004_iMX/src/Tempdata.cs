@@ -59,6 +59,14 @@ namespace iMX
         public SimState SimState;
         public byte PrgCommCountdownPrepagata;
 
+        /// <summary>Full test state (0xA5 = test running), counter to the next service, battery date.</summary>
+        public byte FullTestState;
+        public UInt16 ServiceCounter;
+        public byte BatteryDateMonth;
+        public byte BatteryDateYear;
+
+        public SnapshotDataInfo SnapshotData;
+
         /// <summary>
         /// Struct per la memorizzazione dei dati per dei Fw di upgrade
         /// </summary>
@@ -620,11 +628,11 @@ namespace iMX
                 SimState.GsmAccessTechnology = buf[169];
 
                 bool hasMobile_network_code = false;
-                if (version > 0x0B || (version == 0x0B && revision >= 11) && !Utils.DeviceIsGate(deviceID))
+                if ((version > 0x0B || (version == 0x0B && revision >= 11)) && !Utils.DeviceIsGate(deviceID))
                 {
                     hasMobile_network_code = true;
                 }
-                if (version > 0x01 || (version == 0x01 && revision >= 11) && Utils.DeviceIsGate(deviceID))
+                if ((version > 0x01 || (version == 0x01 && revision >= 11)) && Utils.DeviceIsGate(deviceID))
                 {
                     hasMobile_network_code = true;
                 }

@@ -1,0 +1,165 @@
+using System;
+using System.Text;
+using iMX.Structs;
+
+namespace iMX
+{
+    /// <summary>
+    /// The panel protocol engine: holds the panel's programming (prog), its identity and file
+    /// header (head) and the live data (temp); talks to the panel over TCP, directly or through the
+    /// cloud relay, with one worker that runs the queued commands (Core.Protocollo.cs).
+    /// </summary>
+    public partial class Core
+    {
+        /// <summary>Kind of transfer reported by ProgressEvent.</summary>
+        public enum EnumDownloadType
+        {
+            DOWNLOAD_CENTRALE,
+            UPLOAD_CENTRALE,
+            UPLOAD_SENSORI,
+            UPLOAD_TERMINALI,
+            UPLOAD_SIRENE
+        }
+
+        public Programmazione prog = new Programmazione();
+        public Header head = new Header();
+        public TempData temp = new TempData();
+        /// <summary>Pending CryptoTwin synchronisation words, one per user code.</summary>
+        public CryptoSynchro[] cryptoSynchro = new CryptoSynchro[Programmazione.NUM_CODICI];
+        /// <summary>The command being run; its AuxObject comes back with the reply's event.</summary>
+        public Command currentCommand;
+        /// <summary>Sent with the next arm-state command (0x0B); non-zero confirms it after a warning.</summary>
+        public int blockingData;
+
+        ClsUsbPod _usbPod;
+
+        /// <summary>The USB radio dongle, created on first use.</summary>
+        public ClsUsbPod usbPod
+        {
+            get
+            {
+                if (_usbPod == null)
+                    _usbPod = new ClsUsbPod();
+                return _usbPod;
+            }
+        }
+
+        public event EventHandler ErrorEvent;
+        public event EventHandler ProgressEvent;
+        public event EventHandler SystemDataRequestEvent;
+        public event EventHandler SystemCheckRequestEvent;
+        public event EventHandler ClockRequestEvent;
+        public event EventHandler ClockCommandEvent;
+        public event EventHandler SystemStateCommandEvent;
+        public event EventHandler SystemStateWarningEvent;
+        public event EventHandler OutputStateCommandEvent;
+        public event EventHandler FullTestRequestEvent;
+        public event EventHandler FullTestCommandEvent;
+        public event EventHandler ServiceEvent;
+        public event EventHandler BatteryDateEvent;
+        public event EventHandler PeripheralSearchEvent;
+        public event EventHandler ProgrammingRequestEvent;
+        public event EventHandler ProgrammingCommandEvent;
+        public event EventHandler CryptoSynchroWriteEvent;
+        public event EventHandler MemoRequestEvent;
+        public event EventHandler EventBlock;
+        public event EventHandler SimStateRequestEvent;
+        public event EventHandler SimNewStateRequestEvent;
+        public event EventHandler SimTimeoutCommandEvent;
+        public event EventHandler CommunicatorCallCommandEvent;
+        public event EventHandler WlinkProgrammingCommandEvent;
+        public event EventHandler WlinkTestCommandEvent;
+        public event EventHandler WlinkSirenTestCommandEvent;
+        public event EventHandler RsDetectorTypeRequestEvent;
+        public event EventHandler RsDetectorProgrammingRequestEvent;
+        public event EventHandler RsDetectorProgrammingCommandEvent;
+        public event EventHandler RsDetectorTestCommandEvent;
+        public event EventHandler RsDetectorAllTypeRequestEvent;
+        public event EventHandler RsSirenTypeRequestEvent;
+        public event EventHandler RsSirenTestCommandEvent;
+        public event EventHandler FirmwareDownloadCommandEvent;
+        public event EventHandler FirmwareDownloadProgress;
+        public event EventHandler FileDownloadCommandEvent;
+        public event EventHandler PeriphUpgCmdEvent;
+        public event EventHandler SnapshotCommandEvent;
+
+        #region Capacità del modello
+
+        bool IsGate
+        {
+            get { return Utils.DeviceIsGate(head.IdDispositivo); }
+        }
+
+        bool IsLite
+        {
+            get
+            {
+                Utils.enumPeriferiche m = (Utils.enumPeriferiche)head.IdDispositivo;
+                return m == Utils.enumPeriferiche.IMX_LITE || m == Utils.enumPeriferiche.IMX_LITE_PLUS || m == Utils.enumPeriferiche.IMX_LITE_PLUS_DISPLAY;
+            }
+        }
+
+        public bool HaMulticonnect { get { return (head.InstalledOptions & 0x0002) != 0; } }
+        public bool HaRFPortSlot1 { get { return (head.InstalledOptions & 0x0004) != 0; } }
+        public bool HaRFPortSlot2 { get { return (head.InstalledOptions & 0x0010) != 0; } }
+        public bool HaTelcom { get { return (head.InstalledOptions & 0x0080) != 0; } }
+        /// <summary>The display models have the internal speaker.</summary>
+        public bool HaAltoparlanteInterno { get { return (Utils.enumPeriferiche)head.IdDispositivo == Utils.enumPeriferiche.IMX_LITE_PLUS_DISPLAY || !IsLite && !IsGate; } }
+
+        public int MaxCanali { get { return Programmazione.NUM_CANALI; } }
+        public int MaxUtenti { get { return Programmazione.NUM_CODICI; } }
+        /// <summary>Gate and Lite panels have 4 wired lines, the others 16.</summary>
+        public int MaxLineeFilari { get { return IsGate || IsLite ? 4 : Programmazione.NUM_LINEE; } }
+        public int MaxUscite { get { return IsGate ? 3 : IsLite ? 4 : Programmazione.NUM_USCITE; } }
+        public int MaxSireneWlink { get { return Programmazione.NUM_WLINK; } }
+        public int MaxTerminaliWlink { get { return Programmazione.NUM_WLINK; } }
+        public int MaxExtenderWlink { get { return prog.PrgWlinkRepeaterPaths.GetLength(1); } }
+        /// <summary>The RS-485 bus (terminals, sirens, I-plus) is on the full iMX models only.</summary>
+        public int MaxIplus { get { return IsGate || IsLite ? 0 : Programmazione.NUM_IPLUS; } }
+        public int MaxSireneRS { get { return IsGate || IsLite ? 0 : Programmazione.NUM_SIRENE_RS; } }
+        public int MaxTerminaliRS { get { return IsGate || IsLite ? 0 : Programmazione.NUM_TERMINALI_RS; } }
+
+        #endregion
+
+        #region File di programmazione
+
+        /// <summary>
+        /// Reads a programming file: the 106-byte header (Header), the 16,384-byte image, then the
+        /// Wlink radio data (Programmazione.GetExtraData). A file that ends after the image keeps
+        /// the radio data as they were.
+        /// </summary>
+        public void ReadProgrammingFromFile(byte[] file)
+        {
+            head.Read(file);
+            int offset = Header.DIMENSIONE;
+            prog.ReadData(file, ref offset);
+            if (file.Length >= offset + prog.DimensioneExtra)
+                prog.ReadExtraData(file, ref offset);
+        }
+
+        /// <summary>The inverse of ReadProgrammingFromFile.</summary>
+        public byte[] WriteProgrammingToFile()
+        {
+            byte[] h = head.GetData();
+            byte[] image = prog.GetData();
+            byte[] extra = prog.GetExtraData();
+            byte[] file = new byte[h.Length + image.Length + extra.Length];
+            h.CopyTo(file, 0);
+            image.CopyTo(file, h.Length);
+            extra.CopyTo(file, h.Length + image.Length);
+            return file;
+        }
+
+        /// <summary>
+        /// Takes the panel identity from the control-panel header the USB pod returns (the layout
+        /// of Header); the connection type becomes radio Wlink (1) or wired (0).
+        /// </summary>
+        public void ParseFileHeaderUsbPod(ref byte[] header, bool radio)
+        {
+            head.ReadOkResponse(header);
+            head.ConnectionType = (byte)(radio ? 1 : 0);
+        }
+
+        #endregion
+    }
+}
