@@ -158,6 +158,15 @@ namespace RoboVoice3
                     }
                     remove = ClsTesti.SireneWlink.Count - cnt;
                     ClsTesti.SireneWlink.RemoveRange(cnt, remove);
+                    //Espansioni
+                    cnt = 0;
+                    for (int i = 0; i < pImx.MaxIplus; i++)
+                    {
+                        ClsTesti.Espansioni[i].TestoProg = GetEspansioneName(i);
+                        cnt++;
+                    }
+                    remove = ClsTesti.Espansioni.Count - cnt;
+                    ClsTesti.Espansioni.RemoveRange(cnt, remove);
                     //Sistema
                     ClsTesti.Sistema[0].TestoProg = System.Text.Encoding.ASCII.GetString(pImx.prog.PrgNomeInstallatore, 0, 20);
                     ClsTesti.Sistema[1].TestoProg = System.Text.Encoding.ASCII.GetString(pImx.prog.PrgNomeSistema, 0, 48);
@@ -201,6 +210,9 @@ namespace RoboVoice3
                     //SireneWlink
                     remove = ClsTesti.SireneWlink.Count - pImx.MaxSireneWlink;
                     ClsTesti.SireneWlink.RemoveRange(pImx.MaxSireneWlink, remove);
+                    //Espansioni
+                    remove = ClsTesti.Espansioni.Count - pImx.MaxIplus;
+                    ClsTesti.Espansioni.RemoveRange(pImx.MaxIplus, remove);
                 });
 
             }
@@ -336,6 +348,35 @@ namespace RoboVoice3
             }
 
 
+        }
+        /// <summary>
+        /// The panel's I-plus expansion modules.
+        /// </summary>
+        public static async Task<bool> CaricaEspansioniDaDatabase()
+        {
+            if (sql == null)
+                return false;
+            try
+            {
+                ClsTesti.Espansioni = new List<ClsTesto>();
+                var rst = sql.RstReader("*", "Espansioni", "", "");
+                while (await rst.ReadAsync())
+                {
+                    ClsTesto rec = new ClsTesto();
+                    rec.IdRecord = rst.GetInt32("IdRecord");
+                    rec.Numero = rst.GetInt16("NumProg");
+                    rec.Testo = rst.GetString("Testo");
+                    rec.NomeFile = rst.GetString("NomeFile");
+                    if (!rst.IsDBNull("TestoProg"))
+                        rec.TestoProg = rst.GetString("TestoProg");
+                    ClsTesti.Espansioni.Add(rec);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
         /// <summary>
         /// Wired and Wlink sirens share the Sirene table and are split only by the Wlink flag. Both
@@ -545,6 +586,35 @@ namespace RoboVoice3
                
             });
         }
+        public static async Task AggiornaEspansioniDatabase()
+        {
+            await Task.Run(() =>
+            {
+                foreach(var testo in ClsTesti.Espansioni)
+                {
+                    List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
+                    cv.Add(new KeyValuePair<string, object>("TestoProg", sql.GetFieldString(testo.TestoProg)));
+                    sql.RstUpdate(cv, "Espansioni", "IdRecord=" + testo.IdRecord.ToString());
+                }
+            });
+        }
+        /// <summary>
+        /// Vocabulary rows keep their text in the language column they were read from.
+        /// </summary>
+        public static async Task AggiornaVocaboliDatabase(string Lingua = "Italiano")
+        {
+            if (string.IsNullOrEmpty(Lingua) || !Lingua.All(char.IsLetterOrDigit))
+                return;
+            await Task.Run(() =>
+            {
+                foreach(var testo in ClsTesti.Vocaboli)
+                {
+                    List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
+                    cv.Add(new KeyValuePair<string, object>(Lingua, sql.GetFieldString(testo.TestoProg)));
+                    sql.RstUpdate(cv, "Vocaboli", "IdRecord=" + testo.IdRecord.ToString());
+                }
+            });
+        }
         public static async Task AggiornaSistemaDatabase()
         {
             await Task.Run(() =>
@@ -553,8 +623,8 @@ namespace RoboVoice3
                 {
                     List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
                     // System texts come from raw fixed-width buffers. NULs become spaces and are
-                    // trimmed away before storing.
-                    cv.Add(new KeyValuePair<string, object>("TestoProg", sql.GetFieldString(testo.TestoProg.Replace('\0', ' ').Trim())));
+                    // trimmed away before storing. A row with no text (NULL) stays as it is.
+                    cv.Add(new KeyValuePair<string, object>("TestoProg", sql.GetFieldString(testo.TestoProg?.Replace('\0', ' ').Trim())));
                     sql.RstUpdate(cv, "Sistema", "IdRecord=" + testo.IdRecord.ToString());
                 }
                 
@@ -619,6 +689,16 @@ namespace RoboVoice3
             }
             return System.Text.Encoding.ASCII.GetString(name).Trim().Replace("\0", "");
 
+        }
+        public static string GetEspansioneName(int Index)
+        {
+            int nameLenghtGroup = 24;
+            var name = new byte[nameLenghtGroup];
+            for (int i = 0; i < nameLenghtGroup; i++)
+            {
+                name[i] = pImx.prog.PrgIplusNames[Index, i];
+            }
+            return System.Text.Encoding.ASCII.GetString(name).Trim().Replace("\0", "");
         }
         public static string GetWlinkSirenName(int Index)
         {

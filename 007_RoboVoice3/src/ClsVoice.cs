@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Speech.Synthesis;
+using System.Threading.Tasks;
 
 namespace RoboVoice3
 {
