@@ -36,6 +36,22 @@ namespace AccessSQL_Library
             }
         }
 
+        public ConnectionState State
+        {
+            get
+            {
+                return this.CnnSql == null ? ConnectionState.Closed : this.CnnSql.State;
+            }
+        }
+
+        public void CloseConnection()
+        {
+            if (this.CnnSql != null)
+            {
+                this.CnnSql.Close();
+            }
+        }
+
         public AccessSQL(string StartupPath, string FileName, string DatabasePassword)
         {
             this.ApplicationPath = StartupPath;

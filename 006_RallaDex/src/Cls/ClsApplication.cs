@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 
 namespace RallaDex.Cls
 {
-    public static class ClsApplication
+    public static partial class ClsApplication
     {
         public static string? FileRootFolder;
         public static int Language;
@@ -33,14 +33,10 @@ namespace RallaDex.Cls
             image.EndInit();
             return image;
         }
-        public static BitmapImage? GeneraQRCode(string Testo)
+        public static BitmapSource? GeneraQRCode(string Testo)
         {
-            BarcodeWriter barcodeWriter = new BarcodeWriter();
-            barcodeWriter.Format = BarcodeFormat.QR_CODE;
-            // The bitmap is always 512 by 512 pixels, whatever the text length.
-            barcodeWriter.Options.Height = 512;
-            barcodeWriter.Options.Width = 512;
-            return ConvertImage(barcodeWriter.Write(Testo));
+            ZXing.Rendering.PixelData px = GeneraQRCodePixel(Testo);
+            return BitmapSource.Create(px.Width, px.Height, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null, px.Pixels, px.Width * 4);
         }
     }
 }

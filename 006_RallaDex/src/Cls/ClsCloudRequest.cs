@@ -1,3 +1,4 @@
+using System;
 using System.Net.Http;
 using System.Threading;
 // Verifica la connessione fra RallaDex e cloud. Serve per testare la connessione
@@ -16,8 +17,8 @@ namespace RallaDex.Cls
     public class ClsCloudRequest
     {
         // Cloud servers host names
-        internal const string CLOUD1_HOSTNAME = "relay1.example";
-        internal const string CLOUD2_HOSTNAME = "relay2.example";
+        internal static string CLOUD1_HOSTNAME => ClsCloudSettings.Default.Relay1Host;
+        internal static string CLOUD2_HOSTNAME => ClsCloudSettings.Default.Relay2Host;
         // Cloud port
         internal const int CLOUD_PORT = 1007;
         // Cloud connection responses
@@ -43,7 +44,7 @@ namespace RallaDex.Cls
             // the header.
             centraleSelezionata = c;
             Thread t = new Thread(CloudConnection);
-            t.SetApartmentState(ApartmentState.STA);
+            t.TrySetApartmentState(ApartmentState.STA);
             t.IsBackground = true;
             t.Start();
         }

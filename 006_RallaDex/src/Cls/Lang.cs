@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using AccessSQL_Library;
 using System.Data.OleDb;
 using System.IO;

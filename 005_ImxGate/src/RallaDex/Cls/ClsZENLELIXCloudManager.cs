@@ -11,7 +11,7 @@ namespace RallaDex.Cls
     /// which request is outstanding, and its reply is routed by that value. Results are stored in
     /// public fields before the matching event fires.
     /// </summary>
-    public class ClsZENLELIXCloudManager
+    public partial class ClsZENLELIXCloudManager
     {
         private ClsHttpClient.ClsHttpClient WebClient;
         public int UserID;
@@ -28,11 +28,11 @@ namespace RallaDex.Cls
 
         //Password API
         private const string API_PSW = "<API_PASSWORD>"; 
-        private const string URL_CSICLOUD_LOGIN = "https://cloud.example/cloud/GetUtenteLogin.php";
-        private const string URL_CSICLOUD_CENTRALI = "https://cloud.example/cloud/GetUtenteCentrali.php";
-        private const string URL_CSICLOUD_GET_UID_INFO = "https://cloud.example/cloud/GetUidInfo.php";
-        private const string URL_CSICLOUD_INSERT_NEW = "https://cloud.example/cloud/AddNewCentrale.php";
-        private const string URL_CSICLOUD_BETA_PROGRAM = "https://cloud.example/cloud/SetBetaMessaggio.php";
+        private static string URL_CSICLOUD_LOGIN => ClsCloudSettings.Default.UrlCloud + "GetUtenteLogin.php";
+        private static string URL_CSICLOUD_CENTRALI => ClsCloudSettings.Default.UrlCloud + "GetUtenteCentrali.php";
+        private static string URL_CSICLOUD_GET_UID_INFO => ClsCloudSettings.Default.UrlCloud + "GetUidInfo.php";
+        private static string URL_CSICLOUD_INSERT_NEW => ClsCloudSettings.Default.UrlCloud + "AddNewCentrale.php";
+        private static string URL_CSICLOUD_BETA_PROGRAM => ClsCloudSettings.Default.UrlCloud + "SetBetaMessaggio.php";
 
         /// <summary>
         /// NOTHING means idle. Every public call returns without sending anything unless this is
@@ -49,6 +49,12 @@ namespace RallaDex.Cls
         public event EventHandler StatoConnessione;
         public event EventHandler StatoUidInfo;
         public event EventHandler BetaProgramInfo;
+        public event EventHandler CentraleAggiunta;
+
+        /// <summary>
+        /// Esito dell'ultima AddCentrale, valido quando scatta CentraleAggiunta.
+        /// </summary>
+        public bool CentraleAggiuntaOk;
 
        
 
@@ -343,6 +349,8 @@ namespace RallaDex.Cls
                 b = true;
             else
                 b = false;
+            CentraleAggiuntaOk = b;
+            CentraleAggiunta?.Invoke(this, EventArgs.Empty);
         }
         #endregion
 
