@@ -51,20 +51,12 @@ namespace RallaDex
         }
 
         /// <summary>
-        /// With UseShellExecute, the "runas" verb makes Windows ask for elevation before the
-        /// updater starts. Setting DialogResult tells the caller that the update was launched, and
-        /// it is only allowed when the window was opened with ShowDialog.
+        /// Starts the download of the newer files; its progress and end arrive through
+        /// DownloadProgress and UpgradeDownloaded below.
         /// </summary>
         private void BtSalva_Click(object sender, RoutedEventArgs e)
         {
-            Process process = new Process();
-            process.StartInfo.FileName = "OmniaUpdater.exe";
-            process.StartInfo.Verb = "runas";
-            process.StartInfo.UseShellExecute = true;
-            process.Start();
-
-            this.DialogResult = true;
-            this.Close();
+            upgradeManager.DownloadUpgrade();
         }
 
         private void BtSkip_Click(object sender, RoutedEventArgs e)

@@ -36,6 +36,8 @@ namespace RallaDex
             cloudManager.LoginResult += new EventHandler(CloudManager_LoginResult);
             cloudManager.CentraliResult += new EventHandler(CloudManager_CentraliResult);
             cloudManager.StatoConnessione += new EventHandler(CloudManager_StatoConnessione);
+            cloudManager.RequestError += new EventHandler(CloudManager_RequestError);
+            cloudManager.CentraleCancellata += new EventHandler(CloudManager_CentraleCancellata);
         }
 
         // Evento di quando il Form viene caricato (prima di tutto il resto della procedura)!
@@ -147,6 +149,19 @@ namespace RallaDex
             _ = MessageBox.Show(ErrMsg, "ZENLELIX Cloud", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
 
+        private void CloudManager_RequestError(object? sender, EventArgs e)
+        {
+            ShowActivityIndicator(false);
+            App.Current.Dispatcher.Invoke((Action)(() => MessageBox.Show("ZENLELIX Cloud non raggiungibile", "ZENLELIX Cloud", MessageBoxButton.OK, MessageBoxImage.Warning)));
+        }
+
+        private void CloudManager_CentraleCancellata(object? sender, EventArgs e)
+        {
+            ShowActivityIndicator(false);
+            if (cloudManager.CentraleCancellataOk)
+                App.Current.Dispatcher.Invoke((Action)(() => BtAggiorna_Click(this, null)));
+        }
+
         private void CloudManager_LoginResult(object? sender, EventArgs e)
         {
             ShowActivityIndicator(false);
@@ -250,10 +265,27 @@ namespace RallaDex
 
         private void BtNuovaCentrale_Click(object sender, RoutedEventArgs e)
         {
-            // Blocks until the registration window closes. The cards are not reloaded here
-            // afterwards.
+            // Blocks until the registration window closes. The cards are reloaded when a panel
+            // was added.
             Window MyFrm = new FrmRegistraCentrale(ref cloudManager);
-            MyFrm.ShowDialog();
+            if (MyFrm.ShowDialog() == true)
+                BtAggiorna_Click(sender, e);
+        }
+
+        /// <summary>
+        /// Removes the selected panel from the user's cloud, after confirmation.
+        /// </summary>
+        private void BtCancella_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (CtlCentraleCloud MyCtlCentrale in FlexPanel.Children)
+            {
+                if (MyCtlCentrale.Selezionato && MessageBox.Show("Togliere la centrale " + MyCtlCentrale.UID + " dal cloud?", "ZENLELIX Cloud", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                {
+                    ShowActivityIndicator(true);
+                    cloudManager.CancellaCentrale(MyCtlCentrale.UID);
+                    return;
+                }
+            }
         }
     }
 }

@@ -64,9 +64,9 @@ namespace RallaDex
             this.Width = set.AppSize.Width;
             this.Height = set.AppSize.Height;
 
-            if (set.AppLocation.X > MaxWidth - set.AppSize.Width)
+            if (set.AppLocation.X > screenW - set.AppSize.Width)
             {
-                Left = MaxWidth - Width;
+                Left = screenW - Width;
             }
 
             ClsApplication.FileRootFolder = set.FileRootDirectory;

@@ -1,5 +1,6 @@
 // Stand-in for the ZENLELIX cloud's HTTP server: the scripts that ClsZENLELIXCloudManager posts to
-// (GetUtenteLogin, GetUtenteCentrali, GetUidInfo, AddNewCentrale, SetBetaMessaggio, under /cloud/)
+// (GetUtenteLogin, GetUtenteCentrali, GetUidInfo, AddNewCentrale, DeleteCentrale, SetBetaMessaggio,
+// under /cloud/)
 // and the update files that RallaDex's ClsUpgradeManager reads (under /update/). It keeps users
 // and panels in memory and answers in the plain-text formats the client parses. Tests start it on
 // 127.0.0.1 with a free port.
@@ -96,7 +97,7 @@ namespace CloudStub
         }
 
         // Answers as the client reads them: "1" wrong API password or credentials, "5" update
-        // failed, "6" empty UID, "0" done.
+        // failed, "6" empty UID, "11" UID not deleted, "0" done.
         private string Script(string nome, NameValueCollection f)
         {
             lock (Centrali)
@@ -143,6 +144,14 @@ namespace CloudStub
                             c.Nome = f["Nome"];
                             c.Type = Convert.ToUInt32(f["TipoSistema"]);
                             c.RegData = DateTime.Now.ToString("yyyy-MM-dd");
+                            return "0";
+                        }
+                    case "DeleteCentrale.php":
+                        {
+                            Centrale c = Centrali.Find(x => x.UID == f["UID"] && x.IdUtente == u.Id);
+                            if (f["UserId"] != u.Id.ToString() || c == null)
+                                return "11";
+                            c.IdUtente = 0;
                             return "0";
                         }
                 }

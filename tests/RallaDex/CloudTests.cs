@@ -95,7 +95,7 @@ namespace Tests.RallaDex
         }
 
         [Fact]
-        public async Task UidInfoThenAddPanelRegistersItOnce()
+        public async Task UidInfoThenAddPanelRegistersItOnceAndDeleteRemovesIt()
         {
             await Login("mario", "pw");
             Task info = Evento(h => manager.StatoUidInfo += h);
@@ -116,6 +116,16 @@ namespace Tests.RallaDex
             manager.AddCentrale("mario", "pw", nuova);
             await aggiunta;
             Assert.False(manager.CentraleAggiuntaOk);
+
+            Task cancellata = Evento(h => manager.CentraleCancellata += h);
+            manager.CancellaCentrale("10.0.0.9");
+            await cancellata;
+            Assert.True(manager.CentraleCancellataOk);
+            Assert.Equal(0, cloud.Centrali.Single(c => c.UID == "10.0.0.9").IdUtente);
+            cancellata = Evento(h => manager.CentraleCancellata += h);
+            manager.CancellaCentrale("10.0.0.8");
+            await cancellata;
+            Assert.False(manager.CentraleCancellataOk);
         }
 
         [Fact]

@@ -32,6 +32,7 @@ namespace RallaDex.Cls
         private static string URL_CSICLOUD_CENTRALI => ClsCloudSettings.Default.UrlCloud + "GetUtenteCentrali.php";
         private static string URL_CSICLOUD_GET_UID_INFO => ClsCloudSettings.Default.UrlCloud + "GetUidInfo.php";
         private static string URL_CSICLOUD_INSERT_NEW => ClsCloudSettings.Default.UrlCloud + "AddNewCentrale.php";
+        private static string URL_CSICLOUD_DELETE => ClsCloudSettings.Default.UrlCloud + "DeleteCentrale.php";
         private static string URL_CSICLOUD_BETA_PROGRAM => ClsCloudSettings.Default.UrlCloud + "SetBetaMessaggio.php";
 
         /// <summary>
@@ -55,6 +56,12 @@ namespace RallaDex.Cls
         /// Esito dell'ultima AddCentrale, valido quando scatta CentraleAggiunta.
         /// </summary>
         public bool CentraleAggiuntaOk;
+        public event EventHandler CentraleCancellata;
+
+        /// <summary>
+        /// Esito dell'ultima CancellaCentrale, valido quando scatta CentraleCancellata.
+        /// </summary>
+        public bool CentraleCancellataOk;
 
        
 
@@ -204,6 +211,24 @@ namespace RallaDex.Cls
         }
 
 
+        //Toglie una centrale dal cloud dell'utente
+        public void CancellaCentrale(string UID)
+        {
+            if (CSICLOUD_OPERATION != CLOUD_FASE.NOTHING)
+                return;
+
+            List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
+            list.Add(new KeyValuePair<string, string>("username", _username));
+            list.Add(new KeyValuePair<string, string>("password", _password));
+            list.Add(new KeyValuePair<string, string>("ApiPsw", API_PSW));
+            list.Add(new KeyValuePair<string, string>("UserId", Convert.ToString(UserID)));
+            list.Add(new KeyValuePair<string, string>("UID", UID));
+
+            CSICLOUD_OPERATION = CLOUD_FASE.DELETE_CENTRALE;
+            WebClient.GetStringFromUriWithPOST(URL_CSICLOUD_DELETE, list);
+        }
+
+
         #region EVENT
 
         void WebClient_ClientError(Exception Exc, string ErrorString)
@@ -230,6 +255,11 @@ namespace RallaDex.Cls
                     break;
                 case CLOUD_FASE.ADD_CENTRALE:
                     ElaboraCentraleAggiunta(ref buffer);
+                    break;
+                case CLOUD_FASE.DELETE_CENTRALE:
+                    CSICLOUD_OPERATION = CLOUD_FASE.NOTHING;
+                    CentraleCancellataOk = System.Text.Encoding.ASCII.GetString(buffer) == "0";
+                    CentraleCancellata?.Invoke(this, EventArgs.Empty);
                     break;
                 case CLOUD_FASE.SET_BETA_MESSAGGIO:
                     // Any reply ends the report. BetaProgramInfo fires whatever the body says.
