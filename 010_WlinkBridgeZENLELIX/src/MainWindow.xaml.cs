@@ -20,6 +20,7 @@ using TorvaVo.Cls;
 using WlinkBridgeZENLELIX.CtlProgrammazione;
 using WlinkBridgeZENLELIX.Properties;
 using ClsApplication = WlinkBridgeZENLELIX.Cls.ClsApplication;
+using ImxGate;
 
 namespace WlinkBridgeZENLELIX
 {
@@ -152,7 +153,9 @@ namespace WlinkBridgeZENLELIX
             if (filetmp.Length > 0)
             {
                 byte[] FileData = File.ReadAllBytes(filetmp);
-                ClsApplication.ProgrammingFilePath = filetmp;
+                // "Salva" writes back to ApplicationFile, so the opened file becomes it.
+                ClsApplication.ApplicationFile = filetmp;
+                this.Title = "Wlink Bridge [" + ClsApplication.ApplicationFile + "]";
 
                 srcBuffer = new byte[FileData.Length];
 
@@ -198,6 +201,11 @@ namespace WlinkBridgeZENLELIX
                     srcBuffer[i] = ClsApplication.ProgrammingBuffer[i];
                 }
 
+            }
+            else
+            {
+                // Nothing was written, so no check is shown.
+                return;
             }
 
             System.Windows.Application.Current.Dispatcher.Invoke((Action)delegate
@@ -257,7 +265,13 @@ namespace WlinkBridgeZENLELIX
         {
             byte[] FileData = File.ReadAllBytes("default.wlb");
 
-            ClsApplication.Centrale.ReadProgrammingFromFile(FileData);
+            // Held as 1129 bytes, as at start-up.
+            srcBuffer = new byte[1129];
+            for (int i = 0; (i < FileData.Length) && (i < 1129); i++)
+            {
+                srcBuffer[i] = FileData[i];
+            }
+            ClsApplication.Centrale.ReadProgrammingFromFile(srcBuffer);
 
             AggiornaUISelezionata();
 

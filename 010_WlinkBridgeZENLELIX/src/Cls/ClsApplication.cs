@@ -250,6 +250,13 @@ namespace WlinkBridgeZENLELIX.Cls
         public static ClsApplication.StructTipoConnessione TipoConnessione;
 
         /// <summary>
+        /// How the dongle's radio commands address the Bridge: as the unit of the Wlink system,
+        /// one that holds only its programming image.
+        /// </summary>
+        public static UsbPod.ClsUsbPod.UsbPodDeviceAddressed DeviceAdressed = UsbPod.ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED;
+        public static UsbPod.ClsUsbPod.UsbPodDeviceType DeviceType = UsbPod.ClsUsbPod.UsbPodDeviceType.RxTx;
+
+        /// <summary>
         /// This replaces Centrale with a new Core. Any code that kept a reference to the old Core
         /// will not see data loaded afterwards.
         /// </summary>
@@ -946,18 +953,17 @@ namespace WlinkBridgeZENLELIX.Cls
             return n;
         }
 
+        /// <summary>
+        /// True when any of the MaxTelecomandi slots already holds this remote's code.
+        /// </summary>
         public static bool RadiocomandoPresente(uint value)
         {
 
             for (int i = 0; i < Centrale.MaxTelecomandi; i++)
             {
-                if (Centrale.prog.CodiceNumero[i] != 0xFFFFFFFF)
+                if (Centrale.prog.CodiceNumero[i] == value)
                 {
                     return true;
-                }
-                else
-                {
-                    return false;
                 }
 
             }

@@ -259,8 +259,11 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
                     ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0xF0;
                 else
                     ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0x0F;
-                // Reset also clears the channel flags, which the grid does not show.
-                ClsApplication.Centrale.prog.FlagsCanali[i] = 0; 
+                // Reset also clears the channel's flag nibble, which the grid does not show.
+                if (i % 2 == 0)
+                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0xF0;
+                else
+                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0x0F;
             }
             catch (Exception)
             {
@@ -312,7 +315,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
                 ClsApplication.Centrale.prog.CanaleIndirizzo[ChFree] = Data.IdPeriferica;
 
                 //CHECK UNIVERSAL ON NEW DEVICE
-                WlinkBridge.Utils.TipoDetector(Data.TipoPeriferica);
+                iMX.Utils.TipoDetector(Data.TipoPeriferica);
             }
 
             Application.Current.Dispatcher.Invoke(() =>

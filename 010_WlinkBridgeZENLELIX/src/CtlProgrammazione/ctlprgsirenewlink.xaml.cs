@@ -220,7 +220,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             {
                 ClsApplication.HideProgress();
                 ReloadData();
-                ClsApplication.ShowMessage("FastSync completato: Sirena "+index.ToString(), false);
+                ClsApplication.ShowMessage("FastSync completato: Sirena "+(index + 1).ToString(), false);
             });
         }
 
