@@ -858,6 +858,35 @@ namespace WlinkBridgeZENLELIX.Cls
         }
 
         /// <summary>
+        /// Empties channel indexCanale (the channel page's reset): device, address, and its
+        /// nibbles of UsciteCanali and FlagsCanali; the other channel of those bytes keeps its own.
+        /// </summary>
+        public static void ResetCanale(int indexCanale)
+        {
+            try
+            {
+                int i = indexCanale;
+
+                ClsApplication.Centrale.prog.CanaleIndirizzo[i] = 0;
+                ClsApplication.Centrale.prog.CanaleDispositivo[i] = 0;
+                // This clears only this channel's nibble, so the paired channel's output survives.
+                // It must match the nibble layout used in CtlPrgCanali.SetDataToList.
+                if (i % 2 == 0)
+                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0xF0;
+                else
+                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0x0F;
+                // Reset also clears the channel's flag nibble, which the grid does not show.
+                if (i % 2 == 0)
+                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0xF0;
+                else
+                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0x0F;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
         /// A siren slot is free when its type is 0. Returns -1 when all MaxSireneWlink slots are in
         /// use.
         /// </summary>

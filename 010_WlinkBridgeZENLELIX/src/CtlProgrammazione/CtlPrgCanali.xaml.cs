@@ -238,37 +238,12 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             if (rgc == null)
                 return;
 
-            ResetDefault(rgc.Index);
+            ClsApplication.ResetCanale(rgc.Index);
 
             SetDataToList();
             SetGrid();
         }
 
-
-        private void ResetDefault(int indexCanale)
-        {
-            try
-            {
-                int i = indexCanale;
-
-                ClsApplication.Centrale.prog.CanaleIndirizzo[i] = 0;
-                ClsApplication.Centrale.prog.CanaleDispositivo[i] = 0;
-                // This clears only this channel's nibble, so the paired channel's output survives.
-                // It must match the nibble layout used in SetDataToList.
-                if (i % 2 == 0)
-                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0xF0;
-                else
-                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0x0F;
-                // Reset also clears the channel's flag nibble, which the grid does not show.
-                if (i % 2 == 0)
-                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0xF0;
-                else
-                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0x0F;
-            }
-            catch (Exception)
-            {
-            }
-        }
 
         #endregion
 
