@@ -363,6 +363,8 @@ namespace WlinkBridgeZENLELIX
         private void MnProgrammazioneVariePeriferiche_Click(object sender, RoutedEventArgs e)
         {
             FrmSceltaPerifericaVarie frmV = new FrmSceltaPerifericaVarie(FrmSceltaPerifericaVarie.TipoPerifericaScelta.SirenaOnlyZENLELIX);
+            // The siren windows write back into the slots of this list, as from the siren page.
+            frmV.Sirene = CtlPrgSireneWlink.GetListSireneWlink();
             frmV.AggiornamentoDati += FrmV_AggiornamentoDati;
             frmV.ShowDialog();
         }

@@ -289,7 +289,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             frm.AggiornamentoDati -= FrmV_AggiornamentoDati;
         }
 
-        private List<TorvaVo.Cls.ClsInfoPeriferica> GetListSireneWlink()
+        internal static List<TorvaVo.Cls.ClsInfoPeriferica> GetListSireneWlink()
         {
             List<TorvaVo.Cls.ClsInfoPeriferica> lst = new List<TorvaVo.Cls.ClsInfoPeriferica>();
             for (int n = 0; n < Centrale.MaxSireneWlink; n++)
