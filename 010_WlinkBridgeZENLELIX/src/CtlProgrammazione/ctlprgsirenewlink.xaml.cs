@@ -220,7 +220,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             {
                 ClsApplication.HideProgress();
                 ReloadData();
-                ClsApplication.ShowMessage("FastSync completato: Sirena "+index.ToString(), false);
+                ClsApplication.ShowMessage("FastSync completato: Sirena "+(index + 1).ToString(), false);
             });
         }
 
@@ -289,7 +289,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             frm.AggiornamentoDati -= FrmV_AggiornamentoDati;
         }
 
-        private List<TorvaVo.Cls.ClsInfoPeriferica> GetListSireneWlink()
+        internal static List<TorvaVo.Cls.ClsInfoPeriferica> GetListSireneWlink()
         {
             List<TorvaVo.Cls.ClsInfoPeriferica> lst = new List<TorvaVo.Cls.ClsInfoPeriferica>();
             for (int n = 0; n < Centrale.MaxSireneWlink; n++)
