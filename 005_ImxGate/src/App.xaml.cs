@@ -14,6 +14,8 @@ namespace ImxGate
         /// </summary>
         private void Application_Startup(object sender, StartupEventArgs e) 
         {
+            // Crea la centrale e il gestore cloud prima che MainWindow li usi.
+            ClsApplication.init();
             if (e.Args.Length == 0)
             {
                ClsApplication.ApplicationFile = "";

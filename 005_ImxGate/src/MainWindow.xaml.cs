@@ -301,6 +301,9 @@ namespace ImxGate
             ClsApplication.Centrale.usbPod.UsbPodError += UsbPod_UsbPodError;
             ClsApplication.Centrale.usbPod.UsbPodWiredCodice += UsbPod_UsbPodWiredCodice;
             ClsApplication.Centrale.usbPod.UsbPodWiredProgrammingRead += UsbPod_UsbPodWiredProgrammingRead;           
+
+            //avvia la libreria USBpod (fermata in Window_Closing)
+            ClsApplication.Centrale.usbPod.StartUsbPodLibrary();
         }
 
 
@@ -724,29 +727,29 @@ namespace ImxGate
                 // that empty text.
                 switch (EventArgs.Err)
                 {
-                    case TypeError.CONNECTION_TIMEOUT: errString = "Timeout di connessione"; break;
-                    case TypeError.CONNECTION_FAILED: errString = "Connessione non riuscita"; break;
+                    case TypeError.TimeoutConnection: errString = "Timeout di connessione"; break;
+                    case TypeError.HostUnreachable: errString = "Connessione non riuscita"; break;
                     // A wrong code gets a longer message time, 8 instead of 5, and the long retry
                     // interval.
-                    case TypeError.CODE_ERR: errString = "Codice errato"; msgTime = 8f;
+                    case TypeError.CodeError: errString = "Codice errato"; msgTime = 8f;
                         //allunga il tempo di polling per evitare bannati
                         Application.Current.Dispatcher.Invoke(delegate
                         {
                             TmrCheckConnection.Interval = POLLING_WAIT_30MIN;
                         });
                         break;
-                    case TypeError.RECIVE_TIMEOUT: errString = "Timeout ricezione dati"; break;
-                    case TypeError.CONNECTION_ERROR: errString = "Errore di connessione"; break;
-                    case TypeError.CODE_NOT_ENABLE: errString = "Codice non abilitato"; break;
-                    case TypeError.CENTRAL_NOT_REGISTER: errString = "Centrale non registrata al ZENLELIX Cloud"; break;
-                    case TypeError.CENTRAL_INVALID_PASSWORD: errString = "Password di connessione errata"; break;
-                    case TypeError.CENTRAL_NOT_CONNECTED: errString = "Centrale non connessa al ZENLELIX Cloud"; break;
-                    case TypeError.CENTRAL_REGISTERED_EXPIRED: errString = "Centrale scaduta sul ZENLELIX Cloud"; break;
-                    case TypeError.CENTRAL_OCCUPIED: errString = "Centrale occupata"; break;
-                    case TypeError.CRYPTO_ERR: errString = "Errore chiavi di cifratura"; break;
-                    case TypeError.CONNECTION_REFUSED: errString = "Connessione rifiutata"; break;
-                    case TypeError.CMD_ERROR: errString = "Errore esecuzione comando"; break;
-                    case TypeError.GENERIC: errString = "Errore generico"; break;
+                    case TypeError.TimeoutData: errString = "Timeout ricezione dati"; break;
+                    case TypeError.SocketGenericException: errString = "Errore di connessione"; break;
+                    case TypeError.CodeNotAllowed: errString = "Codice non abilitato"; break;
+                    case TypeError.ConnectionNakNoRegister: errString = "Centrale non registrata al ZENLELIX Cloud"; break;
+                    case TypeError.ConnectionNakPasswordError: errString = "Password di connessione errata"; break;
+                    case TypeError.ConnectionNakSystemNotFound: errString = "Centrale non connessa al ZENLELIX Cloud"; break;
+                    case TypeError.ConnectionNakOutOfTime: errString = "Centrale scaduta sul ZENLELIX Cloud"; break;
+                    case TypeError.ConnectionNakSystemBusy: errString = "Centrale occupata"; break;
+                    case TypeError.KeyError: errString = "Errore chiavi di cifratura"; break;
+                    case TypeError.ConnectionRefused: errString = "Connessione rifiutata"; break;
+                    case TypeError.CommandError: errString = "Errore esecuzione comando"; break;
+                    case TypeError.GenericException: errString = "Errore generico"; break;
                 }
 
 
@@ -1032,7 +1035,7 @@ namespace ImxGate
         private void UsbPod_UsbPodHeaderCp(object sender, EventArgs e)
         {
             //importa lheader un pò tarato
-            if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.USB_WIRED)
+            if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.WIRED)
                 ClsApplication.Centrale.ParseFileHeaderUsbPod(ref ClsApplication.Centrale.usbPod.UsbPodData.CommunicationHeader, false);
             else
                 ClsApplication.Centrale.ParseFileHeaderUsbPod(ref ClsApplication.Centrale.usbPod.UsbPodData.CommunicationHeader, true);
@@ -1786,7 +1789,7 @@ namespace ImxGate
                     ClsApplication.Centrale.AddCommand(0x02, Buff);
                 }
                 else //WiredUsbPOD
-                    if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.USB_WIRED)
+                    if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.WIRED)
                 {
                     //invia il codice per abilitare la lettura
                     ClsApplication.Centrale.usbPod.InviaCodice(ClsApplication.TipoConnessione.CodiceUtente);
@@ -1932,7 +1935,7 @@ namespace ImxGate
         private void ImpostaTema()
         {
             //Aggiorna Resource
-            if (ClsApplication.Theme == ClsApplication.EnumThemeMode.LIGHT)
+            if ((TorvaVo.Cls.ClsApplication.EnumThemeMode)ClsApplication.Theme == TorvaVo.Cls.ClsApplication.EnumThemeMode.LIGHT)
                 HandyControl.Themes.ThemeManager.Current.ApplicationTheme = HandyControl.Themes.ApplicationTheme.Light;
             else
                 HandyControl.Themes.ThemeManager.Current.ApplicationTheme = HandyControl.Themes.ApplicationTheme.Dark;

@@ -46,6 +46,15 @@ public static class ClsApplication
     /// </summary>
     public enum EnumTipoDevice { XPANEL, IMX, INFINITE, GATE, ALTRO = 255 };
     /// <summary>
+    /// Comandi alla centrale inviati per nome dal test firmware; i codici sono quelli che
+    /// iMX.Core riconosce per le stesse richieste.
+    /// </summary>
+    public enum EnumComandiCentrale : byte { CTR_RS485_DATA_READ = 0x34, CTR_RS485_1_256_LOCAL_READ = 0x3C, CTR_RS485_SIREN_READ = 0x50, CTR_FWDEVICE_REQUEST = 0x51, CTR_FILE_DESTINATION = 0x52, CTR_UPG_PERIPH_FIRMWARE = 0x53 };
+    /// <summary>
+    /// Tipo di una sirena WLINK in PrgWlinkSireneTipo: 0 è lo slot libero, come NON_REGISTRATO.
+    /// </summary>
+    public enum EnumWlinkTipi : byte { DISABILITATO = 0 };
+    /// <summary>
     /// Has the same number of entries as WlinkCodes, 26.
     /// </summary>
     public static string[] WlinkLetter = new string[26] { "A - ", "B - ", "C - ", "D - ", "E - ", "F - ", "G - ", "H - ", "I - ", "J - ", "K - ", "L - ", "M - ", "N - ", "O - ", "P - ", "Q - ", "R - ", "S - ", "T - ", "U - ", "V - ", "W - ", "X - ", "T - ", "Z - " };
@@ -1378,7 +1387,7 @@ public static class ClsApplication
     }//function GetUidString()
     public static string GetIpString(uint IpAddress)
     {
-        byte[] Buffere = Utils.UInt32ToBytes(IpAddress, TypeEndian.ENDIAN_LITTLE);
+        byte[] Buffere = Utils.UInt32ToBytes(IpAddress, TypeEndian.LITTLE_ENDIAN);
         return Buffere[0] + "." + Buffere[1] + "." + Buffere[2] + "." + Buffere[3];
     }
     public static uint GetIpValue(string IpAddress)

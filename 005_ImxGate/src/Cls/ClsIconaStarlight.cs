@@ -8,6 +8,16 @@ namespace ImxGate.Cls
     /// </summary>
     public class ClsIconaStarlight
     {
+        /// <summary>
+        /// Tasselli speciali della griglia icone: vuoto (nessuna icona) e "aggiungi" (un codice che
+        /// nessuna icona usa).
+        /// </summary>
+        public static class eTipoPulsante
+        {
+            public const PrgStarlight.enumIconeStarlight Empty = PrgStarlight.enumIconeStarlight.NESSUNA_ICONA;
+            public const PrgStarlight.enumIconeStarlight Add = (PrgStarlight.enumIconeStarlight)0xFF;
+        }
+
         public PrgStarlight.enumIconeStarlight icona { get; set; }
 
         public string ImgPath { get; set; }

@@ -2,7 +2,6 @@ using TorvaVo;
 using TorvaVo.FormPerifericheRs;
 using TorvaVo.FormPerifericheRS;
 using TorvaVo.FormPerifericheWlink;
-using TorvaVo.FormPerifericheWlink.PeriferiGen2;
 using ImxGate.Cls;
 using ImxGate.FormProgrammazioni;
 using ImxGate.FormsUtils;

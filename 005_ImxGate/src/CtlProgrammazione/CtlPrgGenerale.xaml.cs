@@ -83,7 +83,7 @@ namespace ImxGate.CtlProgrammazione
                     byte[] param = { 1 };
                     ClsApplication.Centrale.AddCommand((byte)ClsZenlelixFunctions.EZenlelixFunction.CSIFUNC_PROG_READ, param);
                 }
-                else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.USB)
+                else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.WIRED)
                 {
                     ClsApplication.Centrale.usbPod.InviaCodice(ClsApplication.TipoConnessione.CodiceUtente);
                 }

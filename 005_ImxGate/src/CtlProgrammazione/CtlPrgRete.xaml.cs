@@ -157,16 +157,16 @@ namespace ImxGate.CtlProgrammazione
                 ChkRestartTcp.IsChecked = (Centrale.prog.PrgTcpIpFlags & (1 << 11)) != 0;
                 // Addresses are four bytes read as a little-endian UInt32. DatiCorretti writes
                 // them back little-endian, and the two must match.
-                TxtIP.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpAddress, 0, iMX.TypeEndian.Little));
+                TxtIP.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpAddress, 0, iMX.TypeEndian.LITTLE_ENDIAN));
                 TxtPort.Text = Convert.ToString(Centrale.prog.PrgTcpIpServerPort);
 
-                TxtSubnet.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpSubNetMask, 0, iMX.TypeEndian.Little));
+                TxtSubnet.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpSubNetMask, 0, iMX.TypeEndian.LITTLE_ENDIAN));
 
-                TxtGateway.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpDefaultGateway, 0, iMX.TypeEndian.Little));
+                TxtGateway.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpDefaultGateway, 0, iMX.TypeEndian.LITTLE_ENDIAN));
 
-                TxtDns1.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpPrimaryDns, 0, iMX.TypeEndian.Little));
+                TxtDns1.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpPrimaryDns, 0, iMX.TypeEndian.LITTLE_ENDIAN));
 
-                TxtDns2.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpSecondaryDns, 0, iMX.TypeEndian.Little));
+                TxtDns2.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgTcpIpSecondaryDns, 0, iMX.TypeEndian.LITTLE_ENDIAN));
 
                 // WiFi
                 TxtWiFiSSID.Text = System.Text.Encoding.ASCII.GetString(Centrale.prog.PrgWiFiSsid).Trim().Replace("\0", "");
@@ -177,7 +177,7 @@ namespace ImxGate.CtlProgrammazione
 
                 TxtWifiPrivatePassword.Text = System.Text.Encoding.ASCII.GetString(Centrale.prog.PrgZenlelixWiFiPw).Trim().Replace("\0", "");
 
-                TxtWifiPrivateIP.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgZenlelixApAddress, 0, iMX.TypeEndian.Little));
+                TxtWifiPrivateIP.Text = ClsApplication.GetIpString(iMX.Utils.BytesToUInt32(Centrale.prog.PrgZenlelixApAddress, 0, iMX.TypeEndian.LITTLE_ENDIAN));
 
                 // The combo items are 0 to 13, so the selected index equals the channel number.
                 ComboWifiCh.SelectedIndex = Centrale.prog.PrgZenlelixApChannel;
@@ -386,19 +386,19 @@ namespace ImxGate.CtlProgrammazione
 
             // Controllo IP e lo copio
             uint value = ClsApplication.GetIpValue(TxtIP.Text);
-            ClsApplication.Centrale.prog.PrgTcpIpAddress = iMX.Utils.UInt32ToBytesV2(value, iMX.TypeEndian.Little);
+            ClsApplication.Centrale.prog.PrgTcpIpAddress = iMX.Utils.UInt32ToBytesV2(value, iMX.TypeEndian.LITTLE_ENDIAN);
 
             value = ClsApplication.GetIpValue(TxtSubnet.Text);
-            ClsApplication.Centrale.prog.PrgTcpIpSubNetMask = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.Little);
+            ClsApplication.Centrale.prog.PrgTcpIpSubNetMask = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.LITTLE_ENDIAN);
 
             value = ClsApplication.GetIpValue(TxtGateway.Text);
-            ClsApplication.Centrale.prog.PrgTcpIpDefaultGateway = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.Little);
+            ClsApplication.Centrale.prog.PrgTcpIpDefaultGateway = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.LITTLE_ENDIAN);
 
             value = ClsApplication.GetIpValue(TxtDns1.Text);
-            ClsApplication.Centrale.prog.PrgTcpIpPrimaryDns = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.Little);
+            ClsApplication.Centrale.prog.PrgTcpIpPrimaryDns = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.LITTLE_ENDIAN);
 
             value = ClsApplication.GetIpValue(TxtDns2.Text);
-            ClsApplication.Centrale.prog.PrgTcpIpSecondaryDns = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.Little);
+            ClsApplication.Centrale.prog.PrgTcpIpSecondaryDns = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.LITTLE_ENDIAN);
 
             // Controllo SSID e lo copio
             if (ClsApplication.CheckStringLength(TxtWiFiSSID.Text, 32, 0))
@@ -450,7 +450,7 @@ namespace ImxGate.CtlProgrammazione
 
             // Controllo IP e lo copio
             value = ClsApplication.GetIpValue(TxtWifiPrivateIP.Text);
-            ClsApplication.Centrale.prog.PrgZenlelixApAddress = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.Little);
+            ClsApplication.Centrale.prog.PrgZenlelixApAddress = iMX.Utils.UInt32ToBytes(value, iMX.TypeEndian.LITTLE_ENDIAN);
 
             // Canale
             ClsApplication.Centrale.prog.PrgZenlelixApChannel = (byte)ComboWifiCh.SelectedIndex;

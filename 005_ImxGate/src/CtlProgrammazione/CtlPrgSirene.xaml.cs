@@ -113,13 +113,13 @@ namespace ImxGate.CtlProgrammazione
                 // For type 2 the form is chosen by the raw TipoSirene value. Any other value opens
                 // nothing and leaves showForm false.
                 int tipo = ClsApplication.Centrale.head.TipoSirene[selectedItem.Index];
-                if (tipo == (int)ClsApplication.enumPeriferiche.Sirena_Fly)
+                if (tipo == (int)ClsApplication.enumPeriferiche.FLY_RS)
                 {
                     FormPerifericheRs.FrmRsFly frm = new FormPerifericheRs.FrmRsFly(selectedItem.Index);
                     frm.ShowDialog();
                     showForm = (bool)frm.DialogResult;
                 }
-                else if (tipo == (int)ClsApplication.enumPeriferiche.Sirena_DSound)
+                else if (tipo == (int)ClsApplication.enumPeriferiche.DSOUND)
                 {
                     FormPerifericheRs.FrmRsDsound frm = new FormPerifericheRs.FrmRsDsound(selectedItem.Index);
                     frm.ShowDialog();

@@ -68,7 +68,7 @@ namespace ImxGate.CtlProgrammazione
             BtFiltroTabella.ContextMenu.IsOpen = true;
         }
         /// <summary>
-        /// With the filter on, slots of type Not_Installed are skipped. A row's position then no
+        /// With the filter on, slots of type NON_REGISTRATO are skipped. A row's position then no
         /// longer matches its slot, so handlers must use Index.
         /// </summary>
         void SetDataToList()
@@ -92,7 +92,7 @@ namespace ImxGate.CtlProgrammazione
                     cgi.Path = ClsApplication.Centrale.prog.PrgWlinkSirenePaths[i];
 
                     bool showElement = true;
-                    if (this.MnVediSoloProgrammati.IsChecked) showElement = cgi.Tipo != (byte)ClsApplication.enumPeriferiche.Not_Installed;
+                    if (this.MnVediSoloProgrammati.IsChecked) showElement = cgi.Tipo != (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO;
 
                     if (showElement)
                         listSirene.Add(cgi);
@@ -192,7 +192,7 @@ namespace ImxGate.CtlProgrammazione
 
         /// <summary>
         /// Returns the slot to its default state. The name uses the one-based number, so index 2
-        /// becomes "Sirena Wlink 3". The type becomes Not_Installed, path and flags are zeroed, and
+        /// becomes "Sirena Wlink 3". The type becomes NON_REGISTRATO, path and flags are zeroed, and
         /// the address is set to 512. The range check keeps idx inside the arrays.
         /// </summary>
         private void BtReset_Click(object sender, RoutedEventArgs e)
@@ -205,7 +205,7 @@ namespace ImxGate.CtlProgrammazione
             {
                 ClsApplication.SetWlinkSirenName(idx, "Sirena Wlink " + (idx + 1).ToString());
                 ClsApplication.Centrale.prog.PrgWlinkSireneIndirizzo[idx] = 512;
-                ClsApplication.Centrale.prog.PrgWlinkSireneTipo[idx] = (byte)ClsApplication.enumPeriferiche.Not_Installed;
+                ClsApplication.Centrale.prog.PrgWlinkSireneTipo[idx] = (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO;
                 ClsApplication.Centrale.prog.PrgWlinkSirenePaths[idx] = 0x00;
                 ClsApplication.Centrale.prog.PrgWlinkSireneFlags[idx] = 0x00;
             }
@@ -271,7 +271,7 @@ namespace ImxGate.CtlProgrammazione
 
 
         /// <summary>
-        /// Lists every slot, Not_Installed ones included, whatever the grid filter is. The index
+        /// Lists every slot, NON_REGISTRATO ones included, whatever the grid filter is. The index
         /// field carries the slot number back.
         /// </summary>
         List<ClsInfoPeriferica> GetListSireneWlink()
@@ -326,8 +326,8 @@ namespace ImxGate.CtlProgrammazione
             public string Nome { get; set; }
             public byte Tipo { get; set; }
             /// <summary>
-            /// The enum name with underscores turned into spaces, e.g. Not_Installed shows as "Not
-            /// Installed".
+            /// The enum name with underscores turned into spaces, e.g. NON_REGISTRATO shows as "NON
+            /// REGISTRATO".
             /// </summary>
             public string StringTipo { get { return ((ClsApplication.enumPeriferiche)this.Tipo).ToString().Replace("_", " "); } }
             public System.Windows.Media.Imaging.BitmapImage ImgDispositivo { get { return ClsApplication.ImmaginePeriferica(this.Tipo); } }

@@ -1,5 +1,4 @@
 using ImxGate.Cls;
-using ImxGate.Cls.FendeLia;
 using ImxGate.FormsUtils;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ZenlelixCls = ImxGate.Cls.FendeLia;
 
 namespace ImxGate.CtlProgrammazione
 {

@@ -130,9 +130,9 @@ namespace ImxGate.CtlWizard
                 // The group follows the detector type: outdoor goes to group 1, indoor to group 2,
                 // and any other type to group 4.
                 var Type = iMX.Utils.TipoDetector (data.TipoPeriferica);
-                if (Type == iMX.Utils.EnumTipologiaSensore.Esterno)
+                if (Type == iMX.Utils.EnumTipologiaSensore.ESTERNO)
                     Centrale.prog.PrgCanaleGruppi[ChFree] = 1;
-                else if (Type == iMX.Utils.EnumTipologiaSensore.Interno)
+                else if (Type == iMX.Utils.EnumTipologiaSensore.INTERNO)
                     Centrale.prog.PrgCanaleGruppi[ChFree] = 2;
                 else
                     Centrale.prog.PrgCanaleGruppi[ChFree] = 4;

@@ -463,37 +463,37 @@ namespace ImxGate.FormPerifericheRs
         private void LoadIcons()
         {
             lstIcone.Clear();
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.Nessuna, "", "Nessuna"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.help, "help_64.png", "Aiuto"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.comandi_uscita, "Lampadina_accesa_64.png", "Comandi uscita"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.events, "Memo_64.png", "Memoria eventi"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.orologio, "Clock_64.png", "Orologio"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.setup, "Setup_64.png", "Setup"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.timer, "Timer_64.png", "Timer"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.tacitazione_allarme, "Tacitazione_64.png", "Tacitazione alalrme"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.sblocco, "lock_Sblocco_64.png", "Sblocco"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ritorno, "return_64.png", "Return"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.NESSUNA_ICONA, "", "Nessuna"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_AIUTO, "help_64.png", "Aiuto"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_ILLUMINAZIONE, "Lampadina_accesa_64.png", "Comandi uscita"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_MEMO, "Memo_64.png", "Memoria eventi"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_OROLOGIO, "Clock_64.png", "Orologio"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_SETUP, "Setup_64.png", "Setup"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_TIMER, "Timer_64.png", "Timer"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_TACITAZIONE, "Tacitazione_64.png", "Tacitazione alalrme"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_SBLOCCO, "lock_Sblocco_64.png", "Sblocco"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_RETURN, "return_64.png", "Return"));
 
 
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.acqua, "Acqua_64.png", "Allagamento"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.panico, "Alarm_64.png", "Allarme"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.incendio, "Fuoco_64.png", "Incendio"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.gas, "Bombola_64.png", "Gas"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.medico, "Medico_64.png", "Medico"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.rapina, "Agente_64.png", "Rapina"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.giorno1, "Giorno1_64.png", "Giorno 1"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.giorno2, "Giorno2_64.png", "Giorno 2"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.giorno3, "Giorno3_64.png", "Giorno 3"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.notte1, "Notte1_64.png", "Notte 1"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.notte2, "Notte2_64.png", "Notte 2"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.notte3, "Notte3_64.png", "Notte 3"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.escludi, "Rivelatore_64.png", "Esclusione"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.blocco, "lock_Blocco_64.png", "Blocco"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.telefono, "Antenna_64.png", "Comunicatore"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.on_off, "AutoCasa_64.png", "On - Off"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.cortesia, "Shop_64.png", "Cortesia"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.snapshot, "Snapshot.png", "Snapshot"));
-            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.codice_utente, "Utente_64.png", "Codice utente"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_ACQUA, "Acqua_64.png", "Allagamento"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_ALLARME, "Alarm_64.png", "Allarme"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_FUOCO, "Fuoco_64.png", "Incendio"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_GAS, "Bombola_64.png", "Gas"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_MEDICO, "Medico_64.png", "Medico"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_PISTOLA, "Agente_64.png", "Rapina"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_DIURNO_1, "Giorno1_64.png", "Giorno 1"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_DIURNO_2, "Giorno2_64.png", "Giorno 2"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_DIURNO_3, "Giorno3_64.png", "Giorno 3"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_NOTTURNO_1, "Notte1_64.png", "Notte 1"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_NOTTURNO_2, "Notte2_64.png", "Notte 2"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_NOTTURNO_3, "Notte3_64.png", "Notte 3"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_ESCLUSIONE, "Rivelatore_64.png", "Esclusione"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_BLOCCO, "lock_Blocco_64.png", "Blocco"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_GSM, "Antenna_64.png", "Comunicatore"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_ONOFF, "AutoCasa_64.png", "On - Off"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_CAMPANELLO, "Shop_64.png", "Cortesia"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_SNAPSHOT, "Snapshot.png", "Snapshot"));
+            lstIcone.Add(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_UTENTE, "Utente_64.png", "Codice utente"));
         }
 
         /// <summary>
@@ -539,13 +539,13 @@ namespace ImxGate.FormPerifericheRs
             // Aggiunge le icone di Help plan e codice evento se non presenti
             if (ChkRemoveServiceIcon.IsChecked == false)
             {
-                CtlIconaStarlight st = new CtlIconaStarlight(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.pagina_grafiche, "Mappe_64.png", "Mappe grafiche"), false);
+                CtlIconaStarlight st = new CtlIconaStarlight(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_MAPPE, "Mappe_64.png", "Mappe grafiche"), false);
                 // The two service icons are display-only. They have no slot in device.Icons, are
                 // not drop targets and get no selection or reorder handlers.
                 st.AllowDrop = false;
                 PnlIcone.Children.Add(st);
 
-                st = new CtlIconaStarlight(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.LockScreen, "Blocco_64.png", "Blocca schermo"), false);
+                st = new CtlIconaStarlight(new ClsIconaStarlight(PrgStarlight.enumIconeStarlight.ICONA_PULIZIA, "Blocco_64.png", "Blocca schermo"), false);
                 st.AllowDrop = false;
                 PnlIcone.Children.Add(st);
             }
@@ -758,7 +758,7 @@ namespace ImxGate.FormPerifericheRs
 
         private void BtCancellaIcona_Click(object sender, RoutedEventArgs e)
         {
-            FendeLia.PrgStarlight.enumIconeStarlight icona = FendeLia.PrgStarlight.enumIconeStarlight.Nessuna;
+            FendeLia.PrgStarlight.enumIconeStarlight icona = FendeLia.PrgStarlight.enumIconeStarlight.NESSUNA_ICONA;
 
             foreach (CtlIconaStarlight o in PnlIcone.Children)
             {
@@ -770,7 +770,7 @@ namespace ImxGate.FormPerifericheRs
 
 
             // Nessuna here means no icon is selected.
-            if (icona == FendeLia.PrgStarlight.enumIconeStarlight.Nessuna)
+            if (icona == FendeLia.PrgStarlight.enumIconeStarlight.NESSUNA_ICONA)
             {
                 return;
             }
@@ -805,7 +805,7 @@ namespace ImxGate.FormPerifericheRs
 
             // Colorpalette is packed big-endian as R, G, B, A. 0xFF8000C0 is red FF, green 80,
             // blue 00, alpha C0.
-            clr = Utils.UInt32ToBytesV2(device.Colorpalette, TypeEndian.Be);
+            clr = Utils.UInt32ToBytesV2(device.Colorpalette, TypeEndian.BIG_ENDIAN);
 
             FormsUtils.FrmColore c = new FormsUtils.FrmColore(System.Windows.Media.Color.FromArgb(clr[3], clr[0], clr[1], clr[2]));
 
@@ -818,7 +818,7 @@ namespace ImxGate.FormPerifericheRs
                 clr[2] = c.Colore.B;
                 clr[3] = c.Colore.A;
 
-                device.Colorpalette = Utils.BytesToUInt32(clr, 0, TypeEndian.Be);
+                device.Colorpalette = Utils.BytesToUInt32(clr, 0, TypeEndian.BIG_ENDIAN);
 
                 // Aggiorna l'anteprima
                 PnlIcone.Background = new System.Windows.Media.SolidColorBrush(c.Colore);
@@ -844,7 +844,7 @@ namespace ImxGate.FormPerifericheRs
             // Carica il colore memorizzato
             byte[] clr = new byte[4];
 
-            clr = Utils.UInt32ToBytesV2(device.Colorpalette, TypeEndian.Be);
+            clr = Utils.UInt32ToBytesV2(device.Colorpalette, TypeEndian.BIG_ENDIAN);
 
             PnlIcone.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(clr[3], clr[0], clr[1], clr[2]));
         }
@@ -941,19 +941,19 @@ namespace ImxGate.FormPerifericheRs
             // Impostazioni immagine
             switch (outType)
             {
-                case (byte)PrgStarlight.enumDrivenOutputType.lampada:
+                case (byte)PrgStarlight.enumDrivenOutputType.OUT_LMP:
                     iimg.Source = ClsApplication.LoadImageFromPath("/Img/IconeStarlight5/lamp_64.png");
                     break;
-                case (byte)PrgStarlight.enumDrivenOutputType.serratura:
+                case (byte)PrgStarlight.enumDrivenOutputType.OUT_DOOR:
                     iimg.Source = ClsApplication.LoadImageFromPath("/Img/IconeStarlight5/door_64.png");
                     break;
-                case (byte)PrgStarlight.enumDrivenOutputType.tapparella:
+                case (byte)PrgStarlight.enumDrivenOutputType.OUT_GATE:
                     iimg.Source = ClsApplication.LoadImageFromPath("/Img/IconeStarlight5/gate_64.png");
                     break;
-                case (byte)PrgStarlight.enumDrivenOutputType.motore:
+                case (byte)PrgStarlight.enumDrivenOutputType.OUT_ENGINE:
                     iimg.Source = ClsApplication.LoadImageFromPath("/Img/IconeStarlight5/engine_64.png");
                     break;
-                case (byte)PrgStarlight.enumDrivenOutputType.trigger:
+                case (byte)PrgStarlight.enumDrivenOutputType.OUT_PUSHBUTTON:
                     iimg.Source = ClsApplication.LoadImageFromPath("/Img/IconeStarlight5/pushbutton_64.png");
                     break;
                 default:

@@ -10,8 +10,6 @@ using static UsbPod.ClsUsbPod;
 using ImxGate.FormsUtils;
 using static TorvaVo.Cls.ClsApplication;
 using TorvaVo;
-using static TorvaVo.Cls.ClsCore;
-using static TorvaVo.Cls.ClsEnum;
 using TorvaVo.Cls;
 using ClsApplication = ImxGate.Cls.ClsApplication;
 

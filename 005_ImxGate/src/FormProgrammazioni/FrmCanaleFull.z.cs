@@ -634,11 +634,11 @@ public partial class FrmCanaleFull : Window
 
                 // The synced detector's groups are replaced by a single value chosen from its
                 // type: 1, 2 or 4 for any other type. Groups set by hand are lost.
-                if (TipologiaSensore == Utils.EnumTipologiaSensore.Detector1)
+                if (TipologiaSensore == Utils.EnumTipologiaSensore.INTERNO)
                 {
                     ClsApplication.Centrale.prog.PrgCanaleGruppi[ChFree] = 1;
                 }
-                else if (TipologiaSensore == Utils.EnumTipologiaSensore.Detector2)
+                else if (TipologiaSensore == Utils.EnumTipologiaSensore.ESTERNO)
                 {
                     ClsApplication.Centrale.prog.PrgCanaleGruppi[ChFree] = 2;
                 }

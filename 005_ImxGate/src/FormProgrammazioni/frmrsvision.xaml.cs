@@ -1,9 +1,6 @@
 using FendeLia;
-using TorvaVo.FendeLia;
 using ImxGate.Cls;
-using ImxGate.FormRegolazioni;
 using ImxGate.FormsUtils;
-using ModbusUSB.Classes;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -79,35 +76,35 @@ namespace ImxGate.FormProgrammazioni
         private void LoadIcons()
         {
 			lstIcone.Clear();
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.NESSUNA, "", "Nessuna"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.AIUTO, "", "Aiuto"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.LIGHT, "", "Illuminazione"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.IRRIGATION, "", "Irrigazione"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.MEMO, "memo.png", "Memoria eventi"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.CLOCK, "orologio.png", "Orologio"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.HEATING, "", "Riscaldamento"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.SETUP, "pc.png", "Setup"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.TIMER, "timer.png", "Timer"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.TACITATION, "tacitazione.png", "Tacitazione"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.UNLOCK, "", "Sblocco"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.RETURN, "", "Return"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.FLOOD, "allagamento.png", "Allagamento"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ALARM, "allarme.png", "Allarme"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.FIRE, "incendio.png", "Incendio"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.GAS, "gas.png", "Gas"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.MEDIC, "medico.png", "Medico"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ROBBERY, "rapina.png", "Rapina"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.DAY1, "giorno1.png", "Giorno 1"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.DAY2, "giorno2.png", "Giorno 2"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.DAY3, "giorno3.png", "Giorno 3"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.NIGHT1, "notte1.png", "Notte 1"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.NIGHT2, "notte2.png", "Notte 2"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.NIGHT3, "notte3.png", "Notte 3"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.EXCLUSION, "statolinee.png", "Esclusione"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.BLOCK, "", "Blocco"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.GSM, "gsm.png", "Gsm"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ON_OFF, "", "On - Off"));
-			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.COURTESY, "cortesia.png", "Cortesia"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.NESSUNA_ICONA, "", "Nessuna"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_AIUTO, "", "Aiuto"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ILLUMINAZIONE, "", "Illuminazione"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_IRRIGAZIONE, "", "Irrigazione"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_MEMO, "memo.png", "Memoria eventi"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_OROLOGIO, "orologio.png", "Orologio"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_RISCALDAMENTO, "", "Riscaldamento"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_SETUP, "pc.png", "Setup"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_TIMER, "timer.png", "Timer"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_TACITAZIONE, "tacitazione.png", "Tacitazione"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_SBLOCCO, "", "Sblocco"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_RETURN, "", "Return"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ACQUA, "allagamento.png", "Allagamento"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ALLARME, "allarme.png", "Allarme"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_FUOCO, "incendio.png", "Incendio"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_GAS, "gas.png", "Gas"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_MEDICO, "medico.png", "Medico"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_PISTOLA, "rapina.png", "Rapina"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_DIURNO_1, "giorno1.png", "Giorno 1"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_DIURNO_2, "giorno2.png", "Giorno 2"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_DIURNO_3, "giorno3.png", "Giorno 3"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_NOTTURNO_1, "notte1.png", "Notte 1"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_NOTTURNO_2, "notte2.png", "Notte 2"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_NOTTURNO_3, "notte3.png", "Notte 3"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ESCLUSIONE, "statolinee.png", "Esclusione"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_BLOCCO, "", "Blocco"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_GSM, "gsm.png", "Gsm"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_ONOFF, "", "On - Off"));
+			lstIcone.Add(new visionIcon(PrgVision.enumVisionIcone.ICONA_CAMPANELLO, "cortesia.png", "Cortesia"));
 		}
 
 		/// <summary>
@@ -135,12 +132,12 @@ namespace ImxGate.FormProgrammazioni
 				// A flag is set when OR-ing its bit leaves Flags1 unchanged. For example, Flags1 =
 				// 0x05 with bit 0x04 gives 0x05 | 0x04 = 0x05, so the box is ticked; with bit 0x02
 				// it gives 0x07, so it is not.
-				ChkTamper.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.EnumOpzioniVision1.DISABILITA_TAMPER);
-				ChkStatoSuLed.IsChecked = vision.Flags1 == (vision.Flags1 | (byte)PrgVision.EnumOpzioniVision1.STATOLINEE_SU_LED);
-				ChkAllarmeSuLed.IsChecked=vision.Flags1== (vision.Flags1 | (byte)PrgVision.EnumOpzioniVision1.ALLARME_SU_LED);
-				ChkBloccoTastiera.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.EnumOpzioniVision1.BLOCCO_TASTIERA);
-				ChkSpegnimentoLedPower.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.EnumOpzioniVision1.SPEGNIMENTO_LED_POWER);
-				ChkCortesia.IsChecked= vision.Flags2 == (vision.Flags2 | (byte)PrgVision.EnumOpzioniVision2.MODO_CORTESIA);
+				ChkTamper.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.enumVisionFlags.TAMPER_ON);
+				ChkStatoSuLed.IsChecked = vision.Flags1 == (vision.Flags1 | (byte)PrgVision.enumVisionFlags.LED_STATE_ON);
+				ChkAllarmeSuLed.IsChecked=vision.Flags1== (vision.Flags1 | (byte)PrgVision.enumVisionFlags.LED_SECTOR_ALARM);
+				ChkBloccoTastiera.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.enumVisionFlags.KEYBOARD_LOCK);
+				ChkSpegnimentoLedPower.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.enumVisionFlags.POWER_OFF_LED);
+				ChkCortesia.IsChecked= vision.Flags2 == (vision.Flags2 | (byte)PrgVision.enumVisionFlags.CORTESIA);
 
 				VisualizzaIcone();
 			}
@@ -173,23 +170,23 @@ namespace ImxGate.FormProgrammazioni
 			
 			if (ChkTamper.IsChecked == true)
             {
-				Flag1 += (byte)PrgVision.EnumOpzioniVision1.DISABILITA_TAMPER;
+				Flag1 += (byte)PrgVision.enumVisionFlags.TAMPER_ON;
             }
 			if (ChkStatoSuLed.IsChecked==true)
             {
-				Flag1 += (byte)PrgVision.EnumOpzioniVision1.STATOLINEE_SU_LED;
+				Flag1 += (byte)PrgVision.enumVisionFlags.LED_STATE_ON;
             }
 			if (ChkAllarmeSuLed.IsChecked==true)
             {
-				Flag1 += (byte)PrgVision.EnumOpzioniVision1.ALLARME_SU_LED;
+				Flag1 += (byte)PrgVision.enumVisionFlags.LED_SECTOR_ALARM;
 			}
 			if (ChkBloccoTastiera.IsChecked==true)
             {
-				Flag1 += (byte)PrgVision.EnumOpzioniVision1.BLOCCO_TASTIERA;
+				Flag1 += (byte)PrgVision.enumVisionFlags.KEYBOARD_LOCK;
             }
 			if (ChkSpegnimentoLedPower.IsChecked==true)
             {
-				Flag1 += (byte)PrgVision.EnumOpzioniVision1.SPEGNIMENTO_LED_POWER;
+				Flag1 += (byte)PrgVision.enumVisionFlags.POWER_OFF_LED;
             }
 			vision.Flags1 = Flag1;
 
@@ -198,7 +195,7 @@ namespace ImxGate.FormProgrammazioni
 			byte Flag2 = 0;
 			if (ChkCortesia.IsChecked==true)
             {
-				Flag2 += (byte)PrgVision.EnumOpzioniVision2.MODO_CORTESIA;
+				Flag2 += (byte)PrgVision.enumVisionFlags.CORTESIA;
             }
 			vision.Flags2 = Flag2;
 

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using FendeLia.PrgStarlight;
+using static FendeLia.PrgStarlight;
 using ImxGate.Cls;
 
 namespace ImxGate.FormsUtils
@@ -63,31 +63,31 @@ namespace ImxGate.FormsUtils
         private void LoadIcons()
         {
             lstIcone.Clear();
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Aiuto, "help_64.png", "Aiuto"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Lampadina_accesa_64, "Lampadina_accesa_64.png", "Comandi uscita"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Memoria_eventi, "Memo_64.png", "Memoria eventi"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Orologio, "Clock_64.png", "Orologio"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Setup, "Setup_64.png", "Setup"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Timer, "Timer_64.png", "Timer"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Tacitazione, "Tacitazione_64.png", "Tacitazione"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Allagamento, "Acqua_64.png", "Allagamento"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Allarme, "Alarm_64.png", "Allarme"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Incendio, "Fuoco_64.png", "Incendio"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Gas, "Bombola_64.png", "Gas"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Medico, "Medico_64.png", "Medico"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Rapina, "Agente_64.png", "Rapina"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Giorno1, "Giorno1_64.png", "Giorno 1"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Giorno2, "Giorno2_64.png", "Giorno 2"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Giorno3, "Giorno3_64.png", "Giorno 3"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Notte1, "Notte1_64.png", "Notte 1"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Notte2, "Notte2_64.png", "Notte 2"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Notte3, "Notte3_64.png", "Notte 3"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Rivelatore, "Rivelatore_64.png", "Esclusione"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Comunicatore, "Antenna_64.png", "Comunicatore"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.On_Off, "AutoCasa_64.png", "On - Off"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Cortesia, "Shop_64.png", "Cortesia"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.Snapshot, "Snapshot.png", "Snapshot"));
-            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.CodiceUtente, "Utente_64.png", "Codice utente"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_AIUTO, "help_64.png", "Aiuto"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_ILLUMINAZIONE, "Lampadina_accesa_64.png", "Comandi uscita"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_MEMO, "Memo_64.png", "Memoria eventi"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_OROLOGIO, "Clock_64.png", "Orologio"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_SETUP, "Setup_64.png", "Setup"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_TIMER, "Timer_64.png", "Timer"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_TACITAZIONE, "Tacitazione_64.png", "Tacitazione"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_ACQUA, "Acqua_64.png", "Allagamento"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_ALLARME, "Alarm_64.png", "Allarme"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_FUOCO, "Fuoco_64.png", "Incendio"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_GAS, "Bombola_64.png", "Gas"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_MEDICO, "Medico_64.png", "Medico"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_PISTOLA, "Agente_64.png", "Rapina"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_DIURNO_1, "Giorno1_64.png", "Giorno 1"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_DIURNO_2, "Giorno2_64.png", "Giorno 2"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_DIURNO_3, "Giorno3_64.png", "Giorno 3"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_NOTTURNO_1, "Notte1_64.png", "Notte 1"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_NOTTURNO_2, "Notte2_64.png", "Notte 2"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_NOTTURNO_3, "Notte3_64.png", "Notte 3"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_ESCLUSIONE, "Rivelatore_64.png", "Esclusione"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_GSM, "Antenna_64.png", "Comunicatore"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_ONOFF, "AutoCasa_64.png", "On - Off"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_CAMPANELLO, "Shop_64.png", "Cortesia"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_SNAPSHOT, "Snapshot.png", "Snapshot"));
+            lstIcone.Add(new ClsIconaStarlight(enumIconeStarlight.ICONA_UTENTE, "Utente_64.png", "Codice utente"));
         }
 
         private void VisualizzaIcone()

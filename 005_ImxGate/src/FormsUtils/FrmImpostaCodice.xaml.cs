@@ -83,7 +83,7 @@ namespace ImxGate.FormsUtils
             {
                 // Without a completed read, the text is parsed as hex; Convert.FromHexString
                 // throws on odd-length or non-hex text.
-                if (Codice == NO_CODE) Codice = iMX.Utils.BytesToUInt32(Convert.FromHexString(TxtCodiceNumerico.Text));
+                if (Codice == NO_CODE) Codice = iMX.Utils.BytesToUInt32(Convert.FromHexString(TxtCodiceNumerico.Text), 0);
             }
             this.DialogResult = true;
             this.Close();

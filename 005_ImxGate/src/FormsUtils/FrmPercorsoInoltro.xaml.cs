@@ -4,10 +4,8 @@ using System.Timers;
 using System.Windows.Controls;
 using ImxGate.Cls;
 using System.Windows.Threading;
-using Zenlelix.Core;
 using static ImxGate.Cls.ClsApplication;
 using System.Windows.Controls.Primitives;
-using Debugger;
 
 namespace ImxGate.FormsUtils
 {

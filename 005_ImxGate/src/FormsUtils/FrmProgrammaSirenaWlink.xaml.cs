@@ -98,7 +98,7 @@ namespace ImxGate.FormsUtils
                     break;
 
                 default:
-                    ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkSireneTipo[o] = (int) ClsApplication.enumPeriferiche.NULL;
+                    ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkSireneTipo[o] = (int) ClsApplication.enumPeriferiche.NON_REGISTRATO;
                     break;
             }
             

@@ -7,10 +7,7 @@ using System.ComponentModel;
 using ImxGate.Cls;
 
 using static ImxGate.Cls.ClsApplication;
-using static ImxGate.Cls.ClsDebug;
-using static ImxGate.frmPrincipale;
 using static ImxGate.Cls.ClsLiveHelp;
-using static ImxGate.TorvaVo;
 
 namespace ImxGate.FormsUtils
 {
@@ -100,7 +97,7 @@ namespace ImxGate.FormsUtils
             {
                 Centrale.prog.PrgWlinkTerminaliTipo[o] = (byte)enumPeriferiche.APE_WLINK_PROXY;
             }
-            else Centrale.prog.PrgWlinkTerminaliTipo[o] = (byte)enumPeriferiche.None;
+            else Centrale.prog.PrgWlinkTerminaliTipo[o] = (byte)enumPeriferiche.NON_REGISTRATO;
 
             // e.g. o = 2 gives 4. The XOR below runs only when the bit is set, so it always clears
             // it.

@@ -8,8 +8,6 @@ using HandyControl.Tools;
 using ImxGate.Cls;
 
 using static ImxGate.Cls.ClsApplication;
-using static ImxGate.Cls.ClsDebug;
-using static ImxGate.frmPrincipale;
 using static ImxGate.Cls.ClsLiveHelp;
 
 using HandyControl.Data;

@@ -182,7 +182,7 @@ namespace ImxGate.FormsUtils
                 PnlPeriferiche.Children.Clear();
                 foreach (ClsRsDetector det in Periferiche)
                 {
-                    if (det.Tipo != enumPeriferiche.none)
+                    if (det.Tipo != enumPeriferiche.NON_REGISTRATO)
                     {
                         if (det.FirmwareVersion != "0" || det.FirmwareRevision != "0")
                         {

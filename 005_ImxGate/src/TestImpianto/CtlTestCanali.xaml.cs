@@ -1048,7 +1048,7 @@ namespace ImxGate.TestImpianto
             if (det.Indirizzo == 0)
                 return;
 
-            if (det.Dispositivo == (int)ClsApplication.enumPeriferiche.NULLO)
+            if (det.Dispositivo == (int)ClsApplication.enumPeriferiche.NON_REGISTRATO)
                 return;
 
             // The first NumIplus * 10 channel indexes belong to Iplus units and are never
@@ -1084,7 +1084,7 @@ namespace ImxGate.TestImpianto
                 if (det.Indirizzo == 0)
                     return;
 
-                if (det.Dispositivo == (int)ClsApplication.enumPeriferiche.NULLO)
+                if (det.Dispositivo == (int)ClsApplication.enumPeriferiche.NON_REGISTRATO)
                     return;
 
                 if (det.Index < ClsApplication.Centrale.head.NumIplus * 10)
@@ -1104,7 +1104,7 @@ namespace ImxGate.TestImpianto
             if (det.Indirizzo == 0)
                 return;
 
-            if (det.Dispositivo == (int)ClsApplication.enumPeriferiche.NULLO)
+            if (det.Dispositivo == (int)ClsApplication.enumPeriferiche.NON_REGISTRATO)
                 return;
 
             if (det.Index < ClsApplication.Centrale.head.NumIplus * 10)

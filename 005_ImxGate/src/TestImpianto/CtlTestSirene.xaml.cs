@@ -5,7 +5,6 @@ using ImxGate.Cls;
 using iMX;
 using System.Windows.Threading;
 using ImxGate.TestImpianto;
-using static iMX.ZenlelixFC;
 using iMX.CustomArgs;
 
 namespace ImxGate.TestImpianto
