@@ -1698,8 +1698,8 @@ namespace ImxGate
         private void MnNuovo_Click(object sender, RoutedEventArgs e)
         {
             // Resets the model to the default template for the current device family: default.gte
-            // for GATE, default.imx otherwise, both from the working directory. srcBuffer and
-            // ApplicationFile are left unchanged.
+            // for GATE, default.imx otherwise, both from the working directory. srcBuffer is left
+            // unchanged.
             byte[] Buff;
 
             //Se programmazione GATE scarico programmazione
@@ -1716,6 +1716,8 @@ namespace ImxGate
 
             //Importa il buffer
             ClsApplication.Centrale.ReadProgrammingFromFile(Buff);
+            // La nuova programmazione non ha ancora un file: il prossimo Salva chiede il nome.
+            ClsApplication.ApplicationFile = "";
 
             //Aggiorna UI
             AggiornaUISelezionata();
@@ -2350,8 +2352,8 @@ namespace ImxGate
 
         private void BtHelper_Click(object sender, RoutedEventArgs e)
         {
-            // Switches the application into help mode and resets the cursor to the arrow.
-            ClsLiveHelp.HelpMode = true;
+            // Switches help mode on or off and resets the cursor to the arrow.
+            ClsLiveHelp.HelpMode = !ClsLiveHelp.HelpMode;
             Application.Current.MainWindow.Cursor = System.Windows.Input.Cursors.Arrow;
         }
 

@@ -57,7 +57,7 @@ public static class ClsApplication
     /// <summary>
     /// Has the same number of entries as WlinkCodes, 26.
     /// </summary>
-    public static string[] WlinkLetter = new string[26] { "A - ", "B - ", "C - ", "D - ", "E - ", "F - ", "G - ", "H - ", "I - ", "J - ", "K - ", "L - ", "M - ", "N - ", "O - ", "P - ", "Q - ", "R - ", "S - ", "T - ", "U - ", "V - ", "W - ", "X - ", "T - ", "Z - " };
+    public static string[] WlinkLetter = new string[26] { "A - ", "B - ", "C - ", "D - ", "E - ", "F - ", "G - ", "H - ", "I - ", "J - ", "K - ", "L - ", "M - ", "N - ", "O - ", "P - ", "Q - ", "R - ", "S - ", "T - ", "U - ", "V - ", "W - ", "X - ", "Y - ", "Z - " };
 
     public static ushort[] WlinkCodes = { 6795, 23706, 11342, 56089, 27879, 10174, 31901, 25644,
                                          19427, 23969, 27469, 40097, 32207, 28332, 37582, 46056,
@@ -446,9 +446,9 @@ public static class ClsApplication
         Application.Current.Dispatcher.Invoke(() =>
         {
             if (imgWarning)
-                MessageBox.Show(text, "RallaDex", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(text, "Omnia", MessageBoxButton.OK, MessageBoxImage.Warning);
             else
-                MessageBox.Show(text, "RallaDex", MessageBoxButton.OK);
+                MessageBox.Show(text, "Omnia", MessageBoxButton.OK);
         });
     }
     /// <summary>
@@ -1844,7 +1844,7 @@ public static class ClsApplication
         else
             str += "-";
         if ((Uscite & 0x0400) != 0)
-            str += "1";
+            str += "A";
         else
             str += "-";
         if ((Uscite & 0x0800) != 0)

@@ -13,7 +13,7 @@ namespace ImxGate.Cls
 {
     public static class ClsLiveHelp
     {
-        public static bool HelpMode = true;
+        public static bool HelpMode = false;
 
         public static string documentName = "omniahelp.html";
 

@@ -539,6 +539,7 @@ namespace ImxGate.CtlProgrammazione
             Application.Current.Dispatcher.Invoke(() => {
                 ClsApplication.HideProgress();
                 ReloadData();
+                if (ChFree < 0) return; // nessuno slot libero
                 var name = ClsApplication.GetChannelName(ChFree);
                 ClsApplication.ShowMessage("FastSync completato: " + name, false);
             });
@@ -1176,6 +1177,7 @@ namespace ImxGate.CtlProgrammazione
             var menuItem = (MenuItem)sender;
 
             var destIndex = ScegliLineaCanale(false);
+            if (destIndex < 0) return; // scelta annullata
 
             var campo = menuItem.Tag.ToString().ToUpper();
             if (campo == null) { return; }
@@ -1224,7 +1226,7 @@ namespace ImxGate.CtlProgrammazione
         {
             FrmSelezionaLineaCanale FrmSl = new FrmSelezionaLineaCanale(isLinea);
             FrmSl.ShowDialog();
-            return FrmSl.Value;
+            return FrmSl.DialogResult == true ? FrmSl.Value : -1;
         }
         #endregion
         #region RsDeviceController this is RsDevice Interface

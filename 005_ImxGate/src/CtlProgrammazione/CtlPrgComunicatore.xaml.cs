@@ -614,6 +614,7 @@ namespace ImxGate.CtlProgrammazione
             // The target slot comes from the picker's Value. The value at the selected row's slot
             // is copied into it.
             int val = ScegliNumeroDaElenco();
+            if (val < 0) return; // scelta annullata
 
             string? sel = mi.Tag.ToString();
             if (sel == null) { return; }
@@ -642,7 +643,7 @@ namespace ImxGate.CtlProgrammazione
         {
             FormsUtils.FrmSelezionaNumeroTel frm = new FormsUtils.FrmSelezionaNumeroTel();
             frm.ShowDialog();
-            return frm.Value;
+            return frm.DialogResult == true ? frm.Value : -1;
         }
 
         private void BtSelezionaApn_Click(object sender, RoutedEventArgs e)

@@ -450,6 +450,7 @@ namespace ImxGate.CtlProgrammazione
             // The target picker opens before the tag and selection are checked. Its Value is used
             // directly as the array index.
             int i = ScegliLineaCanale(true);
+            if (i < 0) return; // scelta annullata
             string Tag = m.Tag.ToString().ToUpper();
             if (Tag == null)
             {
@@ -489,7 +490,7 @@ namespace ImxGate.CtlProgrammazione
         {
             FrmSelezionaLineaCanale f = new FrmSelezionaLineaCanale(isLinea);
             f.ShowDialog();
-            return f.Value;
+            return f.DialogResult == true ? f.Value : -1;
         }
     }
 }

@@ -531,6 +531,13 @@ namespace ImxGate.CtlProgrammazione
                 ClsApplication.ShowMessage("Server SMTP non valido", false);
                 return false;
             }
+            if (ClsApplication.CheckValueLimits(TxtSmtpPort.Text, 0, 65535))
+                ClsApplication.Centrale.prog.PrgSmtpPort = Convert.ToUInt16(TxtSmtpPort.Text);
+            else
+            {
+                ClsApplication.ShowMessage("Porta SMTP non valida [0 - 65535]", false);
+                return false;
+            }
 
             // Controllo username e lo copio
             if (ClsApplication.CheckStringLength(TxtSmtpUsername.Text, 64, 0))

@@ -185,6 +185,7 @@ namespace ImxGate.CtlProgrammazione
             {
                 ClsApplication.HideProgress();
                 ReloadData();
+                if (i < 0) return; // nessuno slot libero
                 string nomeperiferica = ClsApplication.GetWlinkSirenName(i);
                 ClsApplication.ShowMessage("FastSync completato: " + nomeperiferica, false);
             });

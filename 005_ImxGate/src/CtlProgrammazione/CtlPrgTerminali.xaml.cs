@@ -186,7 +186,7 @@ namespace ImxGate.CtlProgrammazione
 
         /// <summary>
         /// Nome is the only editable column, so EditingElement is a TextBox. The committed text is
-        /// written to the row with the same Index.
+        /// written to the row with the same Index and to the programming.
         /// </summary>
         private void GridCanali_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         { 
@@ -195,6 +195,7 @@ namespace ImxGate.CtlProgrammazione
                 ClsTerminaleGrid termGrid = (ClsTerminaleGrid)GridCanali.SelectedItem;
                 TextBox txt = (TextBox)e.EditingElement;
                 ListTerminali.Find(term => term.Index == termGrid.Index).Nome = txt.Text;
+                ClsApplication.SetTerminalName(termGrid.Index, ClsApplication.AdjustStringLength(txt.Text, 24, true));
             }
         }
     }

@@ -221,6 +221,7 @@ namespace ImxGate.CtlProgrammazione
             {
                 ClsApplication.HideProgress();
                 ReloadData();
+                if (index < 0) return; // nessuno slot libero
                 string nomeTerm = ClsApplication.GetWlinkTerminalName(index);
                 ClsApplication.ShowMessage("FastSync completato: " + nomeTerm);
             }));
@@ -228,7 +229,7 @@ namespace ImxGate.CtlProgrammazione
 
         /// <summary>
         /// Resets the selected slot to its unprogrammed defaults: default 1-based name, address
-        /// 512, type 0 and sirene flags 0. Type 0 makes the slot count as unprogrammed for the
+        /// 512, type 0 and terminal flags 0. Type 0 makes the slot count as unprogrammed for the
         /// filter. The range check uses MaxTerminaliWlink.
         /// </summary>
         private void BtReset_Click(object sender, RoutedEventArgs e)
@@ -245,7 +246,7 @@ namespace ImxGate.CtlProgrammazione
                 ClsApplication.SetWlinkTerminalName(index, "Terminale Wlink " + (index + 1).ToString());
                 ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[index] = 512;
                 ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[index] = 0;
-                ClsApplication.Centrale.prog.PrgWlinkSireneFlags[index] = 0;
+                ClsApplication.Centrale.prog.PrgWlinkTerminaliFlags[index] = 0;
             }
 
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>

@@ -339,6 +339,7 @@ namespace ImxGate.CtlProgrammazione
 
                 ReloadData();
 
+                if (UsrFree < 0) return; // nessuno slot libero
                 string UsrName = ClsApplication.GetCodiceName(UsrFree);
 
                 ClsApplication.ShowMessage("FastSync completato: " + UsrName, false);

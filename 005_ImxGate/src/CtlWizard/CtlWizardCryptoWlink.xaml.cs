@@ -156,6 +156,7 @@ namespace ImxGate.CtlWizard
 			{
 				ClsApplication.HideProgress();
 				// The dialog opens with the slot's current name; cancelling keeps it.
+				if (index < 0) return; // nessuno slot libero
 				FormsUtils.FrmInputString form = new FormsUtils.FrmInputString(ClsApplication.GetCodiceName(index));
 				form.ShowDialog();
 				if (form.DialogResult == true)

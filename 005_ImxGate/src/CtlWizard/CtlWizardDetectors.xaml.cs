@@ -143,6 +143,7 @@ namespace ImxGate.CtlWizard
             Application.Current.Dispatcher.Invoke (() =>
             {
                 ImxGate.Cls.ClsApplication.HideProgress ();
+                if (ChFree < 0) return; // nessuno slot libero
                 var fr = new FrmInputString (GetChannelName (ChFree));
                 fr.ShowDialog ();
                 if (fr.DialogResult == true)

@@ -156,6 +156,7 @@ namespace ImxGate.CtlWizard {
         ClsApplication.HideProgress();
 
         // Imposta nome proxy
+        if (index < 0) return; // nessuno slot libero
         FormsUtils.FrmInputString form = new FormsUtils.FrmInputString(ClsApplication.GetCodiceName(index));
         form.ShowDialog();
 

@@ -140,6 +140,7 @@ namespace ImxGate.CtlWizard {
         ClsApplication.HideProgress();
 
         // Imposta descrizione periferica
+        if (index < 0) return; // nessuno slot libero
         FormsUtils.FrmInputString form = new FormsUtils.FrmInputString(ClsApplication.GetWlinkSirenName(index));
         form.ShowDialog();
 

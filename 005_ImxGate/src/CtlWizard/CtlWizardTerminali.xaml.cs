@@ -150,6 +150,7 @@ namespace ImxGate.CtlWizard
                     ClsApplication.HideProgress();
 
                     // Faccio scegliere il TAG del terminale
+                    if (deviceIndex < 0) return; // nessuno slot libero
                     FormsUtils.FrmInputString popup = new FormsUtils.FrmInputString(ClsApplication.GetWlinkTerminalName(deviceIndex));
                     // Dispatcher.Invoke is synchronous, so the event thread waits until this
                     // dialog is closed.

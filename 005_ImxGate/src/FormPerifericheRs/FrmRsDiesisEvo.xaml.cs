@@ -75,7 +75,7 @@ namespace ImxGate.FormPerifericheRs
             }
             catch (Exception ex)
             {
-                ClsApplication.SaveLogsFile("FrmRsDsound", "SetDataFromProgramming", "-", ex.Message);
+                ClsApplication.SaveLogsFile("FrmRsDiesisEvo", "SetDataFromProgramming", "-", ex.Message);
             }
         }
 
@@ -149,7 +149,7 @@ namespace ImxGate.FormPerifericheRs
                 sirena.FrqLampeggioStato = Convert.ToByte(TxtFrqLampeggioPeriodico.Text);
             else
             {
-                ClsApplication.ShowMessage("Numero lampeggi per allarme non valido [20 - 120]");
+                ClsApplication.ShowMessage("Numero lampeggi per allarme non valido [10 - 200]");
                 return false;
             }
 

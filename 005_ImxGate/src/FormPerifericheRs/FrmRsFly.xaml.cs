@@ -121,7 +121,7 @@ namespace ImxGate.FormPerifericheRs
             }
             else
             {
-                ClsApplication.ShowMessage("Numero lampeggi per allarme non valido [20 - 120]");
+                ClsApplication.ShowMessage("Numero lampeggi per allarme non valido [10 - 200]");
                 return false;
             }
             // Flags is rebuilt from zero, so any bit not tied to a checkbox is cleared on save.
@@ -146,7 +146,7 @@ namespace ImxGate.FormPerifericheRs
             }
             else
             {
-                ClsApplication.ShowMessage("Frequenza lampeggi di stato non valida [10 - 200 dSec]");
+                ClsApplication.ShowMessage("Frequenza lampeggi di stato non valida [20 - 120 dSec]");
                 return false;
             }
 

@@ -108,7 +108,7 @@ namespace ImxGate.FormPerifericheRs
                 ComboTipoSuono.SelectedIndex = device.AudioVolume;
 
                 // Gruppi di funzionamento
-                TxtGruppiFunzionamento.Text = ClsApplication.GetGruppiString(device.Sectors, false);
+                TxtGruppiFunzionamento.Text = ClsApplication.GetGruppiString(device.Sectors, true);
 
                 // Check del dispositivo
                 ChkLuminositaContinua.IsChecked = (device.Flags & 1) != 0;
@@ -414,7 +414,7 @@ namespace ImxGate.FormPerifericheRs
 
         private void BtSalvaCanale_Click(object sender, RoutedEventArgs e)
         {
-            DatiCorretti();
+            if (!DatiCorretti()) return;
             this.DialogResult = true;
             Close();
         }

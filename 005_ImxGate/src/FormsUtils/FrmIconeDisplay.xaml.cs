@@ -13,6 +13,11 @@ namespace ImxGate.FormsUtils
         EnumIcoDisplay[] allowedIcons;
         EnumIcoDisplay Selezione;
 
+        public FrmIconeDisplay()
+        {
+            InitializeComponent();
+        }
+
         public EnumIcoDisplay IconaSelezionata
         {
             get { return Selezione; }

@@ -208,7 +208,7 @@ namespace ImxGate.MemoriaStorica
                     Count++;
                     posEvent++;
 
-                    if (posEvent >= ComunicationBufferLenght)
+                    if (posEvent >= TotalEvent)
                         posEvent = 0;
 
                 }

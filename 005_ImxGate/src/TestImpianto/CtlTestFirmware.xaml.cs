@@ -95,7 +95,7 @@ namespace ImxGate.TestImpianto
 					ClsCanaleGrid row = new ClsCanaleGrid();
 					row.Index = index;
 					row.Indirizzo = ClsApplication.Centrale.prog.PrgCanaleIndirizzo[index];
-					row.Nome = ClsApplication.GetChannelName(index).Replace('0', ' ').Trim();
+					row.Nome = ClsApplication.GetChannelName(index).Replace('\0', ' ').Trim();
 					row.Dispositivo = ClsApplication.Centrale.prog.PrgCanaleDispositivo[index];
 					row.IsRilevatore = true;
 					lstChannels.Add(row);
@@ -115,7 +115,7 @@ namespace ImxGate.TestImpianto
 					// Siren addresses are 1-based slots. InviaCheckVersioneSingolo subtracts 1
 					// before sending.
 					row.Indirizzo = (ushort)(index + 1);
-					row.Nome = ClsApplication.GetSirenName(index).Replace('0', ' ').Trim();
+					row.Nome = ClsApplication.GetSirenName(index).Replace('\0', ' ').Trim();
 					row.Dispositivo = ClsApplication.Centrale.head.TipoSirene[index];
 					row.IsRilevatore = false;
 					lstChannels.Add(row);

@@ -90,9 +90,8 @@ namespace ImxGate.TestImpianto
                 lbl.Margin = new Thickness(2);
                 lbl.Background = null;
                 lbl.BorderBrush = null;
-                // Every '0' character, not only padding, becomes a space before the ends are
-                // trimmed.
-                lbl.Content = ClsApplication.GetSirenName(i).Replace('0', ' ').Trim();
+                // The NUL padding becomes spaces before the ends are trimmed.
+                lbl.Content = ClsApplication.GetSirenName(i).Replace('\0', ' ').Trim();
                 img.Source = ClsApplication.ImmagineSirena(2, i);
 
                 stk.Orientation = Orientation.Vertical;
@@ -126,7 +125,7 @@ namespace ImxGate.TestImpianto
                     lbl.Margin = new Thickness(2);
                     lbl.Background = null;
                     lbl.BorderBrush = null;
-                    lbl.Content = ClsApplication.GetWlinkSirenName(i).Replace('0', ' ').Trim();
+                    lbl.Content = ClsApplication.GetWlinkSirenName(i).Replace('\0', ' ').Trim();
                     img.Source = ClsApplication.ImmaginePeriferica(ClsApplication.Centrale.prog.PrgWlinkSireneTipo[i]);
 
                     stk.Orientation = Orientation.Vertical;

@@ -462,15 +462,15 @@ namespace ImxGate.TestImpianto
         }
 
         /// <summary>
-        /// The requested state carries only the clicked group's bit, or 255 for Totale. It is not
-        /// merged with the current systemState. It is stored in temp.SystemState before command
+        /// The clicked group's bit (255 for Totale) is cleared from the current systemState when set,
+        /// and added to it otherwise. The result is stored in temp.SystemState before command
         /// 0x0b is queued, because the command is queued with no payload.
         /// </summary>
         private void CambiaStatoSistema(byte bitwise)
         {
             byte TargetState = systemState;
-            if ((systemState & bitwise) != 0) TargetState = (byte)(bitwise);
-            else TargetState = (byte)(bitwise);
+            if ((systemState & bitwise) != 0) TargetState = (byte)(systemState & ~bitwise);
+            else TargetState = (byte)(systemState | bitwise);
 
             ClsApplication.Centrale.temp.SystemState = TargetState;
             PollingEnable = false;
