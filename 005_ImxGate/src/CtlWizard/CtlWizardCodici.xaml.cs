@@ -49,7 +49,7 @@ namespace ImxGate.CtlWizard
 		{
 			// The next step is stacked on top, and this one stays in the grid, so Prev returns
 			// here with CodeNum kept.
-			CtlWizardCryptoWlink newAdd = new CtlWizardCryptoWlink(ref Parent);
+			CtlWizardLineeFilari newAdd = new CtlWizardLineeFilari(ref Parent);
 			Parent.Children.Add(newAdd);
 		}
 

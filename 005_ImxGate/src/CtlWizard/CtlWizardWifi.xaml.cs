@@ -39,6 +39,7 @@ namespace ImxGate.CtlWizard
             // Qui prendo i dati della scheda e li scrivo in memoria virtuale
 
             SetValuesInProgramming();
+            Parent.Children.Add(new CtlWizardEnd(ref Parent));
         }
 
         private void BtFastSync_Click(object sender, RoutedEventArgs e)

@@ -980,6 +980,7 @@ namespace ImxGate.TestImpianto
 
         private void GridCanali_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            ProgrammaDaRemoto();
         }
 
         private void GridCanali_SelectionChanged(object sender, SelectionChangedEventArgs e)
