@@ -2307,7 +2307,7 @@ public static class ClsApplication
     /// </summary>
     public static string GetLineaName(int ioIndex)
     {
-        if (ioIndex > Centrale.MaxLineeFilari)
+        if (ioIndex >= Centrale.MaxLineeFilari)
             return Convert.ToString(ioIndex);
         int Len = 32;   //32
         int start = Len * ioIndex;
@@ -3697,7 +3697,7 @@ public static class ClsApplication
                     break;
 
                 case 155:
-                    eventString = "Riarmo canale: " + nChanName + ", Contatto C1 ";
+                    eventString = "Riarmo canale: " + nChanName + ", Contatto C2 ";
                     eventFamily = EVT_ALARM;
                     break;
 
