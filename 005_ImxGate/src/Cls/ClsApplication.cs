@@ -49,7 +49,7 @@ public static class ClsApplication
     /// Comandi alla centrale inviati per nome dal test firmware; i codici sono quelli che
     /// iMX.Core riconosce per le stesse richieste.
     /// </summary>
-    public enum EnumComandiCentrale : byte { CTR_RS485_DATA_READ = 0x34, CTR_RS485_1_256_LOCAL_READ = 0x3C, CTR_RS485_SIREN_READ = 0x50, CTR_FWDEVICE_REQUEST = 0x51, CTR_FILE_DESTINATION = 0x52, CTR_UPG_PERIPH_FIRMWARE = 0x53 };
+    public enum EnumComandiCentrale : byte { CTR_RS485_DATA_READ = 0x34, CTR_RS485_1_256_LOCAL_READ = 0x3C, CTR_RS485_SIREN_READ = 0x3D, CTR_FWDEVICE_REQUEST = 0x40, CTR_FILE_DESTINATION = 0x41, CTR_UPG_PERIPH_FIRMWARE = 0x42 };
     /// <summary>
     /// Tipo di una sirena WLINK in PrgWlinkSireneTipo: 0 è lo slot libero, come NON_REGISTRATO.
     /// </summary>

@@ -8,7 +8,7 @@ namespace ImxGate.Cls
     {
         public enum COMMAND : byte
         {
-            SNAPSHOT = 0x54,
+            SNAPSHOT = 0x50,
         }
 
         public enum SNAPSHOT_COMMAND_TYPE : byte
