@@ -2019,7 +2019,7 @@ namespace ImxGate
         {
             // The dialog edits WLINK terminals, sirens and user codes; each change comes back on
             // its own through FrmV_AggiornamentoDati.
-            TorvaVo.FrmSceltaPerifericaVarie Frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.UTENTE);
+            TorvaVo.FrmSceltaPerifericaVarie Frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.REMOTE);
             Frm.Terminali = GetListTerminaliWlink();
             Frm.Sirene = GetListSireneWlink();
             Frm.Codici = GetListCodiciUtente();
@@ -2035,7 +2035,7 @@ namespace ImxGate
             {
                 TorvaVo.Cls.ClsInfoPeriferica p = new TorvaVo.Cls.ClsInfoPeriferica();
                 p.index = i;
-                p.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.CODICE_TELECOMANDO;
+                p.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK;
                 p.Nome = ClsApplication.GetCodiceName(i);
                 p.Codice = ClsApplication.Centrale.prog.PrgCodiceNumero[i];
 
@@ -2094,7 +2094,7 @@ namespace ImxGate
                     ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[p.index] = (byte)p.DeviceType;
                     ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[p.index] = p.Address;
                 }
-                else if (p.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.CODICE_TELECOMANDO)
+                else if (p.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK)
                 {
                     ClsApplication.Centrale.prog.PrgCodiceNumero[p.index] = p.Codice;
                     // Keeps the lower three bytes of the access word, clears the top byte, then

@@ -957,7 +957,7 @@ namespace ImxGate.CtlProgrammazione
                 || device == ClsApplication.enumPeriferiche.GUARDIAN_WLINK || device == ClsApplication.enumPeriferiche.GUARDIAN_WLINK_WA)
             {
                 var frm = new FrmWlinkSensoreEsterno(PrgData);
-                frm.Device = device;
+                frm.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                 frm.ShowDialog();
                 if (frm.NEW_PROGRAMMING_FROM_PC)
                 {

@@ -142,7 +142,7 @@ namespace ImxGate.CtlProgrammazione
 
         private void BtProgrammaExtender_Click(object sender, RoutedEventArgs e)
         {
-            TorvaVo.FrmSceltaPerifericaVarie finestra = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.Ripetitore);
+            TorvaVo.FrmSceltaPerifericaVarie finestra = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.ROUTERS);
             finestra.ShowDialog();
         }
     }

@@ -261,7 +261,7 @@ namespace ImxGate.CtlProgrammazione
 
             // ShowDialog blocks, so the handler is attached only while the dialog is open and
             // removed once it closes.
-            TorvaVo.FrmSceltaPerifericaVarie frmV = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.Sirene);
+            TorvaVo.FrmSceltaPerifericaVarie frmV = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.SIREN);
             frmV.Sirene = GetListSireneWlink();
 
             frmV.AggiornamentoDati += FrmV_AggiornamentoDati;
@@ -283,7 +283,7 @@ namespace ImxGate.CtlProgrammazione
             {
                 ClsInfoPeriferica cip = new ClsInfoPeriferica();
                 cip.index = i;
-                cip.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA;
+                cip.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA_WLINK;
                 cip.Nome = ClsApplication.GetWlinkSirenName(i);
                 cip.Address = ClsApplication.Centrale.prog.PrgWlinkSireneIndirizzo[i];
                 cip.DeviceType = ClsApplication.Centrale.prog.PrgWlinkSireneTipo[i];
@@ -303,7 +303,7 @@ namespace ImxGate.CtlProgrammazione
                 ClsInfoPeriferica cip = (ClsInfoPeriferica)sender;
                 if (cip != null)
                 {
-                    if (cip.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA)
+                    if (cip.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA_WLINK)
                     {
                         ClsApplication.Centrale.prog.PrgWlinkSireneTipo[cip.index] = (byte)cip.DeviceType;
                         ClsApplication.Centrale.prog.PrgWlinkSireneIndirizzo[cip.index] = cip.Address;

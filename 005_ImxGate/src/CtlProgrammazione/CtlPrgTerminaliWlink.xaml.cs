@@ -297,7 +297,7 @@ namespace ImxGate.CtlProgrammazione
         private void BtSceltaPeriferica(object sender, RoutedEventArgs e)
         {
             InitConfigPeriferiche();
-            TorvaVo.FrmSceltaPerifericaVarie frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.TerminaleWlink);
+            TorvaVo.FrmSceltaPerifericaVarie frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.TERMINALS);
             frm.Terminali = GetListTerminaliWlink();
             frm.AggiornamentoDati += Frm_AggiornamentoDati;
             frm.ShowDialog();
@@ -314,7 +314,7 @@ namespace ImxGate.CtlProgrammazione
             {
                 ClsInfoPeriferica det = new ClsInfoPeriferica();
                 det.index = index;
-                det.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.TerminaleWlink;
+                det.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.TERMINALE_WLINK;
                 det.Nome = ImxGate.Cls.ClsApplication.GetWlinkTerminalName(index);
                 det.Address = ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[index];
                 det.DeviceType = ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[index];
@@ -335,7 +335,7 @@ namespace ImxGate.CtlProgrammazione
                 ClsInfoPeriferica det = (ClsInfoPeriferica)sender;
                 if (det != null)
                 {
-                    if (det.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.TerminaleWlink)
+                    if (det.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.TERMINALE_WLINK)
                     {
                         // DeviceType is narrowed to byte to fit PrgWlinkTerminaliTipo.
                         ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[det.index] = (byte)det.DeviceType;

@@ -367,7 +367,7 @@ namespace ImxGate.CtlProgrammazione
         {
             InitConfigPeriferiche();
 
-            TorvaVo.FrmSceltaPerifericaVarie f = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.TastieriUtenti);
+            TorvaVo.FrmSceltaPerifericaVarie f = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.REMOTE);
 
             // Every slot is passed, including unprogrammed ones whose code is uint.MaxValue.
             f.Codici = GetListCodiciUtente();
@@ -390,7 +390,7 @@ namespace ImxGate.CtlProgrammazione
                 TorvaVo.Cls.ClsInfoPeriferica p = new TorvaVo.Cls.ClsInfoPeriferica();
 
                 p.index = i;
-                p.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.Codice;
+                p.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK;
                 p.Nome = ClsApplication.GetCodiceName(i);
                 p.Codice = ClsApplication.Centrale.prog.PrgCodiceNumero[i];
 
@@ -410,7 +410,7 @@ namespace ImxGate.CtlProgrammazione
 
                 if (p != null)
                 {
-                    if (p.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.Codice)
+                    if (p.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK)
                     {
                         ClsApplication.Centrale.prog.PrgCodiceNumero[p.index] = p.Codice;
                         // The same bit change as the FastSync path: keep the low 24 bits, then set

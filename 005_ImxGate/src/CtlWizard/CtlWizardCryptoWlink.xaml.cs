@@ -110,7 +110,7 @@ namespace ImxGate.CtlWizard
 				}
 				else
 				{
-					ClsUsbPod.EnumUsbPodError error = (ClsUsbPod.EnumUsbPodError)data.Error;
+					ClsUsbPod.EnumUsbPodError error = (ClsUsbPod.EnumUsbPodError)data.Value.Error;
 					ClsApplication.HideProgress();
 					ClsApplication.ShowMessage("Errore FastSync: " + error.ToString(), true);
 				}
@@ -127,7 +127,7 @@ namespace ImxGate.CtlWizard
 			ClsUsbPod.UsbPodCmdData? data = (ClsUsbPod.UsbPodCmdData?)sender;
 			// ReturnValue must be a uint[] holding radio id at 0 and sync word at 1; any other
 			// type throws InvalidCastException.
-			uint[] param = (uint[])data.ReturnValue;
+			uint[] param = (uint[])data.Value.ReturnValue;
 			uint radioId = param[0];
 			uint synchroWord = param[1];
 			//------------------------------

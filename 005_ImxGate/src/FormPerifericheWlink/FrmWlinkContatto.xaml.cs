@@ -7,6 +7,7 @@ using ImxGate.Cls;
 using ImxGate.FormsUtils;
 using HandyControl.Tools;
 using iMX;
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 
 namespace ImxGate.FormPerifericheWlink
 {

@@ -12,6 +12,7 @@ using TorvaVo;
 using UsbPod;
 using iMX;
 using ClsApplication = ImxGate.Cls.ClsApplication;
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 
 namespace ImxGate.FormProgrammazioni;
 /// <summary>

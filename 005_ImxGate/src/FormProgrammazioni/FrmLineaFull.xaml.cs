@@ -11,6 +11,7 @@ using TorvaVo;
 
 using ImxGate.Cls;
 using ImxGate.FormsUtils;
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 
 namespace ImxGate.FormProgrammazioni
 {

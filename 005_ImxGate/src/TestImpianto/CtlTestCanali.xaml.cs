@@ -1223,7 +1223,7 @@ namespace ImxGate.TestImpianto
                 case ClsApplication.enumPeriferiche.ORION_WLINK:
                 case ClsApplication.enumPeriferiche.ORION_WLINK_DT:
                     FrmWlinkSensoreInterno form00 = new FrmWlinkSensoreInterno(ref ListInfoCanale);
-                    form00.Device = device;
+                    form00.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form00.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.FULLDOOR:
@@ -1232,63 +1232,63 @@ namespace ImxGate.TestImpianto
                 case ClsApplication.enumPeriferiche.MICRODOOR_SX:
                 case ClsApplication.enumPeriferiche.TWINGUARD:
                     FrmWlinkContatto form01 = new FrmWlinkContatto(ref ListInfoCanale);
-                    form01.Device = device;
+                    form01.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form01.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.UNIGUARD:
                     FrmWlinkUniguard form02 = new FrmWlinkUniguard(ref ListInfoCanale);
-                    form02.Device = device;
+                    form02.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form02.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.VEGA_WLINK:
                 case ClsApplication.enumPeriferiche.VEGA_DUAL_WLINK:
                     FrmWlinkVega form03 = new FrmWlinkVega(ref ListInfoCanale);
-                    form03.Device = device;
+                    form03.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form03.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.SENTINEL_WLINK:
                 case ClsApplication.enumPeriferiche.SIRIO_WLINK:
                 case ClsApplication.enumPeriferiche.GUARDIAN_WLINK:
                     FrmWlinkSensoreEsterno form04 = new FrmWlinkSensoreEsterno(ref ListInfoCanale);
-                    form04.Device = device;
+                    form04.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form04.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.SENSE:
                     FrmWlinkSense form05 = new FrmWlinkSense(ref ListInfoCanale);
-                    form05.Device = device;
+                    form05.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form05.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.NEMO_WLINK:
                     FrmWlinkNemo form06 = new FrmWlinkNemo(ref ListInfoCanale);
-                    form06.Device = device;
+                    form06.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form06.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.BORA_WLINK:
                 case ClsApplication.enumPeriferiche.BORA_DUAL_WLINK:
                     FrmWlinkBora form07 = new FrmWlinkBora(ref ListInfoCanale);
-                    form07.Device = device;
+                    form07.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form07.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.SENTINEL_I_WLINK:
                     FrmWlinkSentinelInnova form08 = new FrmWlinkSentinelInnova(ref ListInfoCanale);
-                    form08.Device = device;
+                    form08.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form08.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.OBSERVER_WLINK:
                 case ClsApplication.enumPeriferiche.OBSERVER_DUAL_WLINK:
                 case ClsApplication.enumPeriferiche.OBSERVER_DUAL_WLINK_AMK:
                     FrmWlinkObserver form10 = new FrmWlinkObserver(ref ListInfoCanale);
-                    form10.Device = device;
+                    form10.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form10.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.GEMINI_WLINK:
                     FrmWlinkGemini form11 = new FrmWlinkGemini(ref ListInfoCanale);
-                    form11.Device = device;
+                    form11.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form11.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.GUARDIAN_OBS_WLINK_ID:
                     FrmWlinkGuardianObs form12 = new FrmWlinkGuardianObs(ref ListInfoCanale);
-                    form12.Device = device;
+                    form12.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                     form12.ShowDialog();
                     break;
             }
