@@ -1,3 +1,4 @@
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,7 +8,6 @@ using ImxGate.Cls;
 using ImxGate.FormsUtils;
 using HandyControl.Tools;
 using iMX;
-using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 
 namespace ImxGate.FormPerifericheWlink
 {

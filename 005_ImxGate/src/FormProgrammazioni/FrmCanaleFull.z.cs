@@ -1,3 +1,4 @@
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -12,7 +13,6 @@ using TorvaVo;
 using UsbPod;
 using iMX;
 using ClsApplication = ImxGate.Cls.ClsApplication;
-using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 
 namespace ImxGate.FormProgrammazioni;
 /// <summary>

@@ -1,3 +1,4 @@
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,7 +12,6 @@ using TorvaVo;
 
 using ImxGate.Cls;
 using ImxGate.FormsUtils;
-using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 
 namespace ImxGate.FormProgrammazioni
 {
