@@ -11,7 +11,7 @@ namespace RallaDex.Cls
     /// which request is outstanding, and its reply is routed by that value. Results are stored in
     /// public fields before the matching event fires.
     /// </summary>
-    public class ClsZENLELIXCloudManager
+    public partial class ClsZENLELIXCloudManager
     {
         private ClsHttpClient.ClsHttpClient WebClient;
         public int UserID;
@@ -28,11 +28,12 @@ namespace RallaDex.Cls
 
         //Password API
         private const string API_PSW = "<API_PASSWORD>"; 
-        private const string URL_CSICLOUD_LOGIN = "https://cloud.example/cloud/GetUtenteLogin.php";
-        private const string URL_CSICLOUD_CENTRALI = "https://cloud.example/cloud/GetUtenteCentrali.php";
-        private const string URL_CSICLOUD_GET_UID_INFO = "https://cloud.example/cloud/GetUidInfo.php";
-        private const string URL_CSICLOUD_INSERT_NEW = "https://cloud.example/cloud/AddNewCentrale.php";
-        private const string URL_CSICLOUD_BETA_PROGRAM = "https://cloud.example/cloud/SetBetaMessaggio.php";
+        private static string URL_CSICLOUD_LOGIN => ClsCloudSettings.Default.UrlCloud + "GetUtenteLogin.php";
+        private static string URL_CSICLOUD_CENTRALI => ClsCloudSettings.Default.UrlCloud + "GetUtenteCentrali.php";
+        private static string URL_CSICLOUD_GET_UID_INFO => ClsCloudSettings.Default.UrlCloud + "GetUidInfo.php";
+        private static string URL_CSICLOUD_INSERT_NEW => ClsCloudSettings.Default.UrlCloud + "AddNewCentrale.php";
+        private static string URL_CSICLOUD_DELETE => ClsCloudSettings.Default.UrlCloud + "DeleteCentrale.php";
+        private static string URL_CSICLOUD_BETA_PROGRAM => ClsCloudSettings.Default.UrlCloud + "SetBetaMessaggio.php";
 
         /// <summary>
         /// NOTHING means idle. Every public call returns without sending anything unless this is
@@ -49,6 +50,18 @@ namespace RallaDex.Cls
         public event EventHandler StatoConnessione;
         public event EventHandler StatoUidInfo;
         public event EventHandler BetaProgramInfo;
+        public event EventHandler CentraleAggiunta;
+
+        /// <summary>
+        /// Esito dell'ultima AddCentrale, valido quando scatta CentraleAggiunta.
+        /// </summary>
+        public bool CentraleAggiuntaOk;
+        public event EventHandler CentraleCancellata;
+
+        /// <summary>
+        /// Esito dell'ultima CancellaCentrale, valido quando scatta CentraleCancellata.
+        /// </summary>
+        public bool CentraleCancellataOk;
 
        
 
@@ -198,6 +211,24 @@ namespace RallaDex.Cls
         }
 
 
+        //Toglie una centrale dal cloud dell'utente
+        public void CancellaCentrale(string UID)
+        {
+            if (CSICLOUD_OPERATION != CLOUD_FASE.NOTHING)
+                return;
+
+            List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
+            list.Add(new KeyValuePair<string, string>("username", _username));
+            list.Add(new KeyValuePair<string, string>("password", _password));
+            list.Add(new KeyValuePair<string, string>("ApiPsw", API_PSW));
+            list.Add(new KeyValuePair<string, string>("UserId", Convert.ToString(UserID)));
+            list.Add(new KeyValuePair<string, string>("UID", UID));
+
+            CSICLOUD_OPERATION = CLOUD_FASE.DELETE_CENTRALE;
+            WebClient.GetStringFromUriWithPOST(URL_CSICLOUD_DELETE, list);
+        }
+
+
         #region EVENT
 
         void WebClient_ClientError(Exception Exc, string ErrorString)
@@ -224,6 +255,11 @@ namespace RallaDex.Cls
                     break;
                 case CLOUD_FASE.ADD_CENTRALE:
                     ElaboraCentraleAggiunta(ref buffer);
+                    break;
+                case CLOUD_FASE.DELETE_CENTRALE:
+                    CSICLOUD_OPERATION = CLOUD_FASE.NOTHING;
+                    CentraleCancellataOk = System.Text.Encoding.ASCII.GetString(buffer) == "0";
+                    CentraleCancellata?.Invoke(this, EventArgs.Empty);
                     break;
                 case CLOUD_FASE.SET_BETA_MESSAGGIO:
                     // Any reply ends the report. BetaProgramInfo fires whatever the body says.
@@ -343,6 +379,8 @@ namespace RallaDex.Cls
                 b = true;
             else
                 b = false;
+            CentraleAggiuntaOk = b;
+            CentraleAggiunta?.Invoke(this, EventArgs.Empty);
         }
         #endregion
 
