@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using iMX.Structs;
+using UsbPod;
 
 namespace iMX
 {
