@@ -345,29 +345,21 @@ namespace iMX
         #region Trasferimenti
 
         /// <summary>
-        /// The programming areas, each sent and read in 1024-byte blocks: the image, then the
-        /// Wlink detector data, the RS terminals and the RS sirens (Programmazione.GetExtraData
-        /// split in three).
+        /// The programming areas, in file order, each sent and read in 1024-byte blocks: the
+        /// image, then the Wlink detector data, the RS terminals and the RS sirens. A panel with
+        /// another image overrides this, ImpostaAreeProgrammazione and TipoUpload.
         /// </summary>
         protected virtual byte[][] AreeProgrammazione()
         {
-            byte[] extra = prog.GetExtraData();
-            int terminali = Programmazione.NUM_TERMINALI_RS * Programmazione.DIM_STARLIGHT;
-            int sirene = Programmazione.NUM_SIRENE_RS * Programmazione.DIM_SIRENA_ID;
-            int sensori = extra.Length - terminali - sirene;
-            return new byte[][] { prog.GetData(), Parte(extra, 0, sensori), Parte(extra, sensori, terminali), Parte(extra, sensori + terminali, sirene) };
+            byte[][] radio = prog.GetDatiRadio();
+            return new byte[][] { prog.GetData(), radio[0], radio[1], radio[2] };
         }
 
         protected virtual void ImpostaAreeProgrammazione(byte[][] aree)
         {
             int offset = 0;
             prog.ReadData(aree[0], ref offset);
-            byte[] extra = new byte[aree[1].Length + aree[2].Length + aree[3].Length];
-            aree[1].CopyTo(extra, 0);
-            aree[2].CopyTo(extra, aree[1].Length);
-            aree[3].CopyTo(extra, aree[1].Length + aree[2].Length);
-            offset = 0;
-            prog.ReadExtraData(extra, ref offset);
+            prog.SetDatiRadio(aree[1], aree[2], aree[3]);
         }
 
         /// <summary>Progress type of each area while uploading.</summary>
@@ -708,7 +700,7 @@ namespace iMX
             return c;
         }
 
-        static void Verifica(ReturnRead esito)
+        protected static void Verifica(ReturnRead esito)
         {
             if (esito != ReturnRead.READ_OK)
                 throw new ErroreProtocollo(TypeError.CommandError);

@@ -1,5 +1,5 @@
 using System;
-using System.Text;
+using System.Collections.Generic;
 using iMX.Structs;
 using UsbPod;
 
@@ -100,55 +100,58 @@ namespace iMX
             }
         }
 
-        public bool HaMulticonnect { get { return (head.InstalledOptions & 0x0002) != 0; } }
-        public bool HaRFPortSlot1 { get { return (head.InstalledOptions & 0x0004) != 0; } }
-        public bool HaRFPortSlot2 { get { return (head.InstalledOptions & 0x0010) != 0; } }
-        public bool HaTelcom { get { return (head.InstalledOptions & 0x0080) != 0; } }
+        public virtual bool HaMulticonnect { get { return (head.InstalledOptions & 0x0002) != 0; } }
+        public virtual bool HaRFPortSlot1 { get { return (head.InstalledOptions & 0x0004) != 0; } }
+        public virtual bool HaRFPortSlot2 { get { return (head.InstalledOptions & 0x0010) != 0; } }
+        public virtual bool HaTelcom { get { return (head.InstalledOptions & 0x0080) != 0; } }
         /// <summary>The display models have the internal speaker.</summary>
-        public bool HaAltoparlanteInterno { get { return (Utils.enumPeriferiche)head.IdDispositivo == Utils.enumPeriferiche.IMX_LITE_PLUS_DISPLAY || !IsLite && !IsGate; } }
+        public virtual bool HaAltoparlanteInterno { get { return (Utils.enumPeriferiche)head.IdDispositivo == Utils.enumPeriferiche.IMX_LITE_PLUS_DISPLAY || !IsLite && !IsGate; } }
 
-        public int MaxCanali { get { return Programmazione.NUM_CANALI; } }
-        public int MaxUtenti { get { return Programmazione.NUM_CODICI; } }
+        public virtual int MaxCanali { get { return Programmazione.NUM_CANALI; } }
+        public virtual int MaxUtenti { get { return Programmazione.NUM_CODICI; } }
         /// <summary>Gate and Lite panels have 4 wired lines, the others 16.</summary>
-        public int MaxLineeFilari { get { return IsGate || IsLite ? 4 : Programmazione.NUM_LINEE; } }
-        public int MaxUscite { get { return IsGate ? 3 : IsLite ? 4 : Programmazione.NUM_USCITE; } }
-        public int MaxSireneWlink { get { return Programmazione.NUM_WLINK; } }
-        public int MaxTerminaliWlink { get { return Programmazione.NUM_WLINK; } }
-        public int MaxExtenderWlink { get { return prog.PrgWlinkRepeaterPaths.GetLength(1); } }
+        public virtual int MaxLineeFilari { get { return IsGate || IsLite ? 4 : Programmazione.NUM_LINEE; } }
+        public virtual int MaxUscite { get { return IsGate ? 3 : IsLite ? 4 : Programmazione.NUM_USCITE; } }
+        public virtual int MaxSireneWlink { get { return Programmazione.NUM_WLINK; } }
+        public virtual int MaxTerminaliWlink { get { return Programmazione.NUM_WLINK; } }
+        public virtual int MaxExtenderWlink { get { return prog.PrgWlinkRepeaterPaths.GetLength(1); } }
         /// <summary>The RS-485 bus (terminals, sirens, I-plus) is on the full iMX models only.</summary>
-        public int MaxIplus { get { return IsGate || IsLite ? 0 : Programmazione.NUM_IPLUS; } }
-        public int MaxSireneRS { get { return IsGate || IsLite ? 0 : Programmazione.NUM_SIRENE_RS; } }
-        public int MaxTerminaliRS { get { return IsGate || IsLite ? 0 : Programmazione.NUM_TERMINALI_RS; } }
+        public virtual int MaxIplus { get { return IsGate || IsLite ? 0 : Programmazione.NUM_IPLUS; } }
+        public virtual int MaxSireneRS { get { return IsGate || IsLite ? 0 : Programmazione.NUM_SIRENE_RS; } }
+        public virtual int MaxTerminaliRS { get { return IsGate || IsLite ? 0 : Programmazione.NUM_TERMINALI_RS; } }
 
         #endregion
 
         #region File di programmazione
 
         /// <summary>
-        /// Reads a programming file: the 106-byte header (Header), the 16,384-byte image, then the
-        /// Wlink radio data (Programmazione.GetExtraData). A file that ends after the image keeps
-        /// the radio data as they were.
+        /// Reads a programming file: the 106-byte header (Header), then the programming areas
+        /// (AreeProgrammazione: the 16,384-byte image, then the Wlink radio data). Areas the file
+        /// does not reach keep what they held.
         /// </summary>
         public void ReadProgrammingFromFile(byte[] file)
         {
+            byte[][] aree = AreeProgrammazione();
+            if (file.Length < Header.DIMENSIONE + aree[0].Length)
+                throw new ArgumentException("programming file shorter than header and image");
             head.Read(file);
             int offset = Header.DIMENSIONE;
-            prog.ReadData(file, ref offset);
-            if (file.Length >= offset + prog.DimensioneExtra)
-                prog.ReadExtraData(file, ref offset);
+            foreach (byte[] area in aree)
+            {
+                if (offset + area.Length <= file.Length)
+                    Array.Copy(file, offset, area, 0, area.Length);
+                offset += area.Length;
+            }
+            ImpostaAreeProgrammazione(aree);
         }
 
         /// <summary>The inverse of ReadProgrammingFromFile.</summary>
         public byte[] WriteProgrammingToFile()
         {
-            byte[] h = head.GetData();
-            byte[] image = prog.GetData();
-            byte[] extra = prog.GetExtraData();
-            byte[] file = new byte[h.Length + image.Length + extra.Length];
-            h.CopyTo(file, 0);
-            image.CopyTo(file, h.Length);
-            extra.CopyTo(file, h.Length + image.Length);
-            return file;
+            List<byte> file = new List<byte>(head.GetData());
+            foreach (byte[] area in AreeProgrammazione())
+                file.AddRange(area);
+            return file.ToArray();
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace iMX
     /// iMX ones (80 channels, 16 wired lines, 32 codes, 8 groups, 6 outputs, 16 Wlink sirens and
     /// terminals). ReadData and GetData walk the same list, so an image read and written back is
     /// unchanged. The Wlink radio data (detectors, terminals, sirens) are not part of the image:
-    /// they travel after it, in the programming file and in the panel transfer (GetExtraData).
+    /// they travel after it, in the programming file and in the panel transfer (GetDatiRadio).
     /// </summary>
     public class Programmazione
     {
@@ -288,38 +288,31 @@ namespace iMX
             return buf;
         }
 
-        /// <summary>Size of the Wlink radio data that follow the image (GetExtraData).</summary>
-        public int DimensioneExtra
-        {
-            get { return PrgWlinkDetectors.Length + StateWlinkDetectors.Length + WorkinghoursWlinkDetectors.Length + BatteryStateWlinkDetectors.Length + terminali.Length + sirene.Length; }
-        }
-
         /// <summary>
-        /// The radio data kept beside the image, in this order: Wlink detector programming, detector
-        /// state, working hours, low batteries, RS terminal slots, RS siren slots.
+        /// The radio data kept beside the image, as three blocks: the Wlink detectors (programming,
+        /// state, working hours, low batteries), the RS terminal slots, the RS siren slots.
         /// </summary>
-        public byte[] GetExtraData()
+        internal byte[][] GetDatiRadio()
         {
-            byte[] buf = new byte[DimensioneExtra];
-            Extra(new Cursore(buf, 0, true));
-            return buf;
+            byte[] sensori = new byte[PrgWlinkDetectors.Length + StateWlinkDetectors.Length + WorkinghoursWlinkDetectors.Length + BatteryStateWlinkDetectors.Length];
+            Sensori(new Cursore(sensori, 0, true));
+            return new byte[][] { sensori, (byte[])terminali.Clone(), (byte[])sirene.Clone() };
         }
 
-        /// <summary>Inverse of GetExtraData, from buf[offset]; offset ends past the data.</summary>
-        public void ReadExtraData(byte[] buf, ref int offset)
+        /// <summary>Inverse of GetDatiRadio.</summary>
+        internal void SetDatiRadio(byte[] sensori, byte[] terminali, byte[] sirene)
         {
-            Extra(new Cursore(buf, offset, false));
-            offset += DimensioneExtra;
+            Sensori(new Cursore(sensori, 0, false));
+            Array.Copy(terminali, this.terminali, this.terminali.Length);
+            Array.Copy(sirene, this.sirene, this.sirene.Length);
         }
 
-        void Extra(Cursore c)
+        void Sensori(Cursore c)
         {
             c.Bytes(PrgWlinkDetectors);
             c.Bytes(StateWlinkDetectors);
             c.Bytes(WorkinghoursWlinkDetectors);
             c.Bytes(BatteryStateWlinkDetectors);
-            c.Bytes(terminali);
-            c.Bytes(sirene);
         }
 
         public byte[] GetVisionProgramming(int index) { return Blocco(terminali, index * DIM_STARLIGHT, DIM_VISION); }

@@ -91,6 +91,20 @@ namespace Tests.iMX
         }
 
         [Fact]
+        public void KeepSocketOpenKeepsTheSession()
+        {
+            core.KeepSocketOpen = true;
+            Atteso("SystemCheckRequestEvent", 0x13);
+            Atteso("SystemDataRequestEvent", 0x01);
+            Assert.Equal(1, panel.Sessions);
+            core.DisconnectSocket();
+            core.KeepSocketOpen = false;
+            Atteso("SystemDataRequestEvent", 0x01);
+            Atteso("SystemDataRequestEvent", 0x01);
+            Assert.Equal(3, panel.Sessions);
+        }
+
+        [Fact]
         public void SystemCheck()
         {
             panel.SystemCheck[116] = 1;
