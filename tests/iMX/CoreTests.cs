@@ -238,6 +238,30 @@ namespace Tests.iMX
         }
 
         [Fact]
+        public void FirmwareSentInPackets()
+        {
+            byte[] fw = new byte[2500];
+            fw[2499] = 0x77;
+            core.temp.FwData.fileBuffer = fw;
+            core.temp.FwData.fileName = Encoding.ASCII.GetBytes("imx.hex");
+            Atteso("FirmwareDownloadCommandEvent", 0x40);
+            Assert.Equal("imx.hex", panel.FileName);
+            Assert.Equal(fw, panel.File.ToArray());
+            Assert.Equal(3, core.temp.FwData.PacketNumber);
+            Assert.Equal(100, core.temp.FwData.Progress);
+        }
+
+        [Fact]
+        public void CryptoSynchroSentAndCleared()
+        {
+            core.cryptoSynchro[3].newSynchro = true;
+            core.cryptoSynchro[3].SynchroWord = 0x01020304;
+            Atteso("CryptoSynchroWriteEvent", 0x35);
+            Assert.Equal(new byte[] { 1, 4, 3, 2, 1 }, panel.CryptoSynchro[15..20]);
+            Assert.False(core.cryptoSynchro[3].newSynchro);
+        }
+
+        [Fact]
         public void SimStateOfIMXBeforeFw1111HasNoNetworkCode()
         {
             // iMX 10.5: the reply ends at byte 169
