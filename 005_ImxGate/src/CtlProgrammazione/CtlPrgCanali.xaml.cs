@@ -2,7 +2,6 @@ using TorvaVo;
 using TorvaVo.FormPerifericheRs;
 using TorvaVo.FormPerifericheRS;
 using TorvaVo.FormPerifericheWlink;
-using TorvaVo.FormPerifericheWlink.PeriferiGen2;
 using ImxGate.Cls;
 using ImxGate.FormProgrammazioni;
 using ImxGate.FormsUtils;
@@ -540,6 +539,7 @@ namespace ImxGate.CtlProgrammazione
             Application.Current.Dispatcher.Invoke(() => {
                 ClsApplication.HideProgress();
                 ReloadData();
+                if (ChFree < 0) return; // nessuno slot libero
                 var name = ClsApplication.GetChannelName(ChFree);
                 ClsApplication.ShowMessage("FastSync completato: " + name, false);
             });
@@ -957,7 +957,7 @@ namespace ImxGate.CtlProgrammazione
                 || device == ClsApplication.enumPeriferiche.GUARDIAN_WLINK || device == ClsApplication.enumPeriferiche.GUARDIAN_WLINK_WA)
             {
                 var frm = new FrmWlinkSensoreEsterno(PrgData);
-                frm.Device = device;
+                frm.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
                 frm.ShowDialog();
                 if (frm.NEW_PROGRAMMING_FROM_PC)
                 {
@@ -1177,6 +1177,7 @@ namespace ImxGate.CtlProgrammazione
             var menuItem = (MenuItem)sender;
 
             var destIndex = ScegliLineaCanale(false);
+            if (destIndex < 0) return; // scelta annullata
 
             var campo = menuItem.Tag.ToString().ToUpper();
             if (campo == null) { return; }
@@ -1225,7 +1226,7 @@ namespace ImxGate.CtlProgrammazione
         {
             FrmSelezionaLineaCanale FrmSl = new FrmSelezionaLineaCanale(isLinea);
             FrmSl.ShowDialog();
-            return FrmSl.Value;
+            return FrmSl.DialogResult == true ? FrmSl.Value : -1;
         }
         #endregion
         #region RsDeviceController this is RsDevice Interface

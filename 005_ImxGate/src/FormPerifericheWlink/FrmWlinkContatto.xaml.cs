@@ -1,3 +1,4 @@
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -5,6 +6,7 @@ using System.Windows.Input;
 using FendeLia;
 using ImxGate.Cls;
 using ImxGate.FormsUtils;
+using TorvaVo;
 using HandyControl.Tools;
 using iMX;
 using UsbPod;
