@@ -125,6 +125,15 @@ namespace iMX
         public byte[,] PrgOutputNames = new byte[NUM_USCITE, 24];
         public byte PrgOutputTcpDrive;
         public UInt16 PrgServiceTimeout;
+        public byte PrgProveCodicePermesse;
+        public byte PrgUsciteErroriCodice;
+        public byte PrgUsciteTamperCentrale;
+
+        // Alimentazione
+        public byte PrgUsciteAssenzaRete;
+        public byte PrgUsciteInsufBatteria;
+        public byte PrgUsciteBatteriePeriferiche;
+        public UInt16 PrgRitardoAssenzaRete;
 
         // Comunicatore
         /// <summary>16 numbers of 10 bytes, 16 names of 16 bytes.</summary>
@@ -194,6 +203,7 @@ namespace iMX
         public byte[,] PrgWlinkSirenNames = new byte[NUM_WLINK, 24];
         public UInt16[] PrgWlinkTerminaliIndirizzo = new UInt16[NUM_WLINK];
         public byte[] PrgWlinkTerminaliTipo = new byte[NUM_WLINK];
+        public byte[] PrgWlinkTerminaliFlags = new byte[NUM_WLINK];
         public byte[] PrgGruppiTerminaliWlink = new byte[NUM_WLINK];
         public byte[,] PrgWlinkTerminalNames = new byte[NUM_WLINK, 24];
         public UInt16 PrgXapeWlinkParziale;
@@ -429,6 +439,14 @@ namespace iMX
             c.Bytes(PrgOutputNames);
             PrgOutputTcpDrive = c.Byte(PrgOutputTcpDrive);
             PrgServiceTimeout = c.Word(PrgServiceTimeout);
+            PrgProveCodicePermesse = c.Byte(PrgProveCodicePermesse);
+            PrgUsciteErroriCodice = c.Byte(PrgUsciteErroriCodice);
+            PrgUsciteTamperCentrale = c.Byte(PrgUsciteTamperCentrale);
+
+            PrgUsciteAssenzaRete = c.Byte(PrgUsciteAssenzaRete);
+            PrgUsciteInsufBatteria = c.Byte(PrgUsciteInsufBatteria);
+            PrgUsciteBatteriePeriferiche = c.Byte(PrgUsciteBatteriePeriferiche);
+            PrgRitardoAssenzaRete = c.Word(PrgRitardoAssenzaRete);
 
             c.Bytes(PrgCommNumeriTelefonici);
             c.Bytes(PrgCommNomiNumeriTelefonici);
@@ -494,6 +512,7 @@ namespace iMX
             c.Bytes(PrgWlinkSirenNames);
             c.Words(PrgWlinkTerminaliIndirizzo);
             c.Bytes(PrgWlinkTerminaliTipo);
+            c.Bytes(PrgWlinkTerminaliFlags);
             c.Bytes(PrgGruppiTerminaliWlink);
             c.Bytes(PrgWlinkTerminalNames);
             PrgXapeWlinkParziale = c.Word(PrgXapeWlinkParziale);
