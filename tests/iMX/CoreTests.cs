@@ -238,6 +238,18 @@ namespace Tests.iMX
         }
 
         [Fact]
+        public void RsSearchGivesTheBusInBufferArgs()
+        {
+            panel.RsDetectors[3] = 84;
+            panel.RsDetectors[4] = 2;
+            Tuple<string, EventArgs> r = Esegui(0x3C, new byte[] { 1 });
+            Assert.Equal("RsDetectorAllTypeRequestEvent", r.Item1);
+            byte[] bus = ((BufferArgs)r.Item2).Buff;
+            Assert.Equal(240, bus.Length);
+            Assert.Equal(new byte[] { 84, 2 }, bus[3..5]);
+        }
+
+        [Fact]
         public void FirmwareSentInPackets()
         {
             byte[] fw = new byte[2500];
