@@ -1168,7 +1168,7 @@ namespace UsbPod
             // Work runs on a background STA thread, so every completion or error event is raised
             // on that worker thread, not on the caller's.
             var CheckThread = new Thread(ReadProgrammingThread);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
@@ -1200,7 +1200,7 @@ namespace UsbPod
             UsbPodData.BufferToSend = programming;
             UsbPodData.LastCommand = PC_PROG_WRITE;
             var CheckThread = new Thread(WriteProgrammingThread);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
@@ -1230,7 +1230,7 @@ namespace UsbPod
             UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
             UsbPodData.LastCommand = PC_DISCONNECT;
             var CheckThread = new Thread(DisconnectCpThread);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
@@ -1261,7 +1261,7 @@ namespace UsbPod
             UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
             UsbPodData.LastCommand = PC_PROG_READ;
             var CheckThread = new Thread(ReadDeviceThread);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
@@ -1305,7 +1305,7 @@ namespace UsbPod
             UsbPodData.LastCommand = PC_PROG_WRITE;
             UsbPodData.BufferToSend = DeviceProgram;
             var CheckThread = new Thread(WriteDeviceThread);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
@@ -1343,7 +1343,7 @@ namespace UsbPod
             UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
             UsbPodData.LastCommand = PC_DISCONNECT;
             var CheckThread = new Thread(DisconnectDeviceThread);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
@@ -1505,7 +1505,7 @@ namespace UsbPod
         private static void StartWorker(ThreadStart work)
         {
             var CheckThread = new Thread(work);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
@@ -1559,7 +1559,7 @@ namespace UsbPod
                     CheckThread = new Thread(FastSyncDetectorThread);
                     break;
             }
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             // The workers take the request's data (the domotic one needs it).
             CheckThread.Start(UsbPodData);
@@ -1935,7 +1935,7 @@ namespace UsbPod
         {
             UsbPodData.Error = (byte)EnumUsbPodError.NO_ERR;
             var CheckThread = new Thread(LetturaProxyThread);
-            CheckThread.SetApartmentState(ApartmentState.STA);
+            CheckThread.TrySetApartmentState(ApartmentState.STA);
             CheckThread.IsBackground = true;
             CheckThread.Start();
         }
