@@ -46,6 +46,9 @@ namespace Tests.UsbPod
             pod.FastSyncError += (s, e) => Record("FastSyncError", s);
             pod.UsbPodProxyCompleted += (s, e) => Record("ProxyCompleted", s);
             pod.UsbPodProxyError += (s, e) => Record("ProxyError", s);
+            pod.UsbPodWiredCodice += (s, e) => Record("WiredCodice", s);
+            pod.UsbPodWiredProgrammingRead += (s, e) => Record("WiredProgrammingRead", s);
+            pod.UsbPodCompletedResetCryptoSynchro += (s, e) => Record("CompletedResetCryptoSynchro", s);
         }
 
         public void Dispose() => pod.StopUsbPodLibrary();
@@ -111,6 +114,91 @@ namespace Tests.UsbPod
 
             pod.LetturaDispositivoWlink(0x1234, UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
             Assert.Equal(0x5A, Next().Data.BufferReceived[10]);
+        }
+
+        [Fact]
+        public void Device_ResetCounters_HeaderCountsFromZero()
+        {
+            var prog = Programming(0x1234, 0x0101);
+            AHidSim_addDevice((int)UsbPodDeviceAddressed.SIREN_ADDRESSED, 0x0D, prog, prog.Length);
+            Start();
+            pod.LetturaDispositivoWlink(0x1234, UsbPodDeviceAddressed.SIREN_ADDRESSED, false);
+            Next();
+
+            pod.ResetCounterDispositivoWlink(0x1234, UsbPodDeviceAddressed.SIREN_ADDRESSED);
+            var reset = Next();
+            Assert.Equal((byte)EnumUsbPodError.NO_ERR, reset.Data.Error);
+            Assert.Equal((byte)UsbPodCommands.CMD_WLINK_RESET_COUNTER, reset.Data.LastCommand);
+
+            // Header bytes 16..19: the requests the device took since the reset (this read's 0xA1).
+            pod.LetturaDispositivoWlink(0x1234, UsbPodDeviceAddressed.SIREN_ADDRESSED, false);
+            Assert.Equal(1, BitConverter.ToInt32(Next().Data.CommunicationHeader, 16));
+        }
+
+        [Fact]
+        public void Panel_ClockWrittenThenRead()
+        {
+            AHidSim_setPanel(6795, 1, 1, new byte[16384], 16384, 0, 0, 0, 0, null, "");
+            Start();
+
+            pod.WriteRtcWlink(6795, UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, new byte[] { 10, 20, 30, 14, 12, 26 });
+            var write = Next();
+            Assert.Equal((byte)EnumUsbPodError.NO_ERR, write.Data.Error);
+            Assert.Equal((byte)UsbPodCommands.CMD_WLINK_WRITE_RTC, write.Data.LastCommand);
+
+            pod.ReadRtcWlink(6795, UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED);
+            var read = Next();
+            Assert.Equal((byte)UsbPodCommands.CMD_WLINK_READ_RTC, read.Data.LastCommand);
+            Assert.Equal(new byte[] { 10, 20, 30 }, read.Data.BufferReceived.Skip(5).Take(3));
+            Assert.Equal(new byte[] { 14, 12, 26 }, read.Data.BufferReceived.Skip(9).Take(3));
+        }
+
+        [Fact]
+        public void Unit_CryptoSynchroReset_Completes()
+        {
+            AHidSim_setPanel(3348, 1, 33, new byte[1129], 1129, 0, 0, 0, 0, null, "");
+            Start();
+
+            pod.ResetCryptoSynchroWlink(3348, UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, UsbPodDeviceType.RxTx, new byte[160]);
+            Assert.Equal("CompletedResetCryptoSynchro", Next().Name);
+        }
+
+        [Fact]
+        public void Unit_RxTxProgrammingWrittenThenRead()
+        {
+            AHidSim_setPanel(3348, 1, 33, new byte[1129], 1129, 0, 0, 0, 0, null, "");
+            Start();
+            var prog = Programming(3348, 0, 1129);
+
+            pod.ScritturaProgrammazioneWlink(3348, UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, prog, UsbPodDeviceType.RxTx);
+            var write = Next();
+            Assert.Equal("CompletedCp", write.Name);
+
+            pod.LetturaProgrammazioneWlink(3348, UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, UsbPodDeviceType.RxTx);
+            var read = Next();
+            Assert.Equal("CompletedCp", read.Name);
+            Assert.Equal(16384, read.Data.BufferReceived.Length);
+            Assert.Equal(prog, read.Data.BufferReceived.Take(prog.Length));
+        }
+
+        [Fact]
+        public void Panel_WiredCodeThenProgrammingRead()
+        {
+            var image = Enumerable.Range(0, 16384).Select(i => (byte)(i * 5)).ToArray();
+            AHidSim_setPanel(6795, 0, 2, image, image.Length, 0, 0, 0, 0, null, "1234");
+            Start();
+
+            pod.InviaCodice("9999");
+            var refused = Next();
+            Assert.Equal("WiredCodice", refused.Name);
+            Assert.False(refused.Data.CodeRequestSuccess);
+
+            pod.InviaCodice("1234");
+            Assert.True(Next().Data.CodeRequestSuccess);
+            pod.LetturaProgrammazioneWired();
+            var read = Next();
+            Assert.Equal("WiredProgrammingRead", read.Name);
+            Assert.Equal(image, read.Data.Prog);
         }
 
         [Fact]
