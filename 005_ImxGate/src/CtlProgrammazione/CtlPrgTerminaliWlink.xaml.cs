@@ -221,6 +221,7 @@ namespace ImxGate.CtlProgrammazione
             {
                 ClsApplication.HideProgress();
                 ReloadData();
+                if (index < 0) return; // nessuno slot libero
                 string nomeTerm = ClsApplication.GetWlinkTerminalName(index);
                 ClsApplication.ShowMessage("FastSync completato: " + nomeTerm);
             }));
@@ -228,7 +229,7 @@ namespace ImxGate.CtlProgrammazione
 
         /// <summary>
         /// Resets the selected slot to its unprogrammed defaults: default 1-based name, address
-        /// 512, type 0 and sirene flags 0. Type 0 makes the slot count as unprogrammed for the
+        /// 512, type 0 and terminal flags 0. Type 0 makes the slot count as unprogrammed for the
         /// filter. The range check uses MaxTerminaliWlink.
         /// </summary>
         private void BtReset_Click(object sender, RoutedEventArgs e)
@@ -245,7 +246,7 @@ namespace ImxGate.CtlProgrammazione
                 ClsApplication.SetWlinkTerminalName(index, "Terminale Wlink " + (index + 1).ToString());
                 ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[index] = 512;
                 ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[index] = 0;
-                ClsApplication.Centrale.prog.PrgWlinkSireneFlags[index] = 0;
+                ClsApplication.Centrale.prog.PrgWlinkTerminaliFlags[index] = 0;
             }
 
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -296,7 +297,7 @@ namespace ImxGate.CtlProgrammazione
         private void BtSceltaPeriferica(object sender, RoutedEventArgs e)
         {
             InitConfigPeriferiche();
-            TorvaVo.FrmSceltaPerifericaVarie frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.TerminaleWlink);
+            TorvaVo.FrmSceltaPerifericaVarie frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.TERMINALS);
             frm.Terminali = GetListTerminaliWlink();
             frm.AggiornamentoDati += Frm_AggiornamentoDati;
             frm.ShowDialog();
@@ -313,7 +314,7 @@ namespace ImxGate.CtlProgrammazione
             {
                 ClsInfoPeriferica det = new ClsInfoPeriferica();
                 det.index = index;
-                det.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.TerminaleWlink;
+                det.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.TERMINALE_WLINK;
                 det.Nome = ImxGate.Cls.ClsApplication.GetWlinkTerminalName(index);
                 det.Address = ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[index];
                 det.DeviceType = ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[index];
@@ -334,7 +335,7 @@ namespace ImxGate.CtlProgrammazione
                 ClsInfoPeriferica det = (ClsInfoPeriferica)sender;
                 if (det != null)
                 {
-                    if (det.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.TerminaleWlink)
+                    if (det.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.TERMINALE_WLINK)
                     {
                         // DeviceType is narrowed to byte to fit PrgWlinkTerminaliTipo.
                         ImxGate.Cls.ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[det.index] = (byte)det.DeviceType;

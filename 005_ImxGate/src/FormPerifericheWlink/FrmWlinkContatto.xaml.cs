@@ -1,3 +1,4 @@
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 using System;
 using System.Windows;
 using System.Windows.Controls;
