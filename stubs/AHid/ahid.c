@@ -192,7 +192,9 @@ static void process(const uint8_t *b)
 }
 
 /* ---- the library's functions ---- */
-void *LoadLibraryW(const uint16_t *path) { (void)path; return (void *)&panel; }
+/* kernel32's LoadLibrary: ClsUsbPod asks for <cwd>/x64/ahid.dll; this library is that module. */
+static int module;
+void *LoadLibraryW(const uint16_t *path) { (void)path; return &module; }
 void *LoadLibrary(const uint16_t *path) { return LoadLibraryW(path); }
 
 int AHid_init(const uint8_t *licence)
