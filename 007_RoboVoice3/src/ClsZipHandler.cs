@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
 using System.IO.Compression;
 
 namespace RoboVoice3
