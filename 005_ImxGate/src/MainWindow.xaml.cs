@@ -301,6 +301,9 @@ namespace ImxGate
             ClsApplication.Centrale.usbPod.UsbPodError += UsbPod_UsbPodError;
             ClsApplication.Centrale.usbPod.UsbPodWiredCodice += UsbPod_UsbPodWiredCodice;
             ClsApplication.Centrale.usbPod.UsbPodWiredProgrammingRead += UsbPod_UsbPodWiredProgrammingRead;           
+
+            //avvia la libreria USBpod (fermata in Window_Closing)
+            ClsApplication.Centrale.usbPod.StartUsbPodLibrary();
         }
 
 
@@ -724,29 +727,29 @@ namespace ImxGate
                 // that empty text.
                 switch (EventArgs.Err)
                 {
-                    case TypeError.CONNECTION_TIMEOUT: errString = "Timeout di connessione"; break;
-                    case TypeError.CONNECTION_FAILED: errString = "Connessione non riuscita"; break;
+                    case TypeError.TimeoutConnection: errString = "Timeout di connessione"; break;
+                    case TypeError.HostUnreachable: errString = "Connessione non riuscita"; break;
                     // A wrong code gets a longer message time, 8 instead of 5, and the long retry
                     // interval.
-                    case TypeError.CODE_ERR: errString = "Codice errato"; msgTime = 8f;
+                    case TypeError.CodeError: errString = "Codice errato"; msgTime = 8f;
                         //allunga il tempo di polling per evitare bannati
                         Application.Current.Dispatcher.Invoke(delegate
                         {
                             TmrCheckConnection.Interval = POLLING_WAIT_30MIN;
                         });
                         break;
-                    case TypeError.RECIVE_TIMEOUT: errString = "Timeout ricezione dati"; break;
-                    case TypeError.CONNECTION_ERROR: errString = "Errore di connessione"; break;
-                    case TypeError.CODE_NOT_ENABLE: errString = "Codice non abilitato"; break;
-                    case TypeError.CENTRAL_NOT_REGISTER: errString = "Centrale non registrata al ZENLELIX Cloud"; break;
-                    case TypeError.CENTRAL_INVALID_PASSWORD: errString = "Password di connessione errata"; break;
-                    case TypeError.CENTRAL_NOT_CONNECTED: errString = "Centrale non connessa al ZENLELIX Cloud"; break;
-                    case TypeError.CENTRAL_REGISTERED_EXPIRED: errString = "Centrale scaduta sul ZENLELIX Cloud"; break;
-                    case TypeError.CENTRAL_OCCUPIED: errString = "Centrale occupata"; break;
-                    case TypeError.CRYPTO_ERR: errString = "Errore chiavi di cifratura"; break;
-                    case TypeError.CONNECTION_REFUSED: errString = "Connessione rifiutata"; break;
-                    case TypeError.CMD_ERROR: errString = "Errore esecuzione comando"; break;
-                    case TypeError.GENERIC: errString = "Errore generico"; break;
+                    case TypeError.TimeoutData: errString = "Timeout ricezione dati"; break;
+                    case TypeError.SocketGenericException: errString = "Errore di connessione"; break;
+                    case TypeError.CodeNotAllowed: errString = "Codice non abilitato"; break;
+                    case TypeError.ConnectionNakNoRegister: errString = "Centrale non registrata al ZENLELIX Cloud"; break;
+                    case TypeError.ConnectionNakPasswordError: errString = "Password di connessione errata"; break;
+                    case TypeError.ConnectionNakSystemNotFound: errString = "Centrale non connessa al ZENLELIX Cloud"; break;
+                    case TypeError.ConnectionNakOutOfTime: errString = "Centrale scaduta sul ZENLELIX Cloud"; break;
+                    case TypeError.ConnectionNakSystemBusy: errString = "Centrale occupata"; break;
+                    case TypeError.KeyError: errString = "Errore chiavi di cifratura"; break;
+                    case TypeError.ConnectionRefused: errString = "Connessione rifiutata"; break;
+                    case TypeError.CommandError: errString = "Errore esecuzione comando"; break;
+                    case TypeError.GenericException: errString = "Errore generico"; break;
                 }
 
 
@@ -1032,7 +1035,7 @@ namespace ImxGate
         private void UsbPod_UsbPodHeaderCp(object sender, EventArgs e)
         {
             //importa lheader un pò tarato
-            if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.USB_WIRED)
+            if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.WIRED)
                 ClsApplication.Centrale.ParseFileHeaderUsbPod(ref ClsApplication.Centrale.usbPod.UsbPodData.CommunicationHeader, false);
             else
                 ClsApplication.Centrale.ParseFileHeaderUsbPod(ref ClsApplication.Centrale.usbPod.UsbPodData.CommunicationHeader, true);
@@ -1695,8 +1698,8 @@ namespace ImxGate
         private void MnNuovo_Click(object sender, RoutedEventArgs e)
         {
             // Resets the model to the default template for the current device family: default.gte
-            // for GATE, default.imx otherwise, both from the working directory. srcBuffer and
-            // ApplicationFile are left unchanged.
+            // for GATE, default.imx otherwise, both from the working directory. srcBuffer is left
+            // unchanged.
             byte[] Buff;
 
             //Se programmazione GATE scarico programmazione
@@ -1713,6 +1716,8 @@ namespace ImxGate
 
             //Importa il buffer
             ClsApplication.Centrale.ReadProgrammingFromFile(Buff);
+            // La nuova programmazione non ha ancora un file: il prossimo Salva chiede il nome.
+            ClsApplication.ApplicationFile = "";
 
             //Aggiorna UI
             AggiornaUISelezionata();
@@ -1756,7 +1761,7 @@ namespace ImxGate
                     // Radio read through the USB pod, addressed by the WLINK system id;
                     // numTxStream is reset first.
                     ClsApplication.Centrale.usbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink
-                        , ClsUsbPod.UsbPodDeviceAddressed.WLINK_CENTRAL_UNIT, ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
+                        , ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
                 }
                 else //Cloud o Ip
                     if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.TCP_IP ||
@@ -1786,7 +1791,7 @@ namespace ImxGate
                     ClsApplication.Centrale.AddCommand(0x02, Buff);
                 }
                 else //WiredUsbPOD
-                    if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.USB_WIRED)
+                    if ((ClsApplication.EnumTipoConnessione)ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.WIRED)
                 {
                     //invia il codice per abilitare la lettura
                     ClsApplication.Centrale.usbPod.InviaCodice(ClsApplication.TipoConnessione.CodiceUtente);
@@ -1824,7 +1829,7 @@ namespace ImxGate
                     // ParseProgrammingToUSBPod must run first, since it fills UsbPodData with the
                     // detector, terminal and siren data sent along with GetData().
                     ClsApplication.Centrale.usbPod.ScritturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink
-                        , ClsUsbPod.UsbPodDeviceAddressed.WLINK_CENTRAL_UNIT, ClsApplication.Centrale.prog.GetData(), ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
+                        , ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, ClsApplication.Centrale.prog.GetData(), ClsUsbPod.UsbPodDeviceType.CENTRAL_UNIT);
                 }
                 else //Cloud o Ip
                     if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.TCP_IP ||
@@ -1932,7 +1937,7 @@ namespace ImxGate
         private void ImpostaTema()
         {
             //Aggiorna Resource
-            if (ClsApplication.Theme == ClsApplication.EnumThemeMode.LIGHT)
+            if ((TorvaVo.Cls.ClsApplication.EnumThemeMode)ClsApplication.Theme == TorvaVo.Cls.ClsApplication.EnumThemeMode.LIGHT)
                 HandyControl.Themes.ThemeManager.Current.ApplicationTheme = HandyControl.Themes.ApplicationTheme.Light;
             else
                 HandyControl.Themes.ThemeManager.Current.ApplicationTheme = HandyControl.Themes.ApplicationTheme.Dark;
@@ -2014,7 +2019,7 @@ namespace ImxGate
         {
             // The dialog edits WLINK terminals, sirens and user codes; each change comes back on
             // its own through FrmV_AggiornamentoDati.
-            TorvaVo.FrmSceltaPerifericaVarie Frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.UTENTE);
+            TorvaVo.FrmSceltaPerifericaVarie Frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.REMOTE);
             Frm.Terminali = GetListTerminaliWlink();
             Frm.Sirene = GetListSireneWlink();
             Frm.Codici = GetListCodiciUtente();
@@ -2030,7 +2035,7 @@ namespace ImxGate
             {
                 TorvaVo.Cls.ClsInfoPeriferica p = new TorvaVo.Cls.ClsInfoPeriferica();
                 p.index = i;
-                p.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.CODICE_TELECOMANDO;
+                p.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK;
                 p.Nome = ClsApplication.GetCodiceName(i);
                 p.Codice = ClsApplication.Centrale.prog.PrgCodiceNumero[i];
 
@@ -2089,7 +2094,7 @@ namespace ImxGate
                     ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[p.index] = (byte)p.DeviceType;
                     ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[p.index] = p.Address;
                 }
-                else if (p.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.CODICE_TELECOMANDO)
+                else if (p.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK)
                 {
                     ClsApplication.Centrale.prog.PrgCodiceNumero[p.index] = p.Codice;
                     // Keeps the lower three bytes of the access word, clears the top byte, then
@@ -2198,7 +2203,7 @@ namespace ImxGate
                     ClsApplication.Centrale.usbPod.numTxStream = 0;
 
                     ClsApplication.Centrale.usbPod.DisconnessioneCentraleWlink(ClsApplication.TipoConnessione.IdSistemaWlink
-                        , ClsUsbPod.UsbPodDeviceAddressed.WLINK_CENTRAL_UNIT);
+                        , ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED);
                 }
         }
 
@@ -2347,8 +2352,8 @@ namespace ImxGate
 
         private void BtHelper_Click(object sender, RoutedEventArgs e)
         {
-            // Switches the application into help mode and resets the cursor to the arrow.
-            ClsLiveHelp.HelpMode = true;
+            // Switches help mode on or off and resets the cursor to the arrow.
+            ClsLiveHelp.HelpMode = !ClsLiveHelp.HelpMode;
             Application.Current.MainWindow.Cursor = System.Windows.Input.Cursors.Arrow;
         }
 

@@ -171,7 +171,7 @@ namespace TorvaVo.FormPerifericheWlink
                     // Looks for the first free channel (no device, address 0) at or after NumIplus
                     // * 10. BtSincronizza_Click treats the channels below that as taken by IPlus
                     // devices.
-                    int i = LstCanaliCaricati.FindIndex(delegate (ClsInfoCanale x) { return x.DeviceType == (byte)ClsApplication.enumPeriferiche.NONE && x.Address == 0 && x.Index >= ClsApplication.NumIplus * 10; });
+                    int i = LstCanaliCaricati.FindIndex(delegate (ClsInfoCanale x) { return x.DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO && x.Address == 0 && x.Index >= ClsApplication.NumIplus * 10; });
                     if (i >= 0 && i <= ComboCanale.Items.Count)
                     {
                         ComboCanale.SelectedIndex = i;
@@ -371,14 +371,14 @@ namespace TorvaVo.FormPerifericheWlink
             TxtSupervisione.Text = Det.Supervisione.ToString();
             TxtGruppi.Text = ClsApplication.GetGruppiString(Det.Gruppi);
 
-            ChkTamper.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.TamperEnabled) != 0;
-            ChkC1Active.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.LineAEnabled) != 0;
-            ChkC2Active.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.LineBEnabled) != 0;
-            ChkAccelerometro.IsChecked = (Det.Inputs & (byte)enumIbridLineFlags.AccelerometerEnabled) != 0;
-            ChkSoloMode.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.SoloMode) != 0;
-            ChkNoCheckLowTemp.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.NoCheckLowTemp) != 0;
-            ChkBattery3V.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.Battery3V) != 0;
-            ChkInputsNc.IsChecked = (Det.VariFlags & (byte)enumUniguard3FlagsB.InputsNc) != 0;
+            ChkTamper.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.TAMPER_ACTIVE) != 0;
+            ChkC1Active.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.C1_ACTIVE) != 0;
+            ChkC2Active.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.C2_ACTIVE) != 0;
+            ChkAccelerometro.IsChecked = (Det.Inputs & (byte)PrgWlinkUniguard.EnumFlags.MEMS_ACTIVE) != 0;
+            ChkSoloMode.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.SOLO_STANDALONE_MODE) != 0;
+            ChkNoCheckLowTemp.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.NO_BATCHECK_LOW_TEMP) != 0;
+            ChkBattery3V.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.BATTERY_3V) != 0;
+            ChkInputsNc.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.NC_INPUTS) != 0;
             ChkAntirimozione.IsChecked = ((Det.MemsFlags & 0x01) != 0);
             ChkAccelerometroSistemaAcceso.IsChecked = ((Det.MemsFlags & 0x02) != 0);
             SliderAccelerometro.Value = (double)Det.MemsSensibilita;
@@ -474,13 +474,13 @@ namespace TorvaVo.FormPerifericheWlink
             // distinct bit added once.
             byte Inputs = 0;
             if (ChkC1Active.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.LineAEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.C1_ACTIVE);
             if (ChkC2Active.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.LineBEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.C2_ACTIVE);
             if (ChkTamper.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.TamperEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.TAMPER_ACTIVE);
             if (ChkAccelerometro.IsChecked == true)
-                Inputs = (byte)(Inputs + (byte)enumIbridLineFlags.AccelerometerEnabled);
+                Inputs = (byte)(Inputs + (byte)PrgWlinkUniguard.EnumFlags.MEMS_ACTIVE);
             Det.Inputs = Inputs;
 
             #endregion
@@ -618,13 +618,13 @@ namespace TorvaVo.FormPerifericheWlink
             #region Byte 28
             byte Byte28 = 0;
             if (ChkSoloMode.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.SoloMode);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.SOLO_STANDALONE_MODE);
             if (ChkBattery3V.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.Battery3V);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.BATTERY_3V);
             if (ChkInputsNc.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.InputsNc);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.NC_INPUTS);
             if (ChkNoCheckLowTemp.IsChecked == true)
-                Byte28 = (byte)((byte)(Byte28) + (byte)enumUniguard3FlagsB.NoCheckLowTemp);
+                Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.NO_BATCHECK_LOW_TEMP);
             Det.VariFlags = Byte28;
             #endregion
 
@@ -748,7 +748,7 @@ namespace TorvaVo.FormPerifericheWlink
                 ClsApplication.ShowMessage("Il canale selezionato è occupato da una IPlus", true);
                 return;
             }
-            else if ((LstCanaliCaricati[slot].DeviceType == (byte)ClsApplication.enumPeriferiche.NONE) && (LstCanaliCaricati[slot].Address == 0))
+            else if ((LstCanaliCaricati[slot].DeviceType == (byte)ClsApplication.enumPeriferiche.NON_REGISTRATO) && (LstCanaliCaricati[slot].Address == 0))
             {
                 // il canale è libero lo occupo
                 SetComboWlinkId(WlinkSiteCode);
@@ -787,7 +787,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             // The result arrives through UsbPod_UsbPodCompletedDevice, which re-enables the
             // buttons.
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID, false);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, false);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -798,13 +798,13 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             EnableButtons(false);
 
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID, Det.GetProgramming());
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming());
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         #endregion
@@ -829,7 +829,7 @@ namespace TorvaVo.FormPerifericheWlink
             ClsUsbPod.UsbPodCmdData res = (ClsUsbPod.UsbPodCmdData)sender;
 
             // Any error clears the status list, and the buttons stay re-enabled.
-            if (res.Error != ClsUsbPod.EnumUsbPodError.NO_ERROR)
+            if (res.Error != (byte)ClsUsbPod.EnumUsbPodError.NO_ERR)
             {
                 string messageError = res.Error.ToString().Replace("_", " ");
                 ClsApplication.ShowMessage("Connessione con dispositivo non riuscita (codice errore " + res.Error.ToString() + ")");
@@ -841,7 +841,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
 
             // operazione conclusa da periferica
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_DISCONNECT)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_DISCONNECT)
             {
                 // After a disconnect, commands go back to the pod's system ID.
                 this.IdInUse = ClsApplication.TipoConnessione.IdSistemaWlink;
@@ -851,7 +851,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_RESET_COUNTER)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_RESET_COUNTER)
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(delegate ()
                 {
@@ -878,7 +878,7 @@ namespace TorvaVo.FormPerifericheWlink
                 return;
             }
 
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_READ_CONFIGURATION)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_READ_CONFIGURATION)
             {
                 if (res.BufferReceived == null)
                 {
@@ -915,7 +915,7 @@ namespace TorvaVo.FormPerifericheWlink
 
             }
             // After a write, read is offered again and write is hidden until the next read.
-            if (res.LastCommand == (byte)ClsUsbPod.USBPOD.COM_SPE_DETECTOR.CMD_WLINK_WRITE_CONFIGURATION)
+            if (res.LastCommand == (byte)ClsUsbPod.UsbPodCommands.CMD_WLINK_WRITE_CONFIGURATION)
                 SetButtons(true, false, true);
         }
 
@@ -978,7 +978,7 @@ namespace TorvaVo.FormPerifericheWlink
         {
             // Completion is handled in UsbPod_UsbPodCompletedDevice, which zeros both counters on
             // screen.
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.WLINK_ID);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 }

@@ -174,7 +174,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             // The progress panel stays open until either FastSyncCompleted or FastSyncError hides
             // it.
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
-            Centrale.usbPod.FastSync(Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.UPDATE_TYPE_UPDATE, false);
+            Centrale.usbPod.FastSync(Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.FAST_SYNC_SIREN, false);
          
         }
 
@@ -220,7 +220,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             {
                 ClsApplication.HideProgress();
                 ReloadData();
-                ClsApplication.ShowMessage("FastSync completato: Sirena "+index.ToString(), false);
+                ClsApplication.ShowMessage("FastSync completato: Sirena "+(index + 1).ToString(), false);
             });
         }
 
@@ -289,7 +289,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             frm.AggiornamentoDati -= FrmV_AggiornamentoDati;
         }
 
-        private List<TorvaVo.Cls.ClsInfoPeriferica> GetListSireneWlink()
+        internal static List<TorvaVo.Cls.ClsInfoPeriferica> GetListSireneWlink()
         {
             List<TorvaVo.Cls.ClsInfoPeriferica> lst = new List<TorvaVo.Cls.ClsInfoPeriferica>();
             for (int n = 0; n < Centrale.MaxSireneWlink; n++)
