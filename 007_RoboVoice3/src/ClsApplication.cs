@@ -395,32 +395,6 @@ namespace RoboVoice3
                 return false;
             }
         }
-        public static async Task<bool> CaricaEspansioniDaDatabase()
-        {
-            if (sql == null)
-                return false;
-            try
-            {
-                ClsTesti.Espansioni = new List<ClsTesto>();
-                var rst = sql.RstReader("*", "Espansioni", "", "");
-                while (await rst.ReadAsync())
-                {
-                    ClsTesto rec = new ClsTesto();
-                    rec.IdRecord = rst.GetInt32("IdRecord");
-                    rec.Numero = rst.GetInt16("NumProg");
-                    rec.Testo = rst.GetString("Testo");
-                    rec.NomeFile = rst.GetString("NomeFile");
-                    if (!rst.IsDBNull("TestoProg"))
-                        rec.TestoProg = rst.GetString("TestoProg");
-                    ClsTesti.Espansioni.Add(rec);
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
         public static async Task<bool> CaricaVocaboliDaDatabase(string Lingua = "Italiano")
         {
             if (sql == null)
@@ -571,36 +545,6 @@ namespace RoboVoice3
                
             });
         }
-        public static async Task AggiornaEspansioniDatabase()
-        {
-            await Task.Run(() =>
-            {
-                foreach(var testo in ClsTesti.Espansioni)
-                {
-                    List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
-                    cv.Add(new KeyValuePair<string, object>("TestoProg", sql.GetFieldString(testo.TestoProg)));
-                    sql.RstUpdate(cv, "Espansioni", "IdRecord=" + testo.IdRecord.ToString());
-                }
-            });
-        }
-        /// <summary>
-        /// Vocabulary rows keep their text in TestoProg, read from the language column, so the
-        /// edits go back to that column.
-        /// </summary>
-        public static async Task AggiornaVocaboliDatabase(string Lingua = "Italiano")
-        {
-            if (string.IsNullOrEmpty(Lingua) || !Lingua.All(char.IsLetterOrDigit))
-                return;
-            await Task.Run(() =>
-            {
-                foreach(var testo in ClsTesti.Vocaboli)
-                {
-                    List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
-                    cv.Add(new KeyValuePair<string, object>(Lingua, sql.GetFieldString(testo.TestoProg ?? "")));
-                    sql.RstUpdate(cv, "Vocaboli", "IdRecord=" + testo.IdRecord.ToString());
-                }
-            });
-        }
         public static async Task AggiornaSistemaDatabase()
         {
             await Task.Run(() =>
@@ -609,8 +553,8 @@ namespace RoboVoice3
                 {
                     List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
                     // System texts come from raw fixed-width buffers. NULs become spaces and are
-                    // trimmed away before storing; a row with no text stores an empty one.
-                    cv.Add(new KeyValuePair<string, object>("TestoProg", sql.GetFieldString((testo.TestoProg ?? "").Replace('\0', ' ').Trim())));
+                    // trimmed away before storing.
+                    cv.Add(new KeyValuePair<string, object>("TestoProg", sql.GetFieldString(testo.TestoProg.Replace('\0', ' ').Trim())));
                     sql.RstUpdate(cv, "Sistema", "IdRecord=" + testo.IdRecord.ToString());
                 }
                 

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Threading.Tasks;
 using System.IO.Compression;
 
 namespace RoboVoice3

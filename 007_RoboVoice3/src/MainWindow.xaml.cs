@@ -159,7 +159,6 @@ namespace RoboVoice3
             await ClsApplication.CaricaSireneDaDatabase();
             await ClsApplication.CaricaSireneWlinkDaDatabase();
             await ClsApplication.CaricaUtentiDaDatabase();
-            await ClsApplication.CaricaEspansioniDaDatabase();
             // System strings and vocabulary are always loaded for "Italiano", whatever voice is
             // chosen in ComboLingua.
             await ClsApplication.CaricaSistemaDaDatabase("Italiano");
@@ -347,19 +346,6 @@ namespace RoboVoice3
                 }
             }
 
-            //Espansioni
-            foreach (ClsTesto lstVoce in ClsTesti.Espansioni)
-            {
-                LbAudioText.Content = lstVoce.Testo;
-                fName = Path.Combine(ClsApplication.TempDataFolderPath, lstVoce.NomeFile + ".csw");
-                if (lstVoce.TestoProg != null)
-                {
-                    byte[]? res = await ClsVoice.GenerateAudioFromStringAsync(lstVoce.TestoProg);
-                    if (res != null)
-                        await File.WriteAllBytesAsync(fName, res);
-                }
-            }
-
             //Vocaboli
             foreach (ClsTesto lstVoce in ClsTesti.Vocaboli)
             {
@@ -473,12 +459,6 @@ namespace RoboVoice3
                 await ClsApplication.AggiornaUtentiDatabase();
                 LbAudioText.Content = "Salvataggio sirene";
                 await ClsApplication.AggiornaSireneDatabase();
-                LbAudioText.Content = "Salvataggio sirene Wlink";
-                await ClsApplication.AggiornaSireneWlinkDatabase();
-                LbAudioText.Content = "Salvataggio espansioni";
-                await ClsApplication.AggiornaEspansioniDatabase();
-                LbAudioText.Content = "Salvataggio vocaboli";
-                await ClsApplication.AggiornaVocaboliDatabase("Italiano");
                 LbAudioText.Content = "Salvataggio stringhe sistema";
                 await ClsApplication.AggiornaSistemaDatabase();
                 await ClsApplication.SalvaConfigCentrale();
