@@ -332,7 +332,7 @@ namespace TorvaVo
                     set.Save();
                 }
                 ClsApplication.usbPod.numTxStream = 0;
-                ClsApplication.usbPod.LetturaDispositivoWlink(ClsApplication.PrgWlinkSiteCode, UsbPodDeviceAddressed.DETECTOR_ADDRESSED, ReadDefaultNewDetector);
+                ClsApplication.usbPod.LetturaDispositivoWlink(ClsApplication.PrgWlinkSiteCode, DeviceAddressed, ReadDefaultNewDetector);
             }
             #endregion
     }

@@ -1357,15 +1357,6 @@ namespace TorvaVo.Cls
             }
             return ((((value - oldMin) / (oldMax - oldMin)) * (newMax - newMin)) + newMin);
         }
-
-        /// <summary>
-        /// Replies the dongle gives to the CryptoTwin window's read (jig connect) and disconnect.
-        /// </summary>
-        public static class UsbPodEmpCmd
-        {
-            public const byte USBPOD_CMD_CONNECTDIRECTJIG = 0xA1;
-            public const byte USBPOD_CMD_DISCONNECTDIRECTJIG = 0xA6;
-        }
     }
 
     /// <summary>
