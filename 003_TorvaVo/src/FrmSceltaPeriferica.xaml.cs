@@ -307,7 +307,7 @@ namespace TorvaVo
 
 		private void BtRs_Observer_Click(object sender, RoutedEventArgs e)
 		{
-			FormPerifericheRS.FrmRsSensoreObserver frm = new FormPerifericheRS.FrmRsSensoreObserver(ref this.LstCanaliCaricati);
+			FormPerifericheRs.FrmRsSensoreObserver frm = new FormPerifericheRs.FrmRsSensoreObserver(ref this.LstCanaliCaricati);
 			RsDeviceController.SetInterface(frm);
 			frm.ShowDialog();
 		}

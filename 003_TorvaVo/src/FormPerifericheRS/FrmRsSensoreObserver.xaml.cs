@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TorvaVo.Cls;
 using FendeLia;
 
-namespace TorvaVo.FormPerifericheRS
+namespace TorvaVo.FormPerifericheRs
 {
     /// <summary>
     /// Logica di interazione per FrmRsSensoreObserver.xaml

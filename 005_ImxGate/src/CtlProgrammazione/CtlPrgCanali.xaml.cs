@@ -1,6 +1,5 @@
 using TorvaVo;
 using TorvaVo.FormPerifericheRs;
-using TorvaVo.FormPerifericheRS;
 using TorvaVo.FormPerifericheWlink;
 using TorvaVo.FormPerifericheWlink.PeriferiGen2;
 using ImxGate.Cls;

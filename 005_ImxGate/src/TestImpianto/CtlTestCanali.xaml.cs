@@ -1,7 +1,6 @@
 using TorvaVo;
 using TorvaVo.Cls;
 using TorvaVo.FormPerifericheRs;
-using TorvaVo.FormPerifericheRS;
 using TorvaVo.FormPerifericheWlink;
 using ImxGate.Cls;
 using iMX;
