@@ -250,6 +250,13 @@ namespace WlinkBridgeZENLELIX.Cls
         public static ClsApplication.StructTipoConnessione TipoConnessione;
 
         /// <summary>
+        /// How the dongle's radio commands address the Bridge: as the unit of the Wlink system,
+        /// one that holds only its programming image.
+        /// </summary>
+        public static UsbPod.ClsUsbPod.UsbPodDeviceAddressed DeviceAdressed = UsbPod.ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED;
+        public static UsbPod.ClsUsbPod.UsbPodDeviceType DeviceType = UsbPod.ClsUsbPod.UsbPodDeviceType.RxTx;
+
+        /// <summary>
         /// This replaces Centrale with a new Core. Any code that kept a reference to the old Core
         /// will not see data loaded afterwards.
         /// </summary>
@@ -851,6 +858,35 @@ namespace WlinkBridgeZENLELIX.Cls
         }
 
         /// <summary>
+        /// Empties channel indexCanale (the channel page's reset): device, address, and its
+        /// nibbles of UsciteCanali and FlagsCanali; the other channel of those bytes keeps its own.
+        /// </summary>
+        public static void ResetCanale(int indexCanale)
+        {
+            try
+            {
+                int i = indexCanale;
+
+                ClsApplication.Centrale.prog.CanaleIndirizzo[i] = 0;
+                ClsApplication.Centrale.prog.CanaleDispositivo[i] = 0;
+                // This clears only this channel's nibble, so the paired channel's output survives.
+                // It must match the nibble layout used in CtlPrgCanali.SetDataToList.
+                if (i % 2 == 0)
+                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0xF0;
+                else
+                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0x0F;
+                // Reset also clears the channel's flag nibble, which the grid does not show.
+                if (i % 2 == 0)
+                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0xF0;
+                else
+                    ClsApplication.Centrale.prog.FlagsCanali[i / 2] &= 0x0F;
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
         /// A siren slot is free when its type is 0. Returns -1 when all MaxSireneWlink slots are in
         /// use.
         /// </summary>
@@ -946,18 +982,17 @@ namespace WlinkBridgeZENLELIX.Cls
             return n;
         }
 
+        /// <summary>
+        /// True when any of the MaxTelecomandi slots already holds this remote's code.
+        /// </summary>
         public static bool RadiocomandoPresente(uint value)
         {
 
             for (int i = 0; i < Centrale.MaxTelecomandi; i++)
             {
-                if (Centrale.prog.CodiceNumero[i] != 0xFFFFFFFF)
+                if (Centrale.prog.CodiceNumero[i] == value)
                 {
                     return true;
-                }
-                else
-                {
-                    return false;
                 }
 
             }
