@@ -15,6 +15,10 @@ namespace TorvaVo
         /// Raised by "Sincronizza" with the caller's ClsInfoCanale entry as sender.
         /// </summary>
         event EventHandler SynchroDevice;
+        /// <summary>
+        /// The window's own Closed event: RsDeviceController drops the link when it fires.
+        /// </summary>
+        event EventHandler Closed;
 
         void SetDeviceInfo(ref byte[] buf);
         void SetBuffer(ref byte[] buf);

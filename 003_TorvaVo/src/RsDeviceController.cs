@@ -26,12 +26,12 @@ namespace TorvaVo
             RsFormInterface.RequestDeviceProgramming += RsFormInterface_RequestDeviceProgramming;
             RsFormInterface.SetDeviceProgramming += RsFormInterface_SetDeviceProgramming;            
             RsFormInterface.SynchroDevice += RsFormInterface_SynchroDevice;
-            if (caller is Window frm) frm.Closed += RsForm_Closed;
+            RsFormInterface.Closed += RsForm_Closed;
         }
 
         private static void RsForm_Closed(object sender, EventArgs e)
         {
-            ((Window)sender).Closed -= RsForm_Closed;
+            ((IRsDeviceDataTransport)sender).Closed -= RsForm_Closed;
             if (ReferenceEquals(sender, RsFormInterface)) DisposeInterface();
         }
 
