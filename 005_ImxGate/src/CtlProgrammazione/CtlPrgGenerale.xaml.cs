@@ -382,6 +382,8 @@ namespace ImxGate.CtlProgrammazione
                 ClsApplication.ShowMessage("Nome installatore non valido", true);
                 return false;
             }
+            if (ComboLingua.SelectedIndex >= 0)
+                ClsApplication.Centrale.prog.PrgLingua = (byte)ComboLingua.SelectedIndex;
             // An index of -1 means a typed value, which is accepted only as a number from 1000 to
             // 65535.
             if (ComboIdWlink.SelectedIndex == -1)
