@@ -2,6 +2,7 @@ using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 using FendeLia;
 using ImxGate.Cls;
 using ImxGate.FormsUtils;
+using TorvaVo;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -238,34 +238,12 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             if (rgc == null)
                 return;
 
-            ResetDefault(rgc.Index);
+            ClsApplication.ResetCanale(rgc.Index);
 
             SetDataToList();
             SetGrid();
         }
 
-
-        private void ResetDefault(int indexCanale)
-        {
-            try
-            {
-                int i = indexCanale;
-
-                ClsApplication.Centrale.prog.CanaleIndirizzo[i] = 0;
-                ClsApplication.Centrale.prog.CanaleDispositivo[i] = 0;
-                // This clears only this channel's nibble, so the paired channel's output survives.
-                // It must match the nibble layout used in SetDataToList.
-                if (i % 2 == 0)
-                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0xF0;
-                else
-                    ClsApplication.Centrale.prog.UsciteCanali[i / 2] &= 0x0F;
-                // Reset also clears the channel flags, which the grid does not show.
-                ClsApplication.Centrale.prog.FlagsCanali[i] = 0; 
-            }
-            catch (Exception)
-            {
-            }
-        }
 
         #endregion
 
@@ -312,7 +290,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
                 ClsApplication.Centrale.prog.CanaleIndirizzo[ChFree] = Data.IdPeriferica;
 
                 //CHECK UNIVERSAL ON NEW DEVICE
-                WlinkBridge.Utils.TipoDetector(Data.TipoPeriferica);
+                iMX.Utils.TipoDetector(Data.TipoPeriferica);
             }
 
             Application.Current.Dispatcher.Invoke(() =>
@@ -452,7 +430,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             ClsApplication.Centrale.usbPod.numTxStream = 0;
             // The progress window shown here is closed only by the FastSyncCompleted or
             // FastSyncError handlers.
-            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.TypeAll, false);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.WlinkSiteCode, ClsUsbPod.EnumFastSyncType.FAST_SYNC_DETECTOR, false);
         }
 
         private void BtFiltroTabella_Click(object sender, RoutedEventArgs e)

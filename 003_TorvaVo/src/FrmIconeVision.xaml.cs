@@ -1,10 +1,9 @@
-using ImxGate.Cls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using FendeLia;
 
-namespace ImxGate.FormsUtils
+namespace TorvaVo
 {
     /// <summary>
     /// Logica di interazione per FrmIconeVision.xaml
@@ -14,6 +13,10 @@ namespace ImxGate.FormsUtils
         FendeLia.PrgVision.enumVisionIcone[] allowedIcons;
         FendeLia.PrgVision.enumVisionIcone Selezione;
         public FendeLia.PrgVision.enumVisionIcone IconaSelezionata { get => Selezione; }
+        public FrmIconeVision()
+        {
+            InitializeComponent();
+        }
         private void BtIcon_Click(object sender, RoutedEventArgs e)
         {
             Button bt = (System.Windows.Controls.Button)sender;
