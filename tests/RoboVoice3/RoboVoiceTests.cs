@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using iMX;
 using RoboVoice3;
 using Xunit;
 
@@ -19,7 +20,7 @@ namespace Tests.RoboVoice3
         {
             ClsApplication.DbPath = AppDomain.CurrentDomain.BaseDirectory;
             ClsApplication.TempDataFolderPath = NewFolder();
-            ClsApplication.pImx = new iMX.Core();
+            ClsApplication.pImx = new Core();
             ClsVoice.VoiceName = "Italian";
         }
 
@@ -86,7 +87,7 @@ namespace Tests.RoboVoice3
         [Fact]
         public async Task ProgrammingFileNamesFillTheListsOfItsModel()
         {
-            iMX.Core panel = new iMX.Core();
+            Core panel = new Core();
             panel.head.IdDispositivo = 2;
             Nome(panel.prog.PrgLineaNome, 3, 32, "Cucina");
             Nome(panel.prog.PrgCanaleNome, 79, 32, "Garage");
@@ -169,7 +170,7 @@ namespace Tests.RoboVoice3
             ClsApplication.pImx.head.IdDispositivo = 35;
             await Salva();
 
-            ClsApplication.pImx = new iMX.Core();
+            ClsApplication.pImx = new Core();
             await Carica();
             Assert.Equal(35, ClsApplication.pImx.head.IdDispositivo);
             Assert.Equal("Porta d'ingresso", ClsTesti.Canali[5].TestoProg);
@@ -200,7 +201,7 @@ namespace Tests.RoboVoice3
             await ClsZipHandler.DecompressAsync(package, ClsApplication.TempDataFolderPath);
             ClsApplication.DbPath = ClsApplication.TempDataFolderPath;
             ClsApplication.InitSql();
-            ClsApplication.pImx = new iMX.Core();
+            ClsApplication.pImx = new Core();
             await Carica();
             await ClsApplication.AdattaDatabaseToTipoCentrale();
 
