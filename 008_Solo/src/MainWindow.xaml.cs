@@ -134,16 +134,17 @@ namespace Solo
 			AggiornaAbilitazioniMenu();
 
 			// Gestione dell'UsbPod
-			ClsApplication.Centrale.UsbPod.UsbPodConnected += UsbPod_UsbPodConnected;
-			ClsApplication.Centrale.UsbPod.UsbPodDisconnected += UsbPod_UsbPodDisconnected;
-			ClsApplication.Centrale.UsbPod.UsbPodProgress += UsbPod_UsbPodProgress;
-			ClsApplication.Centrale.UsbPod.UsbPodCompletedCp += UsbPod_UsbPodCompletedCp;
-			ClsApplication.Centrale.UsbPod.UsbPodCompletedDevice += UsbPod_UsbPodCompletedDevice;
-			ClsApplication.Centrale.UsbPod.UsbPodHeaderCp += UsbPod_UsbPodHeaderCp;
-			ClsApplication.Centrale.UsbPod.UsbPodHeaderDevice += UsbPod_UsbPodHeaderDevice;
-			ClsApplication.Centrale.UsbPod.UsbPodError += UsbPod_UsbPodError;
-			ClsApplication.Centrale.UsbPod.UsbPodWiredCodice += UsbPod_UsbPodWiredCodice;
-			ClsApplication.Centrale.UsbPod.UsbPodWiredProgrammingRead += UsbPod_UsbPodWiredProgrammingRead;
+			ClsApplication.Centrale.usbPod.UsbPodConnected += UsbPod_UsbPodConnected;
+			ClsApplication.Centrale.usbPod.UsbPodDisconnected += UsbPod_UsbPodDisconnected;
+			ClsApplication.Centrale.usbPod.UsbPodProgress += UsbPod_UsbPodProgress;
+			ClsApplication.Centrale.usbPod.UsbPodCompletedCp += UsbPod_UsbPodCompletedCp;
+			ClsApplication.Centrale.usbPod.UsbPodCompletedDevice += UsbPod_UsbPodCompletedDevice;
+			ClsApplication.Centrale.usbPod.UsbPodHeaderCp += UsbPod_UsbPodHeaderCp;
+			ClsApplication.Centrale.usbPod.UsbPodHeaderDevice += UsbPod_UsbPodHeaderDevice;
+			ClsApplication.Centrale.usbPod.UsbPodError += UsbPod_UsbPodError;
+			ClsApplication.Centrale.usbPod.UsbPodWiredCodice += UsbPod_UsbPodWiredCodice;
+			ClsApplication.Centrale.usbPod.UsbPodWiredProgrammingRead += UsbPod_UsbPodWiredProgrammingRead;
+			ClsApplication.Centrale.usbPod.UsbPodCompletedResetCryptoSynchro += UsbPod_UsbPodCompletedResetCryptoSynchro;
 
 			// Eventi delle classi di programmazione
 			ClsApplication.Centrale.ErrorEvent += Centrale_ErrorEvent;
@@ -258,8 +259,11 @@ namespace Solo
 
 				// Il file definito nel db è stato caricato
 				ClsApplication.Centrale.ReadProgrammingFromFile(fileBuffer);
+				ClsApplication.TipoConnessione.TipoConnessione = (ClsApplication.EnumTipoConnessione)ClsApplication.Centrale.head.ConnectionType;
 				ClsApplication.TipoConnessione.IdSistemaWlink = ClsApplication.Centrale.head.RadioId;
 				ClsApplication.TipoConnessione.Set = true;
+				ImpostaConnessione();
+				this.Title = "Solo Lite " + Assembly.GetEntryAssembly().GetName().Version.ToString() + " [" + ClsApplication.ApplicationFile + "]";
 				AggiornaUISelezionata();
 
 				}
@@ -410,8 +414,8 @@ namespace Solo
 
 					// The status turns red only when no buffer has arrived or an error code is
 					// set. Otherwise the error event leaves the UI unchanged.
-					if (ClsApplication.Centrale.UsbPod.UsbPodData.BufferReceived == null ||
-							ClsApplication.Centrale.UsbPod.UsbPodData.Error != 0)
+					if (ClsApplication.Centrale.usbPod.UsbPodData.BufferReceived == null ||
+							ClsApplication.Centrale.usbPod.UsbPodData.Error != 0)
 						{
 						// Chiude la shadow UI di progress
 						ClsApplication.HideProgress();
@@ -475,7 +479,7 @@ namespace Solo
 			
 
 			// Leggo l'header...
-			ClsApplication.Centrale.head.ReadOkResponse(ClsApplication.Centrale.UsbPod.UsbPodData.CommunicationHeader);
+			ClsApplication.Centrale.head.ReadOkResponse(ClsApplication.Centrale.usbPod.UsbPodData.CommunicationHeader);
 
 			// Aggiorna le voci di menu e i pulsanti in rapporto
 			// allo stato di programmazione che è attivo.
@@ -493,9 +497,9 @@ namespace Solo
 			// Scarico un dato di verifica dalla UI per decidere che operazioni
 			// fare se ho letto oppure se ho scritto
 			// Ricarico  l'interfaccia con gli ultimi dati pervenuti.
-			if ((ClsApplication.Centrale.UsbPod.UsbPodData.BufferReceived == null &&
-					ClsApplication.Centrale.UsbPod.UsbPodData.LastCommand == 161) ||
-					ClsApplication.Centrale.UsbPod.UsbPodData.Error != 0)
+			if ((ClsApplication.Centrale.usbPod.UsbPodData.BufferReceived == null &&
+					ClsApplication.Centrale.usbPod.UsbPodData.LastCommand == 161) ||
+					ClsApplication.Centrale.usbPod.UsbPodData.Error != 0)
 				{
 
 				// Se la variabile BufferReceived è vuota allora ho verificato una condizione di errore nel trasferimento
@@ -522,12 +526,12 @@ namespace Solo
 
 
 			// Poichè il buffer non è vuoto, posso verificare l'ultimo comando eseguito:
-			if (ClsApplication.Centrale.UsbPod.UsbPodData.LastCommand == 161)
+			if (ClsApplication.Centrale.usbPod.UsbPodData.LastCommand == 161)
 				{
 				try
 					{
 					// Ho ricevuto, elaboro i dati...
-					ClsApplication.Centrale.prog.ReadData(ClsApplication.Centrale.UsbPod.UsbPodData.BufferReceived, 0);
+					ClsApplication.Centrale.prog.ReadData(ClsApplication.Centrale.usbPod.UsbPodData.BufferReceived, 0);
 
 					// Conferma pervenuta programmazione
 					ClsApplication.ShowTimedCheck(1.5f);
@@ -555,7 +559,7 @@ namespace Solo
 			{
 			// Runs only when a wired programming has arrived. As with the radio path, a parse
 			// failure is logged and the page is still reloaded.
-			if (ClsApplication.Centrale.UsbPod.UsbPodData.Prog != null)
+			if (ClsApplication.Centrale.usbPod.UsbPodData.Prog != null)
 				{
 				// Chiude la shadow UI di progress
 				System.Windows.Application.Current.Dispatcher.Invoke(() =>
@@ -568,7 +572,7 @@ namespace Solo
 				// Ho ricevuto, elaboro i dati...
 				try
 					{
-					ClsApplication.Centrale.prog.ReadData(ClsApplication.Centrale.UsbPod.UsbPodData.Prog, 0);
+					ClsApplication.Centrale.prog.ReadData(ClsApplication.Centrale.usbPod.UsbPodData.Prog, 0);
 
 					// Conferma pervenuta programmazione
 					ClsApplication.ShowTimedCheck(1.5f);
@@ -589,10 +593,10 @@ namespace Solo
 			{
 			// Verifico la validità del dato ricevuto...
 			// avvio la procedura di lettura
-			if (ClsApplication.Centrale.UsbPod.UsbPodData.CodeRequestSuccess)
+			if (ClsApplication.Centrale.usbPod.UsbPodData.CodeRequestSuccess)
 				{
 				// Partenza procedura di lettura programma
-				ClsApplication.Centrale.UsbPod.LetturaProgrammazioneWired();
+				ClsApplication.Centrale.usbPod.LetturaProgrammazioneWired();
 				}
 			else
 				{
@@ -650,7 +654,7 @@ namespace Solo
 			{
 
 			// Converte l'oggetto di ingresso
-			SoloLite.CustomArgs.ValueArgs op = (SoloLite.CustomArgs.ValueArgs)e;
+			iMX.CustomArgs.ValueArgs op = (iMX.CustomArgs.ValueArgs)e;
 			string progressString = "Programmazione centrale";
 			float value = (float)op.Value;
 			progressString += " " + ((int)value).ToString() + " %";
@@ -671,7 +675,7 @@ namespace Solo
 {
 	// The cast runs inside the dispatcher call, so the wrong argument type throws on the UI
 	// thread.
-	SoloLite.CustomArgs.ErrorArgs ee = (SoloLite.CustomArgs.ErrorArgs)e;
+	iMX.CustomArgs.ErrorArgs ee = (iMX.CustomArgs.ErrorArgs)e;
 	ClsApplication.HideProgress();
 	this.LbStatoConnessione.Content = ee.Err.ToString();
 	this.LbStatoConnessione.Background = (System.Windows.Media.Brush)(this.FindResource("DangerBrush"));
@@ -1109,7 +1113,7 @@ namespace Solo
 
 				// In questo caso richiedo un download del
 				// dispositivo radio selezionato
-				ClsApplication.Centrale.UsbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
+				ClsApplication.Centrale.usbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
 					UsbPodDeviceAddressed.DirectDevice, UsbPodDeviceType.RxTx);
 				}
 			else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.ZENLELIX_CLOUD)
@@ -1145,8 +1149,8 @@ namespace Solo
 				// Prepara e invia programmazione al dispositivo
 				ParseProgrammingToUSBPod();
 				// The stream counter is reset before each radio write, and before a disconnect.
-				ClsApplication.Centrale.UsbPod.numTxStream = 0;
-				ClsApplication.Centrale.UsbPod.ScritturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
+				ClsApplication.Centrale.usbPod.numTxStream = 0;
+				ClsApplication.Centrale.usbPod.ScritturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
 					UsbPodDeviceAddressed.DirectDevice, ClsApplication.Centrale.prog.GetData(), UsbPodDeviceType.RxTx);
 				}
 			else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.ZENLELIX_CLOUD)
@@ -1185,8 +1189,8 @@ namespace Solo
 			}
 		private void DisconnettiDevice_Click(object sender, RoutedEventArgs e)
 			{
-			ClsApplication.Centrale.UsbPod.numTxStream = 0;
-			ClsApplication.Centrale.UsbPod.DisconnessioneCentraleWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
+			ClsApplication.Centrale.usbPod.numTxStream = 0;
+			ClsApplication.Centrale.usbPod.DisconnessioneCentraleWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
 				UsbPodDeviceAddressed.DirectDevice);
 			}
 
@@ -1198,7 +1202,26 @@ namespace Solo
 				ClsApplication.Centrale.cryptoSynchro[i].newSynchro = true;
 				ClsApplication.Centrale.cryptoSynchro[i].SynchroWord = 0;
 				}
+			// The reset goes to the panel over the Wlink radio, with a 160-byte payload of zeros;
+			// the progress closes on its completion or on a dongle error.
+			if (ClsApplication.TipoConnessione.TipoConnessione != ClsApplication.EnumTipoConnessione.RADIO_WLINK)
+				{
+				ClsApplication.ShowMessage("Il reset CryptoTwin è disponibile solo con la connessione radio WLINK", true);
+				return;
+				}
 			ClsApplication.ShowProgress("Invio sincronizzazione CryptoTwin", "");
+			ClsApplication.Centrale.usbPod.numTxStream = 0;
+			ClsApplication.Centrale.usbPod.ResetCryptoSynchroWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
+				UsbPodDeviceAddressed.DirectDevice, UsbPodDeviceType.RxTx, new byte[160]);
+			}
+
+		private void UsbPod_UsbPodCompletedResetCryptoSynchro(object sender, EventArgs e)
+			{
+			ClsApplication.HideProgress();
+			System.Windows.Application.Current.Dispatcher.Invoke(() =>
+			{
+				ClsApplication.ShowTimedCheck(1.5f);
+			});
 			}
 
 

@@ -32,7 +32,7 @@ namespace Solo.CtlProgrammazione
 				get
 				{
 					// A value with no enum name prints as its number. Underscores become spaces.
-					Cls.ClsApplication.enumPeriferiche prefisso = (Cls.ClsApplication.enumPeriferiche)Dispositivo;
+					iMX.Utils.enumPeriferiche prefisso = (iMX.Utils.enumPeriferiche)Dispositivo;
 					if (IsIplus)
 					{
 						return "Iplus";
@@ -151,9 +151,9 @@ namespace Solo.CtlProgrammazione
 			// Setting IsChecked to true raises Checked, which saves and reloads. It must come
 			// before SetDataToList, which reads IsChecked.
 			MnVediSoloProgrammati.IsChecked = set.FrmCanaliVisualizzaSoloProgrammati;
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncCompleted +=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncCompleted +=
 				new System.EventHandler(UsbPod_FastSyncCompleted);
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncError +=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncError +=
 				new System.EventHandler(UsbPod_FastSyncError);
 			SetForm();
 			SetDataToList();
@@ -172,9 +172,9 @@ namespace Solo.CtlProgrammazione
 		{
 			// Pairs with the subscription in Loaded. Loaded can fire again when the control
 			// re-enters the tree, and without this the handlers would pile up.
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncCompleted -=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncCompleted -=
 				new System.EventHandler(UsbPod_FastSyncCompleted);
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncError -=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncError -=
 				new System.EventHandler(UsbPod_FastSyncError);
 		}
 
@@ -183,13 +183,13 @@ namespace Solo.CtlProgrammazione
 			// Removing a handler that is not attached does nothing. Removing then adding leaves
 			// one subscription when there were zero or one. A new delegate matches the attached
 			// one because delegates compare by target and method.
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncCompleted -=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncCompleted -=
 				new System.EventHandler(UsbPod_FastSyncCompleted);
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncError -=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncError -=
 				new System.EventHandler(UsbPod_FastSyncError);
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncCompleted +=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncCompleted +=
 				new System.EventHandler(UsbPod_FastSyncCompleted);
-			Cls.ClsApplication.Centrale.UsbPod.FastSyncError +=
+			Cls.ClsApplication.Centrale.usbPod.FastSyncError +=
 				new System.EventHandler(UsbPod_FastSyncError);
 		}
 
@@ -292,6 +292,8 @@ namespace Solo.CtlProgrammazione
 		{
 			var obj = (ClsCanaleGrid)GridCanali.SelectedItem;
 			if (obj == null) return;
+			// The selected row is the source of the copy commands.
+			C = obj.Index;
 			// Rows with address 0 are ignored.
 			if (obj.Indirizzo == 0) return;
 
@@ -361,8 +363,8 @@ namespace Solo.CtlProgrammazione
 		{
 			Cls.ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
 			// Reset before every auto-learn request.
-			Cls.ClsApplication.Centrale.UsbPod.numTxStream = 0;
-			Cls.ClsApplication.Centrale.UsbPod.FastSync(
+			Cls.ClsApplication.Centrale.usbPod.numTxStream = 0;
+			Cls.ClsApplication.Centrale.usbPod.FastSync(
 				Cls.ClsApplication.Centrale.prog.PrgWlinkSiteCode,
 				ClsUsbPod.EnumFastSyncType.Normale, true);
 		}
@@ -536,7 +538,8 @@ namespace Solo.CtlProgrammazione
 		private void CmsCopiaSuUno_Click(object sender, RoutedEventArgs e)
 		{
 			MenuItem cmb = (MenuItem)sender;
-			int i = 0;
+			int i = ScegliCanale();
+			if (i < 0) return;
 
 
 
@@ -559,6 +562,21 @@ namespace Solo.CtlProgrammazione
 					ReloadData();
 					break;
 			}
+		}
+
+		/// <summary>
+		/// Asks for the channel that "Copia su uno" writes to; -1 when cancelled.
+		/// </summary>
+		private int ScegliCanale()
+		{
+			ComboBox combo = new ComboBox() { Margin = new Thickness(10) };
+			for (int i = 0; i < Cls.ClsApplication.Centrale.MaxCanali; i++)
+				combo.Items.Add((i + 1) + " - " + Cls.ClsApplication.GetChannelName(i).Replace("\0", "").Trim());
+			combo.SelectedIndex = 0;
+			Button ok = new Button() { Content = "Conferma", Margin = new Thickness(10), IsDefault = true };
+			Window frm = new Window() { Title = "Copia su canale", SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterOwner, Content = new StackPanel() { Children = { combo, ok } } };
+			ok.Click += (s, e) => frm.DialogResult = true;
+			return frm.ShowDialog() == true ? combo.SelectedIndex : -1;
 		}
 
 		private void InitConfigPeriferiche()

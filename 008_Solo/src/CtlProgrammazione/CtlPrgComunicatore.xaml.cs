@@ -1,5 +1,5 @@
 using HandyControl.Controls;
-using SoloLite;
+using iMX;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -244,8 +244,6 @@ namespace Solo.CtlProgrammazione
             // example, 12.7 is stored as 12.
             Cls.ClsApplication.Centrale.prog.PrgCommVolume = (byte)NumVolumeAudio.Value;
 
-            // With no selection SelectedIndex is -1, which the unchecked byte cast stores as 255.
-            // The same applies to the other combo boxes below.
             Cls.ClsApplication.Centrale.prog.PrgCommTipoArresto = (byte)ComboArrestoChiamate.SelectedIndex;
             if (ChkLimitaEventi.IsChecked == true)
             {
@@ -481,7 +479,7 @@ namespace Solo.CtlProgrammazione
 
         private void BtSelezionaApn_Click(object sender, RoutedEventArgs e)
         {
-            FormsUtils.FrmSelezioneAPN frm = new FormsUtils.FrmSelezioneAPN();
+            ImxGate.FormsUtils.FrmSelezioneAPN frm = new ImxGate.FormsUtils.FrmSelezioneAPN();
             frm.ShowDialog();
 
             if (frm.DialogResult == true)

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Solo.Cls;
-using SoloLite;
+using iMX;
 
 namespace Solo.CtlProgrammazione
 {
@@ -141,7 +141,7 @@ namespace Solo.CtlProgrammazione
         /// <summary>
         /// Validating also writes the names into Centrale.prog. It stops at the first invalid name,
         /// so the system name may already be stored when the installer name is rejected. The
-        /// language is not written here.
+        /// language is written last.
         /// </summary>
         public bool DatiCorretti()
         {
@@ -167,6 +167,8 @@ namespace Solo.CtlProgrammazione
                 ClsApplication.ShowMessage("Nome installatore non valido", true);
                 return false;
             }
+            if (this.ComboLingua.SelectedIndex >= 0)
+                ClsApplication.Centrale.prog.PrgLingua = (byte)this.ComboLingua.SelectedIndex;
             return true;
         }
         #endregion

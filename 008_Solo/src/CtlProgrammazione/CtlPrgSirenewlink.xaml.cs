@@ -29,16 +29,16 @@ namespace Solo.CtlProgrammazione
             // These handlers are attached on every Loaded and detached on Unloaded. WPF can load
             // the same control more than once, so without the detach each FastSync result would be
             // handled twice.
-            ClsApplication.Centrale.UsbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
-            ClsApplication.Centrale.UsbPod.FastSyncError += UsbPod_FastSyncError;
+            ClsApplication.Centrale.usbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
+            ClsApplication.Centrale.usbPod.FastSyncError += UsbPod_FastSyncError;
 
             SetDataToList();
             SetGrid();
         }
         private void Grid_Unloaded(object sender, RoutedEventArgs e)
         {
-            ClsApplication.Centrale.UsbPod.FastSyncCompleted -= UsbPod_FastSyncCompleted;
-            ClsApplication.Centrale.UsbPod.FastSyncError -= UsbPod_FastSyncError;
+            ClsApplication.Centrale.usbPod.FastSyncCompleted -= UsbPod_FastSyncCompleted;
+            ClsApplication.Centrale.usbPod.FastSyncError -= UsbPod_FastSyncError;
         }
         public void ReloadData()
         {
@@ -131,7 +131,7 @@ namespace Solo.CtlProgrammazione
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             // FastSync returns before the device is learned. The progress window is closed only by
             // the FastSyncCompleted or FastSyncError handlers.
-            ClsApplication.Centrale.UsbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, EnumFastSyncType.InAssistenza, true);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, EnumFastSyncType.InAssistenza, true);
         }
 
         /// <summary>
@@ -309,7 +309,7 @@ namespace Solo.CtlProgrammazione
             /// This shows the enum name with underscores turned into spaces, so "A_B" becomes "A
             /// B". A value with no enum name shows as its number.
             /// </summary>
-            public string StringTipo { get { return ((ClsApplication.enumPeriferiche)Tipo).ToString().Replace("_", " "); } }
+            public string StringTipo { get { return ((iMX.Utils.enumPeriferiche)Tipo).ToString().Replace("_", " "); } }
             public System.Windows.Media.Imaging.BitmapImage ImgDispositivo { get { return ClsApplication.ImmaginePeriferica(Tipo); } }
             public int Indirizzo { get; set; }
             public byte Path { get; set; }

@@ -79,7 +79,7 @@ namespace Solo.FormsUtils
                 if (TipoConnessione.TipoConnessione == EnumTipoConnessione.ZENLELIX_CLOUD)
                 {
                     // The request must be stored in Temp before the command is queued.
-                    Centrale.Temp.ClockRequest = ClockReq;
+                    Centrale.temp.ClockRequest = ClockReq;
                     Centrale.AddCommand(5, null);
                 }
                 else if (TipoConnessione.TipoConnessione == EnumTipoConnessione.RADIO_WLINK)
@@ -118,7 +118,7 @@ namespace Solo.FormsUtils
                 Application.Current.Dispatcher.Invoke((Action)(() =>
                 {
                     HideProgress();
-                    iMX.ClockRequest ClockReq = Centrale.Temp.ClockRequest;
+                    iMX.ClockRequest ClockReq = Centrale.temp.ClockRequest;
                     DateTime t = new DateTime();
                     // The base DateTime is 0001-01-01, so adding anno + 1999 years gives 2000 +
                     // anno (anno 24 gives 2024). Months are added before days so the day is never
@@ -155,7 +155,7 @@ namespace Solo.FormsUtils
                     Params = (ClsUsbPod.UsbPodCmdData)sender;
 
                 // A reported error takes precedence over whichever command completed.
-                if (Centrale.UsbPod.UsbPodData.Error != 0)
+                if (Centrale.usbPod.UsbPodData.Error != 0)
                 {
                     Application.Current.Dispatcher.Invoke((Action)(() =>
                     {

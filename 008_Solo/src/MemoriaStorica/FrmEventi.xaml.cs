@@ -162,20 +162,20 @@ namespace Solo.MemoriaStorica
             // replaces the grid source.
             Application.Current.Dispatcher.Invoke(() => 
             {
-                int totEv = ClsApplication.Centrale.Temp.Events.Length;
+                int totEv = ClsApplication.Centrale.temp.Events.Length;
                 ListEvents = new List<ClsEvent>();
                 // The raw next-write index is divided by 8 to get the slot where the walk starts.
                 // An out-of-range result restarts at slot 0.
-                int startEv = (int)ClsApplication.Centrale.Temp.IndiceProssimoEvento / 8;
-                if (startEv > totEv || startEv < 0)
+                int startEv = (int)ClsApplication.Centrale.temp.IndiceProssimoEvento / 8;
+                if (startEv >= totEv || startEv < 0)
                     startEv = 0;
-                // The walk wraps back to slot 0 at 2048, so it covers totEv slots in circular
-                // order from startEv.
-                uint nEv = 2048;
+                // The walk wraps back to slot 0 at the end of the memory read, so it covers totEv
+                // slots in circular order from startEv.
+                int nEv = totEv;
                 uint i = 0;
                 while (i < totEv)
                 {
-                    iMX.Event ev = ClsApplication.Centrale.Temp.Events[startEv];
+                    iMX.Event ev = ClsApplication.Centrale.temp.Events[startEv];
                     ClsEvent cEvt = new ClsEvent();
                     cEvt.EventCode = ev.evento;
                     cEvt.Event1 = ev.evento1;
