@@ -93,7 +93,7 @@ namespace Solo
 				ClsApplication.TipoConnessione.IdSistemaWlink = ClsApplication.Centrale.head.RadioId;
 				ClsApplication.TipoConnessione.UID = ClsApplication.GetUidString();
 
-				ClsApplication.TipoConnessione.UIDPassword = UsbPod.Utils.BytesToString(ClsApplication.Centrale.head.CheckPassword);
+				ClsApplication.TipoConnessione.UIDPassword = iMX.Utils.BytesToString(ClsApplication.Centrale.head.CheckPassword);
 				ClsApplication.TipoConnessione.Set = true;
 				ImpostaConnessione();
 				}
@@ -1114,7 +1114,7 @@ namespace Solo
 				// In questo caso richiedo un download del
 				// dispositivo radio selezionato
 				ClsApplication.Centrale.usbPod.LetturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
-					UsbPodDeviceAddressed.DirectDevice, UsbPodDeviceType.RxTx);
+					UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, UsbPodDeviceType.RxTx);
 				}
 			else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.ZENLELIX_CLOUD)
 				{
@@ -1151,7 +1151,7 @@ namespace Solo
 				// The stream counter is reset before each radio write, and before a disconnect.
 				ClsApplication.Centrale.usbPod.numTxStream = 0;
 				ClsApplication.Centrale.usbPod.ScritturaProgrammazioneWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
-					UsbPodDeviceAddressed.DirectDevice, ClsApplication.Centrale.prog.GetData(), UsbPodDeviceType.RxTx);
+					UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, ClsApplication.Centrale.prog.GetData(), UsbPodDeviceType.RxTx);
 				}
 			else if (ClsApplication.TipoConnessione.TipoConnessione == ClsApplication.EnumTipoConnessione.ZENLELIX_CLOUD)
 				{
@@ -1191,7 +1191,7 @@ namespace Solo
 			{
 			ClsApplication.Centrale.usbPod.numTxStream = 0;
 			ClsApplication.Centrale.usbPod.DisconnessioneCentraleWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
-				UsbPodDeviceAddressed.DirectDevice);
+				UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED);
 			}
 
 		private void MnResetCrypto_Click(object sender, RoutedEventArgs e)
@@ -1212,7 +1212,7 @@ namespace Solo
 			ClsApplication.ShowProgress("Invio sincronizzazione CryptoTwin", "");
 			ClsApplication.Centrale.usbPod.numTxStream = 0;
 			ClsApplication.Centrale.usbPod.ResetCryptoSynchroWlink(ClsApplication.TipoConnessione.IdSistemaWlink,
-				UsbPodDeviceAddressed.DirectDevice, UsbPodDeviceType.RxTx, new byte[160]);
+				UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED, UsbPodDeviceType.RxTx, new byte[160]);
 			}
 
 		private void UsbPod_UsbPodCompletedResetCryptoSynchro(object sender, EventArgs e)
