@@ -512,17 +512,18 @@ namespace iMX
         }
 
         //Lettura Responde BufferEventi solo per COm Seriale 0x35
-        internal ReturnRead ReadBuffEvents(byte[] buf, int indexPack)
+        internal ReturnRead ReadBuffEvents(byte[] buf, int indexPack, int nrEventi = 64)
         {
             try
             {
                 
-                // Exactly 64 events of 8 bytes (512 bytes) are read per packet. indexPack selects
+                // nrEventi events of 8 bytes are read per packet: 64 (512 bytes) on iMX, 32 on
+                // Solo Lite. With 64, indexPack selects
                 // the 64-slot block, so indexPack 3 fills slots 192 to 255. An index past the
                 // current array length, such as above 63 with 4096 slots or any block after
                 // ReadBlockEvents has shrunk the array, ends as GENERIC_EXCEPTION with earlier
                 // slots already written.
-                for (int i = 0; i < 64; i++)
+                for (int i = 0; i < nrEventi; i++)
                 {
                     Event CacheEvent;
                     // Each event is day, month, year, hours, minutes, seconds, then two event
@@ -535,7 +536,7 @@ namespace iMX
                     CacheEvent.secondi = buf[(i * 8) + 5];
                     CacheEvent.evento = buf[(i * 8) + 6];
                     CacheEvent.evento1 = buf[(i * 8) + 7];
-                    Events[i + indexPack * 64] = CacheEvent;
+                    Events[i + indexPack * nrEventi] = CacheEvent;
                 }
                 return ReturnRead.READ_OK;
             }
