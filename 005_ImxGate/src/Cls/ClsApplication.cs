@@ -8,6 +8,7 @@ using System;
 
 using RallaDex.Cls;
 using ImxGate.FormsUtils;
+using TorvaVo;
 using System.Windows;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -46,9 +47,18 @@ public static class ClsApplication
     /// </summary>
     public enum EnumTipoDevice { XPANEL, IMX, INFINITE, GATE, ALTRO = 255 };
     /// <summary>
+    /// Comandi alla centrale inviati per nome dal test firmware; i codici sono quelli che
+    /// iMX.Core riconosce per le stesse richieste.
+    /// </summary>
+    public enum EnumComandiCentrale : byte { CTR_RS485_DATA_READ = 0x34, CTR_RS485_1_256_LOCAL_READ = 0x3C, CTR_RS485_SIREN_READ = 0x3D, CTR_FWDEVICE_REQUEST = 0x40, CTR_FILE_DESTINATION = 0x41, CTR_UPG_PERIPH_FIRMWARE = 0x42 };
+    /// <summary>
+    /// Tipo di una sirena WLINK in PrgWlinkSireneTipo: 0 è lo slot libero, come NON_REGISTRATO.
+    /// </summary>
+    public enum EnumWlinkTipi : byte { DISABILITATO = 0 };
+    /// <summary>
     /// Has the same number of entries as WlinkCodes, 26.
     /// </summary>
-    public static string[] WlinkLetter = new string[26] { "A - ", "B - ", "C - ", "D - ", "E - ", "F - ", "G - ", "H - ", "I - ", "J - ", "K - ", "L - ", "M - ", "N - ", "O - ", "P - ", "Q - ", "R - ", "S - ", "T - ", "U - ", "V - ", "W - ", "X - ", "T - ", "Z - " };
+    public static string[] WlinkLetter = new string[26] { "A - ", "B - ", "C - ", "D - ", "E - ", "F - ", "G - ", "H - ", "I - ", "J - ", "K - ", "L - ", "M - ", "N - ", "O - ", "P - ", "Q - ", "R - ", "S - ", "T - ", "U - ", "V - ", "W - ", "X - ", "Y - ", "Z - " };
 
     public static ushort[] WlinkCodes = { 6795, 23706, 11342, 56089, 27879, 10174, 31901, 25644,
                                          19427, 23969, 27469, 40097, 32207, 28332, 37582, 46056,
@@ -437,9 +447,9 @@ public static class ClsApplication
         Application.Current.Dispatcher.Invoke(() =>
         {
             if (imgWarning)
-                MessageBox.Show(text, "RallaDex", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(text, "Omnia", MessageBoxButton.OK, MessageBoxImage.Warning);
             else
-                MessageBox.Show(text, "RallaDex", MessageBoxButton.OK);
+                MessageBox.Show(text, "Omnia", MessageBoxButton.OK);
         });
     }
     /// <summary>
@@ -1378,7 +1388,7 @@ public static class ClsApplication
     }//function GetUidString()
     public static string GetIpString(uint IpAddress)
     {
-        byte[] Buffere = Utils.UInt32ToBytes(IpAddress, TypeEndian.ENDIAN_LITTLE);
+        byte[] Buffere = Utils.UInt32ToBytes(IpAddress, TypeEndian.LITTLE_ENDIAN);
         return Buffere[0] + "." + Buffere[1] + "." + Buffere[2] + "." + Buffere[3];
     }
     public static uint GetIpValue(string IpAddress)
@@ -1835,7 +1845,7 @@ public static class ClsApplication
         else
             str += "-";
         if ((Uscite & 0x0400) != 0)
-            str += "1";
+            str += "A";
         else
             str += "-";
         if ((Uscite & 0x0800) != 0)
@@ -2298,7 +2308,7 @@ public static class ClsApplication
     /// </summary>
     public static string GetLineaName(int ioIndex)
     {
-        if (ioIndex > Centrale.MaxLineeFilari)
+        if (ioIndex >= Centrale.MaxLineeFilari)
             return Convert.ToString(ioIndex);
         int Len = 32;   //32
         int start = Len * ioIndex;
@@ -3688,7 +3698,7 @@ public static class ClsApplication
                     break;
 
                 case 155:
-                    eventString = "Riarmo canale: " + nChanName + ", Contatto C1 ";
+                    eventString = "Riarmo canale: " + nChanName + ", Contatto C2 ";
                     eventFamily = EVT_ALARM;
                     break;
 
