@@ -1358,7 +1358,7 @@ namespace Solo
 			InitConfigPeriferiche();
 
 			TorvaVo.FrmSceltaPerifericaVarie frmCh = new TorvaVo.FrmSceltaPerifericaVarie(
-				TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.SirenaWlink)
+				TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.ALL)
 				{
 				Terminali = GetListTerminaliWlink(),
 				Sirene = GetListSireneWlink(),
@@ -1378,7 +1378,7 @@ namespace Solo
 				{
 				TorvaVo.Cls.ClsInfoPeriferica chData = new();
 				chData.index = i;
-				chData.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.Codice;
+				chData.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK;
 				chData.Nome = ClsApplication.GetCodiceName(i);
 				chData.Codice = ClsApplication.Centrale.prog.PrgCodiceNumero[i];
 				lstT.Add(chData);
@@ -1395,7 +1395,7 @@ namespace Solo
 				{
 				TorvaVo.Cls.ClsInfoPeriferica chData = new();
 				chData.index = i;
-				chData.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.SirenaWlink;
+				chData.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA_WLINK;
 				chData.Nome = "Sirena " + (i + 1).ToString();
 				chData.Address = ClsApplication.Centrale.prog.PrgWlinkSireneIndirizzo[i];
 				chData.DeviceType = ClsApplication.Centrale.prog.PrgWlinkSireneTipo[i];
@@ -1412,7 +1412,7 @@ namespace Solo
 				{
 				TorvaVo.Cls.ClsInfoPeriferica chData = new();
 				chData.index = i;
-				chData.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.TerminaleWlink;
+				chData.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.TERMINALE_WLINK;
 				chData.Nome = "Terminale " + (i + 1).ToString();
 				chData.Address = ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[i];
 				chData.DeviceType = ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[i];
@@ -1436,17 +1436,17 @@ namespace Solo
 			// reloaded.
 			if(data != null)
 				{
-				if(data.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.SirenaWlink)
+				if(data.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA_WLINK)
 					{
 					ClsApplication.Centrale.prog.PrgWlinkSireneTipo[data.index] = (byte)data.DeviceType;
 					ClsApplication.Centrale.prog.PrgWlinkSireneIndirizzo[data.index] = data.Address;
 					}
-				else if(data.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.TerminaleWlink)
+				else if(data.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.TERMINALE_WLINK)
 					{
 					ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[data.index] = (byte)data.DeviceType;
 					ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[data.index] = data.Address;
 					}
-				else if(data.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.Codice)
+				else if(data.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK)
 					{
 					ClsApplication.Centrale.prog.PrgCodiceNumero[data.index] = data.Codice;
 					// Keeps the low 24 bits of the access level, clears the top byte and then sets

@@ -242,7 +242,7 @@ namespace Solo.CtlProgrammazione
         private void BtSceltaPeriferica_Click(object sender, RoutedEventArgs e)
         {
             InitConfigPeriferiche();
-            TorvaVo.FrmSceltaPerifericaVarie frmPeriferiche = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.Sirene);
+            TorvaVo.FrmSceltaPerifericaVarie frmPeriferiche = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.SIREN);
             // The window gets every slot, including empty ones, whatever the grid filter is.
             frmPeriferiche.Sirene=GetListSireneWlink();
             frmPeriferiche.AggiornamentoDati += FrmV_AggiornamentoDati;
@@ -259,7 +259,7 @@ namespace Solo.CtlProgrammazione
             {
                 TorvaVo.Cls.ClsInfoPeriferica SirenaWlink = new TorvaVo.Cls.ClsInfoPeriferica();
                 SirenaWlink.index=z;
-                SirenaWlink.TipoPeriferica = EnumTipoFunzioneRadio.Sirena;
+                SirenaWlink.TipoPeriferica = EnumTipoFunzioneRadio.SIRENA_WLINK;
                 SirenaWlink.Nome ="Sirena " + (z + 1).ToString();
                 SirenaWlink.Address = ClsApplication.Centrale.prog.PrgWlinkSireneIndirizzo[z];
                 SirenaWlink.DeviceType = ClsApplication.Centrale.prog.PrgWlinkSireneTipo[z];
@@ -281,7 +281,7 @@ namespace Solo.CtlProgrammazione
                 TorvaVo.Cls.ClsInfoPeriferica info = (TorvaVo.Cls.ClsInfoPeriferica)sender;
                 if (info != null)
                 {
-                    if (info.TipoPeriferica == EnumTipoFunzioneRadio.Sirena)
+                    if (info.TipoPeriferica == EnumTipoFunzioneRadio.SIRENA_WLINK)
                     {
                         // The cast keeps only the low 8 bits of DeviceType.
                         ClsApplication.Centrale.prog.PrgWlinkSireneTipo[info.index] = (byte)info.DeviceType;

@@ -127,7 +127,7 @@ namespace Solo.CtlProgrammazione
 
         private void BtProgrammaExtender_Click(object sender, RoutedEventArgs e)
         {
-            Window frm = new FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.CSIWAVE_AMPLIFICATORE);
+            Window frm = new FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.ROUTERS);
             frm.ShowDialog();
         }
         #endregion
