@@ -8,7 +8,7 @@ namespace iMX
     /// iMX ones (80 channels, 16 wired lines, 32 codes, 8 groups, 6 outputs, 16 Wlink sirens and
     /// terminals). ReadData and GetData walk the same list, so an image read and written back is
     /// unchanged. The Wlink radio data (detectors, terminals, sirens) are not part of the image:
-    /// they travel after it, in the programming file and in the panel transfer (GetExtraData).
+    /// they travel after it, in the programming file and in the panel transfer (GetDatiRadio).
     /// </summary>
     public class Programmazione
     {
@@ -125,6 +125,15 @@ namespace iMX
         public byte[,] PrgOutputNames = new byte[NUM_USCITE, 24];
         public byte PrgOutputTcpDrive;
         public UInt16 PrgServiceTimeout;
+        public byte PrgProveCodicePermesse;
+        public byte PrgUsciteErroriCodice;
+        public byte PrgUsciteTamperCentrale;
+
+        // Alimentazione
+        public byte PrgUsciteAssenzaRete;
+        public byte PrgUsciteInsufBatteria;
+        public byte PrgUsciteBatteriePeriferiche;
+        public UInt16 PrgRitardoAssenzaRete;
 
         // Comunicatore
         /// <summary>16 numbers of 10 bytes, 16 names of 16 bytes.</summary>
@@ -194,6 +203,7 @@ namespace iMX
         public byte[,] PrgWlinkSirenNames = new byte[NUM_WLINK, 24];
         public UInt16[] PrgWlinkTerminaliIndirizzo = new UInt16[NUM_WLINK];
         public byte[] PrgWlinkTerminaliTipo = new byte[NUM_WLINK];
+        public byte[] PrgWlinkTerminaliFlags = new byte[NUM_WLINK];
         public byte[] PrgGruppiTerminaliWlink = new byte[NUM_WLINK];
         public byte[,] PrgWlinkTerminalNames = new byte[NUM_WLINK, 24];
         public UInt16 PrgXapeWlinkParziale;
@@ -288,38 +298,31 @@ namespace iMX
             return buf;
         }
 
-        /// <summary>Size of the Wlink radio data that follow the image (GetExtraData).</summary>
-        public int DimensioneExtra
-        {
-            get { return PrgWlinkDetectors.Length + StateWlinkDetectors.Length + WorkinghoursWlinkDetectors.Length + BatteryStateWlinkDetectors.Length + terminali.Length + sirene.Length; }
-        }
-
         /// <summary>
-        /// The radio data kept beside the image, in this order: Wlink detector programming, detector
-        /// state, working hours, low batteries, RS terminal slots, RS siren slots.
+        /// The radio data kept beside the image, as three blocks: the Wlink detectors (programming,
+        /// state, working hours, low batteries), the RS terminal slots, the RS siren slots.
         /// </summary>
-        public byte[] GetExtraData()
+        internal byte[][] GetDatiRadio()
         {
-            byte[] buf = new byte[DimensioneExtra];
-            Extra(new Cursore(buf, 0, true));
-            return buf;
+            byte[] sensori = new byte[PrgWlinkDetectors.Length + StateWlinkDetectors.Length + WorkinghoursWlinkDetectors.Length + BatteryStateWlinkDetectors.Length];
+            Sensori(new Cursore(sensori, 0, true));
+            return new byte[][] { sensori, (byte[])terminali.Clone(), (byte[])sirene.Clone() };
         }
 
-        /// <summary>Inverse of GetExtraData, from buf[offset]; offset ends past the data.</summary>
-        public void ReadExtraData(byte[] buf, ref int offset)
+        /// <summary>Inverse of GetDatiRadio.</summary>
+        internal void SetDatiRadio(byte[] sensori, byte[] terminali, byte[] sirene)
         {
-            Extra(new Cursore(buf, offset, false));
-            offset += DimensioneExtra;
+            Sensori(new Cursore(sensori, 0, false));
+            Array.Copy(terminali, this.terminali, this.terminali.Length);
+            Array.Copy(sirene, this.sirene, this.sirene.Length);
         }
 
-        void Extra(Cursore c)
+        void Sensori(Cursore c)
         {
             c.Bytes(PrgWlinkDetectors);
             c.Bytes(StateWlinkDetectors);
             c.Bytes(WorkinghoursWlinkDetectors);
             c.Bytes(BatteryStateWlinkDetectors);
-            c.Bytes(terminali);
-            c.Bytes(sirene);
         }
 
         public byte[] GetVisionProgramming(int index) { return Blocco(terminali, index * DIM_STARLIGHT, DIM_VISION); }
@@ -436,6 +439,14 @@ namespace iMX
             c.Bytes(PrgOutputNames);
             PrgOutputTcpDrive = c.Byte(PrgOutputTcpDrive);
             PrgServiceTimeout = c.Word(PrgServiceTimeout);
+            PrgProveCodicePermesse = c.Byte(PrgProveCodicePermesse);
+            PrgUsciteErroriCodice = c.Byte(PrgUsciteErroriCodice);
+            PrgUsciteTamperCentrale = c.Byte(PrgUsciteTamperCentrale);
+
+            PrgUsciteAssenzaRete = c.Byte(PrgUsciteAssenzaRete);
+            PrgUsciteInsufBatteria = c.Byte(PrgUsciteInsufBatteria);
+            PrgUsciteBatteriePeriferiche = c.Byte(PrgUsciteBatteriePeriferiche);
+            PrgRitardoAssenzaRete = c.Word(PrgRitardoAssenzaRete);
 
             c.Bytes(PrgCommNumeriTelefonici);
             c.Bytes(PrgCommNomiNumeriTelefonici);
@@ -501,6 +512,7 @@ namespace iMX
             c.Bytes(PrgWlinkSirenNames);
             c.Words(PrgWlinkTerminaliIndirizzo);
             c.Bytes(PrgWlinkTerminaliTipo);
+            c.Bytes(PrgWlinkTerminaliFlags);
             c.Bytes(PrgGruppiTerminaliWlink);
             c.Bytes(PrgWlinkTerminalNames);
             PrgXapeWlinkParziale = c.Word(PrgXapeWlinkParziale);
