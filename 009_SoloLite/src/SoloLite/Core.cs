@@ -7,8 +7,8 @@ namespace SoloLite
     /// <summary>
     /// The Solo Lite panel as Solo drives it: iMX.Core's engine (connection, cloud relay, command
     /// queue, events, dongle) with what differs for Solo Lite: the programming is
-    /// SoloLite.Programmazione, sent and read as one 16,384-byte area; a programming file (.slt)
-    /// is the 106-byte header and that image, with no Wlink extras; the event memory holds 2048
+    /// SoloLite.Programmazione, sent, read and saved as one 16,384-byte area (so a .slt file is
+    /// the 106-byte header and that image, with no Wlink extras); the event memory holds 2048
     /// events, read as 64 packets of 32; the capacities are those of the Solo Lite image.
     /// </summary>
     public class Core : iMX.Core
@@ -24,32 +24,12 @@ namespace SoloLite
             temp.Events = new Event[NUM_EVENTI];
         }
 
-        public new int MaxCanali { get { return prog.PrgCanaleDispositivo.Length; } }
-        public new int MaxUtenti { get { return prog.PrgCodiceNumero.Length; } }
-        public new int MaxLineeFilari { get { return prog.PrgLineaGruppi.Length; } }
-        public new int MaxSireneWlink { get { return prog.PrgWlinkSireneTipo.Length; } }
-        public new int MaxTerminaliWlink { get { return prog.PrgWlinkTerminaliTipo.Length; } }
-        public new int MaxExtenderWlink { get { return prog.PrgWlinkRepeaterPaths.GetLength(1); } }
-
-        /// <summary>
-        /// Reads a .slt file: the header, then the image from offset 106.
-        /// </summary>
-        public new void ReadProgrammingFromFile(byte[] file)
-        {
-            head.Read(file);
-            prog.ReadData(file, Header.DIMENSIONE);
-        }
-
-        /// <summary>The inverse of ReadProgrammingFromFile: 106 + 16,384 bytes.</summary>
-        public new byte[] WriteProgrammingToFile()
-        {
-            byte[] h = head.GetData();
-            byte[] image = prog.GetData();
-            byte[] file = new byte[h.Length + image.Length];
-            h.CopyTo(file, 0);
-            image.CopyTo(file, h.Length);
-            return file;
-        }
+        public override int MaxCanali { get { return prog.PrgCanaleDispositivo.Length; } }
+        public override int MaxUtenti { get { return prog.PrgCodiceNumero.Length; } }
+        public override int MaxLineeFilari { get { return prog.PrgLineaGruppi.Length; } }
+        public override int MaxSireneWlink { get { return prog.PrgWlinkSireneTipo.Length; } }
+        public override int MaxTerminaliWlink { get { return prog.PrgWlinkTerminaliTipo.Length; } }
+        public override int MaxExtenderWlink { get { return prog.PrgWlinkRepeaterPaths.GetLength(1); } }
 
         protected override byte[][] AreeProgrammazione()
         {
