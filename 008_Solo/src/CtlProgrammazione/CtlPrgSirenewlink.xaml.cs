@@ -29,16 +29,16 @@ namespace Solo.CtlProgrammazione
             // These handlers are attached on every Loaded and detached on Unloaded. WPF can load
             // the same control more than once, so without the detach each FastSync result would be
             // handled twice.
-            ClsApplication.Centrale.UsbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
-            ClsApplication.Centrale.UsbPod.FastSyncError += UsbPod_FastSyncError;
+            ClsApplication.Centrale.usbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
+            ClsApplication.Centrale.usbPod.FastSyncError += UsbPod_FastSyncError;
 
             SetDataToList();
             SetGrid();
         }
         private void Grid_Unloaded(object sender, RoutedEventArgs e)
         {
-            ClsApplication.Centrale.UsbPod.FastSyncCompleted -= UsbPod_FastSyncCompleted;
-            ClsApplication.Centrale.UsbPod.FastSyncError -= UsbPod_FastSyncError;
+            ClsApplication.Centrale.usbPod.FastSyncCompleted -= UsbPod_FastSyncCompleted;
+            ClsApplication.Centrale.usbPod.FastSyncError -= UsbPod_FastSyncError;
         }
         public void ReloadData()
         {
@@ -131,7 +131,7 @@ namespace Solo.CtlProgrammazione
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             // FastSync returns before the device is learned. The progress window is closed only by
             // the FastSyncCompleted or FastSyncError handlers.
-            ClsApplication.Centrale.UsbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, EnumFastSyncType.FAST_SYNC_SIREN, true);
+            ClsApplication.Centrale.usbPod.FastSync(ClsApplication.Centrale.prog.PrgWlinkSiteCode, EnumFastSyncType.FAST_SYNC_SIREN, true);
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace Solo.CtlProgrammazione
         private void BtSceltaPeriferica_Click(object sender, RoutedEventArgs e)
         {
             InitConfigPeriferiche();
-            TorvaVo.FrmSceltaPerifericaVarie frmPeriferiche = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.Sirene);
+            TorvaVo.FrmSceltaPerifericaVarie frmPeriferiche = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.SIREN);
             // The window gets every slot, including empty ones, whatever the grid filter is.
             frmPeriferiche.Sirene=GetListSireneWlink();
             frmPeriferiche.AggiornamentoDati += FrmV_AggiornamentoDati;
@@ -259,7 +259,7 @@ namespace Solo.CtlProgrammazione
             {
                 TorvaVo.Cls.ClsInfoPeriferica SirenaWlink = new TorvaVo.Cls.ClsInfoPeriferica();
                 SirenaWlink.index=z;
-                SirenaWlink.TipoPeriferica = EnumTipoFunzioneRadio.Sirena;
+                SirenaWlink.TipoPeriferica = EnumTipoFunzioneRadio.SIRENA_WLINK;
                 SirenaWlink.Nome ="Sirena " + (z + 1).ToString();
                 SirenaWlink.Address = ClsApplication.Centrale.prog.PrgWlinkSireneIndirizzo[z];
                 SirenaWlink.DeviceType = ClsApplication.Centrale.prog.PrgWlinkSireneTipo[z];
@@ -281,7 +281,7 @@ namespace Solo.CtlProgrammazione
                 TorvaVo.Cls.ClsInfoPeriferica info = (TorvaVo.Cls.ClsInfoPeriferica)sender;
                 if (info != null)
                 {
-                    if (info.TipoPeriferica == EnumTipoFunzioneRadio.Sirena)
+                    if (info.TipoPeriferica == EnumTipoFunzioneRadio.SIRENA_WLINK)
                     {
                         // The cast keeps only the low 8 bits of DeviceType.
                         ClsApplication.Centrale.prog.PrgWlinkSireneTipo[info.index] = (byte)info.DeviceType;
@@ -309,7 +309,7 @@ namespace Solo.CtlProgrammazione
             /// This shows the enum name with underscores turned into spaces, so "A_B" becomes "A
             /// B". A value with no enum name shows as its number.
             /// </summary>
-            public string StringTipo { get { return ((ClsApplication.enumPeriferiche)Tipo).ToString().Replace("_", " "); } }
+            public string StringTipo { get { return ((iMX.Utils.enumPeriferiche)Tipo).ToString().Replace("_", " "); } }
             public System.Windows.Media.Imaging.BitmapImage ImgDispositivo { get { return ClsApplication.ImmaginePeriferica(Tipo); } }
             public int Indirizzo { get; set; }
             public byte Path { get; set; }
