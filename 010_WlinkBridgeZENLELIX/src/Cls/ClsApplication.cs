@@ -243,9 +243,10 @@ namespace WlinkBridgeZENLELIX.Cls
 
         /// <summary>
         /// There is at most one progress window. Null means none is open, and ShowProgress and
-        /// HideProgress rely on this.
+        /// HideProgress rely on this. It starts null without an initializer, so the static
+        /// constructor touches no window type and the class loads where WPF does not run.
         /// </summary>
-        public static TorvaVo.FrmProgressMessage frmProgress = null;
+        public static TorvaVo.FrmProgressMessage frmProgress;
 
         public static ClsApplication.StructTipoConnessione TipoConnessione;
 
