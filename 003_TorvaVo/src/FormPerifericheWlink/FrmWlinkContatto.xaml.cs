@@ -626,8 +626,13 @@ namespace TorvaVo.FormPerifericheWlink
                 }
                 Det.Acc_Sensibilita = (byte)SliderAccelerometro.Value;
 
+                // Anti-removal and "only with the system on" are bits 0x01 and 0x02 of Mems_Flag,
+                // where they are read; the other bits stay as read.
+                Det.Mems_Flag = (byte)(Det.Mems_Flag & ~0x03);
                 if (ChkAntirimozione.IsChecked == true)
-                    inputs |= 0x01;
+                    Det.Mems_Flag |= 0x01;
+                if (ChkAccelerometroSistemaAcceso.IsChecked == true)
+                    Det.Mems_Flag |= 0x02;
 
                 if (!ClsApplication.CheckValueLimits(TxtImpulsi.Text, 0, 255))
                 {
@@ -948,7 +953,7 @@ namespace TorvaVo.FormPerifericheWlink
         private void BtLeggi_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE);
+            ClsApplication.usbPod.LetturaDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
         private void BtScrivi_Click(object sender, RoutedEventArgs e)
@@ -956,13 +961,13 @@ namespace TorvaVo.FormPerifericheWlink
             if (DatiCorretti() == false) return;
 
             EnableButtons(false);
-            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE, Det.GetProgramming());
+            ClsApplication.usbPod.ProgrammazioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED, Det.GetProgramming());
         }
 
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
             EnableButtons(false);
-            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE);
+            ClsApplication.usbPod.DisconnessioneDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
 
 
@@ -1120,7 +1125,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void BtResetCounter_Click(object sender, RoutedEventArgs e)
         {
-            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.LOCAL_DEVICE);
+            ClsApplication.usbPod.ResetCounterDispositivoWlink(IdInUse, UsbPod.ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
         }
     }
 

@@ -1,3 +1,4 @@
+using FrmSelezioneGruppi = ImxGate.FormsUtils.FrmSelezioneGruppi;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -634,11 +635,11 @@ public partial class FrmCanaleFull : Window
 
                 // The synced detector's groups are replaced by a single value chosen from its
                 // type: 1, 2 or 4 for any other type. Groups set by hand are lost.
-                if (TipologiaSensore == Utils.EnumTipologiaSensore.Detector1)
+                if (TipologiaSensore == Utils.EnumTipologiaSensore.INTERNO)
                 {
                     ClsApplication.Centrale.prog.PrgCanaleGruppi[ChFree] = 1;
                 }
-                else if (TipologiaSensore == Utils.EnumTipologiaSensore.Detector2)
+                else if (TipologiaSensore == Utils.EnumTipologiaSensore.ESTERNO)
                 {
                     ClsApplication.Centrale.prog.PrgCanaleGruppi[ChFree] = 2;
                 }
@@ -679,7 +680,7 @@ public partial class FrmCanaleFull : Window
             {
                 // Differs from BtAdd only in passing false and the stored address instead of true
                 // and 0.
-                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, false, ClsApplication.Centrale.prog.PrgCanaleIndirizzo[C], ClsUsbPod.UsbPodDeviceAddressed.FrmCanale);
+                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, false, ClsApplication.Centrale.prog.PrgCanaleIndirizzo[C], ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
                 // ShowDialog blocks until the wizard closes, so the handler is removed right after
                 // and only catches updates from this run.
                 frmWlinkAuto.AggiornamentoDati += FrmAuto_AggiornamentoDati;
@@ -700,7 +701,7 @@ public partial class FrmCanaleFull : Window
         {
             if (ClsApplication.DetectorIsRadio(TempDeviceSelected) || TempDeviceSelected == 0)
             {
-                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, true, 0, ClsUsbPod.UsbPodDeviceAddressed.FrmCanale);
+                FrmWlinkAuto frmWlinkAuto = new FrmWlinkAuto(GetListInfoCanale(), C, true, 0, ClsUsbPod.UsbPodDeviceAddressed.DETECTOR_ADDRESSED);
                 frmWlinkAuto.AggiornamentoDati += FrmAuto_AggiornamentoDati;
                 frmWlinkAuto.ShowDialog();
                 frmWlinkAuto.AggiornamentoDati -= FrmAuto_AggiornamentoDati;
