@@ -362,7 +362,7 @@ namespace WlinkBridgeZENLELIX
 
         private void MnProgrammazioneVariePeriferiche_Click(object sender, RoutedEventArgs e)
         {
-            FrmSceltaPerifericaVarie frmV = new FrmSceltaPerifericaVarie(FrmSceltaPerifericaVarie.TipoPerifericaScelta.SirenaOnlyZENLELIX);
+            FrmSceltaPerifericaVarie frmV = new FrmSceltaPerifericaVarie(FrmSceltaPerifericaVarie.TipoPerifericaScelta.SIREN);
             // The siren windows write back into the slots of this list, as from the siren page.
             frmV.Sirene = CtlPrgSireneWlink.GetListSireneWlink();
             frmV.AggiornamentoDati += FrmV_AggiornamentoDati;
@@ -651,9 +651,10 @@ namespace WlinkBridgeZENLELIX
             ClsInfoPeriferica tmpVarie = (ClsInfoPeriferica)sender;
             if (tmpVarie != null)
             {
-                // Only entries for PROGRAMMAZIONE are stored in the siren tables, and index must
-                // lie within them. A null sender shows an error, but the panel is reloaded anyway.
-                if (tmpVarie.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.PROGRAMMAZIONE)
+                // Only siren entries (those of the list the dialog was given) are stored in the
+                // siren tables, and index must lie within them. A null sender shows an error, but
+                // the panel is reloaded anyway.
+                if (tmpVarie.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA_WLINK)
                 {
                     ClsApplication.Centrale.prog.WlinkSireneTipo[tmpVarie.index] = (byte)tmpVarie.DeviceType;
                     ClsApplication.Centrale.prog.WlinkSireneIndirizzo[tmpVarie.index] = tmpVarie.Address;

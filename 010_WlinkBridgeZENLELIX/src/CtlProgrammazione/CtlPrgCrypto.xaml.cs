@@ -294,7 +294,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione {
 
         private void BtSceltaPeriferica(object sender, RoutedEventArgs e) {
             InitConfigPeriferiche();
-            FrmSceltaPerifericaVarie frmP = new FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.Crypto) {
+            FrmSceltaPerifericaVarie frmP = new FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.REMOTE) {
                 Codici = GetListCodiciUtente()
             };
             frmP.AggiornamentoDati += FrmP_AggiornamentoDati;
@@ -311,7 +311,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione {
                 // index is the zero-based slot; the name shows it one-based, e.g. index 0 is
                 // "Crypto 1".
                 infoPeriferica.index = nIdx;
-                infoPeriferica.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.Crypto;
+                infoPeriferica.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK;
                 infoPeriferica.Nome = "Crypto " + (nIdx + 1).ToString();
                 listCodiciCrypto.Add(infoPeriferica);
             }
@@ -323,7 +323,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione {
                 ClsInfoPeriferica itemSel = sender as ClsInfoPeriferica;
                 // A null sender means the picker's sync failed; the grid is still reloaded.
                 if (itemSel != null) {
-                    if (itemSel.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.Crypto) {
+                    if (itemSel.TipoPeriferica == ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK) {
                         ClsApplication.Centrale.prog.CodiceNumero[itemSel.index] = itemSel.Codice;
                         ClsApplication.Centrale.cryptoSynchro[itemSel.index].SynchroWord = itemSel.SynchroValue;
                         ClsApplication.Centrale.cryptoSynchro[itemSel.index].newSynchro = true;

@@ -209,7 +209,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
         /// </summary>
         private void BtProgrammaExtender_Click(object sender, RoutedEventArgs e)
         {
-            FrmSceltaPerifericaVarie frmVarieHW = new FrmSceltaPerifericaVarie(FrmSceltaPerifericaVarie.TipoPerifericaScelta.WlinkExtender);
+            FrmSceltaPerifericaVarie frmVarieHW = new FrmSceltaPerifericaVarie(FrmSceltaPerifericaVarie.TipoPerifericaScelta.ROUTERS);
             frmVarieHW.ShowDialog();
         }
     }

@@ -279,7 +279,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
         {
             InitConfigPeriferiche();
 
-            TorvaVo.FrmSceltaPerifericaVarie frm = new(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.Wlink);
+            TorvaVo.FrmSceltaPerifericaVarie frm = new(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.SIREN);
             // The picker gets every slot, not the filtered rows shown in the grid.
             frm.Sirene = GetListSireneWlink();
             frm.AggiornamentoDati += FrmV_AggiornamentoDati;
@@ -296,7 +296,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             {
                 TorvaVo.Cls.ClsInfoPeriferica c = new TorvaVo.Cls.ClsInfoPeriferica();
                 c.index = n;
-                c.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.Sirene;
+                c.TipoPeriferica = TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA_WLINK;
 
                 c.Address = Centrale.prog.WlinkSireneIndirizzo[n];
                 c.DeviceType = Centrale.prog.WlinkSireneTipo[n];
@@ -316,7 +316,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
                 TorvaVo.Cls.ClsInfoPeriferica c = (TorvaVo.Cls.ClsInfoPeriferica)sender;
                 if (c != null)
                 {
-                    if (c.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.Sirene)
+                    if (c.TipoPeriferica == TorvaVo.Cls.ClsInfoPeriferica.EnumTipoFunzioneRadio.SIRENA_WLINK)
                     {
                         Centrale.prog.WlinkSireneTipo[c.index] = (byte)c.DeviceType;
                         Centrale.prog.WlinkSireneIndirizzo[c.index] = c.Address;
