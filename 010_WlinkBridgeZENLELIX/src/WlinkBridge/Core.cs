@@ -1,4 +1,5 @@
 using System;
+using iMX;
 
 namespace WlinkBridge
 {
@@ -21,6 +22,7 @@ namespace WlinkBridge
 
         public Header head = new Header();
         public Programmazione prog = new Programmazione();
+        // One per remote slot: the word learned by FastSync, still to be sent (newSynchro).
         public CryptoSynchro[] cryptoSynchro = new CryptoSynchro[32];
         public UsbPod.ClsUsbPod usbPod = new UsbPod.ClsUsbPod();
 
@@ -45,15 +47,5 @@ namespace WlinkBridge
             prog.GetData().CopyTo(file, Header.Size);
             return file;
         }
-    }
-
-    /// <summary>
-    /// A CryptoTwin remote's synchronisation word, and whether it was learned since the last
-    /// reset.
-    /// </summary>
-    public struct CryptoSynchro
-    {
-        public bool newSynchro;
-        public uint SynchroWord;
     }
 }
