@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Speech.Synthesis;
+using System.Threading.Tasks;
 
 namespace RoboVoice3
 {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using System.Threading.Tasks;
 using System.IO.Compression;
+using System.Threading.Tasks;
 
 namespace RoboVoice3
 {
