@@ -234,6 +234,42 @@ namespace AccessSQL_Library
             return result;
         }
 
+        /// <summary>
+        /// UPDATE with the values passed as parameters, not pasted into the SQL: FldValueList holds
+        /// the plain values, and each ? in strCondition takes the next of ConditionValues.
+        /// </summary>
+        public int RstUpdateParam(List<KeyValuePair<string, object>> FldValueList, string tName, string strCondition, params object[] ConditionValues)
+        {
+            this._lastErr = "";
+            OleDbCommand CommandSql = new OleDbCommand();
+            if (this.CnnSql.State == ConnectionState.Closed)
+            {
+                this.CnnSql.Open();
+            }
+            StringBuilder sb = new StringBuilder();
+            CommandSql.Connection = this.CnnSql;
+            CommandSql.CommandType = CommandType.Text;
+            foreach (KeyValuePair<string, object> fvl in FldValueList)
+            {
+                sb.AppendFormat(" {0}=?,", fvl.Key);
+                CommandSql.Parameters.AddWithValue("@" + fvl.Key, fvl.Value ?? DBNull.Value);
+            }
+            foreach (object v in ConditionValues)
+            {
+                CommandSql.Parameters.AddWithValue("@p" + CommandSql.Parameters.Count.ToString(), v);
+            }
+            CommandSql.CommandText = "UPDATE " + tName + " SET" + sb.ToString(0, sb.Length - 1) + (strCondition != "" ? " WHERE " + strCondition : "");
+            try
+            {
+                return CommandSql.ExecuteNonQuery();
+            }
+            catch (OleDbException ex)
+            {
+                this._lastErr = ex.Message;
+                return 0;
+            }
+        }
+
         public int RstInsert(List<KeyValuePair<string, object>> FldValueList, string tName)
         {
             int result;

@@ -593,8 +593,8 @@ namespace RoboVoice3
                 foreach(var testo in ClsTesti.Espansioni)
                 {
                     List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
-                    cv.Add(new KeyValuePair<string, object>("TestoProg", sql.GetFieldString(testo.TestoProg)));
-                    sql.RstUpdate(cv, "Espansioni", "IdRecord=" + testo.IdRecord.ToString());
+                    cv.Add(new KeyValuePair<string, object>("TestoProg", testo.TestoProg));
+                    sql.RstUpdateParam(cv, "Espansioni", "IdRecord=?", testo.IdRecord);
                 }
             });
         }
@@ -610,8 +610,8 @@ namespace RoboVoice3
                 foreach(var testo in ClsTesti.Vocaboli)
                 {
                     List<KeyValuePair<string, object>> cv = new List<KeyValuePair<string, object>>();
-                    cv.Add(new KeyValuePair<string, object>(Lingua, sql.GetFieldString(testo.TestoProg)));
-                    sql.RstUpdate(cv, "Vocaboli", "IdRecord=" + testo.IdRecord.ToString());
+                    cv.Add(new KeyValuePair<string, object>(Lingua, testo.TestoProg));
+                    sql.RstUpdateParam(cv, "Vocaboli", "IdRecord=?", testo.IdRecord);
                 }
             });
         }

@@ -56,13 +56,31 @@ namespace System.Data.OleDb
         public OleDbConnection Connection { get; set; }
         public CommandType CommandType { get; set; } = CommandType.Text;
         public string CommandText { get; set; } = "";
+        public OleDbParameterCollection Parameters { get; } = new OleDbParameterCollection();
 
         private SqliteCommand Comando()
         {
             SqliteCommand cmd = Connection.Sqlite.CreateCommand();
             // Jet's "DELETE * FROM" is "DELETE FROM" in SQLite; the rest of the SQL the library
             // builds (TRUE/FALSE, [names], "COUNT (x)") SQLite reads as it is.
-            cmd.CommandText = CommandText.StartsWith("DELETE * FROM ", StringComparison.OrdinalIgnoreCase) ? "DELETE FROM " + CommandText.Substring(14) : CommandText;
+            string sql = CommandText.StartsWith("DELETE * FROM ", StringComparison.OrdinalIgnoreCase) ? "DELETE FROM " + CommandText.Substring(14) : CommandText;
+            // OleDb parameters are positional: the n-th ? outside a quoted text takes the n-th value.
+            Text.StringBuilder sb = new Text.StringBuilder();
+            bool quoted = false;
+            int n = 0;
+            foreach (char c in sql)
+            {
+                if (c == '\'')
+                    quoted = !quoted;
+                if (c == '?' && !quoted && n < Parameters.Count)
+                {
+                    sb.Append("@p" + n);
+                    cmd.Parameters.AddWithValue("@p" + n, Parameters[n++].Value ?? DBNull.Value);
+                }
+                else
+                    sb.Append(c);
+            }
+            cmd.CommandText = sb.ToString();
             return cmd;
         }
 
@@ -82,6 +100,22 @@ namespace System.Data.OleDb
         {
             try { return Comando().ExecuteNonQuery(); }
             catch (SqliteException ex) { throw new OleDbException(ex); }
+        }
+    }
+
+    public sealed class OleDbParameter
+    {
+        public string ParameterName { get; set; }
+        public object Value { get; set; }
+    }
+
+    public sealed class OleDbParameterCollection : Collections.Generic.List<OleDbParameter>
+    {
+        public OleDbParameter AddWithValue(string parameterName, object value)
+        {
+            OleDbParameter p = new OleDbParameter() { ParameterName = parameterName, Value = value };
+            Add(p);
+            return p;
         }
     }
 
