@@ -52,8 +52,7 @@ namespace FendeLia
             Preset = new ushort[4];
             Free1 = new byte[5];
             Free2 = new byte[4];
-            // The constructor always parses the full layout, so the array must hold at least 37
-            // bytes.
+            // The constructor always parses the full layout, so the array must hold 48 bytes.
             if (prg != null) SetProgramming(prg, false);
             else
             {
@@ -80,8 +79,8 @@ namespace FendeLia
         /// <param name="IsLan"></param>
         public void SetProgramming(byte[] prg, bool IsLan = false)
         {
-            // Full layout: 10 header bytes, 16 OutputTime bytes, 8 Preset bytes, 2 Flags bytes and
-            // 1 RotateTime byte, 37 in all. LAN: 27 bytes. The rest of the block is ignored.
+            // Full layout: 10 header bytes, 16 OutputTime bytes, 8 Preset bytes, 2 Flags bytes,
+            // 1 RotateTime byte, Free1, Free2 and WlinkProtocol, 48 in all. LAN: 27 bytes.
             int pos = 0;
             if (!IsLan)
             {
@@ -102,13 +101,19 @@ namespace FendeLia
             for (int i = 0; i < 4; i++) Preset[i] = (ushort)((prg[pos++] << 0) | (prg[pos++] << 8));
             Flags = (ushort)((prg[pos++] << 0) | (prg[pos++] << 8));
             RotateTime = prg[pos++];
+            if (!IsLan)
+            {
+                for (int i = 0; i < Free1.Length; i++) Free1[i] = prg[pos++];
+                for (int i = 0; i < Free2.Length; i++) Free2[i] = prg[pos++];
+                WlinkProtocol = (ushort)((prg[pos++] << 0) | (prg[pos++] << 8));
+            }
         }
 
         //Restituisce dati di programmazione
         public byte[] GetProgramming(bool IsLan = false)
         {
             int pos = 0;
-            // Bytes after offset 37 (full) or 27 (LAN) stay zero as allocated.
+            // Bytes after offset 27 (LAN) stay zero as allocated.
             byte[] prg = new byte[32];
             if (!IsLan)
             {
@@ -137,6 +142,13 @@ namespace FendeLia
             prg[pos++] = (byte)((Flags >> 0) & 255);
             prg[pos++] = (byte)((Flags >> 8) & 255);
             prg[pos++] = RotateTime;
+            if (!IsLan)
+            {
+                for (int i = 0; i < Free1.Length; i++) prg[pos++] = Free1[i];
+                for (int i = 0; i < Free2.Length; i++) prg[pos++] = Free2[i];
+                prg[pos++] = (byte)((WlinkProtocol >> 0) & 255);
+                prg[pos++] = (byte)((WlinkProtocol >> 8) & 255);
+            }
 
             return prg;
         }

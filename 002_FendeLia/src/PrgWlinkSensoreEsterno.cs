@@ -131,8 +131,8 @@ namespace FendeLia
         {
             // Fields are read in wire order. C# evaluates operands left to right, so in an
             // expression like prg[a++] + (prg[a++] << 8) the first index is the low byte. The
-            // array must hold at least 38 bytes (28 over LAN), or an IndexOutOfRangeException is
-            // thrown.
+            // array must hold 48 bytes (28 over LAN), or an IndexOutOfRangeException is thrown.
+            // Over radio, Free and WlinkProtocol fill the block up to byte 48.
             int a = 0;
             if (!IsLan)
             {
@@ -162,14 +162,20 @@ namespace FendeLia
             AlarmPulseCounter = prg[a++];
             AlarmPulseIntegrator = prg[a++];
             Persistenza = prg[a++];
+            if (!IsLan)
+            {
+                for (int i = 0; i < Free.Length; i++)
+                    Free[i] = prg[a++];
+                WlinkProtocol = (ushort)(prg[a++] + (prg[a++] << 8));
+            }
         }
 
         //****************************************************************
         public byte[] GetProgramming(bool IsLan = false)
         {
             int a = 0;
-            // Unwritten trailing bytes stay zero. The radio block is 48 bytes with 38 used, and
-            // the LAN block is 32 bytes with 28 used.
+            // The radio block is 48 bytes, all used (Free and WlinkProtocol last); the LAN block is
+            // 32 bytes with 28 used, the rest staying zero.
             byte[] prg = new byte[32];
             if (!IsLan)
             {
@@ -209,6 +215,13 @@ namespace FendeLia
             prg[a++] = (AlarmPulseCounter);
             prg[a++] = (AlarmPulseIntegrator);
             prg[a++] = Persistenza;
+            if (!IsLan)
+            {
+                for (int i = 0; i < Free.Length; i++)
+                    prg[a++] = Free[i];
+                prg[a++] = (byte)(WlinkProtocol & 0xff);
+                prg[a++] = (byte)(WlinkProtocol >> 8);
+            }
             return prg;
         }
     }

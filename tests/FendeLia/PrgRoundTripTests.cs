@@ -83,6 +83,28 @@ namespace Tests.FendeLia
             AssertSame(t, set, back);
         }
 
+        // The windows show the device's Wlink protocol from byte 46 of the block they get back from
+        // a class that has the protocol word, and write the block back to the device.
+        [Theory]
+        [InlineData(typeof(PrgWlinkContatti))]
+        [InlineData(typeof(PrgWlinkGemini))]
+        [InlineData(typeof(PrgWlinkObserver))]
+        [InlineData(typeof(PrgWlinkRem))]
+        [InlineData(typeof(PrgWlinkSensoreEsterno))]
+        [InlineData(typeof(PrgWlinkSentinelInnova))]
+        [InlineData(typeof(PrgWlinkUniguard))]
+        [InlineData(typeof(PrgWlinkVega))]
+        public void WlinkRadioBlock_KeepsTheDeviceProtocol(Type t)
+        {
+            byte[] device = new byte[48];
+            device[46] = 0x03;
+            device[47] = 0x01;
+            object prg = Activator.CreateInstance(t, new object[] { device });
+            byte[] block = (byte[])t.GetMethod("GetProgramming").Invoke(prg, new object[] { false });
+            Assert.Equal(0x03, block[46]);
+            Assert.Equal(0x01, block[47]);
+        }
+
         // The LAN/GSM interface carries a 32-byte block without addressing: the settings must fit
         // in it and come back.
         [Theory]
