@@ -428,6 +428,7 @@ namespace ImxGate
                 // ApplicationFile becomes the target of a plain Save, so the next Save writes back
                 // to this file.
                 ClsApplication.ApplicationFile = Path;
+                this.Title = "Omnia " + Assembly.GetEntryAssembly().GetName().Version.ToString() + " [" + Path + "]";
 
                 //Copia buffer programmazione
                 srcBuffer = new byte[Buff.Length];
@@ -515,7 +516,7 @@ namespace ImxGate
                 ClsApplication.ApplicationFile = dlg.FileName;
 
                 //scrive sulla title bar
-                this.Title = "Omnia [" + ClsApplication.ApplicationFile + "]";
+                this.Title = "Omnia " + Assembly.GetEntryAssembly().GetName().Version.ToString() + " [" + ClsApplication.ApplicationFile + "]";
             }
         }
 
@@ -1718,6 +1719,7 @@ namespace ImxGate
             ClsApplication.Centrale.ReadProgrammingFromFile(Buff);
             // La nuova programmazione non ha ancora un file: il prossimo Salva chiede il nome.
             ClsApplication.ApplicationFile = "";
+            this.Title = "Omnia " + Assembly.GetEntryAssembly().GetName().Version.ToString() + " []";
 
             //Aggiorna UI
             AggiornaUISelezionata();

@@ -26,6 +26,5 @@ namespace ImxGate.FormsUtils
         {
             Hide();
         }
-
     }
 }
