@@ -160,9 +160,17 @@ namespace Tests.ImxGate
         [InlineData("default.gte", 123)]
         public void DefaultFilesAreAnEmptyProgramming(string name, byte id)
         {
-            byte[] file = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, name));
             Core empty = new Core();
             empty.head.IdDispositivo = id;
+            // IMXGATE_WRITE_DEFAULTS=<005_ImxGate folder> writes the files there (after a change
+            // of the file layout) instead of checking them.
+            string dir = Environment.GetEnvironmentVariable("IMXGATE_WRITE_DEFAULTS");
+            if (dir != null)
+            {
+                File.WriteAllBytes(Path.Combine(dir, name), empty.WriteProgrammingToFile());
+                return;
+            }
+            byte[] file = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, name));
             Assert.Equal(empty.WriteProgrammingToFile(), file);
 
             ClsApplication.Centrale.ReadProgrammingFromFile(file);
