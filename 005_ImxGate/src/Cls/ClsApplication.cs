@@ -453,13 +453,17 @@ public static class ClsApplication
         });
     }
     /// <summary>
-    /// Unlike ShowMessage, this method and ShowTimedError create the window on the calling thread.
-    /// They must therefore be called from the UI thread.
+    /// Like ShowMessage, the check window is built on the UI thread, so the dongle's reply
+    /// handlers may call it. ShowTimedError creates its window on the calling thread and must be
+    /// called from the UI thread.
     /// </summary>
     public static void ShowTimedCheck(float Autoclose = 2)
     {
-        FrmMessage OK = new FrmMessage("", "", Autoclose);
-        OK.Show();
+        Application.Current.Dispatcher.Invoke(() =>
+        {
+            FrmMessage OK = new FrmMessage("", "", Autoclose);
+            OK.Show();
+        });
     }
     public static void ShowTimedError(string Testo = "", float Autoclose = 4, bool wideMessage = false)
     {
