@@ -132,15 +132,16 @@ namespace Tests.WlinkBridge
         }
 
         [Fact]
-        public void RemoteIsPresentOnlyWhenSomeSlotHoldsItsCode()
+        public void RemoteIsPresentOnlyWhenSomeSlotHoldsIt()
         {
             var prog = ClsApplication.Centrale.prog = new Programmazione();
-            Assert.False(ClsApplication.RadiocomandoPresente(0x0001ABCD));
+            Assert.False(ClsApplication.RadiocomandoPresente(0x0007ABCD));
 
+            // A remote learned again comes back with the same upper half and a new random id.
             prog.CodiceNumero[0] = 0x00011111;
-            prog.CodiceNumero[7] = 0x0001ABCD;
-            Assert.True(ClsApplication.RadiocomandoPresente(0x0001ABCD));
-            Assert.False(ClsApplication.RadiocomandoPresente(0x00022222));
+            prog.CodiceNumero[7] = 0x0007ABCD;
+            Assert.True(ClsApplication.RadiocomandoPresente(0x00071234));
+            Assert.False(ClsApplication.RadiocomandoPresente(0x0002ABCD));
         }
 
         [Fact]

@@ -984,14 +984,15 @@ namespace WlinkBridgeZENLELIX.Cls
         }
 
         /// <summary>
-        /// True when any of the MaxTelecomandi slots already holds this remote's code.
+        /// True when any of the MaxTelecomandi slots already holds this remote. The remote is the
+        /// upper 16 bits of the code: FastSync gives it a new random id in the lower 16 each time.
         /// </summary>
         public static bool RadiocomandoPresente(uint value)
         {
 
             for (int i = 0; i < Centrale.MaxTelecomandi; i++)
             {
-                if (Centrale.prog.CodiceNumero[i] == value)
+                if ((Centrale.prog.CodiceNumero[i] & 0xFFFF_0000) == (value & 0xFFFF_0000))
                 {
                     return true;
                 }
