@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -14,8 +15,10 @@ namespace Tests.RoboVoice3
     /// the Rbv.zenlelix the build makes from 007_RoboVoice3/data/Rbv.sql; the speech through the
     /// espeak-ng stand-in. ClsApplication is static, so the tests run one at a time.
     /// </summary>
-    public class RoboVoiceTests
+    public class RoboVoiceTests : IDisposable
     {
+        private readonly List<string> cartelle = new List<string>();
+
         public RoboVoiceTests()
         {
             ClsApplication.DbPath = AppDomain.CurrentDomain.BaseDirectory;
@@ -24,12 +27,19 @@ namespace Tests.RoboVoice3
             ClsVoice.VoiceName = "Italian";
         }
 
-        private static string NewFolder()
+        private string NewFolder()
         {
             // As in the program, the package is written beside this folder.
             string path = Path.Combine(Path.GetTempPath(), "rbv-" + Guid.NewGuid().ToString("N"), "RobovoiceExport");
             Directory.CreateDirectory(path);
+            cartelle.Add(Path.GetDirectoryName(path));
             return path;
+        }
+
+        public void Dispose()
+        {
+            foreach (string cartella in cartelle)
+                Directory.Delete(cartella, true);
         }
 
         /// <summary>MainWindow.InitRobovoiceValues.</summary>
