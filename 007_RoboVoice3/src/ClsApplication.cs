@@ -603,8 +603,6 @@ namespace RoboVoice3
         /// </summary>
         public static async Task AggiornaVocaboliDatabase(string Lingua = "Italiano")
         {
-            if (string.IsNullOrEmpty(Lingua) || !Lingua.All(char.IsLetterOrDigit))
-                return;
             await Task.Run(() =>
             {
                 foreach(var testo in ClsTesti.Vocaboli)
