@@ -50,6 +50,8 @@ namespace RallaDex
         {
         }
 
+        private bool aggiornato = false;
+
         /// <summary>
         /// Starts the download of the newer files; its progress and end arrive through
         /// DownloadProgress and UpgradeDownloaded below.
@@ -59,8 +61,24 @@ namespace RallaDex
             upgradeManager.DownloadUpgrade();
         }
 
+        /// <summary>
+        /// Once the files are in place, leaving hands over to the updater. With UseShellExecute,
+        /// the "runas" verb makes Windows ask for elevation before the updater starts. Setting
+        /// DialogResult tells the caller that the update was launched, and it is only allowed when
+        /// the window was opened with ShowDialog.
+        /// </summary>
         private void BtSkip_Click(object sender, RoutedEventArgs e)
         {
+            if (aggiornato)
+            {
+                Process process = new Process();
+                process.StartInfo.FileName = "OmniaUpdater.exe";
+                process.StartInfo.Verb = "runas";
+                process.StartInfo.UseShellExecute = true;
+                process.Start();
+
+                this.DialogResult = true;
+            }
             this.Close();
         }
 
@@ -88,6 +106,7 @@ namespace RallaDex
             upgradeManager.ReplaceDownloadedBinaries();
             App.Current.Dispatcher.Invoke((Action)(() =>
             {
+                aggiornato = true;
                 LbTitle.Content = "Aggiornamento dei pacchetti completato!";
                 progressBar.Visibility = Visibility.Hidden;
                 BtSalva.Visibility = Visibility.Hidden;

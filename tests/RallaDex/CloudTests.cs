@@ -85,6 +85,26 @@ namespace Tests.RallaDex
         }
 
         [Fact]
+        public async Task ACheckStartedAgainWhileTheFirstRunsChecksEachPanelOnce()
+        {
+            await Login("mario", "pw");
+            Task lista = Evento(h => manager.CentraliResult += h);
+            manager.ListaCentrali();
+            await lista;
+
+            List<string> stati = new List<string>();
+            TaskCompletionSource tre = new TaskCompletionSource();
+            manager.StatoConnessione += (s, e) => { lock (stati) { stati.Add(((ClsZENLELIXCloudManager.MyArgs)e).UID); if (stati.Count == 3) tre.TrySetResult(); } };
+            // As when the list comes again (Aggiorna, a panel deleted) before the first check ends.
+            manager.AvviaCheckConnessione();
+            manager.AvviaCheckConnessione();
+            await tre.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Task.Delay(500);
+            Assert.Equal(new[] { "10.0.0.1", "10.0.0.2", "10.0.0.3" }, stati);
+            Assert.Equal(new[] { 1, 2, 0, 0 }, manager.mCentrali.Select(c => c.ConnectionStatus));
+        }
+
+        [Fact]
         public async Task ARefusedLoginRaisesLoginError()
         {
             bool errore = false;

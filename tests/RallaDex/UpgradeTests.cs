@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using CloudStub;
 using RallaDex.Cls;
@@ -29,12 +30,31 @@ namespace Tests.RallaDex
             Directory.Delete(dir, true);
         }
 
+        /// <summary>
+        /// Stands for the window's thread: what it is handed runs with it as the current context.
+        /// </summary>
+        private sealed class ThreadFinestra : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ => { SetSynchronizationContext(this); d(state); });
+            }
+        }
+
+        /// <summary>
+        /// The version info is asked for on the window's thread and must come back on it, since
+        /// MainWindow opens FrmAggiornamenti from UpgradeInfoObtained.
+        /// </summary>
         private async Task LeggiVersioni()
         {
             TaskCompletionSource tcs = new TaskCompletionSource();
-            manager.UpgradeInfoObtained += (s, e) => tcs.TrySetResult();
+            ThreadFinestra finestra = new ThreadFinestra();
+            manager.UpgradeInfoObtained += (s, e) => { if (SynchronizationContext.Current == finestra) tcs.TrySetResult(); else tcs.TrySetException(new Exception("UpgradeInfoObtained off the window's thread")); };
             manager.UpgradeInfoError += (s, e) => tcs.TrySetException(new Exception("UpgradeInfoError"));
+            SynchronizationContext prima = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(finestra);
             manager.GetVersionInfo();
+            SynchronizationContext.SetSynchronizationContext(prima);
             await tcs.Task.WaitAsync(TimeSpan.FromSeconds(20));
         }
 

@@ -39,7 +39,8 @@ namespace RallaDex.Cls
         {
             try
             {
-                string testo = await client.GetStringAsync(UrlAggiornamenti + "versioni.txt").ConfigureAwait(false);
+                // Back on the caller's thread: MainWindow opens FrmAggiornamenti from UpgradeInfoObtained.
+                string testo = await client.GetStringAsync(UrlAggiornamenti + "versioni.txt");
                 versioni.Clear();
                 foreach (string riga in testo.Split('\n'))
                 {

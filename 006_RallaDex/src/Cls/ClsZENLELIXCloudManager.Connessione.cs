@@ -20,6 +20,7 @@ namespace RallaDex.Cls
         {
             centraliInVerifica = mCentrali;
             indiceVerifica = -1;
+            cloudRequest = null;
             VerificaProssima();
         }
 
@@ -40,9 +41,12 @@ namespace RallaDex.Cls
 
         private void CloudRequest_ConnectionChecked(object sender, EventArgs e)
         {
+            // A check begun before the last AvviaCheckConnessione is dropped: that call checks its
+            // list anew.
+            if (sender != cloudRequest)
+                return;
             structCentrale c = ((ClsCloudRequest)sender).centraleSelezionata;
             c.CheckDone = true;
-            // A list downloaded again meanwhile is a new list: its entries are checked anew.
             centraliInVerifica[indiceVerifica] = c;
             StatoConnessione?.Invoke(this, new MyArgs() { Nome = c.Nome, UID = c.UID, Stato = c.ConnectionStatus });
             VerificaProssima();
