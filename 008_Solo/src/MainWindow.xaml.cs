@@ -261,6 +261,8 @@ namespace Solo
 				ClsApplication.Centrale.ReadProgrammingFromFile(fileBuffer);
 				ClsApplication.TipoConnessione.TipoConnessione = (ClsApplication.EnumTipoConnessione)ClsApplication.Centrale.head.ConnectionType;
 				ClsApplication.TipoConnessione.IdSistemaWlink = ClsApplication.Centrale.head.RadioId;
+				ClsApplication.TipoConnessione.UID = ClsApplication.GetUidString();
+				ClsApplication.TipoConnessione.UIDPassword = iMX.Utils.BytesToString(ClsApplication.Centrale.head.CheckPassword);
 				ClsApplication.TipoConnessione.Set = true;
 				ImpostaConnessione();
 				this.Title = "Solo Lite " + Assembly.GetEntryAssembly().GetName().Version.ToString() + " [" + ClsApplication.ApplicationFile + "]";
@@ -1204,11 +1206,6 @@ namespace Solo
 				}
 			// The reset goes to the panel over the Wlink radio, with a 160-byte payload of zeros;
 			// the progress closes on its completion or on a dongle error.
-			if (ClsApplication.TipoConnessione.TipoConnessione != ClsApplication.EnumTipoConnessione.RADIO_WLINK)
-				{
-				ClsApplication.ShowMessage("Il reset CryptoTwin è disponibile solo con la connessione radio WLINK", true);
-				return;
-				}
 			ClsApplication.ShowProgress("Invio sincronizzazione CryptoTwin", "");
 			ClsApplication.Centrale.usbPod.numTxStream = 0;
 			ClsApplication.Centrale.usbPod.ResetCryptoSynchroWlink(ClsApplication.TipoConnessione.IdSistemaWlink,

@@ -1,5 +1,6 @@
 using Solo.Cls;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -8,7 +9,8 @@ using static Solo.FormsUtils.ClsCampi;
 namespace Solo.CtlProgrammazione
 {
     /// <summary>
-    /// The eight groups: a grid, and below it the fields of the selected group.
+    /// The eight groups: a grid, and below it the fields of the selected group,
+    /// with the 16 inputs of its AND.
     /// </summary>
     public partial class CtlPrgGruppi : UserControl
     {
@@ -39,7 +41,13 @@ namespace Solo.CtlProgrammazione
                 new Campo(TxtTempoAnd, "Tempo AND", 0, 65535, () => ClsApplication.Centrale.prog.PrgTempoAndGruppi[Indice], v => ClsApplication.Centrale.prog.PrgTempoAndGruppi[Indice] = (ushort)v),
                 new Campo(TxtMinimoAnd, "Minimo canali AND", 0, 255, () => ClsApplication.Centrale.prog.PrgMinimoAndCanaliGruppi[Indice], v => ClsApplication.Centrale.prog.PrgMinimoAndCanaliGruppi[Indice] = (byte)v),
                 new Campo(TxtAttributi, "Attributi", 0, 255, () => ClsApplication.Centrale.prog.PrgAttributiGruppi[Indice], v => ClsApplication.Centrale.prog.PrgAttributiGruppi[Indice] = (byte)v),
-            };
+            }.Concat(Enumerable.Range(0, 16).Select(k =>
+            {
+                // Each group owns 16 slots of PrgAndGruppi, from Indice * 16.
+                TextBox t = new TextBox() { Margin = new Thickness(3) };
+                PnlAnd.Children.Add(t);
+                return new Campo(t, "Ingresso AND " + (k + 1), 0, 255, () => ClsApplication.Centrale.prog.PrgAndGruppi[Indice * 16 + k], v => ClsApplication.Centrale.prog.PrgAndGruppi[Indice * 16 + k] = (byte)v);
+            })).ToArray();
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -40,6 +40,16 @@ namespace Solo.CtlProgrammazione
                 new Campo(TxtGruppiParziale1, () => ClsApplication.Centrale.prog.PrgCodiceGruppiParziale1[Indice], v => ClsApplication.Centrale.prog.PrgCodiceGruppiParziale1[Indice] = (byte)v),
                 new Campo(TxtGruppiParziale2, () => ClsApplication.Centrale.prog.PrgCodiceGruppiParziale2[Indice], v => ClsApplication.Centrale.prog.PrgCodiceGruppiParziale2[Indice] = (byte)v),
                 new Campo(TxtUscite, () => ClsApplication.Centrale.prog.PrgCodiceUscite[Indice], v => ClsApplication.Centrale.prog.PrgCodiceUscite[Indice] = (byte)v),
+                new Campo(TxtUsciteTastoParziale1, () => ClsApplication.Centrale.prog.PrgCodiceUscitaTastoParziale1[Indice], v => ClsApplication.Centrale.prog.PrgCodiceUscitaTastoParziale1[Indice] = (byte)v),
+                new Campo(TxtUsciteTastoParziale2, () => ClsApplication.Centrale.prog.PrgCodiceUscitaTastoParziale2[Indice], v => ClsApplication.Centrale.prog.PrgCodiceUscitaTastoParziale2[Indice] = (byte)v),
+                // The 32 bits of the access level are shown as a signed number, so every value
+                // (the code type in the top bits included) is read back as it was.
+                new Campo(TxtLivelloAccesso, "Livello di accesso", int.MinValue, int.MaxValue, () => unchecked((int)ClsApplication.Centrale.prog.PrgCodiceLivelloAccesso[Indice]), v => ClsApplication.Centrale.prog.PrgCodiceLivelloAccesso[Indice] = unchecked((uint)v)),
+                new Campo(TxtGiorniPermesso, "Giorni permesso", 0, 255, () => ClsApplication.Centrale.prog.PrgCodiceGiorniPermesso[Indice], v => ClsApplication.Centrale.prog.PrgCodiceGiorniPermesso[Indice] = (byte)v),
+                new Campo(TxtGiorniBlocco, "Giorni blocco", 0, 255, () => ClsApplication.Centrale.prog.PrgCodiceGiorniBlocco[Indice], v => ClsApplication.Centrale.prog.PrgCodiceGiorniBlocco[Indice] = (byte)v),
+                new Campo(TxtAttivoDa, "Attivo da", 0, 65535, () => ClsApplication.Centrale.prog.PrgCodiceAttivoDa[Indice], v => ClsApplication.Centrale.prog.PrgCodiceAttivoDa[Indice] = (ushort)v),
+                new Campo(TxtAttivoA, "Attivo a", 0, 65535, () => ClsApplication.Centrale.prog.PrgCodiceAttivoA[Indice], v => ClsApplication.Centrale.prog.PrgCodiceAttivoA[Indice] = (ushort)v),
+                new Campo(TxtFlags, "Opzioni", 0, 65535, () => ClsApplication.Centrale.prog.PrgCodiceFlags[Indice], v => ClsApplication.Centrale.prog.PrgCodiceFlags[Indice] = (ushort)v),
             };
         }
 
