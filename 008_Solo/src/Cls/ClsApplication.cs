@@ -46,7 +46,8 @@ public static class ClsApplication
         public bool Set;
         public bool UsbPodOldVersionMode;
     }
-    public static StructTipoConnessione TipoConnessione = new StructTipoConnessione();
+    // UID and password start empty: the connection dialog shows them before any file sets them.
+    public static StructTipoConnessione TipoConnessione = new StructTipoConnessione() { UID = "", UIDPassword = "" };
 
 
     /// <summary>
