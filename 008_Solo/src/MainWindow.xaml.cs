@@ -1079,6 +1079,8 @@ namespace Solo
 			// Carica il file di default e aggiorna la UI selezionata
 			byte[] fileBuffer = File.ReadAllBytes("default.slt");
 			ClsApplication.Centrale.ReadProgrammingFromFile(fileBuffer);
+			// La nuova programmazione non ha ancora un file: il prossimo Salva chiede il nome.
+			ClsApplication.ApplicationFile = "";
 
 			AggiornaUISelezionata();
 			}

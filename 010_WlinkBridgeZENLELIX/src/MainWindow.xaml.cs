@@ -272,6 +272,8 @@ namespace WlinkBridgeZENLELIX
                 srcBuffer[i] = FileData[i];
             }
             ClsApplication.Centrale.ReadProgrammingFromFile(srcBuffer);
+            // La nuova programmazione non ha ancora un file: il prossimo Salva chiede il nome.
+            ClsApplication.ApplicationFile = "";
 
             AggiornaUISelezionata();
 
