@@ -33,8 +33,9 @@ namespace iMX
     /// with key[i % 4]. The reply's payload is the panel identity in the layout of
     /// TempData.ReadOkResponse. No key frame in time gives KeyNotReceived; a frame whose CHK does
     /// not match gives KeyError. Reply status: 0 OK, 1 warning (payload: ASCII text, read by
-    /// TempData.ReadWarning), then the errors of STATI_ERRORE; a reply to another command gives
-    /// ResponseNotExpected.
+    /// TempData.ReadWarning), then the errors of STATI_ERRORE; 10 (retry) sends the same request
+    /// again, up to TENTATIVI times in all, then gives RetryCommand; a reply to another command
+    /// gives ResponseNotExpected.
     /// Transfers longer than one frame go in blocks of 1024 bytes (programming areas, event
     /// memory, firmware); each block is one request and one reply.
     /// </summary>
@@ -43,6 +44,9 @@ namespace iMX
         const byte CMD_SESSIONE = 0x00;
         const byte STATO_OK = 0x00;
         const byte STATO_AVVISO = 0x01;
+        const byte STATO_RIPETI = 10;
+        /// <summary>Times a request is sent while the panel answers 10 (retry).</summary>
+        const int TENTATIVI = 3;
         /// <summary>Reply status codes from 2 on, each with the error it gives.</summary>
         static readonly TypeError[] STATI_ERRORE =
         {
@@ -309,8 +313,6 @@ namespace iMX
                 case 0x2F: Transazione(c.Id, aux); return PeripheralSearchEvent;
                 case 0x35:
                     Transazione(c.Id, DatiCryptoSynchro());
-                    for (int i = 0; i < cryptoSynchro.Length; i++)
-                        cryptoSynchro[i].newSynchro = false;
                     return CryptoSynchroWriteEvent;
                 case 0x4B: Transazione(c.Id, aux); return RsSirenTestCommandEvent;
                 case 0x23:
@@ -494,15 +496,19 @@ namespace iMX
             return res.ToArray();
         }
 
-        /// <summary>Snapshot reply payload: [0] command type, [1] kind (0 none, 1 bytes, 2 names separated by 0, 3 text), data.</summary>
+        /// <summary>
+        /// Snapshot reply payload: [0] command type, [1] kind (0 none, 1 bytes, 2 names each ending
+        /// with 0, 3 a text ending with 0 or nothing), data. Names and text keep their ending 0,
+        /// where the snapshot page cuts them.
+        /// </summary>
         static object ValoreSnapshot(byte[] r)
         {
             byte[] data = Parte(r, 2, r.Length - 2);
             switch (r[1])
             {
                 case 1: return data;
-                case 2: return new List<string>(Encoding.ASCII.GetString(data).Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries));
-                case 3: return Encoding.ASCII.GetString(data).TrimEnd('\0');
+                case 2: return new List<string>(Encoding.ASCII.GetString(data).Split(new[] { '\0' }, StringSplitOptions.RemoveEmptyEntries)).ConvertAll(n => n + "\0");
+                case 3: return Encoding.ASCII.GetString(data);
                 default: return null;
             }
         }
@@ -619,15 +625,20 @@ namespace iMX
         /// <summary>Sends a frame and reads the reply; an error status throws, OK or warning comes back in stato.</summary>
         protected byte[] Transazione(byte cmd, byte[] data, out byte stato, bool lungo = false)
         {
-            InviaFrame(cmd, data);
-            byte rcmd;
             byte[] r;
-            LeggiFrame(lungo, out rcmd, out r, false);
-            if (rcmd != cmd)
-                throw new ErroreProtocollo(TypeError.ResponseNotExpected);
-            if (r.Length == 0)
-                throw new ErroreProtocollo(TypeError.CommandError);
-            stato = r[0];
+            int invii = 0;
+            do
+            {
+                InviaFrame(cmd, data);
+                byte rcmd;
+                LeggiFrame(lungo, out rcmd, out r, false);
+                if (rcmd != cmd)
+                    throw new ErroreProtocollo(TypeError.ResponseNotExpected);
+                if (r.Length == 0)
+                    throw new ErroreProtocollo(TypeError.CommandError);
+                stato = r[0];
+            }
+            while (stato == STATO_RIPETI && ++invii < TENTATIVI);
             if (stato > STATO_AVVISO)
                 throw new ErroreProtocollo(stato - 2 < STATI_ERRORE.Length ? STATI_ERRORE[stato - 2] : TypeError.CommandError);
             return Parte(r, 1, r.Length - 1);

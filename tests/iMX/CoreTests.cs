@@ -270,7 +270,55 @@ namespace Tests.iMX
             core.cryptoSynchro[3].SynchroWord = 0x01020304;
             Atteso("CryptoSynchroWriteEvent", 0x35);
             Assert.Equal(new byte[] { 1, 4, 3, 2, 1 }, panel.CryptoSynchro[15..20]);
-            Assert.False(core.cryptoSynchro[3].newSynchro);
+        }
+
+        [Fact]
+        public void RetryAnswerSendsTheCommandAgain()
+        {
+            panel.Busy = 2;
+            Atteso("SystemDataRequestEvent", 0x01);
+            panel.Busy = 3;
+            Assert.Equal(TypeError.RetryCommand, Errore(0x01));
+        }
+
+        [Fact]
+        public void RsDetectorProgrammingWrittenAndReadBack()
+        {
+            // as the RS windows send it: the zero-based address, then the 256-byte block
+            byte[] scrivi = new byte[257];
+            scrivi[0] = 4;
+            scrivi[256] = 0x5A;
+            Atteso("RsDetectorProgrammingCommandEvent", 0x24, scrivi);
+            Tuple<string, EventArgs> r = Esegui(0x23, new byte[] { 4 });
+            Assert.Equal("RsDetectorProgrammingRequestEvent", r.Item1);
+            byte[] letto = ((BufferArgs)r.Item2).Buff;
+            Assert.Equal(256, letto.Length);
+            Assert.Equal(0x5A, letto[255]);
+        }
+
+        /// <summary>Sends a snapshot command as the snapshot page does and returns the reply's value.</summary>
+        object Snapshot(params object[] comando)
+        {
+            core.AddCommand(0x50, (object)comando);
+            Tuple<string, EventArgs> r;
+            Assert.True(eventi.TryTake(out r, 20000));
+            Assert.Equal("SnapshotCommandEvent", r.Item1);
+            Assert.Same(comando, core.currentCommand.AuxObject);
+            Assert.Equal((byte)comando[0], core.temp.SnapshotData.result.Key);
+            return core.temp.SnapshotData.result.Value;
+        }
+
+        [Fact]
+        public void SnapshotTakenNamedAndDownloaded()
+        {
+            panel.Camera = new byte[] { 0xFF, 0xD8, 7, 0xFF, 0xD9 };
+            Snapshot((byte)4, (byte)3);
+            // the page cuts the name at its ending 0
+            string nome = (string)Snapshot((byte)5, (byte)3);
+            nome = nome.Substring(0, nome.IndexOf('\0'));
+            Assert.Equal(panel.Camera, (byte[])Snapshot((byte)3, (byte)3, nome));
+            Assert.Equal(new byte[] { 1, 0 }, (byte[])Snapshot((byte)1, (byte)3));
+            Assert.Equal(new[] { nome + "\0" }, (System.Collections.Generic.List<string>)Snapshot((byte)2, (byte)3, (ushort)1, (byte)26));
         }
 
         [Fact]
