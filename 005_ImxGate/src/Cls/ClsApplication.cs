@@ -1761,6 +1761,20 @@ public static class ClsApplication
         return str;
     }
     /// <summary>
+    /// Opens FrmSelezioneUscite on an output mask of the programming; a confirmed choice is stored
+    /// at once and shown in the read-only text box.
+    /// </summary>
+    public static void SelezionaUscite(System.Windows.Controls.TextBox txt, ref byte uscite)
+    {
+        FrmSelezioneUscite frm = new FrmSelezioneUscite(uscite);
+        frm.ShowDialog();
+        if (frm.DialogResult == true)
+        {
+            uscite = frm.Output;
+            txt.Text = GetUsciteString(uscite);
+        }
+    }
+    /// <summary>
     /// Bit 0 shows 'I', bit 1 shows 'E', and bits 2 to 7 show '1' to '6'. For example, 0x05 gives
     /// "I-1-----".
     /// </summary>
