@@ -113,7 +113,7 @@ namespace ImxGate.CtlProgrammazione
                 // For type 2 the form is chosen by the raw TipoSirene value. Any other value opens
                 // nothing and leaves showForm false.
                 int tipo = ClsApplication.Centrale.head.TipoSirene[selectedItem.Index];
-                if (tipo == (int)ClsApplication.enumPeriferiche.FLY_RS)
+                if (tipo == (int)ClsApplication.enumPeriferiche.FLY || tipo == (int)ClsApplication.enumPeriferiche.FLY_RS)
                 {
                     FormPerifericheRs.FrmRsFly frm = new FormPerifericheRs.FrmRsFly(selectedItem.Index);
                     frm.ShowDialog();

@@ -229,7 +229,7 @@ namespace ImxGate.CtlProgrammazione
 
         /// <summary>
         /// Resets the selected slot to its unprogrammed defaults: default 1-based name, address
-        /// 512 and type 0; the siren flags are left alone. Type 0 makes the slot count as unprogrammed for the
+        /// 512, type 0 and terminal flags 0. Type 0 makes the slot count as unprogrammed for the
         /// filter. The range check uses MaxTerminaliWlink.
         /// </summary>
         private void BtReset_Click(object sender, RoutedEventArgs e)
@@ -246,6 +246,7 @@ namespace ImxGate.CtlProgrammazione
                 ClsApplication.SetWlinkTerminalName(index, "Terminale Wlink " + (index + 1).ToString());
                 ClsApplication.Centrale.prog.PrgWlinkTerminaliIndirizzo[index] = 512;
                 ClsApplication.Centrale.prog.PrgWlinkTerminaliTipo[index] = 0;
+                ClsApplication.Centrale.prog.PrgWlinkTerminaliFlags[index] = 0;
             }
 
             System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
