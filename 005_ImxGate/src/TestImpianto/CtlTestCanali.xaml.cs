@@ -1223,6 +1223,7 @@ namespace ImxGate.TestImpianto
                 case ClsApplication.enumPeriferiche.ORION_WLINK_DT:
                     FrmWlinkSensoreInterno form00 = new FrmWlinkSensoreInterno(ref ListInfoCanale);
                     form00.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form00.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form00.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.FULLDOOR:
@@ -1232,17 +1233,20 @@ namespace ImxGate.TestImpianto
                 case ClsApplication.enumPeriferiche.TWINGUARD:
                     FrmWlinkContatto form01 = new FrmWlinkContatto(ref ListInfoCanale);
                     form01.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form01.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form01.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.UNIGUARD:
                     FrmWlinkUniguard form02 = new FrmWlinkUniguard(ref ListInfoCanale);
                     form02.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form02.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form02.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.VEGA_WLINK:
                 case ClsApplication.enumPeriferiche.VEGA_DUAL_WLINK:
                     FrmWlinkVega form03 = new FrmWlinkVega(ref ListInfoCanale);
                     form03.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form03.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form03.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.SENTINEL_WLINK:
@@ -1250,27 +1254,32 @@ namespace ImxGate.TestImpianto
                 case ClsApplication.enumPeriferiche.GUARDIAN_WLINK:
                     FrmWlinkSensoreEsterno form04 = new FrmWlinkSensoreEsterno(ref ListInfoCanale);
                     form04.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form04.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form04.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.SENSE:
                     FrmWlinkSense form05 = new FrmWlinkSense(ref ListInfoCanale);
                     form05.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form05.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form05.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.NEMO_WLINK:
                     FrmWlinkNemo form06 = new FrmWlinkNemo(ref ListInfoCanale);
                     form06.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form06.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form06.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.BORA_WLINK:
                 case ClsApplication.enumPeriferiche.BORA_DUAL_WLINK:
                     FrmWlinkBora form07 = new FrmWlinkBora(ref ListInfoCanale);
                     form07.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form07.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form07.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.SENTINEL_I_WLINK:
                     FrmWlinkSentinelInnova form08 = new FrmWlinkSentinelInnova(ref ListInfoCanale);
                     form08.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form08.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form08.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.OBSERVER_WLINK:
@@ -1278,19 +1287,35 @@ namespace ImxGate.TestImpianto
                 case ClsApplication.enumPeriferiche.OBSERVER_DUAL_WLINK_AMK:
                     FrmWlinkObserver form10 = new FrmWlinkObserver(ref ListInfoCanale);
                     form10.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form10.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form10.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.GEMINI_WLINK:
                     FrmWlinkGemini form11 = new FrmWlinkGemini(ref ListInfoCanale);
                     form11.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form11.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form11.ShowDialog();
                     break;
                 case ClsApplication.enumPeriferiche.GUARDIAN_OBS_WLINK_ID:
                     FrmWlinkGuardianObs form12 = new FrmWlinkGuardianObs(ref ListInfoCanale);
                     form12.Device = (TorvaVo.Cls.ClsApplication.enumPeriferiche)device;
+                    form12.SincronizzaDispositivo += Frm_SincronizzaDispositivo;
                     form12.ShowDialog();
                     break;
             }
+        }
+
+        /// <summary>
+        /// "Sincronizza" in a Wlink window hands back the channel's ClsInfoCanale: its device and
+        /// address go into the programming, as MainWindow and CtlPrgCanali do with theirs.
+        /// </summary>
+        private void Frm_SincronizzaDispositivo(object sender, EventArgs e)
+        {
+            ClsInfoCanale inf = (ClsInfoCanale)sender;
+            if (inf == null)
+                return;
+            ClsApplication.Centrale.prog.PrgCanaleDispositivo[inf.Index] = inf.DeviceType;
+            ClsApplication.Centrale.prog.PrgCanaleIndirizzo[inf.Index] = inf.Address;
         }
 
         private void InitRsDeviceInterface()
