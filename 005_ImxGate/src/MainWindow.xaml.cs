@@ -2266,7 +2266,7 @@ namespace ImxGate
             new FrmBug().ShowDialog();
         }
 
-        private void SalvaProgramma_Click(object sender, RoutedEventArgs e)
+        internal void SalvaProgramma_Click(object sender, RoutedEventArgs e)
         {
             MnSalva_Click(sender, e);
         }

@@ -53,7 +53,7 @@ namespace ImxGate.CtlVari
             Parent.Children.Add(NewCtl);
         }
 
-        private void BtCloseWizard_Click(object sender, RoutedEventArgs e)
+        internal void BtCloseWizard_Click(object sender, RoutedEventArgs e)
         {
             //avvisa il form padre (gridWizord su frmMain) che il wizard può essere chiuso
             CloseWizard(this, EventArgs.Empty);

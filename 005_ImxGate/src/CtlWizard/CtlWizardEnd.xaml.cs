@@ -33,14 +33,22 @@ namespace ImxGate.CtlWizard
             Parent.Children.RemoveAt (Parent.Children.Count - 1);
         }
 
+        /// <summary>
+        /// Ends the wizard as its first page's close button does (CloseWizard: MainWindow shows the
+        /// general page again).
+        /// </summary>
         private void BtNext_Click (object sender, RoutedEventArgs e)
         {
-
+            ((ImxGate.CtlVari.CtlWizardWlink)Parent.Children[0]).BtCloseWizard_Click (sender, e);
         }
 
+        /// <summary>
+        /// The pages wrote into ClsApplication.Centrale as they went; Save hands it to the main
+        /// window's Save (the file, or Save as when there is none).
+        /// </summary>
         private void BtSalva_Click (object sender, RoutedEventArgs e)
         {
-
+            ((MainWindow)Application.Current.MainWindow).SalvaProgramma_Click (sender, e);
         }
     }
 }
