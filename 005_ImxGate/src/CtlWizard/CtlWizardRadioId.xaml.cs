@@ -108,8 +108,10 @@ namespace ImxGate.CtlWizard {
         value = WlinkCodes[comboBox.SelectedIndex];
       }
 
-      // Salva radio ID
+      // Salva radio ID (the page loads it from the panel's site code, and the devices paired
+      // next use it, so the programming takes it too)
       ClsApplication.WizardConfig.radioId = value;
+      ClsApplication.Centrale.prog.PrgWlinkSiteCode = value;
 
       // Load next control
       CtlWizardDetectors Ctl = new CtlWizardDetectors(ref Parent);
