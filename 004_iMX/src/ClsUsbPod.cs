@@ -826,7 +826,9 @@ namespace UsbPod
                 // Keeps the header reply array itself; later reads allocate new arrays, so this
                 // header is not changed by them.
                 UsbPodData.CommunicationHeader = outputBuffer;
-                UsbPodHeaderDevice.Invoke(this, EventArgs.Empty);
+                // The peripheral windows (003) and WlinkBridge read and write devices without
+                // subscribing the header event.
+                UsbPodHeaderDevice?.Invoke(this, EventArgs.Empty);
                 byte[] devPr;
                 // Type 0x11 transfers a 1024-byte program in multiple packets; every other type
                 // uses a single 48-byte packet.
@@ -879,7 +881,7 @@ namespace UsbPod
             {//ALLOCARE MEMORIA CON IL BUFFER COMMUNICATION (dalla posizione 7 alla 26, per leggere la grandezza effettiva della programmazione)
                 UsbPodData.TipoPeriferica = (byte)outputBuffer[2];
                 UsbPodData.CommunicationHeader = outputBuffer;
-                UsbPodHeaderDevice.Invoke(this, EventArgs.Empty);
+                UsbPodHeaderDevice?.Invoke(this, EventArgs.Empty);
 
                 Debug.Print("Device: " + outputBuffer[2]);
 

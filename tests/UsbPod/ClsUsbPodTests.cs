@@ -32,13 +32,12 @@ namespace Tests.UsbPod
         {
             AHidSim_reset();
             pod = new ClsUsbPod();
-            // The programs subscribe every event the operation raises (the class raises them with
-            // no null check).
+            // What the programs subscribe (the class raises most events with no null check); the
+            // peripheral windows (003) leave the device header event unsubscribed.
             pod.UsbPodConnected += (s, e) => { };
             pod.UsbPodDisconnected += (s, e) => { };
             pod.UsbPodProgress += (s, e) => { };
             pod.UsbPodHeaderCp += (s, e) => { };
-            pod.UsbPodHeaderDevice += (s, e) => { };
             pod.UsbPodError += (s, e) => Record("Error", s);
             pod.UsbPodCompletedCp += (s, e) => Record("CompletedCp", s);
             pod.UsbPodCompletedDevice += (s, e) => Record("CompletedDevice", s);
