@@ -699,9 +699,9 @@ namespace UsbPod
             else
             {
                 var dataBuffer = new byte[RFPORT1_STREAM];
-                // Copies reply bytes 1..47 into positions 0..46, so the last byte of the 48-byte
-                // result is always zero.
-                for (var i = 1; i < RFPORT1_STREAM; i++)
+                // Copies reply bytes 1..48 into positions 0..47, as the multi-packet read does
+                // (the device is written 48 bytes).
+                for (var i = 1; i <= RFPORT1_STREAM; i++)
                 {
                     dataBuffer[i - 1] = outputBuffer[i];
                 }

@@ -102,7 +102,7 @@ namespace Tests.UsbPod
             Assert.Equal((byte)EnumUsbPodError.NO_ERR, read.Data.Error);
             Assert.Equal((byte)UsbPodCommands.CMD_WLINK_READ_CONFIGURATION, read.Data.LastCommand);
             Assert.Equal(MISTRAL_WLINK, read.Data.TipoPeriferica);
-            Assert.Equal(prog.Take(47), read.Data.BufferReceived.Take(47));
+            Assert.Equal(prog, read.Data.BufferReceived);
 
             var changed = read.Data.BufferReceived;
             changed[10] = 0x5A;
