@@ -277,6 +277,27 @@ namespace iMX
         /*************************************/
 
         /// <summary>
+        /// An empty programming: every user code slot free (0xFFFFFFFF, with the values that
+        /// ImxGate's CtlPrgUtenti.ResetDefault writes for a freed slot) and every timer event free
+        /// (0xFFFF).
+        /// </summary>
+        public Programmazione()
+        {
+            for (int i = 0; i < NUM_CODICI; i++)
+            {
+                PrgCodiceNumero[i] = 0xFFFFFFFF;
+                System.Text.Encoding.ASCII.GetBytes("Utente " + (i + 1)).CopyTo(PrgCodiceNome, i * 16);
+                PrgCodiceLivelloAccesso[i] = 3;
+                PrgCodiceAbbinamentoGruppi[i] = 3;
+                PrgCodiceGiorniPermesso[i] = 0b11111111;
+                PrgCodiceAttivoDa[i] = 65535;
+                PrgCodiceAttivoA[i] = 65535;
+                PrgCodiceGruppiParziale1[i] = 1;
+            }
+            Array.Fill(PrgEventoTimerSistema, (UInt16)0xFFFF);
+        }
+
+        /// <summary>
         /// Fills the fields from the image at buf[offset]; offset ends past the image. A buffer
         /// shorter than the image throws, with the fields before the failure already changed.
         /// </summary>

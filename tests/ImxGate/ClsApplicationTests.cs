@@ -153,7 +153,8 @@ namespace Tests.ImxGate
         /// <summary>
         /// default.imx / default.gte, which the start and "New" load, are an empty programming as
         /// Core.WriteProgrammingToFile writes it (iMX and Gate X2 model ids), with no date, so the
-        /// start shows the first-connection view.
+        /// start shows the first-connection view, every user code free (so "Aggiungi" finds a
+        /// slot) and no timer event set.
         /// </summary>
         [Theory]
         [InlineData("default.imx", 2)]
@@ -176,6 +177,8 @@ namespace Tests.ImxGate
             ClsApplication.Centrale.ReadProgrammingFromFile(file);
             Assert.Equal(id, ClsApplication.Centrale.head.IdDispositivo);
             Assert.Equal(0u, ClsApplication.Centrale.head.TimeStamp);
+            Assert.Equal(0, ClsApplication.GetIndexCodiceLibero());
+            Assert.All(ClsApplication.Centrale.prog.PrgEventoTimerSistema, t => Assert.Equal(0xFFFF, t));
         }
     }
 }

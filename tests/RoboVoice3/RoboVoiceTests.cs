@@ -82,9 +82,11 @@ namespace Tests.RoboVoice3
                 ClsApplication.sql.CloseConnection();
         }
 
+        // A name is NUL-padded to its slot, as the programs write it (a free code's slot already
+        // holds "Utente n").
         private static void Nome(byte[] buffer, int slot, int size, string name)
         {
-            Encoding.ASCII.GetBytes(name).CopyTo(buffer, slot * size);
+            Encoding.ASCII.GetBytes(name.PadRight(size, '\0')).CopyTo(buffer, slot * size);
         }
 
         private static void Nome(byte[,] buffer, int row, string name)

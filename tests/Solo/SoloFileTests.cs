@@ -64,12 +64,17 @@ namespace Tests.Solo
         }
 
         // The start and "Nuovo" load default.slt: it is the program's own save of an empty
-        // programming, so it opens into one.
+        // programming, so it opens into one: every user code free and no timer event set.
         [Fact]
         public void DefaultSlt_IsTheSaveOfAnEmptyProgramming()
         {
             byte[] file = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "default.slt"));
             Assert.Equal(new Core().WriteProgrammingToFile(), file);
+
+            Core opened = new Core();
+            opened.ReadProgrammingFromFile(file);
+            Assert.All(opened.prog.PrgCodiceNumero, c => Assert.Equal(0xFFFFFFFF, c));
+            Assert.All(opened.prog.PrgEventoTimerSistema, t => Assert.Equal(0xFFFF, t));
         }
     }
 }

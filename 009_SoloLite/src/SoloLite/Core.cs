@@ -19,8 +19,14 @@ namespace SoloLite
 
         public new Programmazione prog = new Programmazione();
 
+        /// <summary>
+        /// Starts on an empty programming: every user code and timer event free (0xFFFFFFFF and
+        /// 0xFFFF, as Solo's pages free them).
+        /// </summary>
         public Core()
         {
+            Array.Fill(prog.PrgCodiceNumero, 0xFFFFFFFF);
+            Array.Fill(prog.PrgEventoTimerSistema, (UInt16)0xFFFF);
             temp.Events = new Event[NUM_EVENTI];
         }
 
