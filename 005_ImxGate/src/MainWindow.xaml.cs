@@ -2021,7 +2021,7 @@ namespace ImxGate
         {
             // The dialog edits WLINK terminals, sirens and user codes; each change comes back on
             // its own through FrmV_AggiornamentoDati.
-            TorvaVo.FrmSceltaPerifericaVarie Frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.REMOTE);
+            TorvaVo.FrmSceltaPerifericaVarie Frm = new TorvaVo.FrmSceltaPerifericaVarie(TorvaVo.FrmSceltaPerifericaVarie.TipoPerifericaScelta.ALL);
             Frm.Terminali = GetListTerminaliWlink();
             Frm.Sirene = GetListSireneWlink();
             Frm.Codici = GetListCodiciUtente();

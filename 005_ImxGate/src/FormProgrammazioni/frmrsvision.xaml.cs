@@ -133,8 +133,8 @@ namespace ImxGate.FormProgrammazioni
 				LbContrastoValue.Content = vision.Contrasto;
 				// A flag is set when OR-ing its bit leaves Flags1 unchanged. For example, Flags1 =
 				// 0x05 with bit 0x04 gives 0x05 | 0x04 = 0x05, so the box is ticked; with bit 0x02
-				// it gives 0x07, so it is not.
-				ChkTamper.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.enumVisionFlags.TAMPER_ON);
+				// it gives 0x07, so it is not. "Disabilita tamper" is ticked when TAMPER_ON is clear.
+				ChkTamper.IsChecked= vision.Flags1 != (vision.Flags1 | (byte)PrgVision.enumVisionFlags.TAMPER_ON);
 				ChkStatoSuLed.IsChecked = vision.Flags1 == (vision.Flags1 | (byte)PrgVision.enumVisionFlags.LED_STATE_ON);
 				ChkAllarmeSuLed.IsChecked=vision.Flags1== (vision.Flags1 | (byte)PrgVision.enumVisionFlags.LED_SECTOR_ALARM);
 				ChkBloccoTastiera.IsChecked= vision.Flags1 == (vision.Flags1 | (byte)PrgVision.enumVisionFlags.KEYBOARD_LOCK);
@@ -170,7 +170,7 @@ namespace ImxGate.FormProgrammazioni
 			// single bit; a repeated value would carry into another bit.
 			byte Flag1 = 0;
 			
-			if (ChkTamper.IsChecked == true)
+			if (ChkTamper.IsChecked != true)
             {
 				Flag1 += (byte)PrgVision.enumVisionFlags.TAMPER_ON;
             }
