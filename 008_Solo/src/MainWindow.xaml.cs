@@ -151,10 +151,16 @@ namespace Solo
 			ClsApplication.Centrale.ProgressEvent += Centrale_ProgressEvent;
 			ClsApplication.Centrale.ProgrammingRequestEvent += Centrale_ProgrammingRequestEvent;
 			ClsApplication.Centrale.ProgrammingCommandEvent += Centrale_ProgrammingCommandEvent;
+
+			//avvia la libreria USBpod (fermata in Window_Closing)
+			ClsApplication.Centrale.usbPod.StartUsbPodLibrary();
 			}
 
 		private void Window_Closing(object sender, CancelEventArgs e)
 			{
+			//ferma la liberia USBpod
+			ClsApplication.Centrale.usbPod.StopUsbPodLibrary();
+
 			// Controllo su ultima modifica non salvata
 
 			if (srcBuffer != null)

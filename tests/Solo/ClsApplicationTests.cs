@@ -58,6 +58,8 @@ namespace Tests.Solo
             Assert.Equal("I-1-----", ClsApplication.GetUsciteString(0x05));
             Assert.Equal("-E----56", ClsApplication.GetUsciteString(0xC2));
             Assert.Equal("A-C---", ClsApplication.GetMotiviChiamata(0x05));
+            // The communicator grid shows the protocol as the phone dialog stores it.
+            Assert.Equal("TCP-UDP", ClsApplication.GetProtocolloChiamata(1));
         }
 
         // Names are stored in fixed slots: padded with NULs, cut one short of the slot to keep a

@@ -77,17 +77,24 @@ public static class ClsApplication
         });
     }
     /// <summary>
-    /// Unlike ShowMessage, this method and ShowTimedError create the window on the calling thread.
+    /// Like ShowMessage, this method and ShowTimedError build the window on the UI thread, so
+    /// Core's and the dongle's workers may call them.
     /// </summary>
     public static void ShowTimedCheck(float Autoclose = 2)
     {
-        TorvaVo.FrmMessage OK = new TorvaVo.FrmMessage("", "", Autoclose);
-        OK.Show();
+        Application.Current.Dispatcher.Invoke(() =>
+        {
+            TorvaVo.FrmMessage OK = new TorvaVo.FrmMessage("", "", Autoclose);
+            OK.Show();
+        });
     }
     public static void ShowTimedError(string Testo = "", float Autoclose = 4)
     {
-        TorvaVo.FrmMessageError OK = new TorvaVo.FrmMessageError(Testo, Autoclose);
-        OK.Show();
+        Application.Current.Dispatcher.Invoke(() =>
+        {
+            TorvaVo.FrmMessageError OK = new TorvaVo.FrmMessageError(Testo, Autoclose);
+            OK.Show();
+        });
     }
     /// <summary>
     /// Reuses the single frmProgress, so repeated calls retitle the open window.
@@ -713,26 +720,16 @@ public static class ClsApplication
             buffer[pos] = (byte)((Bytes[(pos * 2) + 1] << 4) | Bytes[pos * 2]);
     }
     /// <summary>
-    /// Values 0 to 6 are known; any other value yields "-".
+    /// The protocols FrmNumeroTelefonico stores: 0 Hinet, 1 TCP-UDP; any other value yields "-".
     /// </summary>
     public static string GetProtocolloChiamata(int value)
     {
         switch (value)
         {
             case 0:
-                return "VOCALE";
+                return "Hinet";
             case 1:
-                return "SMS";
-            case 2:
-                return "VOCALE + SMS";
-            case 3:
-                return "TCP-IP";
-            case 4:
-                return "CONTACT ID";
-            case 5:
-                return "CONTACT ID UDP";
-            case 6:
-                return "CONTACT ID TCP-IP";
+                return "TCP-UDP";
         }
         return "-";
     }

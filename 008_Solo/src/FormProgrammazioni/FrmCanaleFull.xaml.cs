@@ -53,9 +53,9 @@ namespace Solo.FormProgrammazioni
                 Attributi[i].IsChecked = (p.PrgCanaleAttributi[C] & (1 << i)) != 0;
             byte[] nome = new byte[16];
             for (int i = 0; i < 16; i++) nome[i] = p.PrgCanaleNomeC1[C, i];
-            TxtC1Nome.Text = iMX.Utils.BytesToString(nome);
+            TxtC1Nome.Text = iMX.Utils.BytesToString(nome).Replace("\0", "").Trim();
             for (int i = 0; i < 16; i++) nome[i] = p.PrgCanaleNomeC2[C, i];
-            TxtC2Nome.Text = iMX.Utils.BytesToString(nome);
+            TxtC2Nome.Text = iMX.Utils.BytesToString(nome).Replace("\0", "").Trim();
             ClsCampi.MostraMaschera(TxtC1Gruppi, p.PrgCanaleGruppiC1[C]);
             ClsCampi.MostraMaschera(TxtC2Gruppi, p.PrgCanaleGruppiC2[C]);
         }
