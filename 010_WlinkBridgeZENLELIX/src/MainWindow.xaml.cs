@@ -129,6 +129,10 @@ namespace WlinkBridgeZENLELIX
             ClsApplication.Centrale.usbPod.UsbPodError += UsbPod_UsbPodError;
             ClsApplication.Centrale.usbPod.UsbPodCompletedResetCryptoSynchro += UsbPod_UsbPodCompletedResetCryptoSynchro;
 
+            //avvia la libreria USBpod (fermata alla chiusura della finestra)
+            ClsApplication.Centrale.usbPod.StartUsbPodLibrary();
+            Closed += (s, e) => ClsApplication.Centrale.usbPod.StopUsbPodLibrary();
+
             // Runs after the programming is loaded so that the peripheral library receives the
             // loaded device id and site code, not the defaults.
             InitConfigPeriferiche();
@@ -204,7 +208,8 @@ namespace WlinkBridgeZENLELIX
             }
             else
             {
-                // Nothing was written, so no check is shown.
+                // A programming with no file yet asks for a name, and that save shows its check.
+                MnSalvaConNome_Click(null, null);
                 return;
             }
 

@@ -78,6 +78,8 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione {
             SetDataToList();
 
             SetGrid();
+
+            LoadDataFromProgramming();
         }
 
         private void Grid_Unloaded(object sender, RoutedEventArgs e) {
@@ -313,6 +315,8 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione {
                 infoPeriferica.index = nIdx;
                 infoPeriferica.TipoPeriferica = ClsInfoPeriferica.EnumTipoFunzioneRadio.UTENTE_WLINK;
                 infoPeriferica.Nome = "Crypto " + (nIdx + 1).ToString();
+                // The window tells a free slot (0 or uint.MaxValue) from a taken one by its code.
+                infoPeriferica.Codice = ClsApplication.Centrale.prog.CodiceNumero[nIdx];
                 listCodiciCrypto.Add(infoPeriferica);
             }
             return listCodiciCrypto;
