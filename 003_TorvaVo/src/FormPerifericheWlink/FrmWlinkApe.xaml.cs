@@ -100,6 +100,7 @@ public partial class FrmWlinkApe : Window
 
 	private void Window_Loaded(object sender, RoutedEventArgs e)
 	{
+		ClsApplication.usbPod.InitUsbPodLibrary();
 		// InitFormData must fill the combos before SetDataFromProgramming selects indexes in them,
 		// and SetComboExtender must run after the router selections are set.
 		InitFormData();

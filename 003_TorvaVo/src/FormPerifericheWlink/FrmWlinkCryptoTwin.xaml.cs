@@ -62,6 +62,7 @@ namespace TorvaVo.FormPerifericheWlink
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            ClsApplication.usbPod.InitUsbPodLibrary();
             InitFormData();
             SetDataFromProgramming();
             SetForm();

@@ -95,6 +95,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            ClsApplication.usbPod.InitUsbPodLibrary();
             // Order matters. Icons must be loaded before SetDataFromProgramming looks them up. The
             // combos must be filled before their SelectedIndex is set. SetComboExtender runs after
             // the routes are loaded.
