@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -122,7 +123,7 @@ namespace AccessSQL_Library
             {
                 case VariantType.Date:
                     {
-                        return string.Format("#{0}#", RuntimeHelpers.GetObjectValue(obj));
+                        return string.Format(CultureInfo.InvariantCulture, "#{0:MM/dd/yyyy HH:mm:ss}#", RuntimeHelpers.GetObjectValue(obj));
                     }
                 case VariantType.Char:
                 case VariantType.String:
@@ -138,7 +139,7 @@ namespace AccessSQL_Library
                 case VariantType.Currency:
                 case VariantType.Decimal:
                     {
-                        return string.Format("{0}", RuntimeHelpers.GetObjectValue(obj));
+                        return string.Format(CultureInfo.InvariantCulture, "{0}", RuntimeHelpers.GetObjectValue(obj));
                     }
                 case VariantType.Boolean:
                     {
@@ -390,7 +391,8 @@ namespace AccessSQL_Library
             CommandSql.CommandText = string.Format("SELECT MAX ({0}) FROM {1}", fieldName, Operators.ConcatenateObject(tName, Interaction.IIf(strCondition != "", " WHERE " + strCondition, "")));
             try
             {
-                result = Conversions.ToInteger(CommandSql.ExecuteScalar());
+                object maxVal = CommandSql.ExecuteScalar();
+                result = Convert.IsDBNull(maxVal) ? 0 : Conversions.ToInteger(maxVal);
             }
             catch (OleDbException err)
             {
@@ -411,7 +413,7 @@ namespace AccessSQL_Library
                 this.CnnSql.Open();
             }
             OleDbDataReader initRst = this.RstReader("InitText, InitVal", "InitTable", "InitText = " + this.GetFieldString(vInitTxt ?? "") + ";", "");
-            if (initRst.Read())
+            if (initRst != null && initRst.Read())
             {
                 result = initRst["InitVal"].ToString();
             }
@@ -430,7 +432,10 @@ namespace AccessSQL_Library
                     myeslist = null;
                 }
             }
-            initRst.Close();
+            if (initRst != null)
+            {
+                initRst.Close();
+            }
             initRst = null;
             this.CnnSql.Close();
             return result;
