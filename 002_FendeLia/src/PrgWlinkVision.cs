@@ -128,6 +128,7 @@ public class PrgWlinkVision
             ret[pos++] = Icone1[i];
         for (var i = 0; i < 5; i++)
             ret[pos++] = Icone2[i];
+        ret[pos++] = Personalizzazione;
         return ret;
     }
 }
