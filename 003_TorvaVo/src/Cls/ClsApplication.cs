@@ -670,8 +670,7 @@ namespace TorvaVo.Cls
         }
 
         /// <summary>
-        /// Only types 1, 2 and 3 set a source. For any other type, EndInit runs with no source and
-        /// throws.
+        /// Types 1, 2 and 3 have their own pictures. Any other type shows the unknown icon.
         /// </summary>
         public static BitmapImage ImmagineTerminale(int Tipo)
         {
@@ -687,6 +686,9 @@ namespace TorvaVo.Cls
                     break;
                 case 3:
                     bitmapImage.UriSource = new Uri("/Img/smallreader_toon.png", UriKind.RelativeOrAbsolute);
+                    break;
+                default:
+                    bitmapImage.UriSource = new Uri("/Img/sensor_unknown_256.png", UriKind.RelativeOrAbsolute);
                     break;
             }
             bitmapImage.EndInit();
@@ -1141,7 +1143,10 @@ namespace TorvaVo.Cls
         {
             if (Microsoft.VisualBasic.Information.IsNumeric(val))
             {
-                int temp = System.Convert.ToInt32(val);
+                if (!int.TryParse(val, out int temp))
+                {
+                    return false;
+                }
                 if (temp >= min && temp <= max)
                 {
                     return true;
