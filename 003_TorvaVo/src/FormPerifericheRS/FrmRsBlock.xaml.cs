@@ -146,6 +146,7 @@ namespace TorvaVo.FormPerifericheRs
             {
                 Application.Current.Dispatcher.Invoke(() => 
                 {
+                    EnableButtons(true);
                     ClsApplication.ShowMessage("Errore lettura programmazione", true);
                 });
                 return;
@@ -326,33 +327,33 @@ namespace TorvaVo.FormPerifericheRs
                 ClsApplication.ShowMessage("Valore inerziale non valido [0 - 60000] dSec", true);
                 return false;
             }
-            TxtC0_Inerziale.Text = Convert.ToString(Det.Inertial[0]);
+            Det.Inertial[0] = Convert.ToUInt32(TxtC0_Inerziale.Text);
             // Voltage limits are in tenths of a volt: 100 dVolt = 10.0 V.
             if (!ClsApplication.CheckValueLimits(TxtC0_vmin.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore tensione minima non valido [0 - 100] dVolt", true);
                 return false;
             }
-            TxtC0_vmin.Text = Convert.ToString(Det.Vmin[0]);
+            Det.Vmin[0] = Convert.ToUInt32(TxtC0_vmin.Text);
             if (!ClsApplication.CheckValueLimits(TxtC0_vmax.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore tensione massima non valido [0 - 100] dVolt", true);
                 return false;
             }
-            TxtC0_vmax.Text = Convert.ToString(Det.Vmax[0]);
+            Det.Vmax[0] = Convert.ToUInt32(TxtC0_vmax.Text);
             if (!ClsApplication.CheckValueLimits(TxtC0_Impulsi.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore impulsi non valido [0 - 100]", true);
                 return false;
             }
-            TxtC0_Impulsi.Text = Convert.ToString(Det.Pulse[0]);
+            Det.Pulse[0] = Convert.ToUInt32(TxtC0_Impulsi.Text);
             if (!ClsApplication.CheckValueLimits(TxtC0_Integrazione.Text, 0, 100))
             {
                 // Integration time is in whole seconds, 0 to 100.
                 ClsApplication.ShowMessage("Valore integrazione impulsi non valido [0 - 100] sec", true);
                 return false;
             }
-            TxtC0_Integrazione.Text = Convert.ToString(Det.Integration[0]);
+            Det.Integration[0] = Convert.ToUInt32(TxtC0_Integrazione.Text);
 
             //canale 2
             Det.Function[1] = (uint)ComboC1_Funzione.SelectedIndex;
@@ -362,31 +363,31 @@ namespace TorvaVo.FormPerifericheRs
                 ClsApplication.ShowMessage("Valore inerziale non valido [0 - 60000] dSec", true);
                 return false;
             }
-            TxtC1_Inerziale.Text = Convert.ToString(Det.Inertial[1]);
+            Det.Inertial[1] = Convert.ToUInt32(TxtC1_Inerziale.Text);
             if (!ClsApplication.CheckValueLimits(TxtC1_vmin.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore tensione minima non valido [0 - 100] dVolt", true);
                 return false;
             }
-            TxtC1_vmin.Text = Convert.ToString(Det.Vmin[1]);
+            Det.Vmin[1] = Convert.ToUInt32(TxtC1_vmin.Text);
             if (!ClsApplication.CheckValueLimits(TxtC1_vmax.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore tensione massima non valido [0 - 100] dVolt", true);
                 return false;
             }
-            TxtC1_vmax.Text = Convert.ToString(Det.Vmax[1]);
+            Det.Vmax[1] = Convert.ToUInt32(TxtC1_vmax.Text);
             if (!ClsApplication.CheckValueLimits(TxtC1_Impulsi.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore impulsi non valido [0 - 100]", true);
                 return false;
             }
-            TxtC1_Impulsi.Text = Convert.ToString(Det.Pulse[1]);
+            Det.Pulse[1] = Convert.ToUInt32(TxtC1_Impulsi.Text);
             if (!ClsApplication.CheckValueLimits(TxtC1_Integrazione.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore integrazione impulsi non valido [0 - 100] sec", true);
                 return false;
             }
-            TxtC1_Integrazione.Text = Convert.ToString(Det.Integration[1]);
+            Det.Integration[1] = Convert.ToUInt32(TxtC1_Integrazione.Text);
 
             //canale 3
             Det.Function[2] = (uint)ComboC2_Funzione.SelectedIndex;
@@ -396,31 +397,31 @@ namespace TorvaVo.FormPerifericheRs
                 ClsApplication.ShowMessage("Valore inerziale non valido [0 - 60000] dSec", true);
                 return false;
             }
-            TxtC2_Inerziale.Text = Convert.ToString(Det.Inertial[2]);
+            Det.Inertial[2] = Convert.ToUInt32(TxtC2_Inerziale.Text);
             if (!ClsApplication.CheckValueLimits(TxtC2_vmin.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore tensione minima non valido [0 - 100] dVolt", true);
                 return false;
             }
-            TxtC2_vmin.Text = Convert.ToString(Det.Vmin[2]);
+            Det.Vmin[2] = Convert.ToUInt32(TxtC2_vmin.Text);
             if (!ClsApplication.CheckValueLimits(TxtC2_vmax.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore tensione massima non valido [0 - 100] dVolt", true);
                 return false;
             }
-            TxtC2_vmax.Text = Convert.ToString(Det.Vmax[2]);
+            Det.Vmax[2] = Convert.ToUInt32(TxtC2_vmax.Text);
             if (!ClsApplication.CheckValueLimits(TxtC2_Impulsi.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore impulsi non valido [0 - 100]", true);
                 return false;
             }
-            TxtC2_Impulsi.Text = Convert.ToString(Det.Pulse[2]);
+            Det.Pulse[2] = Convert.ToUInt32(TxtC2_Impulsi.Text);
             if (!ClsApplication.CheckValueLimits(TxtC2_Integrazione.Text, 0, 100))
             {
                 ClsApplication.ShowMessage("Valore integrazione impulsi non valido [0 - 100] sec", true);
                 return false;
             }
-            TxtC2_Integrazione.Text = Convert.ToString(Det.Integration[2]);
+            Det.Integration[2] = Convert.ToUInt32(TxtC2_Integrazione.Text);
 
             return true;
         }
