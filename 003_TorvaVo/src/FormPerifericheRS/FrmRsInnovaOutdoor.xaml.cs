@@ -132,6 +132,7 @@ namespace TorvaVo.FormPerifericheRs
                 // called from a thread other than the UI thread.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    EnableButtons(true);
                     ClsApplication.ShowMessage("Errore lettura programmazione", true);
                 });
                 return;
