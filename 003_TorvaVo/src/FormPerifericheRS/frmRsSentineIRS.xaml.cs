@@ -173,6 +173,7 @@ namespace TorvaVo.FormPerifericheRs
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    EnableButtons(true);
                     ClsApplication.ShowMessage("Errore lettura programmazione", true);
                 }
             );
@@ -282,6 +283,10 @@ namespace TorvaVo.FormPerifericheRs
                 return false;
             }
 
+            GridOpzioni.IsEnabled = true;
+            GridSensibilita.IsEnabled = true;
+            GridAntimask.IsEnabled = true;
+            GridAccelerometro.IsEnabled = true;
             return true;
         }
 
