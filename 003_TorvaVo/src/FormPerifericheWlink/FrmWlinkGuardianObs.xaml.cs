@@ -765,11 +765,11 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                this.BtRigenera.IsEnabled = true;
-                this.BtSincronizza.IsEnabled = true;
-                this.ComboIdWlink.IsEnabled = true;
-                this.ComboCanale.IsEnabled = true;
-                this.TxtIdPeriferica.IsEnabled = true;
+                this.BtRigenera.IsEnabled = !this.FROM_LAN;
+                this.BtSincronizza.IsEnabled = !this.FROM_LAN;
+                this.ComboIdWlink.IsEnabled = !this.FROM_LAN;
+                this.ComboCanale.IsEnabled = !this.FROM_LAN;
+                this.TxtIdPeriferica.IsEnabled = !this.FROM_LAN;
             }
         }
 
