@@ -500,7 +500,7 @@ namespace TorvaVo.FormPerifericheWlink
             }
             if (this.ChkLedTxRx.IsChecked == true)
             {
-                flags |= (1 << 4);
+                flags |= (1 << 1);
             }
             this.Det.Flags = flags;
 
