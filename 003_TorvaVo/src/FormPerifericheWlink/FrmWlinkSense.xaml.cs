@@ -619,7 +619,7 @@ public partial class FrmWlinkSense : Window
             Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex + 15);
         }
 
-        if (ComboRouter2.SelectedIndex == 0)
+        if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
         {
             Det.Routers[1] = 0;
         }
@@ -628,7 +628,7 @@ public partial class FrmWlinkSense : Window
             Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex + 15);
         }
 
-        if (ComboRouter3.SelectedIndex == 0)
+        if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
         {
             Det.Routers[2] = 0;
         }
@@ -637,7 +637,7 @@ public partial class FrmWlinkSense : Window
             Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex + 15);
         }
 
-        if (ComboRouter4.SelectedIndex == 0)
+        if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
         {
             Det.Routers[3] = 0;
         }
@@ -646,7 +646,7 @@ public partial class FrmWlinkSense : Window
             Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex + 15);
         }
 
-        if (ComboRouter5.SelectedIndex == 0)
+        if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
         {
             Det.Routers[4] = 0;
         }
@@ -655,7 +655,7 @@ public partial class FrmWlinkSense : Window
             Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex + 15);
         }
 
-        if (ComboRouter6.SelectedIndex == 0)
+        if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
         {
             Det.Routers[5] = 0;
         }
@@ -712,11 +712,11 @@ public partial class FrmWlinkSense : Window
         }
         else
         {
-            BtRigenera.IsEnabled = true;
-            BtSincronizza.IsEnabled = true;
-            ComboIdWlink.IsEnabled = true;
-            ComboCanale.IsEnabled = true;
-            TxtIdPeriferica.IsEnabled = true;
+            BtRigenera.IsEnabled = !FROM_LAN;
+            BtSincronizza.IsEnabled = !FROM_LAN;
+            ComboIdWlink.IsEnabled = !FROM_LAN;
+            ComboCanale.IsEnabled = !FROM_LAN;
+            TxtIdPeriferica.IsEnabled = !FROM_LAN;
         }
 
     }
