@@ -812,11 +812,11 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                BtRigenera.IsEnabled = true;
-                BtSincronizza.IsEnabled = true;
-                ComboIdWlink.IsEnabled = true;
-                ComboCanale.IsEnabled = true;
-                TxtIdPeriferica.IsEnabled = true;
+                BtRigenera.IsEnabled = !FROM_LAN;
+                BtSincronizza.IsEnabled = !FROM_LAN;
+                ComboIdWlink.IsEnabled = !FROM_LAN;
+                ComboCanale.IsEnabled = !FROM_LAN;
+                TxtIdPeriferica.IsEnabled = !FROM_LAN;
             }
         }
 
