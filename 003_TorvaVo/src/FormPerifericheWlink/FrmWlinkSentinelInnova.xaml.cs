@@ -223,6 +223,8 @@ namespace TorvaVo.FormPerifericheWlink
         /// </summary>
         private void SetComboExtender()
         {
+            if (FROM_LAN)
+                return;
             ComboRouter2.IsEnabled = (ComboRouter1.SelectedIndex > 0);
             ComboRouter3.IsEnabled = ((ComboRouter2.SelectedIndex > 0) && (ComboRouter1.SelectedIndex > 0));
             ComboRouter4.IsEnabled = ((ComboRouter3.SelectedIndex > 0) && (ComboRouter2.SelectedIndex > 0) && (ComboRouter1.SelectedIndex > 0));
@@ -664,7 +666,7 @@ namespace TorvaVo.FormPerifericheWlink
                     BtSincronizza_Click(null, null);
                 }
             }
-            else
+            else if (!FROM_LAN)
             {
                 BtRigenera.IsEnabled = true;
                 BtSincronizza.IsEnabled = true;
