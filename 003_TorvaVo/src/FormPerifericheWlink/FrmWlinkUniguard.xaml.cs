@@ -379,6 +379,7 @@ namespace TorvaVo.FormPerifericheWlink
             ChkNoCheckLowTemp.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.NO_BATCHECK_LOW_TEMP) != 0;
             ChkBattery3V.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.BATTERY_3V) != 0;
             ChkInputsNc.IsChecked = (Det.VariFlags & (byte)PrgWlinkUniguard.EnumFlags.NC_INPUTS) != 0;
+            ChkControlloBarriere.IsChecked = ((Det.C1Flags & 0x01) != 0);
             ChkAntirimozione.IsChecked = ((Det.MemsFlags & 0x01) != 0);
             ChkAccelerometroSistemaAcceso.IsChecked = ((Det.MemsFlags & 0x02) != 0);
             SliderAccelerometro.Value = (double)Det.MemsSensibilita;
@@ -627,6 +628,14 @@ namespace TorvaVo.FormPerifericheWlink
                 Byte28 = (byte)((byte)(Byte28) + (byte)PrgWlinkUniguard.EnumFlags.NO_BATCHECK_LOW_TEMP);
             Det.VariFlags = Byte28;
             #endregion
+
+            // Router combo index i is the extender at address i+15; index 0 ("-") is stored as 0.
+            Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex > 0 ? ComboRouter1.SelectedIndex + 15 : 0);
+            Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex > 0 ? ComboRouter2.SelectedIndex + 15 : 0);
+            Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex > 0 ? ComboRouter3.SelectedIndex + 15 : 0);
+            Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex > 0 ? ComboRouter4.SelectedIndex + 15 : 0);
+            Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex > 0 ? ComboRouter5.SelectedIndex + 15 : 0);
+            Det.Routers[5] = (byte)(ComboRouter6.SelectedIndex > 0 ? ComboRouter6.SelectedIndex + 15 : 0);
 
             return true;
         }
