@@ -811,6 +811,7 @@ namespace TorvaVo.FormPerifericheWlink
             // shown.
             ushort WlinkId = ClsApplication.PrgWlinkSiteCode;
             int index = ComboCanale.SelectedIndex;
+            if (index < 0) return;
 
             // A channel whose DeviceType is 0 is treated as free. An occupied channel is
             // overwritten only after the user confirms.
