@@ -99,7 +99,7 @@ namespace TorvaVo
                 return;
 
             ClsInfoPeriferica c = (ClsInfoPeriferica)sender;
-            AggiornamentoDati(c, EventArgs.Empty);
+            AggiornamentoDati?.Invoke(c, EventArgs.Empty);
         }
 
         private void UsbPod_UsbPodCompletedDevice(object sender, EventArgs e)
