@@ -529,6 +529,7 @@ namespace UsbPod
             while ((!DataReceived) && (tmrTimeout.Enabled)) { }
             if (DataReceived)
             {
+                StopTimeout();
                 // Reply byte 0 equal to UP_SUPPORTED_REQUEST (1) is the only answer accepted.
                 if (outputBuffer[0] == UP_SUPPORTED_REQUEST)
                     return true;
@@ -549,6 +550,7 @@ namespace UsbPod
             while ((!DataReceived) && (tmrTimeout.Enabled)) { }
             if (DataReceived)
             {
+                StopTimeout();
                 if (outputBuffer[0] == UP_SUPPORTED_REQUEST)
                     return true;
                 else
@@ -1017,11 +1019,13 @@ namespace UsbPod
                                             if ((uTerm & currentByte) != 0)
                                             {
                                                 var rx4097 = GetRadioMultiplePacket(4 * 0x20);
+                                                if (rx4097 == null) return null;
                                                 UsbPodData.TerminalProgr.Add(rx4097);
                                             }
                                             else if (((uWireSir & currentByte)) != 0)
                                             {
                                                 var rx4098 = GetRadioMultiplePacket(4 * 0x100);
+                                                if (rx4098 == null) return null;
                                                 UsbPodData.TerminalProgr.Add(rx4098);
                                             }
                                         }
@@ -1049,6 +1053,7 @@ namespace UsbPod
                                                 sirProgr = GetRadioMultiplePacket(8 * 0x20);
                                             }
                                             //leggere una sirena alla volta
+                                            if (sirProgr == null) return null;
                                             UsbPodData.SirenProgr.Add(sirProgr);
                                         }
                                     }
