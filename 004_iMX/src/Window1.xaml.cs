@@ -219,9 +219,10 @@ namespace iMX
         private void BtLetturaProgrammazione_Click(object sender, RoutedEventArgs e)
         {
 
-            // Convert.ToUInt16 throws on empty, non-numeric or out-of-range text (valid range 0 to
-            // 65535); the same applies to every button that reads TxtIdRadio.
-            UInt16 id = Convert.ToUInt16(TxtIdRadio.Text);
+            // Empty, non-numeric or out-of-range text (valid range 0 to 65535) is ignored here;
+            // the other buttons that read TxtIdRadio still throw on such text.
+            if (!UInt16.TryParse(TxtIdRadio.Text, out UInt16 id))
+                return;
 
             protocol.usbPod.LetturaProgrammazioneWlink(id, ClsUsbPod.UsbPodDeviceAddressed.CONTROL_PANEL_ADDRESSED);
 
