@@ -21,7 +21,7 @@ namespace ImxGate.Cls
             }
 
             // Create the output folder if it doesn't exist
-            string outputFolder = Path.Combine(Path.GetDirectoryName(inputFilePath), "Output");
+            string outputFolder = outputFolderPath;
             if (!Directory.Exists(outputFolder))
             {
                 Directory.CreateDirectory(outputFolder);
@@ -34,7 +34,7 @@ namespace ImxGate.Cls
                 string destFilePath = Path.Combine(outputFolder, fileName);
                 // Only files directly in the input file's folder are moved, the input file
                 // included, and File.Move throws if a file of the same name already exists in
-                // Output.
+                // the output folder.
                 File.Move(sourceFilePath, destFilePath);
             }
         }
