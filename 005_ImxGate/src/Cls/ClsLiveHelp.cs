@@ -60,7 +60,7 @@ namespace ImxGate.Cls
         {
             if (HelpMode != false)
             {
-                if (e.ButtonState == e.RightButton)
+                if (e.ChangedButton == MouseButton.Right)
                 {
                     string tag = (string)((Control)sender).Tag;
                     // The Tag is the anchor into the manual; untagged controls keep their normal
@@ -107,10 +107,16 @@ namespace ImxGate.Cls
                         if (MessageBox.Show("File Helper mancante, scaricare?", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                         {
                             ClsApplication.ShowProgress("File help", "Download documento in help in corso...");
-                            // DownloadFile writes nothing on a non-success status; Decompress then
-                            // fails on the missing zip and the catch below reports it.
-                            await DownloadFile("https://downloads.example/openfile/OMN_document.zip", ClsApplication.ApplicationDocFilePath, "OMN_document.zip");
-                            ClsApplication.HideProgress();
+                            try
+                            {
+                                // DownloadFile writes nothing on a non-success status; Decompress then
+                                // fails on the missing zip and the catch below reports it.
+                                await DownloadFile("https://downloads.example/openfile/OMN_document.zip", ClsApplication.ApplicationDocFilePath, "OMN_document.zip");
+                            }
+                            finally
+                            {
+                                ClsApplication.HideProgress();
+                            }
                         }
                         else return;
                     }
