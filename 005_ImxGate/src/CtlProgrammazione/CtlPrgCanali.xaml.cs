@@ -1079,6 +1079,7 @@ namespace ImxGate.CtlProgrammazione
                 var from = CanaleCopiato;
                 var to = Row.Index;
 
+                ClsApplication.SetChannelName(to, ClsApplication.GetChannelName(from));
                 ClsApplication.Centrale.prog.PrgCanaleIndirizzo[to] = ClsApplication.Centrale.prog.PrgCanaleIndirizzo[from];
                 ClsApplication.Centrale.prog.PrgCanaleStato[to] = ClsApplication.Centrale.prog.PrgCanaleStato[from];
                 ClsApplication.Centrale.prog.PrgCanaleDispositivo[to] = ClsApplication.Centrale.prog.PrgCanaleDispositivo[from];
