@@ -72,14 +72,14 @@ namespace ImxGate.CtlProgrammazione
         System.Collections.Generic.List<ClsTerminaliWlinkGrid> listSirene = new System.Collections.Generic.List<ClsTerminaliWlinkGrid>();
 
         /// <summary>
-        /// Walks every slot up to MaxSireneWlink. With the filter on, slots whose Tipo is 0 are
+        /// Walks every slot up to MaxTerminaliWlink. With the filter on, slots whose Tipo is 0 are
         /// skipped. Index and Numero still keep the slot number, so filtered rows map to the right
         /// array entries.
         /// </summary>
         private void SetDataToList()
         {
             listSirene.Clear();
-            int num = ClsApplication.Centrale.MaxSireneWlink;
+            int num = ClsApplication.Centrale.MaxTerminaliWlink;
             for (int index = 0; index < num; index++)
             {
                 ClsTerminaliWlinkGrid termGrid = new ClsTerminaliWlinkGrid();
