@@ -32,6 +32,9 @@ namespace ImxGate.CtlVari
         /// </summary>
         private Process prc = new Process();
 
+        private System.Timers.Timer tmrScanner;
+        private readonly object lockScanner = new object();
+
         #endregion
         public CtlImpostaPrimaConnessione()
         {
@@ -49,6 +52,10 @@ namespace ImxGate.CtlVari
             ClsApplication.Centrale.SystemDataRequestEvent += Centrale_SystemDataRequestEvent;
             ClsApplication.Centrale.ErrorEvent += Centrale_ErrorEvent;
             SetUI();
+            lock (lockScanner)
+            {
+                if (tmrScanner != null) tmrScanner.Enabled = true;
+            }
         }
         
         private void CtlSet_Unloaded(object sender, RoutedEventArgs e)
@@ -56,6 +63,10 @@ namespace ImxGate.CtlVari
             ClsApplication.Centrale.ClockRequestEvent -= Centrale_ClockRequestEvent;
             ClsApplication.Centrale.SystemDataRequestEvent -= Centrale_SystemDataRequestEvent;
             ClsApplication.Centrale.ErrorEvent -= Centrale_ErrorEvent;
+            lock (lockScanner)
+            {
+                if (tmrScanner != null) tmrScanner.Enabled = false;
+            }
         }
 
         #endregion
@@ -312,6 +323,7 @@ namespace ImxGate.CtlVari
         {
             try
             {
+                RilasciaTimerScanner(tmrScanner);
                 // The old result file is deleted first, so the poll cannot pick up an address from
                 // an earlier scan.
                 if (File.Exists(Path.Combine(ClsApplication.ApplicationDocFilePath, "SystemAddress.zenlelix")))
@@ -322,10 +334,11 @@ namespace ImxGate.CtlVari
                 File.WriteAllText(Path.Combine(ClsApplication.ApplicationDocFilePath, "ScannerFromProgramming.zenlelix"), "0");
                 prc.StartInfo.FileName = "ZenlelixScanner.exe";
                 prc.Start();
-                // Polls every 100 ms on a thread-pool thread with no time limit. Each click adds
-                // another timer.
+                // Polls every 100 ms on a thread-pool thread until the result file appears or the
+                // scanner exits. Each click replaces the previous timer.
                 var timer = new System.Timers.Timer(100);
                 timer.Elapsed += TmrCheckScanner_Elapsed;
+                tmrScanner = timer;
                 timer.Enabled = true;
             }
             catch (Exception ex)
@@ -341,6 +354,7 @@ namespace ImxGate.CtlVari
                 return;
             }
 
+            bool scannerTerminato = prc.HasExited;
             if (File.Exists(Path.Combine(ClsApplication.ApplicationDocFilePath, "SystemAddress.zenlelix")))
             {
                 var timer = (System.Timers.Timer)sender;
@@ -362,8 +376,22 @@ namespace ImxGate.CtlVari
                     ClsApplication.SaveLogsFile("MainWindow", "TmrCheckScanner_Elapsed", "-", ex.Message, false);
                 }
                 // The timer is released even when reading fails.
+                RilasciaTimerScanner(timer);
+            }
+            else if (scannerTerminato)
+            {
+                RilasciaTimerScanner((System.Timers.Timer)sender);
+            }
+        }
+
+        private void RilasciaTimerScanner(System.Timers.Timer timer)
+        {
+            lock (lockScanner)
+            {
+                if (timer == null) return;
                 timer.Elapsed -= TmrCheckScanner_Elapsed;
                 timer.Dispose();
+                if (tmrScanner == timer) tmrScanner = null;
             }
         }
     }
