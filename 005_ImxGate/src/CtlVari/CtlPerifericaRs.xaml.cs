@@ -134,8 +134,8 @@ namespace ImxGate.CtlVari
                 if (!Selezionato)
                 {
                     Selezionato = !Selezionato;
-                    Card.BorderBrush = (Brush)FindResource("BorderBrush");
-                    Card.BorderThickness = new Thickness(1.0f);
+                    Card.BorderBrush = (Brush)FindResource("TitleBrush");
+                    Card.BorderThickness = new Thickness(2.0f);
                 }
 
                 CtlRightClick.Invoke(this, EventArgs.Empty);
