@@ -90,6 +90,10 @@ namespace ImxGate.CtlWizard
 			//--------------------------
 			// Sincronizza rivelatore
 			//--------------------------
+			ClsApplication.Centrale.usbPod.FastSyncCompleted -= new EventHandler(UsbPod_FastSyncCompleted);
+			ClsApplication.Centrale.usbPod.FastSyncError -= new EventHandler(UsbPod_FastSyncError);
+			ClsApplication.Centrale.usbPod.FastSyncCompleted += new EventHandler(UsbPod_FastSyncCompleted);
+			ClsApplication.Centrale.usbPod.FastSyncError += new EventHandler(UsbPod_FastSyncError);
 			ClsApplication.Centrale.usbPod.numTxStream = 0;
 			// The radio id is cut to 16 bits, so 70000 would be sent as 4464.
 			ClsApplication.Centrale.usbPod.FastSync((ushort)(ClsApplication.WizardConfig.radioId), ClsUsbPod.EnumFastSyncType.FAST_SYNC_REMOTE, false);
