@@ -99,6 +99,10 @@ namespace ImxGate.CtlWizard {
 
       // Leggi proxy
       ClsApplication.ShowProgress("FastSync", "Lettura proxy in corso...");
+      ClsApplication.Centrale.usbPod.UsbPodProxyCompleted -= UsbPod_UsbPodProxyCompleted;
+      ClsApplication.Centrale.usbPod.UsbPodProxyCompleted += UsbPod_UsbPodProxyCompleted;
+      ClsApplication.Centrale.usbPod.UsbPodProxyError -= UsbPod_UsbPodProxyError;
+      ClsApplication.Centrale.usbPod.UsbPodProxyError += UsbPod_UsbPodProxyError;
       // This only starts the read. The result arrives in UsbPod_UsbPodProxyCompleted or
       // UsbPod_UsbPodProxyError, and both hide the progress shown above.
       ClsApplication.Centrale.usbPod.LetturaProxy();
