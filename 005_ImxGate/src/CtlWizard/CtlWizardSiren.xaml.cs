@@ -87,6 +87,10 @@ namespace ImxGate.CtlWizard {
         }
       }
 
+      ClsApplication.Centrale.usbPod.FastSyncCompleted -= UsbPod_FastSyncCompleted;
+      ClsApplication.Centrale.usbPod.FastSyncError -= UsbPod_FastSyncError;
+      ClsApplication.Centrale.usbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
+      ClsApplication.Centrale.usbPod.FastSyncError += UsbPod_FastSyncError;
       ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
       ClsApplication.Centrale.usbPod.numTxStream = 0;
       // This uses the radio ID chosen on the radio ID page, not the panel's stored site code. The
