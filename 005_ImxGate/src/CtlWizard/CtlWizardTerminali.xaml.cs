@@ -96,6 +96,12 @@ namespace ImxGate.CtlWizard
                 else return;
             }
 
+            // riaggancio gli eventi (la pagina puo' essere tornata visibile senza un nuovo Loaded)
+            ClsApplication.Centrale.usbPod.FastSyncCompleted -= UsbPod_FastSyncCompleted;
+            ClsApplication.Centrale.usbPod.FastSyncError -= UsbPod_FastSyncError;
+            ClsApplication.Centrale.usbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
+            ClsApplication.Centrale.usbPod.FastSyncError += UsbPod_FastSyncError;
+
             ClsApplication.ShowProgress("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             ClsApplication.Centrale.usbPod.numTxStream = 0;
             // The cast keeps only the low 16 bits of radioId, e.g. 70000 becomes 4464.
