@@ -74,17 +74,17 @@ namespace ImxGate.FormPerifericheRs
             // then 0b0100 again if checked.
             if ((ClsApplication.Centrale.prog.PrgXapeParziale & (uint)Math.Pow(2, T)) != 0)
             {
-                ClsApplication.Centrale.prog.PrgXapeParziale ^= (byte)Math.Pow(2, T);
+                ClsApplication.Centrale.prog.PrgXapeParziale ^= (uint)Math.Pow(2, T);
             }
             if ((ClsApplication.Centrale.prog.PrgBeepTerminali & (uint)Math.Pow(2, T)) != 0)
             {
-                ClsApplication.Centrale.prog.PrgBeepTerminali ^= (byte)Math.Pow(2, T);
+                ClsApplication.Centrale.prog.PrgBeepTerminali ^= (uint)Math.Pow(2, T);
             }
             if (ChkParziale.IsChecked == true)
-                ClsApplication.Centrale.prog.PrgXapeParziale ^= (byte)Math.Pow(2, T);
+                ClsApplication.Centrale.prog.PrgXapeParziale ^= (uint)Math.Pow(2, T);
 
             if (ChkBeeps.IsChecked == true)
-                ClsApplication.Centrale.prog.PrgBeepTerminali ^= (byte)Math.Pow(2, T);
+                ClsApplication.Centrale.prog.PrgBeepTerminali ^= (uint)Math.Pow(2, T);
 
             return true;
         }
