@@ -484,7 +484,7 @@ public partial class FrmCanaleFull : Window
         if (ChkRegistraRipristino.IsChecked == true) AttributiFull |= 0x10;
         ClsApplication.Centrale.prog.PrgCanaleAttributiExt[C] = AttributiFull;
 
-        ClsApplication.Centrale.prog.PrgIplusLineaTipo[iplusIndex, lineIndex] = (byte)ComboTipoLineaIplus.SelectedIndex;
+        if (C < MaxIPlusLine * 10) ClsApplication.Centrale.prog.PrgIplusLineaTipo[iplusIndex, lineIndex] = (byte)ComboTipoLineaIplus.SelectedIndex;
         #endregion
 
         return true;
