@@ -21,6 +21,11 @@ namespace ImxGate.FormProgrammazioni
         /// </summary>
         bool FormLoaded = false;
 
+        /// <summary>
+        /// Last confirmed group selection for contact N, written to the programming only on save.
+        /// </summary>
+        FrmSelezioneGruppi GruppiSelezionati = null;
+
 
         /// <summary>
         /// Zero-based contact index, 0 to 15. It indexes the per-contact arrays and picks bit N in
@@ -56,6 +61,7 @@ namespace ImxGate.FormProgrammazioni
 
         private void LoadDataFromProgramming()
         {
+            GruppiSelezionati = null;
             try
             {
                 // Dati del canale
@@ -137,6 +143,10 @@ namespace ImxGate.FormProgrammazioni
         {
             ClsApplication.SetNomeNumeroTelefonico(N,TxtNome.Text);
             ClsApplication.SetNumeroTelefonico(N, TxtNumero.Text);
+            if (GruppiSelezionati != null)
+            {
+                ClsApplication.Centrale.prog.PrgCommGruppi[N] = GruppiSelezionati.Gruppi;
+            }
             ClsApplication.Centrale.prog.PrgCommProtocolli[N] = (byte)ComboProtocollo.SelectedIndex;
             ClsApplication.Centrale.prog.PrgCommPrioritaChiamata[N] = (byte)ComboPriorità.SelectedIndex;
             // Built from zero, so only bits 0 to 5 can end up set. Any higher bits of the stored
@@ -289,12 +299,12 @@ namespace ImxGate.FormProgrammazioni
         private void TxtGruppi_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // The selector starts from the contact's current group mask.
-            FrmSelezioneGruppi FrmGruppi = new(ClsApplication.Centrale.prog.PrgCommGruppi[N]);
+            FrmSelezioneGruppi FrmGruppi = GruppiSelezionati != null ? new(GruppiSelezionati.Gruppi) : new(ClsApplication.Centrale.prog.PrgCommGruppi[N]);
             FrmGruppi.ShowDialog();
             if (FrmGruppi.DialogResult == true)
             {
                 // ho confermato i gruppi
-                ClsApplication.Centrale.prog.PrgCommGruppi[N] = FrmGruppi.Gruppi;
+                GruppiSelezionati = FrmGruppi;
                 TxtGruppi.Text = ClsApplication.GetGruppiString(FrmGruppi.Gruppi, false);
             }
         }
