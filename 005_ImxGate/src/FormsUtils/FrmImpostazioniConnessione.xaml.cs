@@ -194,6 +194,13 @@ namespace ImxGate.FormsUtils
         /// </summary>
         private void BtConferma_Click(object sender, RoutedEventArgs e)
         {
+            ushort port;
+            if (!ushort.TryParse(TxtPort.Text, out port))
+            {
+                ClsApplication.ShowMessage("Porta non valida [0 - 65535]", false);
+                return;
+            }
+
             if(RbWired.IsChecked == true)
             {
                 ClsApplication.TipoConnessione.TipoConnessione = ClsApplication.EnumTipoConnessione.WIRED;
@@ -213,9 +220,9 @@ namespace ImxGate.FormsUtils
 
             ClsApplication.TipoConnessione.CodiceUtente = TxtCodiceUtente.Password;
             ClsApplication.TipoConnessione.Hostname = TxtHostname.Text;
-            // The port text must parse as a number from 0 to 65535; otherwise Convert.ToUInt16
-            // throws.
-            ClsApplication.TipoConnessione.Port = Convert.ToUInt16(TxtPort.Text);
+            // The port text was parsed above as a number from 0 to 65535 before any value was
+            // written.
+            ClsApplication.TipoConnessione.Port = port;
 
             ClsApplication.TipoConnessione.UID = TxtUID.Text;
             ClsApplication.TipoConnessione.UIDPassword = TxtPassword.Text.Trim();
