@@ -54,6 +54,10 @@ namespace ImxGate.FormsUtils
         /// </summary>
         private bool DatiCorretti()
         {
+            foreach (string s in new[] { Txt1.Text, Txt2.Text, Txt3.Text, Txt4.Text, Txt5.Text, Txt6.Text })
+            {
+                if (!Cls.ClsApplication.CheckValueLimits(s, 16, 80) && s != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; }
+            }
             // "0" passes only by text comparison, so "0" is stored as 0.
             if (!Cls.ClsApplication.CheckValueLimits(Txt1.Text, 16, 80) && Txt1.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 0] = Convert.ToByte(Txt1.Text); }
 
