@@ -338,8 +338,8 @@ namespace ImxGate.FormsUtils
                     indexModificare = ClsApplication.GetIndexCanaleLibero(ComboCanale.SelectedIndex - 1);
                 }
             }
-            // An index of MaxCanali or more is reported as no free channel.
-            if (indexModificare < ClsApplication.Centrale.MaxCanali)
+            // An index of -1, or of MaxCanali or more, is reported as no free channel.
+            if (indexModificare >= 0 && indexModificare < ClsApplication.Centrale.MaxCanali)
             {
                 SincronizzaCanale(indexModificare, ctlSel_.Indirizzo, (int)ctlSel_.Tipo);
             }
@@ -379,7 +379,7 @@ namespace ImxGate.FormsUtils
                         indexModificare = ClsApplication.GetIndexCanaleLibero(ComboCanale.SelectedIndex-1);
                     }
                 }
-                if (indexModificare < ClsApplication.Centrale.MaxCanali)
+                if (indexModificare >= 0 && indexModificare < ClsApplication.Centrale.MaxCanali)
                 {
                     SincronizzaCanale(indexModificare, canale.Indirizzo, (int)canale.Tipo);
                 }
