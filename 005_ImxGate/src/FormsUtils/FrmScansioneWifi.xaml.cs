@@ -21,6 +21,11 @@ namespace ImxGate.FormsUtils
         /// </summary>
         private System.Timers.Timer TmrPoll = new System.Timers.Timer(10000);
 
+        /// <summary>
+        /// Set on the UI thread when the window closes, after which the timer is disposed.
+        /// </summary>
+        private bool FinestraChiusa;
+
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The first scan finishes before the grid is bound and the timer starts, so polling
@@ -29,12 +34,17 @@ namespace ImxGate.FormsUtils
             GridReti.DataContext = ClsWifiScanner.AccessPointList;
             GridReti.ItemsSource = ClsWifiScanner.AccessPointList;
             GridReti.Items.Refresh();
+            if (FinestraChiusa)
+            {
+                return;
+            }
             TmrPoll.Elapsed += new System.Timers.ElapsedEventHandler(TmrPoll_Elapsed);
             TmrPoll.Enabled = true;
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            FinestraChiusa = true;
             TmrPoll.Enabled = false;
             TmrPoll.Elapsed -= TmrPoll_Elapsed;
             TmrPoll.Dispose();
@@ -51,9 +61,11 @@ namespace ImxGate.FormsUtils
             {
                 GridReti.ItemsSource = ClsWifiScanner.AccessPointList;
                 GridReti.Items.Refresh();
+                if (!FinestraChiusa)
+                {
+                    TmrPoll.Enabled = true;
+                }
             }));
-
-            TmrPoll.Enabled = true;
         }
 
         private void BtSelezione_Click(object sender, RoutedEventArgs e)
