@@ -43,6 +43,10 @@ namespace ImxGate.FormsUtils
                 Rb4.IsEnabled = false;
                 Rb5.IsEnabled = false;
                 Rb6.IsEnabled = false;
+                Rb3.IsChecked = false;
+                Rb4.IsChecked = false;
+                Rb5.IsChecked = false;
+                Rb6.IsChecked = false;
                 return;
             }
             if (ComboModello.SelectedIndex == 1)
