@@ -439,6 +439,11 @@ namespace ImxGate
                 //Importa il buffer
                 ClsApplication.Centrale.ReadProgrammingFromFile(Buff);
 
+                // imposta il tipo di dispositivo per l'allineamento del menu
+                if (Path.ToUpper().EndsWith(".GTE") && ClsApplication.Centrale.head.IdDispositivo == 2)
+                    ClsApplication.Centrale.head.IdDispositivo = 123;
+                AggiornaAbilitazioniMenu();
+
                 //Aggiorna UI
                 AggiornaUISelezionata();
             }
@@ -1707,11 +1712,15 @@ namespace ImxGate
             if (ClsApplication.TipoCentrale(ClsApplication.Centrale.head.IdDispositivo) == ClsApplication.EnumTipoDevice.GATE)
             {
                 //Apre il Buffer GATE
+                if (!File.Exists("default.gte"))
+                    return;
                 Buff = File.ReadAllBytes("default.gte");
             }
             else
             {
                 //Apre il Buffer IMX
+                if (!File.Exists("default.imx"))
+                    return;
                 Buff = File.ReadAllBytes("default.imx");
             }
 
