@@ -280,10 +280,15 @@ namespace RallaDex.Cls
             // Idle is restored before LoginResult or LoginError fires, so their handlers can chain
             // ListaCentrali.
             CSICLOUD_OPERATION = CLOUD_FASE.NOTHING;        //OPERAZIONE TERMINATA
-            string userid = System.Text.Encoding.ASCII.GetString(buffer);
-            // Only the exact text "1" (API_PASSWORD_ERROR) counts as a failed login. Any other
-            // reply must be a decimal user id, e.g. "42" gives UserID 42.
-            if (userid == Convert.ToString((UInt32)EnumStatusAPI.API_PASSWORD_ERROR))
+            string userid = System.Text.Encoding.ASCII.GetString(buffer).Trim();
+            int id;
+            // The trimmed reply "1", "2" or "3" (password error, password empty, database
+            // unreachable), or any non-numeric reply, counts as a failed login. Any other
+            // reply is a decimal user id, e.g. "42" gives UserID 42.
+            if (userid == Convert.ToString((UInt32)EnumStatusAPI.API_PASSWORD_ERROR)
+                || userid == Convert.ToString((UInt32)EnumStatusAPI.API_PASSWORD_EMPTY)
+                || userid == Convert.ToString((UInt32)EnumStatusAPI.API_MASTER_DB_NO_CONNECT)
+                || !int.TryParse(userid, out id))
             {
                 UserID = 0;
                 LoginError.Invoke(this, EventArgs.Empty);
