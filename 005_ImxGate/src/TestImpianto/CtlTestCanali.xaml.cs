@@ -545,6 +545,9 @@ namespace ImxGate.TestImpianto
             }
             catch (Exception )
             {
+                tmrPolling.Interval = POLLING_TIME;
+                tmrPolling.Enabled = true;
+                TIMER_BUSY = false;
             }
         }
 
@@ -553,6 +556,7 @@ namespace ImxGate.TestImpianto
             Application.Current.Dispatcher.Invoke((Action)(() =>
             {
                 ClsApplication.HideProgress();
+                PollingEnable = !BtStart.IsEnabled;
                 tmrPolling.Enabled = true;
                 TIMER_BUSY = false;
                 ClsApplication.ShowTimedCheck(1f);
@@ -564,6 +568,7 @@ namespace ImxGate.TestImpianto
         private void Centrale_RsDetectorTestCommandEvent(object sender, EventArgs e)
         {
             ClsApplication.HideProgress();
+            PollingEnable = Application.Current.Dispatcher.Invoke(() => !BtStart.IsEnabled);
             tmrPolling.Enabled = true;
             TIMER_BUSY = false;
             ClsApplication.ShowTimedCheck(1f);
@@ -750,6 +755,14 @@ namespace ImxGate.TestImpianto
                 {
                     det.MemoMascheramento = true;
                     RegistraLogsMemoriaAllarme(det.Index, det.Nome, "Allarme mascheramento", det.Dispositivo);
+                }
+            }
+            if (det.Vibrazione != 0)
+            {
+                if (!det.MemoVibrazione)
+                {
+                    det.MemoVibrazione = true;
+                    RegistraLogsMemoriaAllarme(det.Index, det.Nome, "Allarme vibrazione", det.Dispositivo);
                 }
             }
             if (det.Rimozione != 0)
@@ -962,7 +975,6 @@ namespace ImxGate.TestImpianto
                 ClsApplication.ShowMessage("Comando non funzionante con Iplus HID", false);
                 return;
             }
-            this.PollingEnable = false;
             byte[] tBufTest = new byte[16];
             // Antimask testing exists only on the RS command. Addresses of 80 and above are
             // refused before anything is sent.
@@ -971,6 +983,7 @@ namespace ImxGate.TestImpianto
                 ClsApplication.ShowMessage("Comando non funzionante con rilevatori Wlink", false);
                 return;
             }
+            this.PollingEnable = false;
             ClsApplication.ShowProgress("Invio comando: TEST ANTIMASK", "");
             tBufTest[0] = (byte)((det.Indirizzo)&0xff);
             tBufTest[1] = 2; //MASCHERA TEST ANTI-MASK
@@ -1060,6 +1073,7 @@ namespace ImxGate.TestImpianto
             // every case that reaches it.
             if (det.Indirizzo >= 512)
             {
+                C = det.Index;
                 byte[] buf = new byte[16];
                 buf[0] = 0x00;
                 buf[1] = (byte)((det.Indirizzo) & 0xff);
