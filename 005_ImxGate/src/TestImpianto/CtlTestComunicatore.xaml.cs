@@ -200,6 +200,9 @@ public partial class CtlTestComunicatore
             if (SignalPower == 5)
                 bi3.UriSource = new Uri("/Img/w_power_5.png", UriKind.RelativeOrAbsolute);
 
+            if (bi3.UriSource == null)
+                bi3.UriSource = new Uri("/Img/w_power_0.png", UriKind.RelativeOrAbsolute);
+
             bi3.EndInit();
             ImgSignalPower.Source = bi3;
 
