@@ -85,6 +85,7 @@ namespace ImxGate.TestImpianto
 
 		private void CaricaDatiRilevatori()
 		{
+			lstChannels.Clear();
 			// RS485
 			for (int index = ClsApplication.Centrale.head.NumIplus * 10; index < ClsApplication.Centrale.MaxCanali; ++index)
 			{
