@@ -286,6 +286,7 @@ namespace ImxGate.TestImpianto
         private int POLLING_TIME = 800;
         private int POLLING_TIME_WAIT = 20000;
         public bool PollingEnable;
+        private volatile bool TestFermato;
         private System.Timers.Timer tmrPolling;
 
         public CtlTestLinee()
@@ -310,6 +311,7 @@ namespace ImxGate.TestImpianto
 
             FormLoaded = true;
 
+            TestFermato = false;
             BtStart.IsEnabled = false;
             tmrPolling.Enabled = false;
             LbTestStato.Content = "ON";
@@ -323,6 +325,8 @@ namespace ImxGate.TestImpianto
         {
             // After an error the next request waits POLLING_TIME_WAIT (20 s) instead of
             // POLLING_TIME (800 ms).
+            if (TestFermato)
+                return;
             tmrPolling.Interval = POLLING_TIME_WAIT;
             tmrPolling.Enabled = true;
             PollingEnable = true;
@@ -398,9 +402,12 @@ namespace ImxGate.TestImpianto
                 AggiornaDatiUI();
 
                 // Riparto coi comandi
-                tmrPolling.Interval = POLLING_TIME;
-                tmrPolling.Enabled = true;
-                PollingEnable = true;
+                if (!TestFermato)
+                {
+                    tmrPolling.Interval = POLLING_TIME;
+                    tmrPolling.Enabled = true;
+                    PollingEnable = true;
+                }
             }
             catch (Exception ex)
             {
@@ -612,6 +619,7 @@ namespace ImxGate.TestImpianto
         private void BtStart_Click(object sender, RoutedEventArgs e)
         {
             // Polling resumes on the next tick, up to 800 ms later, not immediately.
+            TestFermato = false;
             PollingEnable = true;
             tmrPolling.Enabled = true;
             BtStart.IsEnabled = false;
@@ -623,6 +631,7 @@ namespace ImxGate.TestImpianto
         private async void BtStop_Click(object sender, RoutedEventArgs e)
         {
             // Clearing PollingEnable also drops a tick that is already queued.
+            TestFermato = true;
             PollingEnable = false;
             tmrPolling.Enabled = false;
             BtStart.IsEnabled = true;
