@@ -29,7 +29,7 @@ namespace ImxGate.TestImpianto
             ClsApplication.Centrale.OutputStateCommandEvent += Centrale_OutputStateCommandEvent;
             ClsApplication.Centrale.ErrorEvent += Centrale_ErrorEvent;
 
-            CaricaDatiCentrale();
+            if (!FormLoaded) CaricaDatiCentrale();
             FormLoaded = true;
 
             byte versionePrincipale = ClsApplication.Centrale.head.VersionePrincipale;
