@@ -15,7 +15,7 @@ namespace ImxGate.TestImpianto
 {
     public partial class CtlTestSnapshot : UserControl
     {
-        Queue CommandQueue = new Queue();
+        Queue CommandQueue = Queue.Synchronized(new Queue());
         System.Timers.Timer TmrCommand = new System.Timers.Timer();
         bool formLoaded;
         bool TIMER_BUSY;
@@ -133,14 +133,21 @@ namespace ImxGate.TestImpianto
         {
             // Only one command is outstanding at a time. The flag is set when a command is sent
             // and cleared by the snapshot or error event, so later commands wait in the queue.
-            if (TIMER_BUSY)
+            object command = null;
+            lock (CommandQueue.SyncRoot)
             {
-                return;
+                if (TIMER_BUSY)
+                {
+                    return;
+                }
+                if (CommandQueue.Count > 0)
+                {
+                    TIMER_BUSY = true;
+                    command = CommandQueue.Dequeue();
+                }
             }
-            if (CommandQueue.Count > 0)
+            if (command != null)
             {
-                TIMER_BUSY = true;
-                object command = CommandQueue.Dequeue();
                 // The command array goes out as the command's aux object. The reply handler reads
                 // it back from currentCommand.AuxObject to learn the channel, which is always at
                 // index 1.
@@ -240,9 +247,9 @@ namespace ImxGate.TestImpianto
                             {
                                 Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                {
-                                   // The picture is cached under LastImageName, which Bt_Click or
-                                   // the ASK_NEW reply set before queuing this IMAGE request.
-                                   var cachePath = GetCachePath(LastImageName);
+                                   // The picture is cached under the name carried by the IMAGE
+                                   // request that Bt_Click or the ASK_NEW reply queued.
+                                   var cachePath = GetCachePath((string)comanddata[2]);
                                    // This is null when the name resolves outside the cache folder.
                                    // The picture is then shown but not written.
                                    if (cachePath != null)
@@ -259,8 +266,11 @@ namespace ImxGate.TestImpianto
                                        bmp.CacheOption = BitmapCacheOption.OnLoad;
                                        bmp.EndInit();
                                    }
-                                   ImgSnap.Source = bmp;
-                                   if (LastThumbNail != null)
+                                   if ((string)comanddata[2] == LastImageName)
+                                   {
+                                       ImgSnap.Source = bmp;
+                                   }
+                                   if (LastThumbNail != null && (string)comanddata[2] == LastImageName)
                                    {
                                        // This also fills the thumbnail of the button that asked
                                        // for the download. It is null when the picture came from
@@ -394,7 +404,7 @@ namespace ImxGate.TestImpianto
             }
             byte chNum = (byte)Ch.Tag;
             string filename = (string)((Button)sender).Tag;
-            // Set before queuing so the IMAGE reply is cached under this name. The thumbnail is
+            // Set before queuing so only the IMAGE reply for this name is shown. The thumbnail is
             // cleared on a cache hit so a later reply cannot overwrite it.
             LastImageName = filename;
             LastThumbNail = null;
