@@ -67,10 +67,12 @@ namespace ImxGate.TestImpianto
         private void Centrale_ErrorEvent(object? sender, EventArgs e)
         {
             // After an error the interval becomes 30 s and the progress window is closed. The
-            // group and output buttons are left as they were.
+            // group and output buttons are enabled again.
             tmrPolling.Interval = 30000;
             PollingEnable = true;
             ClsApplication.HideProgress();
+            GroupButtonsAttivi(true);
+            OutputButtonsAttivi(true);
         }
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -237,7 +239,7 @@ namespace ImxGate.TestImpianto
         private void Centrale_OutputStateCommandEvent(object? sender, EventArgs e)
         {
             // This blocks the raising thread for 200 ms before queuing 0x13. The output buttons
-            // disabled by CambiaStatoUscite are enabled again only here.
+            // disabled by CambiaStatoUscite are enabled again here or by Centrale_ErrorEvent.
             Thread.Sleep(200);
             ClsApplication.Centrale.AddCommand(0x13, null);
             OutputButtonsAttivi(true);
@@ -479,8 +481,8 @@ namespace ImxGate.TestImpianto
 
         private void BtTotale_Click(object sender, RoutedEventArgs e)
         {
-            // The group buttons stay disabled until Centrale_SystemStateCommandEvent enables them
-            // again.
+            // The group buttons stay disabled until Centrale_SystemStateCommandEvent or
+            // Centrale_ErrorEvent enables them again.
             GroupButtonsAttivi(false, false);
             CambiaStatoSistema(255);
         }
