@@ -112,8 +112,8 @@ namespace RallaDex.Cls
                     break;
             }
 
-            // Needs InitLanguage first. Column 0 must be an integer and column 1 text; any failure
-            // stops loading and keeps only the rows already read.
+            // Needs InitLanguage first. Column 0 must be an integer and column 1 text (an empty
+            // cell gives ""); any failure stops loading and keeps only the rows already read.
             try
             {
                 OleDbDataReader Rst = cnnMsg.RstReader("IdMessaggio, " + ColName, "TbMsg", "", "");
@@ -122,7 +122,7 @@ namespace RallaDex.Cls
                 {
                     ClsMessaggio msg = new ClsMessaggio();
                     msg.IdMessaggio = Rst.GetInt32(0);
-                    msg.Messaggio = Rst.GetString(1);
+                    msg.Messaggio = Rst.IsDBNull(1) ? "" : Rst.GetString(1);
                     ListMessaggi.Add(msg);
                 }
             }
