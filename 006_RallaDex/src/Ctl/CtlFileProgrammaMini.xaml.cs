@@ -129,6 +129,8 @@ namespace RallaDex.Ctl
                 DataObject data = new DataObject();
                 data.SetData(DataFormats.StringFormat, Percorso);
                 DragDrop.DoDragDrop(this, data, DragDropEffects.Move | DragDropEffects.Copy);
+                // The drag loop consumes the button release, so MouseUp never clears the flag.
+                IsDragging = false;
             }
         }
         /// <summary>
@@ -175,7 +177,8 @@ namespace RallaDex.Ctl
         #endregion
 
         /// <summary>
-        /// Each press toggles selection and then arms the drag flag until MouseUp.
+        /// Each press toggles selection and then arms the drag flag until MouseUp or the end of a
+        /// drag.
         /// </summary>
         private void Card_MouseDown(object sender, MouseButtonEventArgs e)
         {
