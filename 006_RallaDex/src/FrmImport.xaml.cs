@@ -63,8 +63,8 @@ namespace RallaDex
         }
 
         /// <summary>
-        /// Buttons stay disabled during the scan. On failure the counts keep their old values,
-        /// although imxProg may already hold the new result if only the second search failed.
+        /// Buttons stay disabled during the scan. On failure the counts and both lists keep their
+        /// old values and the error is shown.
         /// </summary>
         private async void scanDirectory()
         {
@@ -87,17 +87,21 @@ namespace RallaDex
         {
             try
             {
+                string[] imx = null, ifp = null;
                 await Task.Run(() =>
                 {
                     // Both searches are recursive and match the exact file name. One unreadable
                     // subfolder makes the whole scan fail.
-                    this.imxProg = System.IO.Directory.GetFiles(rootFolder, "program.imx", System.IO.SearchOption.AllDirectories);
-                    this.ifpProg = System.IO.Directory.GetFiles(rootFolder, "program.ifp", System.IO.SearchOption.AllDirectories);
+                    imx = System.IO.Directory.GetFiles(rootFolder, "program.imx", System.IO.SearchOption.AllDirectories);
+                    ifp = System.IO.Directory.GetFiles(rootFolder, "program.ifp", System.IO.SearchOption.AllDirectories);
                 });
 
+                this.imxProg = imx;
+                this.ifpProg = ifp;
                 return true;
             }
             catch (Exception ex) {
+                MessageBox.Show(ex.Message);
                 return false;
             }
         }
@@ -112,11 +116,16 @@ namespace RallaDex
             CreateFolders = ChkFolderCreate.IsChecked == true;
             EnableForm(false);
 
-            // The result is not checked. The completion message and the close happen even when
-            // copying stopped on an error.
-            await ImportaProgrammazioniAsync(destinationPath);
+            // On an error the form stays open and the completion message is not shown.
+            Boolean success = await ImportaProgrammazioniAsync(destinationPath);
 
             EnableForm(true);
+
+            if (!success)
+            {
+                MessageBox.Show("errore durante la copia dei file!");
+                return;
+            }
 
             MessageBox.Show("copia dei file completata!");
             this.Close();
