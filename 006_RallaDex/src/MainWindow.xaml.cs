@@ -130,8 +130,9 @@ namespace RallaDex
         {
             // Left, Top, Width and Height are truncated to whole pixels for the stored Point and
             // Size.
-            set.AppLocation = new System.Drawing.Point((int)this.Left, (int)this.Top);
-            set.AppSize = new System.Drawing.Size((int)this.Width, (int)this.Height);
+            Rect bounds = this.WindowState == WindowState.Minimized ? this.RestoreBounds : new Rect(this.Left, this.Top, this.Width, this.Height);
+            set.AppLocation = new System.Drawing.Point((int)bounds.Left, (int)bounds.Top);
+            set.AppSize = new System.Drawing.Size((int)bounds.Width, (int)bounds.Height);
             set.Save();
         }
 
@@ -803,19 +804,26 @@ namespace RallaDex
                     {
                         if (ctl.Tipo == -1) return;
 
-                        if (ctl.Tipo == 0)
+                        try
                         {
-                            if (MessageBox.Show($"{Lang.Messaggio(10000)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                            if (ctl.Tipo == 0)
                             {
-                                Directory.Delete(ctl.Percorso, true);
+                                if (MessageBox.Show($"{Lang.Messaggio(10000)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                {
+                                    Directory.Delete(ctl.Percorso, true);
+                                }
+                            }
+                            else
+                            {
+                                if (MessageBox.Show($"{Lang.Messaggio(10001)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                {
+                                    File.Delete(ctl.Percorso);
+                                }
                             }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            if (MessageBox.Show($"{Lang.Messaggio(10001)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                            {
-                                File.Delete(ctl.Percorso);
-                            }
+                            File.AppendAllText("logs.txt", ex.Message);
                         }
 
                     }
@@ -829,19 +837,26 @@ namespace RallaDex
                     {
                         if (ctl.Tipo == -1) return;
 
-                        if (ctl.Tipo == 0)
+                        try
                         {
-                            if (MessageBox.Show($"{Lang.Messaggio(10000)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                            if (ctl.Tipo == 0)
                             {
-                                Directory.Delete(ctl.Percorso, true);
+                                if (MessageBox.Show($"{Lang.Messaggio(10000)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                {
+                                    Directory.Delete(ctl.Percorso, true);
+                                }
+                            }
+                            else
+                            {
+                                if (MessageBox.Show($"{Lang.Messaggio(10001)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                                {
+                                    File.Delete(ctl.Percorso);
+                                }
                             }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            if (MessageBox.Show($"{Lang.Messaggio(10001)}", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
-                            {
-                                File.Delete(ctl.Percorso);
-                            }
+                            File.AppendAllText("logs.txt", ex.Message);
                         }
 
                     }
