@@ -29,7 +29,7 @@ namespace RoboVoice3
                         ClsApplication.StartFileType = ClsApplication.START_TYPE_CSIAUD;
                         ClsApplication.StartFilePath = PathApri;
                     }
-                    else if (PathApri.ToUpper() == "RBV.ZENLELIX")
+                    else if (Path.GetFileName(PathApri).ToUpper() == "RBV.ZENLELIX")
                     {
                         ClsApplication.StartFileType = ClsApplication.START_TYPE_RBV;
                         ClsApplication.StartFilePath = PathApri;
