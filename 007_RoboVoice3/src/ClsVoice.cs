@@ -84,6 +84,8 @@ namespace RoboVoice3
             await Task.Run(async () =>
             {
                 SpeechSynthesizer? synth = new();
+                try
+                {
                 synth.SetOutputToDefaultAudioDevice();
 
                 // A non-empty VoiceName takes precedence over VoiceType.
@@ -96,8 +98,6 @@ namespace RoboVoice3
                     synth.SelectVoiceByHints(VoiceType);
                 }
 
-                try
-                {
                     //Split per parola
                     var ss = phrase.Trim().Split(" ");
 
@@ -265,9 +265,9 @@ namespace RoboVoice3
             // Toglie tutti i bytes pari a 128 dalla fine
             IEnumerable<byte> trimmedTrailing = trimmedLeading.Reverse().SkipWhile(Sample => Sample == 128);
             //Creo un array della lunghezza dello stream in uscita trimmato
-            var refSource = new byte[trimmedTrailing.Count() - 1 + 1];
-            //Copio l'array invertito sul nuovo array e toglie il valore in eccedenza
-            Array.ConstrainedCopy(trimmedTrailing.Reverse().ToArray(), 0, refSource, 0, trimmedTrailing.Count() - 1);
+            var refSource = new byte[trimmedTrailing.Count()];
+            //Copio l'array invertito sul nuovo array
+            Array.ConstrainedCopy(trimmedTrailing.Reverse().ToArray(), 0, refSource, 0, trimmedTrailing.Count());
 
             return refSource;
         }
