@@ -38,16 +38,16 @@ namespace RoboVoice3
         }
         public async static Task<string> CompressFolderAsync(string inputFolderPath, string outputFileName)
         {
-            // The archive goes next to the folder: "C:\data\logs" gives "C:\data". With a trailing
-            // separator, GetDirectoryName returns the folder itself instead.
-            var path = Path.GetDirectoryName(inputFolderPath);
+            // The archive goes next to the folder: "C:\data\logs" gives "C:\data". A trailing
+            // separator is trimmed first, so GetDirectoryName does not return the folder itself.
+            var path = Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(inputFolderPath));
             var outputFilePath = Path.Combine(path, outputFileName);
             if (File.Exists(outputFilePath))
             {
                 File.Delete(outputFilePath);
             }
-            // outputFilePath is already rooted, so Combine returns it unchanged.
-            using var archive = ZipFile.Open(Path.Combine(path, outputFilePath), ZipArchiveMode.Create);
+            // outputFilePath already includes the parent folder.
+            using var archive = ZipFile.Open(outputFilePath, ZipArchiveMode.Create);
             foreach (var filePath in Directory.GetFiles(inputFolderPath, "*", SearchOption.AllDirectories))
             {
                 var entry = archive.CreateEntry(
@@ -91,6 +91,8 @@ namespace RoboVoice3
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 }
+                // Directory entries have no file name; their folder is created above.
+                if (entry.Name.Length == 0) continue;
                 using var entryStream = entry.Open();
                 using var outputStream = File.Create(filePath);
                 entryStream.CopyTo(outputStream);
@@ -136,6 +138,8 @@ namespace RoboVoice3
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                     }
+                    // Directory entries have no file name; their folder is created above.
+                    if (entry.Name.Length == 0) continue;
                     using var entryStream = entry.Open();
                     using var outputStream = File.Create(filePath);
                    await entryStream.CopyToAsync(outputStream);
