@@ -455,7 +455,7 @@ namespace RoboVoice3
 
         /// <summary>
         /// The tables are written before the config, and the package is built only after all writes
-        /// have finished. Any failure skips the rest without a message.
+        /// have finished. Any failure skips the rest and shows its message.
         /// </summary>
         private async void BtSaveArchive_Click(object sender, RoutedEventArgs e)
         {
@@ -496,15 +496,20 @@ namespace RoboVoice3
 
                 LbAudioText.Content = "Generazione pacchetto .CSIAUD";
                 string pathPackage = await ClsZipHandler.CompressFolderAsync(ClsApplication.TempDataFolderPath, "New.csiaud");
-                FileInfo fi = new FileInfo(ClsApplication.StartFilePath);
-                // Keeps the start file's base name next to it, so "Casa.prg" becomes
-                // "Casa.CSIAUD". Copying overwrites a package of that name, including the one that
-                // was opened.
-                string newName = fi.Name.Replace(fi.Extension, ".CSIAUD");
-                File.Copy(pathPackage, Path.Combine(fi.Directory.FullName, newName), true);
+                // With no start file the package stays New.csiaud beside the temp folder.
+                if (ClsApplication.StartFilePath != "")
+                {
+                    FileInfo fi = new FileInfo(ClsApplication.StartFilePath);
+                    // Keeps the start file's base name next to it, so "Casa.prg" becomes
+                    // "Casa.CSIAUD". Copying overwrites a package of that name, including the one that
+                    // was opened.
+                    string newName = fi.Name.Replace(fi.Extension, ".CSIAUD");
+                    File.Copy(pathPackage, Path.Combine(fi.Directory.FullName, newName), true);
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
             GridEditor.Visibility = Visibility.Visible;
             GridGenerateAudio.Visibility = Visibility.Hidden;
