@@ -181,8 +181,15 @@ namespace Solo.CtlProgrammazione
                 // ReloadData reapplies the filter from the saved setting before the message is
                 // shown.
                 ReloadData();
-                string numPeriferica = "Sirena Wlink " + (index + 1).ToString();
-                ClsApplication.ShowMessage("FastSync completato: " + numPeriferica, false);
+                if (index > -1)
+                {
+                    string numPeriferica = "Sirena Wlink " + (index + 1).ToString();
+                    ClsApplication.ShowMessage("FastSync completato: " + numPeriferica, false);
+                }
+                else
+                {
+                    ClsApplication.ShowMessage("Errore FastSync: nessuna sirena Wlink libera", false);
+                }
             }));
         }
         private void BtReset_Click(object sender, RoutedEventArgs e)
