@@ -140,7 +140,7 @@ namespace Solo.FormsUtils
                 }
                 else
                 {
-                    ClsApplication.ShowMessage("ID Wlink non valido [1000 - 65535]", false);
+                    ClsApplication.ShowMessage("ID Wlink non valido [0 - 65535]", false);
                     return;
                 }
             }
