@@ -68,7 +68,7 @@ namespace WlinkBridgeZENLELIX.Cls
           /// </summary>
           private static void HelpEvent_MouseUp(object sender, MouseButtonEventArgs e)
           {
-            if ( HelpMode == true && e.ButtonState == e.RightButton )
+            if ( HelpMode == true && e.ChangedButton == MouseButton.Right )
                 {
 
                     string tag = (string)((Control)sender).Tag;
