@@ -91,6 +91,13 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
         /// <returns></returns>
         public bool DatiCorretti()
         {
+            if (!byte.TryParse(TxtTimeoutSupervisioni.Text, out byte timeoutSupervisione) ||
+                !byte.TryParse(TxtTempoUscite.Text, out byte tempoUscite))
+            {
+                ClsApplication.ShowMessage("Timeout supervisioni o tempo uscite non valido [0 - 255]", false);
+                return false;
+            }
+
             // Copies the whole form back into prog, storing each combo index as the output number.
             ClsApplication.Centrale.prog.UscitaSupervisione = Convert.ToByte(ComboOutSupervisione.SelectedIndex);
             ClsApplication.Centrale.prog.UscitaBatterie = Convert.ToByte(ComboOutBatteriaBassa.SelectedIndex);
@@ -108,9 +115,9 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             {
                 ClsApplication.Centrale.prog.FlagsSupervisione |= 0x02;
             }
-            // Convert.ToByte accepts only a whole number from 0 to 255 written in the current
+            // byte.TryParse above accepts only a whole number from 0 to 255 written in the current
             // culture.
-            ClsApplication.Centrale.prog.TimeoutSupervisione = (byte)Convert.ToByte(TxtTimeoutSupervisioni.Text);
+            ClsApplication.Centrale.prog.TimeoutSupervisione = timeoutSupervisione;
 
             // Rebuilt from zero in the same way. For example, with outputs 1 and 3 checked the
             // value is 0x0005.
@@ -164,7 +171,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
                 ClsApplication.Centrale.prog.FlagsMonostableOutputs |= 0x0800;
             }
 
-            ClsApplication.Centrale.prog.TempoUscite = Convert.ToByte(TxtTempoUscite.Text);
+            ClsApplication.Centrale.prog.TempoUscite = tempoUscite;
 
 
             return true;
