@@ -394,11 +394,11 @@ public partial class FrmWlinkApe : Window
 		// Inverse of the mapping in SetDataFromProgramming: index 0 stores 0 and index k stores k
 		// + 15.
 		Det.Routers[0] = ((ComboRouter1.SelectedIndex != 0) ? ((byte)(ComboRouter1.SelectedIndex + 15)) : ((byte)0));
-		Det.Routers[1] = ((ComboRouter2.SelectedIndex != 0) ? ((byte)(ComboRouter2.SelectedIndex + 15)) : ((byte)0));
-		Det.Routers[2] = ((ComboRouter3.SelectedIndex != 0) ? ((byte)(ComboRouter3.SelectedIndex + 15)) : ((byte)0));
-		Det.Routers[3] = ((ComboRouter4.SelectedIndex != 0) ? ((byte)(ComboRouter4.SelectedIndex + 15)) : ((byte)0));
-		Det.Routers[4] = ((ComboRouter5.SelectedIndex != 0) ? ((byte)(ComboRouter5.SelectedIndex + 15)) : ((byte)0));
-		Det.Routers[5] = ((ComboRouter6.SelectedIndex != 0) ? ((byte)(ComboRouter6.SelectedIndex + 15)) : ((byte)0));
+		Det.Routers[1] = ((ComboRouter2.SelectedIndex != 0 && Det.Routers[0] != 0) ? ((byte)(ComboRouter2.SelectedIndex + 15)) : ((byte)0));
+		Det.Routers[2] = ((ComboRouter3.SelectedIndex != 0 && Det.Routers[1] != 0) ? ((byte)(ComboRouter3.SelectedIndex + 15)) : ((byte)0));
+		Det.Routers[3] = ((ComboRouter4.SelectedIndex != 0 && Det.Routers[2] != 0) ? ((byte)(ComboRouter4.SelectedIndex + 15)) : ((byte)0));
+		Det.Routers[4] = ((ComboRouter5.SelectedIndex != 0 && Det.Routers[3] != 0) ? ((byte)(ComboRouter5.SelectedIndex + 15)) : ((byte)0));
+		Det.Routers[5] = ((ComboRouter6.SelectedIndex != 0 && Det.Routers[4] != 0) ? ((byte)(ComboRouter6.SelectedIndex + 15)) : ((byte)0));
 		return true;
 	}
 

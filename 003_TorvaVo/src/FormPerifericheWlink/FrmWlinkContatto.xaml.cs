@@ -298,6 +298,7 @@ namespace TorvaVo.FormPerifericheWlink
         /// </summary>
         private void SetComboExtender()
         {
+            if (FROM_LAN) return;
             // A router combo is enabled only while every combo before it has an extender selected,
             // so the route is filled in order from router 1.
             ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;
@@ -746,27 +747,27 @@ namespace TorvaVo.FormPerifericheWlink
             else
                 Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex + 0x0F);
 
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
                 Det.Routers[1] = 0;
             else
                 Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex + 0x0F);
 
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
                 Det.Routers[2] = 0;
             else
                 Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex + 0x0F);
 
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
                 Det.Routers[3] = 0;
             else
                 Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex + 0x0F);
 
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
                 Det.Routers[4] = 0;
             else
                 Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex + 0x0F);
 
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
                 Det.Routers[5] = 0;
             else
                 Det.Routers[5] = (byte)(ComboRouter6.SelectedIndex + 0x0F);
@@ -820,11 +821,11 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                BtRigenera.IsEnabled = true;
-                BtSincronizza.IsEnabled = true;
-                ComboIdWlink.IsEnabled = true;
-                ComboCanale.IsEnabled = true;
-                TxtIdPeriferica.IsEnabled = true;
+                BtRigenera.IsEnabled = !FROM_LAN;
+                BtSincronizza.IsEnabled = !FROM_LAN;
+                ComboIdWlink.IsEnabled = !FROM_LAN;
+                ComboCanale.IsEnabled = !FROM_LAN;
+                TxtIdPeriferica.IsEnabled = !FROM_LAN;
             }
         }
 

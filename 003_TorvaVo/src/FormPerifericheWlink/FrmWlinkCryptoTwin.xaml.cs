@@ -529,19 +529,19 @@ namespace TorvaVo.FormPerifericheWlink
             if (ComboRouter1.SelectedIndex == 0) Det.Routers1[0] = 0;
             else Det.Routers1[0] = (byte)((int)ComboRouter1.SelectedIndex + 15);
 
-            if (ComboRouter2.SelectedIndex == 0) Det.Routers2[0] = 0;
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers1[0] == 0) Det.Routers2[0] = 0;
             else Det.Routers2[0] = (byte)((int)ComboRouter2.SelectedIndex + 15);
 
-            if (ComboRouter3.SelectedIndex == 0) Det.Routers3[0] = 0;
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers2[0] == 0) Det.Routers3[0] = 0;
             else Det.Routers3[0] = (byte)((int)ComboRouter3.SelectedIndex + 15);
 
-            if (ComboRouter4.SelectedIndex == 0) Det.Routers4[0] = 0;
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers3[0] == 0) Det.Routers4[0] = 0;
             else Det.Routers4[0] = (byte)((int)ComboRouter4.SelectedIndex + 15);
 
-            if (ComboRouter5.SelectedIndex == 0) Det.Routers5[0] = 0;
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers4[0] == 0) Det.Routers5[0] = 0;
             else Det.Routers5[0] = (byte)((int)ComboRouter5.SelectedIndex + 15);
 
-            if (ComboRouter6.SelectedIndex == 0) Det.Routers6[0] = 0;
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers5[0] == 0) Det.Routers6[0] = 0;
             else Det.Routers6[0] = (byte)((int)ComboRouter6.SelectedIndex + 15);
 
 
@@ -549,19 +549,19 @@ namespace TorvaVo.FormPerifericheWlink
             if (ComboRouter1_2.SelectedIndex == 0) Det.Routers1[1] = 0;
             else Det.Routers1[1] = (byte)((int)ComboRouter1_2.SelectedIndex + 15);
 
-            if (ComboRouter2_2.SelectedIndex == 0) Det.Routers2[1] = 0;
+            if (ComboRouter2_2.SelectedIndex == 0 || Det.Routers1[1] == 0) Det.Routers2[1] = 0;
             else Det.Routers2[1] = (byte)((int)ComboRouter2_2.SelectedIndex + 15);
 
-            if (ComboRouter3_2.SelectedIndex == 0) Det.Routers3[1] = 0;
+            if (ComboRouter3_2.SelectedIndex == 0 || Det.Routers2[1] == 0) Det.Routers3[1] = 0;
             else Det.Routers3[1] = (byte)((int)ComboRouter3_2.SelectedIndex + 15);
 
-            if (ComboRouter4_2.SelectedIndex == 0) Det.Routers4[1] = 0;
+            if (ComboRouter4_2.SelectedIndex == 0 || Det.Routers3[1] == 0) Det.Routers4[1] = 0;
             else Det.Routers4[1] = (byte)((int)ComboRouter4_2.SelectedIndex + 15);
 
-            if (ComboRouter5_2.SelectedIndex == 0) Det.Routers5[1] = 0;
+            if (ComboRouter5_2.SelectedIndex == 0 || Det.Routers4[1] == 0) Det.Routers5[1] = 0;
             else Det.Routers5[1] = (byte)((int)ComboRouter5_2.SelectedIndex + 15);
 
-            if (ComboRouter6_2.SelectedIndex == 0) Det.Routers6[1] = 0;
+            if (ComboRouter6_2.SelectedIndex == 0 || Det.Routers5[1] == 0) Det.Routers6[1] = 0;
             else Det.Routers6[1] = (byte)((int)ComboRouter6_2.SelectedIndex + 15);
 
 
@@ -569,38 +569,38 @@ namespace TorvaVo.FormPerifericheWlink
             if (ComboRouter1_3.SelectedIndex == 0) Det.Routers1[2] = 0;
             else Det.Routers1[2] = (byte)((int)ComboRouter1_3.SelectedIndex + 15);
 
-            if (ComboRouter2_3.SelectedIndex == 0) Det.Routers2[2] = 0;
+            if (ComboRouter2_3.SelectedIndex == 0 || Det.Routers1[2] == 0) Det.Routers2[2] = 0;
             else Det.Routers2[2] = (byte)((int)ComboRouter2_3.SelectedIndex + 15);
 
-            if (ComboRouter3_3.SelectedIndex == 0) Det.Routers3[2] = 0;
+            if (ComboRouter3_3.SelectedIndex == 0 || Det.Routers2[2] == 0) Det.Routers3[2] = 0;
             else Det.Routers3[2] = (byte)((int)ComboRouter3_3.SelectedIndex + 15);
 
-            if (ComboRouter4_3.SelectedIndex == 0) Det.Routers4[2] = 0;
+            if (ComboRouter4_3.SelectedIndex == 0 || Det.Routers3[2] == 0) Det.Routers4[2] = 0;
             else Det.Routers4[2] = (byte)((int)ComboRouter4_3.SelectedIndex + 15);
 
-            if (ComboRouter5_3.SelectedIndex == 0) Det.Routers5[2] = 0;
+            if (ComboRouter5_3.SelectedIndex == 0 || Det.Routers4[2] == 0) Det.Routers5[2] = 0;
             else Det.Routers5[2] = (byte)((int)ComboRouter5_3.SelectedIndex + 15);
 
-            if (ComboRouter6_3.SelectedIndex == 0) Det.Routers6[2] = 0;
+            if (ComboRouter6_3.SelectedIndex == 0 || Det.Routers5[2] == 0) Det.Routers6[2] = 0;
             else Det.Routers6[2] = (byte)((int)ComboRouter6_3.SelectedIndex + 15);
 
 
             if (ComboRouter1_4.SelectedIndex == 0) Det.Routers1[3] = 0;
             else Det.Routers1[3] = (byte)((int)ComboRouter1_4.SelectedIndex + 15);
 
-            if (ComboRouter2_4.SelectedIndex == 0) Det.Routers2[3] = 0;
+            if (ComboRouter2_4.SelectedIndex == 0 || Det.Routers1[3] == 0) Det.Routers2[3] = 0;
             else Det.Routers2[3] = (byte)((int)ComboRouter2_4.SelectedIndex + 15);
 
-            if (ComboRouter3_4.SelectedIndex == 0) Det.Routers3[3] = 0;
+            if (ComboRouter3_4.SelectedIndex == 0 || Det.Routers2[3] == 0) Det.Routers3[3] = 0;
             else Det.Routers3[3] = (byte)((int)ComboRouter3_4.SelectedIndex + 15);
 
-            if (ComboRouter4_4.SelectedIndex == 0) Det.Routers4[3] = 0;
+            if (ComboRouter4_4.SelectedIndex == 0 || Det.Routers3[3] == 0) Det.Routers4[3] = 0;
             else Det.Routers4[3] = (byte)((int)ComboRouter4_4.SelectedIndex + 15);
 
-            if (ComboRouter5_4.SelectedIndex == 0) Det.Routers5[3] = 0;
+            if (ComboRouter5_4.SelectedIndex == 0 || Det.Routers4[3] == 0) Det.Routers5[3] = 0;
             else Det.Routers5[3] = (byte)((int)ComboRouter5_4.SelectedIndex + 15);
 
-            if (ComboRouter6_4.SelectedIndex == 0) Det.Routers6[3] = 0;
+            if (ComboRouter6_4.SelectedIndex == 0 || Det.Routers5[3] == 0) Det.Routers6[3] = 0;
             else Det.Routers6[3] = (byte)((int)ComboRouter6_4.SelectedIndex + 15);
 
             return true;

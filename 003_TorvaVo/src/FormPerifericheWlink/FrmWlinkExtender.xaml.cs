@@ -410,27 +410,27 @@ namespace TorvaVo.FormPerifericheWlink
             else
                 Det.Routers[0] = (byte)(15 + ComboRouter1.SelectedIndex);
 
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
                 Det.Routers[1] = 0;
             else
                 Det.Routers[1] = (byte)(15 + ComboRouter2.SelectedIndex);
 
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
                 Det.Routers[2] = 0;
             else
                 Det.Routers[2] = (byte)(15 + ComboRouter3.SelectedIndex);
 
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
                 Det.Routers[3] = 0;
             else
                 Det.Routers[3] = (byte)(15 + ComboRouter4.SelectedIndex);
 
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
                 Det.Routers[4] = 0;
             else
                 Det.Routers[4] = (byte)(15 + ComboRouter5.SelectedIndex);
 
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
                 Det.Routers[5] = 0;
             else
                 Det.Routers[5] = (byte)(15 + ComboRouter6.SelectedIndex);

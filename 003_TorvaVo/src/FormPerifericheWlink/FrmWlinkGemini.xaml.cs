@@ -251,6 +251,7 @@ namespace TorvaVo.FormPerifericheWlink
         // Imposto gli extender abilitati
         private void SetComboExtender()
         {
+            if (FROM_LAN) return;
             // Routing hops are filled in order: a combo is enabled only when every previous one
             // has an extender chosen.
             ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;
@@ -563,7 +564,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex + 15);
             }
 
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
             {
                 Det.Routers[1] = 0;
             }
@@ -572,7 +573,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex + 15);
             }
 
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
             {
                 Det.Routers[2] = 0;
             }
@@ -581,7 +582,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex + 15);
             }
 
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
             {
                 Det.Routers[3] = 0;
             }
@@ -590,7 +591,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex + 15);
             }
 
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
             {
                 Det.Routers[4] = 0;
             }
@@ -599,7 +600,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex + 15);
             }
 
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
             {
                 Det.Routers[5] = 0;
             }
@@ -655,12 +656,12 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                BtRigenera.IsEnabled = true;
-                BtSincronizza.IsEnabled = true;
+                BtRigenera.IsEnabled = !FROM_LAN;
+                BtSincronizza.IsEnabled = !FROM_LAN;
 
-                ComboIdWlink.IsEnabled = true;
-                ComboCanale.IsEnabled = true;
-                TxtIdPeriferica.IsEnabled = true;
+                ComboIdWlink.IsEnabled = !FROM_LAN;
+                ComboCanale.IsEnabled = !FROM_LAN;
+                TxtIdPeriferica.IsEnabled = !FROM_LAN;
             }
         }
 

@@ -246,6 +246,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void SetComboExtender()
         {
+            if (this.FROM_LAN) return;
             // Each repeater combo is enabled only when every earlier combo holds an extender, so a
             // route is filled in order from Router1 onward.
             this.ComboRouter2.IsEnabled = this.ComboRouter1.SelectedIndex > 0;
@@ -682,7 +683,7 @@ namespace TorvaVo.FormPerifericheWlink
                 // and index 0 ("-") is stored as 0.
                 this.Det.Routers[0] = (byte)(this.ComboRouter1.SelectedIndex + 15);
             }
-            if (this.ComboRouter2.SelectedIndex == 0)
+            if (this.ComboRouter2.SelectedIndex == 0 || this.Det.Routers[0] == 0)
             {
                 this.Det.Routers[1] = 0x00;
             }
@@ -690,7 +691,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[1] = (byte)(this.ComboRouter2.SelectedIndex + 15);
             }
-            if (this.ComboRouter3.SelectedIndex == 0)
+            if (this.ComboRouter3.SelectedIndex == 0 || this.Det.Routers[1] == 0)
             {
                 this.Det.Routers[2] = 0x00;
             }
@@ -698,7 +699,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[2] = (byte)(this.ComboRouter3.SelectedIndex + 15);
             }
-            if (this.ComboRouter4.SelectedIndex == 0)
+            if (this.ComboRouter4.SelectedIndex == 0 || this.Det.Routers[2] == 0)
             {
                 this.Det.Routers[3] = 0x00;
             }
@@ -706,7 +707,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[3] = (byte)(this.ComboRouter4.SelectedIndex + 15);
             }
-            if (this.ComboRouter5.SelectedIndex == 0)
+            if (this.ComboRouter5.SelectedIndex == 0 || this.Det.Routers[3] == 0)
             {
                 this.Det.Routers[4] = 0x00;
             }
@@ -714,7 +715,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[4] = (byte)(this.ComboRouter5.SelectedIndex + 15);
             }
-            if (this.ComboRouter6.SelectedIndex == 0)
+            if (this.ComboRouter6.SelectedIndex == 0 || this.Det.Routers[4] == 0)
             {
                 this.Det.Routers[5] = 0x00;
             }

@@ -229,6 +229,7 @@ namespace TorvaVo.FormPerifericheWlink
         /// </summary>
         private void SetComboExtender()
         {
+            if (this.FROM_LAN) return;
             this.ComboRouter2.IsEnabled = this.ComboRouter1.SelectedIndex > 0;
             this.ComboRouter3.IsEnabled = ((this.ComboRouter2.SelectedIndex > 0) && (this.ComboRouter1.SelectedIndex > 0));
             this.ComboRouter4.IsEnabled = ((this.ComboRouter3.SelectedIndex > 0) && (this.ComboRouter2.SelectedIndex > 0) && (this.ComboRouter1.SelectedIndex > 0));
@@ -515,7 +516,7 @@ namespace TorvaVo.FormPerifericheWlink
                 // Item 0 writes 0 for no extender.
                 this.Det.Routers[0] = (byte)(this.ComboRouter1.SelectedIndex + 15);
             } 
-            if (this.ComboRouter2.SelectedIndex == 0)
+            if (this.ComboRouter2.SelectedIndex == 0 || this.Det.Routers[0] == 0)
             {
                 this.Det.Routers[1] = 0;
             }
@@ -523,7 +524,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[1] = (byte)(this.ComboRouter2.SelectedIndex + 15);
             }
-            if (this.ComboRouter3.SelectedIndex == 0)
+            if (this.ComboRouter3.SelectedIndex == 0 || this.Det.Routers[1] == 0)
             {
                 this.Det.Routers[2] = 0;
             }
@@ -531,7 +532,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[2] = (byte)(this.ComboRouter3.SelectedIndex + 15);
             }
-            if (this.ComboRouter4.SelectedIndex == 0)
+            if (this.ComboRouter4.SelectedIndex == 0 || this.Det.Routers[2] == 0)
             {
                 this.Det.Routers[3] = 0;
             }
@@ -539,7 +540,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[3] = (byte)(this.ComboRouter4.SelectedIndex + 15);
             }
-            if (this.ComboRouter5.SelectedIndex == 0)
+            if (this.ComboRouter5.SelectedIndex == 0 || this.Det.Routers[3] == 0)
             {
                 this.Det.Routers[4] = 0;
             }
@@ -547,7 +548,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 this.Det.Routers[4] = (byte)(this.ComboRouter5.SelectedIndex + 15);
             }
-            if (this.ComboRouter6.SelectedIndex == 0)
+            if (this.ComboRouter6.SelectedIndex == 0 || this.Det.Routers[4] == 0)
             {
                 this.Det.Routers[5] = 0;
             }
@@ -595,11 +596,11 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                this.BtRigenera.IsEnabled = true;
-                this.BtSincronizza.IsEnabled = true;
-                this.ComboIdWlink.IsEnabled = true;
-                this.ComboCanale.IsEnabled = true;
-                this.TxtIdPeriferica.IsEnabled = true;
+                this.BtRigenera.IsEnabled = !this.FROM_LAN;
+                this.BtSincronizza.IsEnabled = !this.FROM_LAN;
+                this.ComboIdWlink.IsEnabled = !this.FROM_LAN;
+                this.ComboCanale.IsEnabled = !this.FROM_LAN;
+                this.TxtIdPeriferica.IsEnabled = !this.FROM_LAN;
             }
         }
 

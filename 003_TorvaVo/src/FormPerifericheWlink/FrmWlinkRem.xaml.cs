@@ -412,7 +412,7 @@ namespace TorvaVo.FormPerifericheWlink
                 // address k + 15, which matches the "Ind." label, so index 1 stores 16.
                 Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex + 15);
             }
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
             {
                 Det.Routers[1] = 0;
             }
@@ -421,7 +421,7 @@ namespace TorvaVo.FormPerifericheWlink
 
                 Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex + 15);
             }
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
             {
                 Det.Routers[2] = 0;
             }
@@ -429,7 +429,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex + 15);
             }
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
             {
                 Det.Routers[3] = 0;
             }
@@ -437,7 +437,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex + 15);
             }
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
             {
                 Det.Routers[4] = 0;
             }
@@ -445,7 +445,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex + 15);
             }
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
             {
                 Det.Routers[5] = 0;
             }

@@ -267,6 +267,7 @@ public partial class FrmWlinkSense : Window
 
     private void SetComboExtender()
     {
+        if (FROM_LAN) return;
         // Each hop can be chosen only while every earlier hop holds an extender, so the chain
         // fills from the first combo without gaps.
         ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;

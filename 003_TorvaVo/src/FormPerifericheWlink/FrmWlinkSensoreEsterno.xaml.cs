@@ -264,9 +264,10 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void SetComboExtender()
         {
+            if (FROM_LAN) return;
             // Routing hops must be filled in order: a combo is enabled only while every earlier
-            // hop is set. Disabling a combo keeps its selection, and DatiCorretti writes all six
-            // selections whatever their IsEnabled.
+            // hop is set. Disabling a combo keeps its selection, but DatiCorretti writes a hop as 0
+            // when the hop before it is 0, so a disabled hop is not saved.
             ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;
             ComboRouter3.IsEnabled = ComboRouter2.SelectedIndex > 0 && ComboRouter1.SelectedIndex > 0;
             ComboRouter4.IsEnabled = ComboRouter3.SelectedIndex > 0 && ComboRouter2.SelectedIndex > 0 && ComboRouter1.SelectedIndex > 0;
@@ -727,7 +728,7 @@ namespace TorvaVo.FormPerifericheWlink
                 // label in InitFormData.
                 Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex + 15);
             }
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
             {
                 Det.Routers[1] = 0;
             }
@@ -735,7 +736,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex + 15);
             }
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
             {
                 Det.Routers[2] = 0;
             }
@@ -743,7 +744,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex + 15);
             }
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
             {
                 Det.Routers[3] = 0;
             }
@@ -751,7 +752,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex + 15);
             }
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
             {
                 Det.Routers[4] = 0;
             }
@@ -759,7 +760,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex + 15);
             }
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
             {
                 Det.Routers[5] = 0;
             }

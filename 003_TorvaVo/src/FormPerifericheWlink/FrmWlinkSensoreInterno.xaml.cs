@@ -278,9 +278,10 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void SetComboExtender()
         {
+            if (FROM_LAN) return;
             // Each router combo is enabled only when every earlier combo has a router other than
             // "-", so the route is filled in order. A combo that gets disabled keeps its
-            // selection, and DatiCorretti still writes it.
+            // selection, but DatiCorretti writes it as 0.
             ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;
             ComboRouter3.IsEnabled = ComboRouter2.SelectedIndex > 0 && ComboRouter1.SelectedIndex > 0;
             ComboRouter4.IsEnabled = ComboRouter3.SelectedIndex > 0 && ComboRouter2.SelectedIndex > 0 && ComboRouter1.SelectedIndex > 0;
@@ -614,7 +615,7 @@ namespace TorvaVo.FormPerifericheWlink
                 // together.
                 Det.Routers[0] = Convert.ToByte(ComboRouter1.SelectedIndex + 15);
             }
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
             {
                 Det.Routers[1] = 0;
             }
@@ -622,7 +623,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[1] = Convert.ToByte(ComboRouter2.SelectedIndex + 15);
             }
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
             {
                 Det.Routers[2] = 0;
             }
@@ -630,7 +631,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[2] = Convert.ToByte(ComboRouter3.SelectedIndex + 15);
             }
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
             {
                 Det.Routers[3] = 0;
             }
@@ -638,7 +639,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[3] = Convert.ToByte(ComboRouter4.SelectedIndex + 15);
             }
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
             {
                 Det.Routers[4] = 0;
             }
@@ -646,7 +647,7 @@ namespace TorvaVo.FormPerifericheWlink
             {
                 Det.Routers[4] = Convert.ToByte(ComboRouter5.SelectedIndex + 15);
             }
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
             {
                 Det.Routers[5] = 0;
             }
@@ -699,11 +700,11 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                BtRigenera.IsEnabled = true;
-                BtSincronizza.IsEnabled = true;
-                ComboIdWlink.IsEnabled = true;
-                ComboCanale.IsEnabled = true;
-                TxtIdPeriferica.IsEnabled = true;
+                BtRigenera.IsEnabled = !FROM_LAN;
+                BtSincronizza.IsEnabled = !FROM_LAN;
+                ComboIdWlink.IsEnabled = !FROM_LAN;
+                ComboCanale.IsEnabled = !FROM_LAN;
+                TxtIdPeriferica.IsEnabled = !FROM_LAN;
             }
         }
 

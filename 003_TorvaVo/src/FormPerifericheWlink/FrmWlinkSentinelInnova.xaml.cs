@@ -593,27 +593,27 @@ namespace TorvaVo.FormPerifericheWlink
             else
                 Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex + 15);
 
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
                 Det.Routers[1] = 0;
             else
                 Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex + 15);
 
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
                 Det.Routers[2] = 0;
             else
                 Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex + 15);
 
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
                 Det.Routers[3] = 0;
             else
                 Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex + 15);
 
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
                 Det.Routers[4] = 0;
             else
                 Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex + 15);
 
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
                 Det.Routers[5] = 0;
             else
                 Det.Routers[5] = (byte)(ComboRouter6.SelectedIndex + 15);

@@ -292,6 +292,7 @@ namespace TorvaVo.FormPerifericheWlink
         /// </summary>
         private void SetComboExtender()
         {
+            if (FROM_LAN) return;
             ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;
             ComboRouter3.IsEnabled = ComboRouter2.SelectedIndex > 0 && ComboRouter1.SelectedIndex > 0;
             ComboRouter4.IsEnabled = ComboRouter3.SelectedIndex > 0 && ComboRouter2.SelectedIndex > 0 && ComboRouter1.SelectedIndex > 0;
@@ -628,7 +629,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex + 15);
             }
 
-            if (ComboRouter2.SelectedIndex == 0)
+            if (ComboRouter2.SelectedIndex == 0 || Det.Routers[0] == 0)
             {
                 Det.Routers[1] = 0;
             }
@@ -637,7 +638,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex + 15);
             }
 
-            if (ComboRouter3.SelectedIndex == 0)
+            if (ComboRouter3.SelectedIndex == 0 || Det.Routers[1] == 0)
             {
                 Det.Routers[2] = 0;
             }
@@ -646,7 +647,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex + 15);
             }
 
-            if (ComboRouter4.SelectedIndex == 0)
+            if (ComboRouter4.SelectedIndex == 0 || Det.Routers[2] == 0)
             {
                 Det.Routers[3] = 0;
             }
@@ -655,7 +656,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex + 15);
             }
 
-            if (ComboRouter5.SelectedIndex == 0)
+            if (ComboRouter5.SelectedIndex == 0 || Det.Routers[3] == 0)
             {
                 Det.Routers[4] = 0;
             }
@@ -664,7 +665,7 @@ namespace TorvaVo.FormPerifericheWlink
                 Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex + 15);
             }
 
-            if (ComboRouter6.SelectedIndex == 0)
+            if (ComboRouter6.SelectedIndex == 0 || Det.Routers[4] == 0)
             {
                 Det.Routers[5] = 0;
             }

@@ -251,6 +251,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void SetComboExtender()
         {
+            if (FROM_LAN) return;
             // A repeater slot is enabled only when every earlier slot holds a repeater, so the
             // route fills in order from the first combo with no gaps.
             ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;
@@ -631,11 +632,11 @@ namespace TorvaVo.FormPerifericheWlink
 
             // Router combo index i is the extender at address i+15; index 0 ("-") is stored as 0.
             Det.Routers[0] = (byte)(ComboRouter1.SelectedIndex > 0 ? ComboRouter1.SelectedIndex + 15 : 0);
-            Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex > 0 ? ComboRouter2.SelectedIndex + 15 : 0);
-            Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex > 0 ? ComboRouter3.SelectedIndex + 15 : 0);
-            Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex > 0 ? ComboRouter4.SelectedIndex + 15 : 0);
-            Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex > 0 ? ComboRouter5.SelectedIndex + 15 : 0);
-            Det.Routers[5] = (byte)(ComboRouter6.SelectedIndex > 0 ? ComboRouter6.SelectedIndex + 15 : 0);
+            Det.Routers[1] = (byte)(ComboRouter2.SelectedIndex > 0 && Det.Routers[0] != 0 ? ComboRouter2.SelectedIndex + 15 : 0);
+            Det.Routers[2] = (byte)(ComboRouter3.SelectedIndex > 0 && Det.Routers[1] != 0 ? ComboRouter3.SelectedIndex + 15 : 0);
+            Det.Routers[3] = (byte)(ComboRouter4.SelectedIndex > 0 && Det.Routers[2] != 0 ? ComboRouter4.SelectedIndex + 15 : 0);
+            Det.Routers[4] = (byte)(ComboRouter5.SelectedIndex > 0 && Det.Routers[3] != 0 ? ComboRouter5.SelectedIndex + 15 : 0);
+            Det.Routers[5] = (byte)(ComboRouter6.SelectedIndex > 0 && Det.Routers[4] != 0 ? ComboRouter6.SelectedIndex + 15 : 0);
 
             return true;
         }
@@ -679,11 +680,11 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                BtRigenera.IsEnabled = true;
-                BtSincronizza.IsEnabled = true;
-                ComboIdWlink.IsEnabled = true;
-                ComboCanale.IsEnabled = true;
-                TxtIdPeriferica.IsEnabled = true;
+                BtRigenera.IsEnabled = !FROM_LAN;
+                BtSincronizza.IsEnabled = !FROM_LAN;
+                ComboIdWlink.IsEnabled = !FROM_LAN;
+                ComboCanale.IsEnabled = !FROM_LAN;
+                TxtIdPeriferica.IsEnabled = !FROM_LAN;
             }
         }
 

@@ -195,6 +195,7 @@ namespace TorvaVo.FormPerifericheWlink
 
         private void SetComboExtender()
         {
+            if (FROM_LAN) return;
             // Each hop is enabled only when every earlier hop has a real extender selected. This
             // keeps the route filled from the first slot with no gaps.
             ComboRouter2.IsEnabled = ComboRouter1.SelectedIndex > 0;
@@ -679,11 +680,11 @@ namespace TorvaVo.FormPerifericheWlink
             }
             else
             {
-                BtRigenera.IsEnabled = true;
-                BtSincronizza.IsEnabled = true;
-                ComboIdWlink.IsEnabled = true;
-                ComboCanale.IsEnabled = true;
-                TxtIdPeriferica.IsEnabled = true;
+                BtRigenera.IsEnabled = !FROM_LAN;
+                BtSincronizza.IsEnabled = !FROM_LAN;
+                ComboIdWlink.IsEnabled = !FROM_LAN;
+                ComboCanale.IsEnabled = !FROM_LAN;
+                TxtIdPeriferica.IsEnabled = !FROM_LAN;
             }
         }
 

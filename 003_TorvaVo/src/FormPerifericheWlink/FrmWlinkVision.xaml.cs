@@ -701,40 +701,40 @@ namespace TorvaVo.FormPerifericheWlink
 
             #region Routers1            
             // This is the reverse of the load mapping: item k is saved as address k + 15, and "-"
-            // is saved as 0. All six slots are written whatever their IsEnabled state.
+            // is saved as 0, and so is a slot whose previous slot is 0, so no gap is written.
             if (ComboRouter1.SelectedIndex == 0) { vision.Routers1[0] = 0; } else { vision.Routers1[0] = (byte)(ComboRouter1.SelectedIndex + 15); }
-            if (ComboRouter2.SelectedIndex == 0) { vision.Routers1[1] = 0; } else { vision.Routers1[1] = (byte)(ComboRouter2.SelectedIndex + 15); }
-            if (ComboRouter3.SelectedIndex == 0) { vision.Routers1[2] = 0; } else { vision.Routers1[2] = (byte)(ComboRouter3.SelectedIndex + 15); }
-            if (ComboRouter4.SelectedIndex == 0) { vision.Routers1[3] = 0; } else { vision.Routers1[3] = (byte)(ComboRouter4.SelectedIndex + 15); }
-            if (ComboRouter5.SelectedIndex == 0) { vision.Routers1[4] = 0; } else { vision.Routers1[4] = (byte)(ComboRouter5.SelectedIndex + 15); }
-            if (ComboRouter6.SelectedIndex == 0) { vision.Routers1[5] = 0; } else { vision.Routers1[5] = (byte)(ComboRouter6.SelectedIndex + 15); }
+            if (ComboRouter2.SelectedIndex == 0 || vision.Routers1[0] == 0) { vision.Routers1[1] = 0; } else { vision.Routers1[1] = (byte)(ComboRouter2.SelectedIndex + 15); }
+            if (ComboRouter3.SelectedIndex == 0 || vision.Routers1[1] == 0) { vision.Routers1[2] = 0; } else { vision.Routers1[2] = (byte)(ComboRouter3.SelectedIndex + 15); }
+            if (ComboRouter4.SelectedIndex == 0 || vision.Routers1[2] == 0) { vision.Routers1[3] = 0; } else { vision.Routers1[3] = (byte)(ComboRouter4.SelectedIndex + 15); }
+            if (ComboRouter5.SelectedIndex == 0 || vision.Routers1[3] == 0) { vision.Routers1[4] = 0; } else { vision.Routers1[4] = (byte)(ComboRouter5.SelectedIndex + 15); }
+            if (ComboRouter6.SelectedIndex == 0 || vision.Routers1[4] == 0) { vision.Routers1[5] = 0; } else { vision.Routers1[5] = (byte)(ComboRouter6.SelectedIndex + 15); }
             #endregion
 
             #region Routers2
             if (ComboRouter1_2.SelectedIndex == 0) { vision.Routers2[0] = 0; } else { vision.Routers2[0] = (byte)(ComboRouter1_2.SelectedIndex + 15); }
-            if (ComboRouter2_2.SelectedIndex == 0) { vision.Routers2[1] = 0; } else { vision.Routers2[1] = (byte)(ComboRouter2_2.SelectedIndex + 15); }
-            if (ComboRouter3_2.SelectedIndex == 0) { vision.Routers2[2] = 0; } else { vision.Routers2[2] = (byte)(ComboRouter3_2.SelectedIndex + 15); }
-            if (ComboRouter4_2.SelectedIndex == 0) { vision.Routers2[3] = 0; } else { vision.Routers2[3] = (byte)(ComboRouter4_2.SelectedIndex + 15); }
-            if (ComboRouter5_2.SelectedIndex == 0) { vision.Routers2[4] = 0; } else { vision.Routers2[4] = (byte)(ComboRouter5_2.SelectedIndex + 15); }
-            if (ComboRouter6_2.SelectedIndex == 0) { vision.Routers2[5] = 0; } else { vision.Routers2[5] = (byte)(ComboRouter6_2.SelectedIndex + 15); }
+            if (ComboRouter2_2.SelectedIndex == 0 || vision.Routers2[0] == 0) { vision.Routers2[1] = 0; } else { vision.Routers2[1] = (byte)(ComboRouter2_2.SelectedIndex + 15); }
+            if (ComboRouter3_2.SelectedIndex == 0 || vision.Routers2[1] == 0) { vision.Routers2[2] = 0; } else { vision.Routers2[2] = (byte)(ComboRouter3_2.SelectedIndex + 15); }
+            if (ComboRouter4_2.SelectedIndex == 0 || vision.Routers2[2] == 0) { vision.Routers2[3] = 0; } else { vision.Routers2[3] = (byte)(ComboRouter4_2.SelectedIndex + 15); }
+            if (ComboRouter5_2.SelectedIndex == 0 || vision.Routers2[3] == 0) { vision.Routers2[4] = 0; } else { vision.Routers2[4] = (byte)(ComboRouter5_2.SelectedIndex + 15); }
+            if (ComboRouter6_2.SelectedIndex == 0 || vision.Routers2[4] == 0) { vision.Routers2[5] = 0; } else { vision.Routers2[5] = (byte)(ComboRouter6_2.SelectedIndex + 15); }
             #endregion
 
             #region Routers3
             if (ComboRouter1_3.SelectedIndex == 0) { vision.Routers3[0] = 0; } else { vision.Routers3[0] = (byte)(ComboRouter1_3.SelectedIndex + 15); }
-            if (ComboRouter2_3.SelectedIndex == 0) { vision.Routers3[1] = 0; } else { vision.Routers3[1] = (byte)(ComboRouter2_3.SelectedIndex + 15); }
-            if (ComboRouter3_3.SelectedIndex == 0) { vision.Routers3[2] = 0; } else { vision.Routers3[2] = (byte)(ComboRouter3_3.SelectedIndex + 15); }
-            if (ComboRouter4_3.SelectedIndex == 0) { vision.Routers3[3] = 0; } else { vision.Routers3[3] = (byte)(ComboRouter4_3.SelectedIndex + 15); }
-            if (ComboRouter5_3.SelectedIndex == 0) { vision.Routers3[4] = 0; } else { vision.Routers3[4] = (byte)(ComboRouter5_3.SelectedIndex + 15); }
-            if (ComboRouter6_3.SelectedIndex == 0) { vision.Routers3[5] = 0; } else { vision.Routers3[5] = (byte)(ComboRouter6_3.SelectedIndex + 15); }
+            if (ComboRouter2_3.SelectedIndex == 0 || vision.Routers3[0] == 0) { vision.Routers3[1] = 0; } else { vision.Routers3[1] = (byte)(ComboRouter2_3.SelectedIndex + 15); }
+            if (ComboRouter3_3.SelectedIndex == 0 || vision.Routers3[1] == 0) { vision.Routers3[2] = 0; } else { vision.Routers3[2] = (byte)(ComboRouter3_3.SelectedIndex + 15); }
+            if (ComboRouter4_3.SelectedIndex == 0 || vision.Routers3[2] == 0) { vision.Routers3[3] = 0; } else { vision.Routers3[3] = (byte)(ComboRouter4_3.SelectedIndex + 15); }
+            if (ComboRouter5_3.SelectedIndex == 0 || vision.Routers3[3] == 0) { vision.Routers3[4] = 0; } else { vision.Routers3[4] = (byte)(ComboRouter5_3.SelectedIndex + 15); }
+            if (ComboRouter6_3.SelectedIndex == 0 || vision.Routers3[4] == 0) { vision.Routers3[5] = 0; } else { vision.Routers3[5] = (byte)(ComboRouter6_3.SelectedIndex + 15); }
             #endregion
 
             #region Routers4
             if (ComboRouter1_4.SelectedIndex == 0) { vision.Routers4[0] = 0; } else { vision.Routers4[0] = (byte)(ComboRouter1_4.SelectedIndex + 15); }
-            if (ComboRouter2_4.SelectedIndex == 0) { vision.Routers4[1] = 0; } else { vision.Routers4[1] = (byte)(ComboRouter2_4.SelectedIndex + 15); }
-            if (ComboRouter3_4.SelectedIndex == 0) { vision.Routers4[2] = 0; } else { vision.Routers4[2] = (byte)(ComboRouter3_4.SelectedIndex + 15); }
-            if (ComboRouter4_4.SelectedIndex == 0) { vision.Routers4[3] = 0; } else { vision.Routers4[3] = (byte)(ComboRouter4_4.SelectedIndex + 15); }
-            if (ComboRouter5_4.SelectedIndex == 0) { vision.Routers4[4] = 0; } else { vision.Routers4[4] = (byte)(ComboRouter5_4.SelectedIndex + 15); }
-            if (ComboRouter6_4.SelectedIndex == 0) { vision.Routers4[5] = 0; } else { vision.Routers4[5] = (byte)(ComboRouter6_4.SelectedIndex + 15); }
+            if (ComboRouter2_4.SelectedIndex == 0 || vision.Routers4[0] == 0) { vision.Routers4[1] = 0; } else { vision.Routers4[1] = (byte)(ComboRouter2_4.SelectedIndex + 15); }
+            if (ComboRouter3_4.SelectedIndex == 0 || vision.Routers4[1] == 0) { vision.Routers4[2] = 0; } else { vision.Routers4[2] = (byte)(ComboRouter3_4.SelectedIndex + 15); }
+            if (ComboRouter4_4.SelectedIndex == 0 || vision.Routers4[2] == 0) { vision.Routers4[3] = 0; } else { vision.Routers4[3] = (byte)(ComboRouter4_4.SelectedIndex + 15); }
+            if (ComboRouter5_4.SelectedIndex == 0 || vision.Routers4[3] == 0) { vision.Routers4[4] = 0; } else { vision.Routers4[4] = (byte)(ComboRouter5_4.SelectedIndex + 15); }
+            if (ComboRouter6_4.SelectedIndex == 0 || vision.Routers4[4] == 0) { vision.Routers4[5] = 0; } else { vision.Routers4[5] = (byte)(ComboRouter6_4.SelectedIndex + 15); }
             #endregion
 
             return true;
