@@ -97,7 +97,7 @@ namespace TorvaVo
 		{
 			if (sender == null) return;
 			ClsInfoCanale oInfo = (ClsInfoCanale)sender;
-			AggiornamentoDati(oInfo, EventArgs.Empty);
+			AggiornamentoDati?.Invoke(oInfo, EventArgs.Empty);
 		}
 		#region Periferiche WLINK
 		/// <summary>

@@ -110,7 +110,7 @@ namespace TorvaVo
                     return;
 
                 ClsInfoCanale c = (ClsInfoCanale)sender;
-                AggiornamentoDati(c, EventArgs.Empty);
+                AggiornamentoDati?.Invoke(c, EventArgs.Empty);
             }
 
             /// <summary>

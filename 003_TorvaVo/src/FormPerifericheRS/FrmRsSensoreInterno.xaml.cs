@@ -123,7 +123,7 @@ namespace TorvaVo.FormPerifericheRs
         }
         /// <summary>
         /// Only a 256-byte programming block is accepted. On null or any other length, an error is
-        /// shown and this method does not re-enable the buttons.
+        /// shown and the buttons are enabled again.
         /// </summary>
         public void SetBuffer(ref byte[] buf)
         {
@@ -140,6 +140,7 @@ namespace TorvaVo.FormPerifericheRs
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    EnableButtons(true);
                     //avviso con messagebox
                     ClsApplication.ShowMessage("Errore lettura programmazione", true);
 

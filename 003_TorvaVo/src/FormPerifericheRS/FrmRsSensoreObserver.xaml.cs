@@ -135,6 +135,7 @@ namespace TorvaVo.FormPerifericheRs
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
+                    EnableButtons(true);
                     ClsApplication.ShowMessage("Errore lettura programmazione", true);
                 }));
                 return;

@@ -126,6 +126,7 @@ namespace TorvaVo.FormPerifericheRs
             {
                 Application.Current.Dispatcher.Invoke((Action)delegate
                 {
+                    EnableButtons(true);
                     ClsApplication.ShowMessage("Errore lettura programmazione", true);
                 });
                 return;
