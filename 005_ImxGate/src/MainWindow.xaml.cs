@@ -52,6 +52,8 @@ namespace ImxGate
         /// outstanding, and the reply or error event re-enables it.
         /// </summary>
         private System.Timers.Timer TmrCheckConnection;         //timer che richiede i dati alla centrale
+        private System.Timers.Timer TmrCheckScanner;
+        private Process PrcScanner;
         /// <summary>
         /// Checked on every tick. It is cleared while the user drives a read, a write, the
         /// first-connection setup or the test window, and on radio and USB links, so background
@@ -1638,6 +1640,7 @@ namespace ImxGate
             // waits for the result file.
             try
             {
+                TmrCheckScanner?.Dispose();
                 //cancella il file vecchio
 
                 if (File.Exists(Path.Combine(ClsApplication.ApplicationDocFilePath, "SystemAddress.zenlelix")))
@@ -1651,11 +1654,13 @@ namespace ImxGate
                 // Started from the working directory; if the exe is not found, Start throws and
                 // the error is only logged.
                 process.Start();
+                PrcScanner = process;
 
                 //attende la creazione del file e poi aggiorna i dati
-                System.Timers.Timer TmrCheckScanner = new System.Timers.Timer(100);
-                // The timer is not stored in a field; the handler detaches and disposes it once
-                // the file appears, and until then it keeps firing every 100 ms.
+                TmrCheckScanner = new System.Timers.Timer(100);
+                // The timer is kept in a field and replaced on each click; the handler releases it
+                // once the file appears or the scanner has exited, and until then it fires every
+                // 100 ms.
                 TmrCheckScanner.Elapsed += TmrCheckScanner_Elapsed;
                 TmrCheckScanner.Enabled = true;
             }
@@ -1674,6 +1679,7 @@ namespace ImxGate
 
             try
             {
+                bool scannerTerminato = PrcScanner.HasExited;
                 if (File.Exists(Path.Combine(ClsApplication.ApplicationDocFilePath, "SystemAddress.zenlelix")))
                 {
                     System.Timers.Timer TmrCheckScanner = (System.Timers.Timer)sender;
@@ -1693,6 +1699,8 @@ namespace ImxGate
                     TmrCheckScanner.Elapsed -= TmrCheckScanner_Elapsed;
                     TmrCheckScanner.Dispose();
                 }
+                else if (scannerTerminato)
+                    ((System.Timers.Timer)sender).Dispose();
             }
             catch (Exception ex)
             {

@@ -1001,8 +1001,7 @@ public static class ClsApplication
 
     }
     /// <summary>
-    /// Tipo must be 1, 2 or 3. For any other value UriSource is never set, and BitmapImage.EndInit
-    /// throws when it has no source.
+    /// Types 1, 2 and 3 have their own pictures. Any other type shows the unknown icon.
     /// </summary>
     public static System.Windows.Media.Imaging.BitmapImage ImmagineTerminale(int Tipo)
     {
@@ -1021,6 +1020,10 @@ public static class ClsApplication
 
             case 3:
                 bmpResult.UriSource = new Uri("/Img/smallreader_toon.png", UriKind.RelativeOrAbsolute);
+                break;
+
+            default:
+                bmpResult.UriSource = new Uri("/Img/sensor_unknown_256.png", UriKind.RelativeOrAbsolute);
                 break;
         }
 
@@ -1945,14 +1948,15 @@ public static class ClsApplication
         return false;
     }
     /// <summary>
-    /// The text must be an integer in Int32 range. IsNumeric also accepts input such as a decimal
-    /// number, and Convert.ToInt32 then throws FormatException.
+    /// The text must be an integer in Int32 range. Input that IsNumeric accepts but that is not
+    /// such an integer, such as a decimal number, returns false.
     /// </summary>
     public static bool CheckValueLimits(string val, int min, int max)
     {
         if (Microsoft.VisualBasic.Information.IsNumeric(val))
         {
-            int value = Convert.ToInt32(val);
+            if (!int.TryParse(val, out int value))
+                return false;
             if (value >= min && value <= max)
                 return true;
             return false;

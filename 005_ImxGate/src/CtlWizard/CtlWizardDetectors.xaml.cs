@@ -80,6 +80,10 @@ namespace ImxGate.CtlWizard
                  return;
             }
 
+            Centrale.usbPod.FastSyncCompleted -= UsbPod_FastSyncCompleted;
+            Centrale.usbPod.FastSyncError -= UsbPod_FastSyncError;
+            Centrale.usbPod.FastSyncCompleted += UsbPod_FastSyncCompleted;
+            Centrale.usbPod.FastSyncError += UsbPod_FastSyncError;
             ShowProgress ("FastSync", "Auto apprendimento dispositivo Wlink in corso...");
             Centrale.usbPod.numTxStream = 0;
             Centrale.usbPod.FastSync ((ushort)WizardConfig.radioId, UsbPod.ClsUsbPod.EnumFastSyncType.FAST_SYNC_DETECTOR, false);
