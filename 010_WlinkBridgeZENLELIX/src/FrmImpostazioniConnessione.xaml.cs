@@ -107,7 +107,7 @@ namespace WlinkBridgeZENLELIX
                 }
                 else
                 {
-                    ShowMessage("ID Wlink non valido [1000 - 65535]", false);
+                    ShowMessage("ID Wlink non valido [0 - 65535]", false);
                     return;
                 }
             }

@@ -36,11 +36,19 @@ namespace WlinkBridgeZENLELIX
         /// <summary>
         /// Each hop must be exactly "0" or within 16..80, so Convert.ToByte always gets a value
         /// that fits. The "0" test is an exact string match, so text like "00" relies on the range
-        /// check alone. Checking and storing alternate field by field: when a later field fails,
-        /// the earlier hops are already written to the programming even though false is returned.
+        /// check alone. All six fields are checked before any is stored, so when a field fails
+        /// nothing is written to the programming and false is returned.
         /// </summary>
         private bool DatiCorretti()
         {
+            foreach (string s in new[] { Txt1.Text, Txt2.Text, Txt3.Text, Txt4.Text, Txt5.Text, Txt6.Text })
+            {
+                if (!ClsApplication.CheckValueLimits(s, 16, 80) && s != "0")
+                {
+                    ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
+                    return false;
+                }
+            }
             if (ClsApplication.CheckValueLimits(Txt1.Text, 16, 80)||Txt1.Text == "0")
             {
                 ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 0] = Convert.ToByte(Txt1.Text);

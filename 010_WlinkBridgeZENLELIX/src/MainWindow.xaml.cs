@@ -268,6 +268,8 @@ namespace WlinkBridgeZENLELIX
         }
         private void MnNuovo_Click(object sender, RoutedEventArgs e)
         {
+            if (!File.Exists("default.wlb"))
+                return;
             byte[] FileData = File.ReadAllBytes("default.wlb");
 
             // Held as 1129 bytes, as at start-up.

@@ -1026,7 +1026,10 @@ namespace WlinkBridgeZENLELIX.Cls
         {
             if (Microsoft.VisualBasic.Information.IsNumeric(val))
             {
-                int n = System.Convert.ToInt32(val);
+                if (!int.TryParse(val, out int n))
+                {
+                    return false;
+                }
 
                 if (n >= min && n <= max)
                 {

@@ -301,6 +301,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
                 //Rebuild
                 ReloadData();
 
+                if (ChFree < 0) return; // nessuno slot libero
                 //...msg
                 string ChFreeName = ClsApplication.GetChannelName(ChFree);
                 ClsApplication.ShowMessage("FastSync completato: " + ChFreeName, false);

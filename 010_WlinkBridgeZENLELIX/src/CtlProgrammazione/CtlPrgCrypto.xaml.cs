@@ -275,8 +275,9 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione {
                 ReloadData();
             });
 
-            // Slot number shown is one-based; with no free slot UsrFree is -1 and the message
-            // reads "Crypto 0".
+            // Slot number shown is one-based; with no free slot UsrFree is -1 and no message is
+            // shown.
+            if (UsrFree < 0) return; // nessuno slot libero
             string Deposito = (UsrFree + 1).ToString();
 
             App.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)delegate () {

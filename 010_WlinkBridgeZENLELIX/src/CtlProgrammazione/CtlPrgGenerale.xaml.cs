@@ -129,7 +129,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
                 }
                 else
                 {
-                    Cls.ClsApplication.ShowMessage("ID Wlink non valido [1000 - 65535]", false);
+                    Cls.ClsApplication.ShowMessage("ID Wlink non valido [0 - 65535]", false);
                     return false;
                 }
             }

@@ -220,6 +220,7 @@ namespace WlinkBridgeZENLELIX.CtlProgrammazione
             {
                 ClsApplication.HideProgress();
                 ReloadData();
+                if (index < 0) return; // nessuno slot libero
                 ClsApplication.ShowMessage("FastSync completato: Sirena "+(index + 1).ToString(), false);
             });
         }
