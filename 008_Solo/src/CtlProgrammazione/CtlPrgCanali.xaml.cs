@@ -406,8 +406,8 @@ namespace Solo.CtlProgrammazione
 			{
 				UsbPod.ClsUsbPod.UsbPodCmdData data = (UsbPod.ClsUsbPod.UsbPodCmdData)sender;
 				// The learned device goes into the first free channel. When none is free (-1), the
-				// program is not changed, but the progress is still hidden and the message still
-				// shown.
+				// program is not changed and no message is shown, but the progress is still
+				// hidden.
 				int ChFree = Cls.ClsApplication.GetIndexCanaleLibero();
 				if (ChFree > -1)
 				{
@@ -433,6 +433,7 @@ namespace Solo.CtlProgrammazione
 				{
 					Cls.ClsApplication.HideProgress();
 					ReloadData();
+					if (ChFree < 0) return; // nessuno slot libero
 					var NomeCanale = Cls.ClsApplication.GetChannelName(ChFree);
 					Cls.ClsApplication.ShowMessage("FastSync completato: " + NomeCanale, false);
 				}));

@@ -21,6 +21,10 @@ namespace Solo.FormProgrammazioni
         /// array entries and the bit used in the ushort masks.
         /// </summary>
         public int N = 0;
+        /// <summary>
+        /// Last confirmed group selection for contact N, written to the programming only on save.
+        /// </summary>
+        FrmSelezioneGruppi GruppiSelezionati = null;
 
         // -----------------------------------------------------------------------------------
         // COSTRUTTORE --> IndexNumero = indice (0,1,...) NUMERO TELEFONICO
@@ -57,6 +61,7 @@ namespace Solo.FormProgrammazioni
         // -----------------------------------------------------------------------------------
         private void LoadDataFromProgramming()
         {
+            GruppiSelezionati = null;
             // An exception stops loading at that field and is only logged. Later controls keep
             // what they showed before.
             try
@@ -101,8 +106,7 @@ namespace Solo.FormProgrammazioni
             if (!FormLoaded) return;
             if (ComboUtente.SelectedIndex == -1) return;
             // Switching contact reloads from the stored programming, so unsaved edits to the
-            // previous contact are dropped. Groups are the exception, since they are written as
-            // soon as they are picked.
+            // previous contact are dropped, groups picked but not yet saved included.
             N = ComboUtente.SelectedIndex;
             LoadDataFromProgramming();
         }
@@ -124,8 +128,7 @@ namespace Solo.FormProgrammazioni
 
         private void BtAnnulla_Click(object sender, RoutedEventArgs e)
         {
-            // Cancel does not undo groups already chosen, or fields written by a save attempt that
-            // failed.
+            // Cancel does not undo fields written by a save attempt that failed.
             DialogResult = false;
             Close();
         }
@@ -141,9 +144,13 @@ namespace Solo.FormProgrammazioni
 
             // Memorizzo nome del numero telefonico e numero di telefono (salvataggio in parametrizzazione)
             ClsApplication.SetNomeNumeroTelefonico(N, TxtNome.Text);
-            // Name, number, protocol and call reasons are stored before the port is checked. They
+            // Name, number, groups, protocol and call reasons are stored before the port is checked. They
             // stay written even if the port check rejects the save.
             ClsApplication.SetNumeroTelefonico(N, TxtNumero.Text);
+            if (GruppiSelezionati != null)
+            {
+                ClsApplication.Centrale.prog.PrgCommGruppi[N] = GruppiSelezionati.Gruppi;
+            }
 
 
 
@@ -245,12 +252,12 @@ namespace Solo.FormProgrammazioni
 
         private void TxtGruppi_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            FrmSelezioneGruppi frm = new FrmSelezioneGruppi(ClsApplication.Centrale.prog.PrgCommGruppi[N]);
+            FrmSelezioneGruppi frm = GruppiSelezionati != null ? new FrmSelezioneGruppi(GruppiSelezionati.Gruppi) : new FrmSelezioneGruppi(ClsApplication.Centrale.prog.PrgCommGruppi[N]);
             frm.ShowDialog();
-            // On confirm, groups go straight into the programming, independent of Save or Cancel.
+            // On confirm, groups are held and written to the programming only on Save.
             if (frm.DialogResult == true)
             {
-                ClsApplication.Centrale.prog.PrgCommGruppi[N] = frm.Gruppi;
+                GruppiSelezionati = frm;
                 TxtGruppi.Text = ClsApplication.GetGruppiString(frm.Gruppi);
             }
 
