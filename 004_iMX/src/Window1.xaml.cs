@@ -219,8 +219,8 @@ namespace iMX
         private void BtLetturaProgrammazione_Click(object sender, RoutedEventArgs e)
         {
 
-            // Empty, non-numeric or out-of-range text (valid range 0 to 65535) is ignored here;
-            // the other buttons that read TxtIdRadio still throw on such text.
+            // Empty, non-numeric or out-of-range text (valid range 0 to 65535) is ignored here,
+            // as in every button that reads TxtIdRadio.
             if (!UInt16.TryParse(TxtIdRadio.Text, out UInt16 id))
                 return;
 
@@ -295,7 +295,8 @@ namespace iMX
         {
 
 
-            UInt16 id = Convert.ToUInt16(TxtIdRadio.Text);
+            if (!UInt16.TryParse(TxtIdRadio.Text, out UInt16 id))
+                return;
 
             protocol.usbPod.LetturaDispositivoWlink(id, ClsUsbPod.UsbPodDeviceAddressed.TERMINAL_ADDRESSED);
         }
@@ -304,7 +305,8 @@ namespace iMX
         {
 
 
-            UInt16 id = Convert.ToUInt16(TxtIdRadio.Text);
+            if (!UInt16.TryParse(TxtIdRadio.Text, out UInt16 id))
+                return;
 
             // At least two bytes are needed because the first two are overwritten before the
             // write.
@@ -322,7 +324,8 @@ namespace iMX
         private void BtDisconnetti_Click(object sender, RoutedEventArgs e)
         {
 
-            UInt16 id = Convert.ToUInt16(TxtIdRadio.Text);
+            if (!UInt16.TryParse(TxtIdRadio.Text, out UInt16 id))
+                return;
 
             protocol.usbPod.DisconnessioneDispositivoWlink(id, ClsUsbPod.UsbPodDeviceAddressed.TERMINAL_ADDRESSED);
         }
@@ -330,7 +333,8 @@ namespace iMX
         private void BtSync_Click(object sender, RoutedEventArgs e)
         {
 
-            UInt16 id = Convert.ToUInt16(TxtIdRadio.Text);
+            if (!UInt16.TryParse(TxtIdRadio.Text, out UInt16 id))
+                return;
 
             protocol.usbPod.FastSync(id, ClsUsbPod.EnumFastSyncType.FAST_SYNC_TERMINAL);
         }

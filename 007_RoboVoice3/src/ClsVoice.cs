@@ -320,7 +320,8 @@ namespace RoboVoice3
             await Task.Run(async () =>
             {
                 SpeechSynthesizer? synth = new();
-
+                try
+                {
                 synth.SetOutputToDefaultAudioDevice();
 
                 if (VoiceName != "")
@@ -332,8 +333,6 @@ namespace RoboVoice3
                     synth.SelectVoiceByHints(VoiceType);
                 }
 
-                try
-                {
                     MemoryStream pThisStream = new();
 
                     synth.SetOutputToDefaultAudioDevice();
