@@ -96,8 +96,8 @@ namespace CloudStub
             ctx.Response.OutputStream.Write(risposta, 0, risposta.Length);
         }
 
-        // Answers as the client reads them: "1" wrong API password or credentials, "5" update
-        // failed, "6" empty UID, "11" UID not deleted, "0" done.
+        // Answers as the client reads them: "1" wrong API password or credentials, "2" empty
+        // password, "5" update failed, "6" empty UID, "11" UID not deleted, "0" done.
         private string Script(string nome, NameValueCollection f)
         {
             lock (Centrali)
@@ -109,6 +109,8 @@ namespace CloudStub
                     MessaggiBeta.Add(f["Nome"] + "|" + f["Software"] + "|" + f["Funzione"] + "|" + f["ErrorString"]);
                     return "0";
                 }
+                if (string.IsNullOrEmpty(f["password"]))
+                    return "2";
                 Utente u = Utenti.Find(x => x.Username == f["username"] && x.Password == f["password"]);
                 if (u == null)
                     return "1";

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using AccessSQL_Library;
 using Microsoft.Data.Sqlite;
@@ -60,6 +61,7 @@ namespace Tests.AccessSQL
             Assert.Equal(4, sql.RstCount("Voci"));
             Assert.Equal(3, sql.RstCount("Voci", "Valore > 20"));
             Assert.Equal(40, sql.RstMaxValue("Voci", "Valore"));
+            Assert.Equal(0, sql.RstMaxValue("Voci", "Valore", "Valore > 1000"));
 
             Assert.Equal(2, sql.RstDelete("Voci", "Valore < 30", false));
             Assert.Equal(2, sql.RstCount("Voci"));
@@ -90,6 +92,33 @@ namespace Tests.AccessSQL
             Assert.Equal("valore", sql.InitRead("Nuova"));
             Assert.Equal("def", sql.InitRead("Assente", "def"));
             Assert.Equal(ConnectionState.Closed, sql.State);
+            // A database with no InitTable gives the default too.
+            using (SqliteConnection c = new SqliteConnection("Data Source=" + Path.Combine(dir, "Prova.mdb") + ";Pooling=False"))
+            {
+                c.Open();
+                SqliteCommand cmd = c.CreateCommand();
+                cmd.CommandText = "DROP TABLE InitTable";
+                cmd.ExecuteNonQuery();
+            }
+            Assert.Equal("def", sql.InitRead("TipoCentrale", "def"));
+        }
+
+        // Jet reads #month/day/year# dates and a point as the decimal mark, whatever the
+        // program's culture.
+        [Fact]
+        public void ValuesAreWrittenInJetsFormatUnderAnItalianCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("it-IT");
+            try
+            {
+                Assert.Equal("#03/04/2024 00:00:00#", sql.GetFieldString(new DateTime(2024, 3, 4)));
+                Assert.Equal("1.5", sql.GetFieldString(1.5m));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -105,6 +105,18 @@ namespace Tests.FendeLia
             Assert.Equal(0x01, block[47]);
         }
 
+        // The Vision window reads the device's block into a default object and shows the
+        // protocol from byte 42 (Personalizzazione) of the block it writes back.
+        [Fact]
+        public void WlinkVisionBlock_KeepsTheDeviceProtocol()
+        {
+            byte[] device = new byte[48];
+            device[42] = 0x03;
+            PrgWlinkVision prg = new PrgWlinkVision();
+            prg.SetProgramming(device);
+            Assert.Equal(0x03, prg.GetProgramming()[42]);
+        }
+
         // The LAN/GSM interface carries a 32-byte block without addressing: the settings must fit
         // in it and come back.
         [Theory]

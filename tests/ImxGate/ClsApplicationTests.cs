@@ -30,6 +30,15 @@ namespace Tests.ImxGate
             Assert.Equal(0u, ClsApplication.GetIpValue("192.168.1.300"));
         }
 
+        // The pages check typed numbers with it: a decimal or an over-long number is refused.
+        [Fact]
+        public void TypedValueMustBeAnIntegerInItsBounds()
+        {
+            Assert.True(ClsApplication.CheckValueLimits("80", 16, 80));
+            Assert.False(ClsApplication.CheckValueLimits("1.5", 0, 100));
+            Assert.False(ClsApplication.CheckValueLimits("99999999999", 0, 65535));
+        }
+
         [Fact]
         public void InstalledOptionBits()
         {

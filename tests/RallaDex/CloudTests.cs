@@ -112,6 +112,11 @@ namespace Tests.RallaDex
             await Login("mario", "sbagliata");
             Assert.True(errore);
             Assert.Equal(0, manager.UserID);
+            // Another error code (here an empty password) is no user id either.
+            errore = false;
+            await Login("mario", "");
+            Assert.True(errore);
+            Assert.Equal(0, manager.UserID);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -154,6 +155,8 @@ namespace Tests.RoboVoice3
             // Silence (128) is trimmed from each word's ends.
             Assert.NotEqual(128, csw[69]);
             Assert.NotEqual(128, csw[69 + len[0] + len[1] - 1]);
+            // Two spaces in a row do not lose the phrase.
+            Assert.NotNull(await ClsVoice.GenerateAudioFromStringAsync("Linea  cucina"));
         }
 
         [Fact]
@@ -220,6 +223,22 @@ namespace Tests.RoboVoice3
             Assert.Equal(audio, File.ReadAllBytes(Path.Combine(ClsApplication.TempDataFolderPath, "LIN01.csw")));
             Assert.Equal("Cancello", ClsTesti.Linee[0].TestoProg);
             Assert.Equal(16, ClsTesti.Linee.Count);
+        }
+
+        // Zip tools write a folder as an entry of its own before its files.
+        [Fact]
+        public async Task PackageWithFolderEntriesIsExtracted()
+        {
+            string package = Path.Combine(Path.GetDirectoryName(ClsApplication.TempDataFolderPath), "Zip.csiaud");
+            using (ZipArchive archive = ZipFile.Open(package, ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("Audio/");
+                using Stream entry = archive.CreateEntry("Audio/LIN01.csw").Open();
+                entry.Write(new byte[] { 1, 2, 3 });
+            }
+            string folder = NewFolder();
+            await ClsZipHandler.DecompressAsync(package, folder);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "Audio", "LIN01.csw")));
         }
     }
 }

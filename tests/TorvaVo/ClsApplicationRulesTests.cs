@@ -49,6 +49,9 @@ namespace Tests.TorvaVo
             Assert.True(ClsApplication.CheckValueLimits("1000", 1000, 65535));
             Assert.False(ClsApplication.CheckValueLimits("999", 1000, 65535));
             Assert.False(ClsApplication.CheckValueLimits("12ab", 1000, 65535));
+            // A decimal or an over-long number is refused, not thrown.
+            Assert.False(ClsApplication.CheckValueLimits("1.5", 0, 100));
+            Assert.False(ClsApplication.CheckValueLimits("99999999999", 1000, 65535));
         }
     }
 }

@@ -144,6 +144,15 @@ namespace Tests.WlinkBridge
             Assert.False(ClsApplication.RadiocomandoPresente(0x0002ABCD));
         }
 
+        // The pages check typed numbers with it: a decimal or an over-long number is refused.
+        [Fact]
+        public void TypedValueMustBeAnIntegerInItsBounds()
+        {
+            Assert.True(ClsApplication.CheckValueLimits("80", 16, 80));
+            Assert.False(ClsApplication.CheckValueLimits("1.5", 0, 100));
+            Assert.False(ClsApplication.CheckValueLimits("99999999999", 0, 65535));
+        }
+
         [Fact]
         public void ChannelResetClearsOnlyItsOwnNibbles()
         {
