@@ -24,7 +24,7 @@ namespace ImxGate.FormProgrammazioni
         /// <summary>
         /// Last confirmed group selection for contact N, written to the programming only on save.
         /// </summary>
-        FrmSelezioneGruppi GruppiSelezionati = null;
+        byte? GruppiSelezionati = null;
 
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace ImxGate.FormProgrammazioni
             ClsApplication.SetNumeroTelefonico(N, TxtNumero.Text);
             if (GruppiSelezionati != null)
             {
-                ClsApplication.Centrale.prog.PrgCommGruppi[N] = GruppiSelezionati.Gruppi;
+                ClsApplication.Centrale.prog.PrgCommGruppi[N] = GruppiSelezionati.Value;
             }
             ClsApplication.Centrale.prog.PrgCommProtocolli[N] = (byte)ComboProtocollo.SelectedIndex;
             ClsApplication.Centrale.prog.PrgCommPrioritaChiamata[N] = (byte)ComboPriorità.SelectedIndex;
@@ -299,12 +299,12 @@ namespace ImxGate.FormProgrammazioni
         private void TxtGruppi_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // The selector starts from the contact's current group mask.
-            FrmSelezioneGruppi FrmGruppi = GruppiSelezionati != null ? new(GruppiSelezionati.Gruppi) : new(ClsApplication.Centrale.prog.PrgCommGruppi[N]);
+            FrmSelezioneGruppi FrmGruppi = new(GruppiSelezionati ?? ClsApplication.Centrale.prog.PrgCommGruppi[N]);
             FrmGruppi.ShowDialog();
             if (FrmGruppi.DialogResult == true)
             {
                 // ho confermato i gruppi
-                GruppiSelezionati = FrmGruppi;
+                GruppiSelezionati = FrmGruppi.Gruppi;
                 TxtGruppi.Text = ClsApplication.GetGruppiString(FrmGruppi.Gruppi, false);
             }
         }

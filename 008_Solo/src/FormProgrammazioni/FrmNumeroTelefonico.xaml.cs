@@ -24,7 +24,7 @@ namespace Solo.FormProgrammazioni
         /// <summary>
         /// Last confirmed group selection for contact N, written to the programming only on save.
         /// </summary>
-        FrmSelezioneGruppi GruppiSelezionati = null;
+        byte? GruppiSelezionati = null;
 
         // -----------------------------------------------------------------------------------
         // COSTRUTTORE --> IndexNumero = indice (0,1,...) NUMERO TELEFONICO
@@ -149,7 +149,7 @@ namespace Solo.FormProgrammazioni
             ClsApplication.SetNumeroTelefonico(N, TxtNumero.Text);
             if (GruppiSelezionati != null)
             {
-                ClsApplication.Centrale.prog.PrgCommGruppi[N] = GruppiSelezionati.Gruppi;
+                ClsApplication.Centrale.prog.PrgCommGruppi[N] = GruppiSelezionati.Value;
             }
 
 
@@ -252,12 +252,12 @@ namespace Solo.FormProgrammazioni
 
         private void TxtGruppi_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            FrmSelezioneGruppi frm = GruppiSelezionati != null ? new FrmSelezioneGruppi(GruppiSelezionati.Gruppi) : new FrmSelezioneGruppi(ClsApplication.Centrale.prog.PrgCommGruppi[N]);
+            FrmSelezioneGruppi frm = new FrmSelezioneGruppi(GruppiSelezionati ?? ClsApplication.Centrale.prog.PrgCommGruppi[N]);
             frm.ShowDialog();
             // On confirm, groups are held and written to the programming only on Save.
             if (frm.DialogResult == true)
             {
-                GruppiSelezionati = frm;
+                GruppiSelezionati = frm.Gruppi;
                 TxtGruppi.Text = ClsApplication.GetGruppiString(frm.Gruppi);
             }
 
