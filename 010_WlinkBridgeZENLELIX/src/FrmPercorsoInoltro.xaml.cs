@@ -41,7 +41,8 @@ namespace WlinkBridgeZENLELIX
         /// </summary>
         private bool DatiCorretti()
         {
-            foreach (string s in new[] { Txt1.Text, Txt2.Text, Txt3.Text, Txt4.Text, Txt5.Text, Txt6.Text })
+            string[] salti = { Txt1.Text, Txt2.Text, Txt3.Text, Txt4.Text, Txt5.Text, Txt6.Text };
+            foreach (string s in salti)
             {
                 if (!ClsApplication.CheckValueLimits(s, 16, 80) && s != "0")
                 {
@@ -49,59 +50,9 @@ namespace WlinkBridgeZENLELIX
                     return false;
                 }
             }
-            if (ClsApplication.CheckValueLimits(Txt1.Text, 16, 80)||Txt1.Text == "0")
+            for (int i = 0; i < 6; i++)
             {
-                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 0] = Convert.ToByte(Txt1.Text);
-            }
-            else
-            {
-                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
-                return false;
-            }
-            if (ClsApplication.CheckValueLimits(Txt2.Text, 16, 80) || Txt2.Text == "0")
-            {
-                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 1] = Convert.ToByte(Txt2.Text);
-            }
-            else
-            {
-                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
-                return false;
-            }
-            if (ClsApplication.CheckValueLimits(Txt3.Text, 16, 80) || Txt3.Text == "0")
-            {
-                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 2] = Convert.ToByte(Txt3.Text);
-            }
-            else
-            {
-                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
-                return false;
-            }
-            if (ClsApplication.CheckValueLimits(Txt4.Text, 16, 80) || Txt4.Text == "0")
-            {
-                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 3] = Convert.ToByte(Txt4.Text);
-            }
-            else
-            {
-                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
-                return false;
-            }
-            if (ClsApplication.CheckValueLimits(Txt5.Text, 16, 80) || Txt5.Text == "0")
-            {
-                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 4] = Convert.ToByte(Txt5.Text);
-            }
-            else
-            {
-                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
-                return false;
-            }
-            if (ClsApplication.CheckValueLimits(Txt6.Text, 16, 80) || Txt6.Text == "0")
-            {
-                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, 5] = Convert.ToByte(Txt6.Text);
-            }
-            else
-            {
-                ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true);
-                return false;
+                ClsApplication.Centrale.prog.WlinkRepeaterPaths[index, i] = Convert.ToByte(salti[i]);
             }
             return true;
         }

@@ -54,22 +54,14 @@ namespace ImxGate.FormsUtils
         /// </summary>
         private bool DatiCorretti()
         {
-            foreach (string s in new[] { Txt1.Text, Txt2.Text, Txt3.Text, Txt4.Text, Txt5.Text, Txt6.Text })
+            string[] salti = { Txt1.Text, Txt2.Text, Txt3.Text, Txt4.Text, Txt5.Text, Txt6.Text };
+            // "0" passes only by text comparison, so "0" is stored as 0.
+            foreach (string s in salti)
             {
                 if (!Cls.ClsApplication.CheckValueLimits(s, 16, 80) && s != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; }
             }
-            // "0" passes only by text comparison, so "0" is stored as 0.
-            if (!Cls.ClsApplication.CheckValueLimits(Txt1.Text, 16, 80) && Txt1.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 0] = Convert.ToByte(Txt1.Text); }
-
-            if (!Cls.ClsApplication.CheckValueLimits(Txt2.Text, 16, 80) && Txt2.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 1] = Convert.ToByte(Txt2.Text); }
-
-            if (!Cls.ClsApplication.CheckValueLimits(Txt3.Text, 16, 80) && Txt3.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 2] = Convert.ToByte(Txt3.Text); }
-
-            if (!Cls.ClsApplication.CheckValueLimits(Txt4.Text, 16, 80) && Txt4.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 3] = Convert.ToByte(Txt4.Text); }
-
-            if (!Cls.ClsApplication.CheckValueLimits(Txt5.Text, 16, 80) && Txt5.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 4] = Convert.ToByte(Txt5.Text); }
-
-            if (!Cls.ClsApplication.CheckValueLimits(Txt6.Text, 16, 80) && Txt6.Text != "0") { Cls.ClsApplication.ShowMessage("Valore percorso non valido: [0, 16->80]", true); return false; } else { Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, 5] = Convert.ToByte(Txt6.Text); }
+            for (int i = 0; i < 6; i++)
+                Cls.ClsApplication.Centrale.prog.PrgWlinkRepeaterPaths[index, i] = Convert.ToByte(salti[i]);
             return true;
         }
 
