@@ -458,8 +458,8 @@ namespace TorvaVo.FormPerifericheWlink
         }
 
         /// <summary>
-        /// Checks every output time: tenths 0-9, seconds and minutes 0-59, hours 0-23. It stops at
-        /// the first bad field.
+        /// Checks every output time: tenths 0-9, seconds and minutes 0-59, hours 0-23, and then
+        /// that each whole time fits the module. It stops at the first bad field.
         /// </summary>
         private bool DatiCorrettiTempiUscita()
         {
@@ -589,7 +589,24 @@ namespace TorvaVo.FormPerifericheWlink
                 return false;
             }
 
+            if (!TempoUscitaInLimiti(TxtOut1_h, TxtOut1_m, TxtOut1_s, TxtOut1_d) || !TempoUscitaInLimiti(TxtOut2_h, TxtOut2_m, TxtOut2_s, TxtOut2_d) ||
+                !TempoUscitaInLimiti(TxtOut3_h, TxtOut3_m, TxtOut3_s, TxtOut3_d) || !TempoUscitaInLimiti(TxtOut4_h, TxtOut4_m, TxtOut4_s, TxtOut4_d) ||
+                !TempoUscitaInLimiti(TxtOut5_h, TxtOut5_m, TxtOut5_s, TxtOut5_d) || !TempoUscitaInLimiti(TxtOut6_h, TxtOut6_m, TxtOut6_s, TxtOut6_d))
+            {
+                Cls.ClsApplication.ShowMessage("Tempo uscita non valido [max 1h 49m 13s 5d]", true);
+                return false;
+            }
+
             return true;
+        }
+
+        /// <summary>
+        /// The module keeps each output time as a 16-bit count of tenths, so 65535 tenths
+        /// (1 h 49 m 13.5 s) is the longest time it can hold.
+        /// </summary>
+        private bool TempoUscitaInLimiti(TextBox h, TextBox m, TextBox s, TextBox d)
+        {
+            return RemTimeFromStruct(new structTempoRem() { ore = Convert.ToUInt32(h.Text), minuti = Convert.ToUInt32(m.Text), secondi = Convert.ToUInt32(s.Text), decimi = Convert.ToUInt32(d.Text) }) <= ushort.MaxValue;
         }
 
         /// <summary>
