@@ -108,8 +108,9 @@ namespace TorvaVo.FormPerifericheWlink
             ClsApplication.usbPod.InitUsbPodLibrary();
 
             InitFormData();
-            SetDataFromProgramming();
+            // SetForm rebuilds the tone list, so it runs before the stored tone is selected.
             SetForm();
+            SetDataFromProgramming();
             SetComboExtender();
 
             LbPodId.Content = "ID: " + ClsApplication.TipoConnessione.IdSistemaWlink.ToString();
