@@ -104,6 +104,22 @@ namespace Tests.RallaDex
             Assert.Equal(new[] { 1, 2, 0, 0 }, manager.mCentrali.Select(c => c.ConnectionStatus));
         }
 
+        // The check of one panel, as the manager starts it, with a UID part that is no number and
+        // with no check password.
+        [Fact]
+        public async Task APanelThatCannotBeAskedForIsReportedUnreachable()
+        {
+            foreach (string?[] centrale in new[] { new[] { "10.0.x.1", "uno" }, new[] { "10.0.0.1", null } })
+            {
+                ClsCloudRequest request = new ClsCloudRequest();
+                Task fatto = Evento(h => request.ConnectionChecked += h);
+                var c = new ClsZENLELIXCloudManager.structCentrale() { UID = centrale[0], CheckPassword = centrale[1], ConnectionStatus = 3 };
+                request.TestCloudConnection(ref c);
+                await fatto;
+                Assert.Equal(0, request.centraleSelezionata.ConnectionStatus);
+            }
+        }
+
         [Fact]
         public async Task ARefusedLoginRaisesLoginError()
         {

@@ -69,8 +69,9 @@ namespace RallaDex.Cls
             int i;
             if (id != null)
             {
-                // Each dot-separated part must parse as 0-255; a UID with more than 12 parts or a
-                // password over 26 characters runs past the buffer.
+                // Each dot-separated part must parse as 0-255; a part that does not, a UID with
+                // more than 12 parts, a password over 26 characters or none at all ends in the
+                // catch below, as status 0.
                 parts = id.Split('.');
             }
             else
@@ -79,17 +80,17 @@ namespace RallaDex.Cls
                 ConnectionChecked.Invoke(this, EventArgs.Empty);
                 return;
             }
-            for (i = 0; i < parts.Length; i++)
-            {
-                buffer[i + 4] = byte.Parse(parts[i]);
-            }
-            for (i = 0; i < psw.Length; i++)
-            {
-                // The cast keeps only the low 8 bits of each character.
-                buffer[i + 16] = (byte)psw[i];
-            }
             try
             {
+                for (i = 0; i < parts.Length; i++)
+                {
+                    buffer[i + 4] = byte.Parse(parts[i]);
+                }
+                for (i = 0; i < psw.Length; i++)
+                {
+                    // The cast keeps only the low 8 bits of each character.
+                    buffer[i + 16] = (byte)psw[i];
+                }
                 centraleSelezionata.ConnectionStatus = CheckCloud(buffer,false,false);
                 ConnectionChecked.Invoke(this, EventArgs.Empty);
             }
