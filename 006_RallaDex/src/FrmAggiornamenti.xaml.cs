@@ -35,6 +35,16 @@ namespace RallaDex
         }
 
         /// <summary>
+        /// The manager and Lang outlive this window, so their handlers are removed when it closes.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            upgradeManager.DownloadProgress -= UpgradeManager_DownloadProgress;
+            upgradeManager.UpgradeDownloaded -= UpgradeManager_UpgradeDownloaded;
+            Lang.LinguaModificata -= Lang_LinguaModificata;
+        }
+
+        /// <summary>
         /// Effettua un refresh dei testi utilizzati in Form con la collection aggiornata
         /// </summary>
         private void Lang_LinguaModificata(object sender, EventArgs e) 
@@ -65,7 +75,7 @@ namespace RallaDex
         /// Once the files are in place, leaving hands over to the updater. With UseShellExecute,
         /// the "runas" verb makes Windows ask for elevation before the updater starts. Setting
         /// DialogResult tells the caller that the update was launched, and it is only allowed when
-        /// the window was opened with ShowDialog.
+        /// the window was opened with ShowDialog. Declining the prompt leaves it unset.
         /// </summary>
         private void BtSkip_Click(object sender, RoutedEventArgs e)
         {
@@ -75,9 +85,17 @@ namespace RallaDex
                 process.StartInfo.FileName = "OmniaUpdater.exe";
                 process.StartInfo.Verb = "runas";
                 process.StartInfo.UseShellExecute = true;
-                process.Start();
+                try
+                {
+                    process.Start();
 
-                this.DialogResult = true;
+                    this.DialogResult = true;
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // The elevation prompt was declined: the updater did not start, so the window
+                    // just closes.
+                }
             }
             this.Close();
         }
