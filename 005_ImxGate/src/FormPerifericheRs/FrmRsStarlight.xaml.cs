@@ -210,6 +210,7 @@ namespace ImxGate.FormPerifericheRs
                 ClsApplication.ShowMessage("Codice impostazioni terminale non valido", true);
                 return false;
             }
+            device.Code = Convert.ToUInt16(TxtCodiceTerminale.Password);
 
             // Set lingua
             device.Language = (byte)ComboLingua.SelectedIndex;
