@@ -12,6 +12,9 @@ namespace ImxGate.Cls
 
         public static void Decompile(string inputFilePath, string outputFolderPath)
         {
+            // What already sits beside the CHM, the CHM itself included, is not decompiled output.
+            string[] presenti = Directory.GetFiles(Path.GetDirectoryName(inputFilePath));
+
             // Decompile the CHM file
             if (HtmlHelp(0, inputFilePath, 0x0006, 0) == 0)
             {
@@ -30,12 +33,12 @@ namespace ImxGate.Cls
             // Move the decompiled files to the output folder
             foreach (string sourceFilePath in Directory.GetFiles(Path.GetDirectoryName(inputFilePath)))
             {
+                if (Array.IndexOf(presenti, sourceFilePath) >= 0) continue;
                 string fileName = Path.GetFileName(sourceFilePath);
                 string destFilePath = Path.Combine(outputFolder, fileName);
-                // Only files directly in the input file's folder are moved, the input file
-                // included, and File.Move throws if a file of the same name already exists in
-                // the output folder.
-                File.Move(sourceFilePath, destFilePath);
+                // Only the new files directly in the input file's folder are moved, and each
+                // replaces a file of the same name left in the output folder by an earlier run.
+                File.Move(sourceFilePath, destFilePath, true);
             }
         }
 
