@@ -123,31 +123,24 @@ namespace RoboVoice3
         }
         public async static Task DecompressAsync(string inputFilePath, string outputFolderPath)
         {
-            // Every exception is swallowed, including a rejected entry path. Entries already
+            // Any failure, a rejected entry path included, reaches the caller. Entries already
             // extracted stay on disk.
-            try
+            if (!Directory.Exists(outputFolderPath))
+                Directory.CreateDirectory(outputFolderPath);
+            
+            using var archive = ZipFile.OpenRead(inputFilePath);
+            foreach (var entry in archive.Entries)
             {
-                if (!Directory.Exists(outputFolderPath))
-                    Directory.CreateDirectory(outputFolderPath);
-                
-                using var archive = ZipFile.OpenRead(inputFilePath);
-                foreach (var entry in archive.Entries)
+                var filePath = GetEntryPath(outputFolderPath, entry.FullName);
+                if (!Directory.Exists(Path.GetDirectoryName(filePath)))
                 {
-                    var filePath = GetEntryPath(outputFolderPath, entry.FullName);
-                    if (!Directory.Exists(Path.GetDirectoryName(filePath)))
-                    {
-                        Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                    }
-                    // Directory entries have no file name; their folder is created above.
-                    if (entry.Name.Length == 0) continue;
-                    using var entryStream = entry.Open();
-                    using var outputStream = File.Create(filePath);
-                   await entryStream.CopyToAsync(outputStream);
+                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 }
-            }
-            catch (Exception)
-            {
-
+                // Directory entries have no file name; their folder is created above.
+                if (entry.Name.Length == 0) continue;
+                using var entryStream = entry.Open();
+                using var outputStream = File.Create(filePath);
+               await entryStream.CopyToAsync(outputStream);
             }
         }
         

@@ -239,6 +239,8 @@ namespace Tests.RoboVoice3
             string folder = NewFolder();
             await ClsZipHandler.DecompressAsync(package, folder);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "Audio", "LIN01.csw")));
+            // A package that is not there is an error, not an empty extraction.
+            await Assert.ThrowsAsync<FileNotFoundException>(() => ClsZipHandler.DecompressAsync(Path.Combine(folder, "Nessuno.csiaud"), NewFolder()));
         }
     }
 }
