@@ -339,6 +339,14 @@ namespace ImxGate
         //Chiusura
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            // A page with invalid data keeps the window open, with the page's own message, before
+            // anything below is stopped.
+            if (srcBuffer != null && CheckDatiCorretti() == false)
+            {
+                e.Cancel = true;
+                return;
+            }
+
             //ferma la liberia USBpod
             ClsApplication.Centrale.usbPod.StopUsbPodLibrary();
 
@@ -350,8 +358,7 @@ namespace ImxGate
             //verifica buffer con la valore importato all'apertura
             if (srcBuffer != null)
             {
-                // If the page currently open holds invalid data, the save prompt is skipped
-                // entirely and the application closes.
+                // The page was found valid above, so the comparison below always runs.
                 if (CheckDatiCorretti()==true)
                 {
                     Boolean Salva = false;

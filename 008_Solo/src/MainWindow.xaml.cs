@@ -167,7 +167,8 @@ namespace Solo
 				{
 				
 				// The save prompt is shown only when the current page passes validation. Otherwise
-				// closing goes ahead without comparing.
+				// the window stays open, with the page's own message, and the USBpod library starts
+				// again.
 				if (CheckDatiCorretti())
 					{
 					bool modifiche = false;
@@ -208,6 +209,11 @@ namespace Solo
 							MnSalva_Click(null, null);
 							}
 						}
+					}
+				else
+					{
+					e.Cancel = true;
+					ClsApplication.Centrale.usbPod.StartUsbPodLibrary();
 					}
 				}
 			}
