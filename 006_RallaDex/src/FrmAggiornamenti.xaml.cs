@@ -14,8 +14,8 @@ namespace RallaDex
         private ClsUpgradeManager upgradeManager = null;
 
         /// <summary>
-        /// The manager is shared with the caller. This window only subscribes to its progress and
-        /// completion events.
+        /// The manager is shared with the caller. This window only subscribes to its progress,
+        /// completion and error events.
         /// </summary>
         public FrmAggiornamenti(ref ClsUpgradeManager MainUpgradeManager)
         {
@@ -26,6 +26,7 @@ namespace RallaDex
             // Imposto gli handler
             upgradeManager.DownloadProgress += new EventHandler(UpgradeManager_DownloadProgress);
             upgradeManager.UpgradeDownloaded += new EventHandler(UpgradeManager_UpgradeDownloaded);
+            upgradeManager.UpgradeInfoError += new EventHandler(UpgradeManager_UpgradeInfoError);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e) 
@@ -41,6 +42,7 @@ namespace RallaDex
         {
             upgradeManager.DownloadProgress -= UpgradeManager_DownloadProgress;
             upgradeManager.UpgradeDownloaded -= UpgradeManager_UpgradeDownloaded;
+            upgradeManager.UpgradeInfoError -= UpgradeManager_UpgradeInfoError;
             Lang.LinguaModificata -= Lang_LinguaModificata;
         }
 
@@ -128,6 +130,20 @@ namespace RallaDex
                 LbTitle.Content = "Aggiornamento dei pacchetti completato!";
                 progressBar.Visibility = Visibility.Hidden;
                 BtSalva.Visibility = Visibility.Hidden;
+                BtSkip.Visibility = Visibility.Visible;
+            }));
+        }
+
+        /// <summary>
+        /// A failed download ends the progress view: the title says so and only the exit button
+        /// stays.
+        /// </summary>
+        private void UpgradeManager_UpgradeInfoError(object? sender, EventArgs e)
+        {
+            App.Current.Dispatcher.Invoke((Action)(() =>
+            {
+                LbTitle.Content = "Download degli aggiornamenti non riuscito";
+                progressBar.Visibility = Visibility.Hidden;
                 BtSkip.Visibility = Visibility.Visible;
             }));
         }
