@@ -358,38 +358,34 @@ namespace ImxGate
             //verifica buffer con la valore importato all'apertura
             if (srcBuffer != null)
             {
-                // The page was found valid above, so the comparison below always runs.
-                if (CheckDatiCorretti()==true)
+                Boolean Salva = false;
+                //aggiorna timestamp
+                ClsApplication.Centrale.head.TimeStamp = (UInt32)(DateTime.Today.Day << 0 | DateTime.Today.Month << 8 | ((DateTime.Today.Year - 2000) << 16));
+                Byte[] prg = ClsApplication.Centrale.WriteProgrammingToFile();
+                // The comparison skips the header, the first 106 bytes per the loop's note,
+                // and covers 16384 bytes at offsets 106 through 16489. Header fields, such as
+                // the timestamp refreshed just above, are never compared.
+                int index = 106;
+                
+                for (int i = 0; i < 16384; i++)//lunghezza dati programmazione skippando intestazione
                 {
-                    Boolean Salva = false;
-                    //aggiorna timestamp
-                    ClsApplication.Centrale.head.TimeStamp = (UInt32)(DateTime.Today.Day << 0 | DateTime.Today.Month << 8 | ((DateTime.Today.Year - 2000) << 16));
-                    Byte[] prg = ClsApplication.Centrale.WriteProgrammingToFile();
-                    // The comparison skips the header, the first 106 bytes per the loop's note,
-                    // and covers 16384 bytes at offsets 106 through 16489. Header fields, such as
-                    // the timestamp refreshed just above, are never compared.
-                    int index = 106;
-                    
-                    for (int i = 0; i < 16384; i++)//lunghezza dati programmazione skippando intestazione
+                    // The first differing byte is enough to ask the question, so the loop
+                    // stops there instead of scanning the rest.
+                    if (prg[index] != srcBuffer[index])
                     {
-                        // The first differing byte is enough to ask the question, so the loop
-                        // stops there instead of scanning the rest.
-                        if (prg[index] != srcBuffer[index])
-                        {
-                            Salva = true;
-                            break;//se è diverso lo segnalo e esco, non devo controllare ogni volta se è uscito il messaggio
-                            //del resto se ho scritto su un buffer del gemello allora non terrà buono il buffer nemmeno della centrale
-                        }
-                        index++;
+                        Salva = true;
+                        break;//se è diverso lo segnalo e esco, non devo controllare ogni volta se è uscito il messaggio
+                        //del resto se ho scritto su un buffer del gemello allora non terrà buono il buffer nemmeno della centrale
                     }
-                    if (Salva)
-                        if (System.Windows.MessageBox.Show("Salvare le modifiche?", "Attenzione", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
-                        {
-                            // Passing null args works here because MnSalva_Click touches e only
-                            // when CheckDatiCorretti fails, and that was already checked above.
-                            MnSalva_Click(null, null);
-                        }
+                    index++;
                 }
+                if (Salva)
+                    if (System.Windows.MessageBox.Show("Salvare le modifiche?", "Attenzione", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                    {
+                        // Passing null args works here because MnSalva_Click touches e only
+                        // when CheckDatiCorretti fails, and that was already checked above.
+                        MnSalva_Click(null, null);
+                    }
             }
 
             // Shutdown also closes every other window still open, including non-modal ones such as
